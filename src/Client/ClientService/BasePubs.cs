@@ -1,0 +1,1201 @@
+using System;
+using System.Net;
+using System.Data;
+using System.Text;
+using System.Data.OleDb;
+using System.Collections.Generic;
+
+using IServerService;
+using ClientModel;
+using PubFunction;
+using ServerModel;
+using ClientDAL;
+using System.IO;
+namespace ClientService
+{
+    public static partial class BasePubs
+    {
+        #region ¹«¹²·½·¨
+        /// <summary>
+        /// ´ÓÍ¼Æ¬×Öµä±íÖÐ¹ýÂËÉ¾³ý ±¾µØÎÄ¼þ²»´æÔÚµÄÍ¼Æ¬Êý¾Ý
+        /// </summary>
+        /// <param name="imgFieldList">Êý¾Ý¼¯</param>
+        /// <returns></returns>
+        public static List<ImgField> GetExistHouseImagesList(List<ImgField> imgFieldList)
+        {
+            List<ImgField> ImgList = null;
+            try
+            {
+                if (imgFieldList == null)
+                {
+
+                    return ImgList;
+                }
+
+                ImgList = new List<ImgField>();
+                foreach (ImgField fieldItem in imgFieldList)
+                {
+                    if (File.Exists(fieldItem.ImgPath))
+                    {
+                        ImgList.Add(fieldItem);
+                    }
+                }
+                return ImgList;
+
+            }
+            catch (Exception)
+            {
+
+                return ImgList;
+            }
+
+        }
+
+        /// <summary>
+        /// Escapes a value for use inside a quoted SQL text literal.
+        /// </summary>
+        private static string EscapeSql(object value)
+        {
+            return Convert.ToString(value).Replace("'", "''");
+        }
+
+        /// <summary>
+        /// Êý¾ÝÏÂÔØ --Â¥ÅÌ
+        /// </summary>
+        /// <returns></returns>
+        public static bool DownBuilding(Account acc)
+        {
+            bool isSuccess = false;
+            int PageIndex = 1;
+            Int64 PageCount = 1;
+
+            #region ÅäÖÃ²éÑ¯Ìõ¼þ
+
+            string topMinLastModifyTime = "1900-01-01 00:00:00";
+            string strInfoLast = "select Max(LastModifyTime) from T_BZ_Building where RegionCode like '" + EscapeSql(Customer.City) + "%'";
+
+            DataTable dtLast = DbHelperOleDb.GetDataTable(strInfoLast);
+
+
+            if (dtLast != null && dtLast.Rows.Count > 0)
+            {
+                string val = dtLast.Rows[0][0].ToString();
+                if (!string.IsNullOrEmpty(val))
+                {
+                    topMinLastModifyTime = val;
+                }
+            }
+
+            SearchCondition conditionBeforeTime = new SearchCondition();
+            conditionBeforeTime.Operator = ConditionOperatorType.EQ;
+            conditionBeforeTime.PropertyField = "LastModifyTime";
+            conditionBeforeTime.PropertyValue = topMinLastModifyTime;
+            SearchCondition[] searchCondition = new SearchCondition[] { conditionBeforeTime };
+            #endregion
+
+            #region Êý¾ÝÏÂÔØ
+
+            try
+            {
+                SearchResult<ServerModel.T_BZ_Building> result = null;
+                while (PageCount-- > 0)
+                {
+                    result = Service.BaseService.SelectBuilding(acc, PageIndex, searchCondition);
+
+                    if (result.OperResult == OperResultEnum.Success)
+                    {
+                        if (PageIndex == 1)
+                        {
+                            //¼ÆËã×ÜÒ³Êý
+                            PageCount = result.TotalRecordCount % _downDataNum == 0 ? result.TotalRecordCount / _downDataNum : result.TotalRecordCount / _downDataNum + 1;
+                            if (PageCount == 1)
+                            {
+                                PageCount = 0;
+                            }
+                            else
+                            {
+                                PageCount--;
+                            }
+                        }
+
+                        int Temp = 0;//ÓÃÀ´¼ÇÂ¼¸Ã·ÖÒ³ÏÂ¹²ÓÐ¶àÉÙÌõÊý¾Ý½øÐÐÁË´æ´¢
+                        foreach (ServerModel.T_BZ_Building TempItem in result.Items)
+                        {
+                            ClientModel.T_BZ_Building localItem = new ClientModel.T_BZ_Building();
+                            localItem.Addr = TempItem.Addr;
+                            localItem.BuildingID = TempItem.BuildingID;
+                            localItem.BuildingName = TempItem.BuildingName;
+                            localItem.HelpKey = Functions.GetSpellFirst(localItem.BuildingName);
+                            localItem.LastModifyTime = TempItem.LastModifyTime.ToString("yyyy-MM-dd HH:mm:ss.fff");
+                            localItem.RecordStatus = TempItem.RecordStatus;
+                            localItem.RegionCode = TempItem.RegionCode;
+                            localItem.ZoneId = TempItem.ZoneId;
+                            localItem.PicCount = TempItem.PicCount;
+                            localItem.SiteIds = TempItem.SiteIds ?? "";
+                            localItem.FtBuildingId = TempItem.FtBuildingId;
+                            localItem.UsedNum = 0;
+                            localItem.CustId = TempItem.CustId;
+                            ClientDAL.T_BZ_Building C_T_BZ_Building = new ClientDAL.T_BZ_Building();
+                            if (C_T_BZ_Building.Exists(localItem.BuildingID, localItem.RegionCode))
+                            {
+                                C_T_BZ_Building.Update(localItem);
+                            }
+                            else
+                            {
+                                C_T_BZ_Building.Add(localItem);
+                            }
+                            ++Temp;//´æ´¢ÊýÁ¿
+                        }
+                        isSuccess = true;
+                        PageIndex++;
+                    }
+                }
+                return isSuccess;
+            }
+            catch (Exception ex)
+            {
+                Functions.WriteErrorLog(ex.ToString());
+                return isSuccess;
+            }
+
+            #endregion
+        }
+        /// <summary>
+        /// Êý¾ÝÏÂÔØ--×Öµä±í
+        /// </summary>
+        /// <returns></returns>
+        public static bool DownGeneral(Account acc)
+        {
+            bool isSuccess = false;
+            int PageIndex = 1;
+            Int64 PageCount = 1;
+            try
+            {
+                #region ÅäÖÃ²éÑ¯Ìõ¼þ ¼°»ñÈ¡±¾µØ×Öµä±íÖÐÏÂÔØ×îÇ°ÐÞ¸ÄÊ±¼ä
+
+
+                string topMinLastModifyTime = "1900-01-01 00:00:00";
+                string strInfoLast = "select Max(LastModifyTime) from T_Dic_General";
+
+                DataTable dtLast = DbHelperOleDb.GetDataTable(strInfoLast);
+
+
+                if (dtLast != null && dtLast.Rows.Count > 0)
+                {
+                    string val = dtLast.Rows[0][0].ToString();
+                    if (!string.IsNullOrEmpty(val))
+                    {
+                        topMinLastModifyTime = val;
+                    }
+                }
+
+                SearchCondition conditionBeforeTime = new SearchCondition();
+                conditionBeforeTime.Operator = ConditionOperatorType.EQ;
+                conditionBeforeTime.PropertyField = "LastModifyTime";
+                conditionBeforeTime.PropertyValue = topMinLastModifyTime;
+                SearchCondition[] searchCondition = new SearchCondition[] { conditionBeforeTime };
+                #endregion
+
+                #region Êý¾ÝÏÂÔØ
+                SearchResult<ServerModel.T_Dic_General> result = null;
+                while (PageCount-- > 0)
+                {
+                    result = Service.BaseService.SelectDicGeneral(acc, PageIndex, searchCondition);
+                    if (result.OperResult == OperResultEnum.Success)
+                    {
+                        if (PageIndex == 1)
+                        {
+                            //¼ÆËã×ÜÒ³Êý
+                            PageCount = result.TotalRecordCount % _downDataNum == 0 ? result.TotalRecordCount / _downDataNum : result.TotalRecordCount / _downDataNum + 1;
+                            if (PageCount == 1)
+                            {
+                                PageCount = 0;
+                            }
+                            else
+                            {
+                                PageCount--;
+                            }
+                        }
+
+                        int Temp = 0;//ÓÃÀ´¼ÇÂ¼¸Ã·ÖÒ³ÏÂ¹²ÓÐ¶àÉÙÌõÊý¾Ý½øÐÐÁË´æ´¢
+                        foreach (ServerModel.T_Dic_General TempItem in result.Items)
+                        {
+                            ClientModel.T_Dic_General localItem = new ClientModel.T_Dic_General();
+                            localItem.CreateTime = TempItem.CreateTime;
+                            localItem.DicClass = TempItem.DicClass;
+                            localItem.DicCode = TempItem.DicCode;
+                            localItem.DicId = TempItem.DicId;
+                            localItem.LastModifyTime = TempItem.LastModifyTime.ToString("yyyy-MM-dd HH:mm:ss.fff");
+                            localItem.DicTitle = TempItem.DicTitle;
+                            localItem.OrderCol = TempItem.OrderCol;
+                            localItem.Remark = TempItem.Remark;
+                            localItem.StaId = (decimal)TempItem.StaId;
+                            ClientDAL.T_Dic_General C_T_Dic_General = new ClientDAL.T_Dic_General();
+                            C_T_Dic_General.Delete(localItem.DicId);
+                            C_T_Dic_General.Add(localItem);
+                            ++Temp;//´æ´¢ÊýÁ¿
+                        }
+                        ++PageIndex;
+                        isSuccess = true;
+                    }
+                }
+                return isSuccess;
+                #endregion
+            }
+            catch (Exception ex)
+            {
+                Functions.WriteErrorLog(ex.ToString());
+                return isSuccess;
+            }
+        }
+        /// <summary>
+        /// Êý¾ÝÏÂÔØ--Çø»®
+        /// </summary>
+        /// <returns></returns>
+        public static bool DownRegion(Account acc)
+        {
+            bool isSuccess = false;
+            int PageIndex = 1;
+            Int64 PageCount = 1;
+
+            #region ÅäÖÃ²éÑ¯Ìõ¼þ
+
+            string topMinLastModifyTime = "1900-01-01 00:00:00";
+            string strInfoLast = "select Max(LastModifyTime) from T_Sys_Region";
+
+            DataTable dtLast = DbHelperOleDb.GetDataTable(strInfoLast);
+
+
+            if (dtLast != null && dtLast.Rows.Count > 0)
+            {
+                string val = dtLast.Rows[0][0].ToString();
+                if (!string.IsNullOrEmpty(val))
+                {
+                    topMinLastModifyTime = val;
+                }
+            }
+
+            SearchCondition conditionBeforeTime = new SearchCondition();
+            conditionBeforeTime.Operator = ConditionOperatorType.EQ;
+            conditionBeforeTime.PropertyField = "LastModifyTime";
+            conditionBeforeTime.PropertyValue = topMinLastModifyTime;
+            SearchCondition[] searchCondition = new SearchCondition[] { conditionBeforeTime };
+            #endregion
+
+            #region Êý¾ÝÏÂÔØ
+
+            try
+            {
+
+                SearchResult<ServerModel.T_Sys_Region> result = null;
+                while (PageCount-- > 0)
+                {
+                    result = Service.BaseService.SelectSysRegion(acc, PageIndex, searchCondition);
+
+                    if (result.OperResult == OperResultEnum.Success)
+                    {
+                        if (PageIndex == 1)
+                        {
+                            //¼ÆËã×ÜÒ³Êý
+                            PageCount = result.TotalRecordCount % _downDataNum == 0 ? result.TotalRecordCount / _downDataNum : result.TotalRecordCount / _downDataNum + 1;
+                            if (PageCount == 1)
+                            {
+                                PageCount = 0;
+                            }
+                            else
+                            {
+                                PageCount--;
+                            }
+                        }
+
+                        int Temp = 0;//ÓÃÀ´¼ÇÂ¼¸Ã·ÖÒ³ÏÂ¹²ÓÐ¶àÉÙÌõÊý¾Ý½øÐÐÁË´æ´¢
+                        foreach (ServerModel.T_Sys_Region TempItem in result.Items)
+                        {
+                            ClientModel.T_Sys_Region localItem = new ClientModel.T_Sys_Region();
+                            localItem.PhoneHead = TempItem.PhoneHead;
+                            localItem.PostCode = TempItem.PostCode;
+                            localItem.PY = TempItem.PY;
+                            localItem.RecordStatus = TempItem.RecordStatus;
+                            localItem.RegionCode = TempItem.RegionCode;
+                            localItem.RegionFullCode = TempItem.RegionFullCode;
+                            localItem.RegionFullName = TempItem.RegionFullName;
+                            localItem.RegionId = TempItem.RegionId;
+                            localItem.RegionLevel = TempItem.RegionLevel;
+                            localItem.RegionName = TempItem.RegionName;
+                            localItem.LastModifyTime = TempItem.LastModifyTime.ToString("yyyy-MM-dd HH:mm:ss.fff");
+                            localItem.x = TempItem.x;
+                            localItem.y = TempItem.y;
+                            ClientDAL.T_Sys_Region C_T_Sys_Region = new ClientDAL.T_Sys_Region();
+                            C_T_Sys_Region.Delete(Convert.ToInt64(localItem.RegionId));
+                            C_T_Sys_Region.Add(localItem);
+                            ++Temp;//´æ´¢ÊýÁ¿
+                        }
+                        ++PageIndex;
+                        isSuccess = true;
+                    }
+                }
+                return isSuccess;
+            }
+            catch (Exception ex)
+            {
+                Functions.WriteErrorLog(ex.ToString());
+                return isSuccess;
+            }
+
+            #endregion
+        }
+
+        public static bool DownSites(Account acc)
+        {
+            bool isSuccess = false;
+            int PageIndex = 1;
+            Int64 PageCount = 1;
+
+            #region ÅäÖÃ²éÑ¯Ìõ¼þ
+
+            string topMinLastModifyTime = "1900-01-01 00:00:00";
+            string strInfoLast = "select Max(LastModify) from T_BZ_Sites where City='" + EscapeSql(Customer.City) + "'";
+
+            DataTable dtLast = DbHelperOleDb.GetDataTable(strInfoLast);
+
+
+            if (dtLast != null && dtLast.Rows.Count > 0)
+            {
+                string val = dtLast.Rows[0][0].ToString();
+                if (!string.IsNullOrEmpty(val))
+                {
+                    topMinLastModifyTime = val;
+                }
+            }
+
+            SearchCondition conditionBeforeTime = new SearchCondition();
+            conditionBeforeTime.Operator = ConditionOperatorType.EQ;
+            conditionBeforeTime.PropertyField = "LastModify";
+            conditionBeforeTime.PropertyValue = topMinLastModifyTime;
+            SearchCondition[] searchCondition = new SearchCondition[] { conditionBeforeTime };
+            #endregion
+
+            #region Êý¾ÝÏÂÔØ
+
+            try
+            {
+                //´ÓÊý¾Ý¿âÏÂÔØÊý¾Ý
+                SearchResult<ServerModel.T_BZ_Sites> result = null;
+                while (PageCount-- > 0)
+                {
+                    result = Service.SiteService.SelectSites(acc, PageIndex, searchCondition);
+
+                    if (result.OperResult == OperResultEnum.Success)
+                    {
+                        if (PageIndex == 1)
+                        {
+                            //¼ÆËã×ÜÒ³Êý
+                            PageCount = result.TotalRecordCount % _downDataNum == 0 ? result.TotalRecordCount / _downDataNum : result.TotalRecordCount / _downDataNum + 1;
+                            if (PageCount == 1)
+                            {
+                                PageCount = 0;
+                            }
+                            else
+                            {
+                                PageCount--;
+                            }
+                        }
+
+                        int Temp = 0;//ÓÃÀ´¼ÇÂ¼¸Ã·ÖÒ³ÏÂ¹²ÓÐ¶àÉÙÌõÊý¾Ý½øÐÐÁË´æ´¢
+                        foreach (ServerModel.T_BZ_Sites TempItem in result.Items)
+                        {
+                            ClientModel.T_BZ_Sites localItem = new ClientModel.T_BZ_Sites();
+                            localItem.BuyMonths = TempItem.BuyMonths;
+                            localItem.BuyPersons = TempItem.BuyPersons;
+                            localItem.City = TempItem.City;
+                            localItem.ConfigCard = TempItem.ConfigCard;
+                            localItem.CreateTime = TempItem.CreateTime;
+                            localItem.HomePage = TempItem.HomePage;
+                            localItem.IP = TempItem.IP;
+                            localItem.LastModify = TempItem.LastModify.ToString("yyyy-MM-dd HH:mm:ss.fff");
+                            localItem.LoginPage = TempItem.LoginPage;
+                            localItem.Need = TempItem.Need;
+                            localItem.Remark = TempItem.Remark;
+                            localItem.RegPage = TempItem.RegPage;
+                            localItem.SiteId = TempItem.SiteId;
+                            localItem.SiteName = TempItem.SiteName;
+                            localItem.Status = TempItem.Status;
+                            localItem.UnitPrice = TempItem.UnitPrice;
+                            localItem.BuildingXML = TempItem.BuildingXML ?? "";
+                            ClientDAL.T_BZ_Sites T_BZ_Sitesdal = new ClientDAL.T_BZ_Sites();
+                            T_BZ_Sitesdal.Delete(localItem.SiteId);
+                            T_BZ_Sitesdal.Add(localItem);
+                            ++Temp;//´æ´¢ÊýÁ¿
+                        }
+                        ++PageIndex;
+                        isSuccess = true;
+                    }
+                }
+                return isSuccess;
+            }
+            catch (Exception ex)
+            {
+                Functions.WriteErrorLog(ex.ToString());
+                return isSuccess;
+            }
+
+            #endregion
+        }
+        /// <summary>
+        /// »ñÈ¡ÍøÕ¾ÐÅÏ¢
+        /// </summary>
+        /// <returns></returns>
+        public static bool DownCustomerSites(Account acc)
+        {
+            bool isSuccess = false;
+            int PageIndex = 1;
+            Int64 PageCount = 1;
+
+            #region ÅäÖÃ²éÑ¯Ìõ¼þ
+
+            string topMinLastModifyTime = "1900-01-01 00:00:00";
+            string strInfoLast = "select Max(LastModify) from T_BZ_CustomerSite where CustId=" + Customer.CustId;
+
+            DataTable dtLast = DbHelperOleDb.GetDataTable(strInfoLast);
+
+
+            if (dtLast != null && dtLast.Rows.Count > 0)
+            {
+                string val = dtLast.Rows[0][0].ToString();
+                if (!string.IsNullOrEmpty(val))
+                {
+                    topMinLastModifyTime = val;
+                }
+            }
+
+            SearchCondition conditionBeforeTime = new SearchCondition();
+            conditionBeforeTime.Operator = ConditionOperatorType.EQ;
+            conditionBeforeTime.PropertyField = "LastModify";
+            conditionBeforeTime.PropertyValue = topMinLastModifyTime;
+            SearchCondition[] searchCondition = new SearchCondition[] { conditionBeforeTime };
+            #endregion
+
+            #region Êý¾ÝÏÂÔØ
+            try
+            {
+                //´ÓÊý¾Ý¿âÏÂÔØÊý¾Ý
+                SearchResult<ServerModel.T_BZ_CustomerSite> result = null;
+                while (PageCount-- > 0)
+                {
+                    result = Service.SiteService.SelectCustomerSite(acc, PageIndex, searchCondition);
+
+                    if (result.OperResult == OperResultEnum.Success)
+                    {
+                        if (PageIndex == 1)
+                        {
+                            //¼ÆËã×ÜÒ³Êý
+                            PageCount = result.TotalRecordCount % _downDataNum == 0 ? result.TotalRecordCount / _downDataNum : result.TotalRecordCount / _downDataNum + 1;
+                            if (PageCount == 1)
+                            {
+                                PageCount = 0;
+                            }
+                            else
+                            {
+                                PageCount--;
+                            }
+                        }
+
+                        int Temp = 0;//ÓÃÀ´¼ÇÂ¼¸Ã·ÖÒ³ÏÂ¹²ÓÐ¶àÉÙÌõÊý¾Ý½øÐÐÁË´æ´¢
+                        foreach (ServerModel.T_BZ_CustomerSite TempItem in result.Items)
+                        {
+                            ClientModel.T_BZ_CustomerSite localItem = new ClientModel.T_BZ_CustomerSite();
+                            localItem.BeginTime = TempItem.BeginTime;
+                            localItem.CreateTime = TempItem.CreateTime;
+                            localItem.CSId = TempItem.CSId;
+                            localItem.CustId = TempItem.CustId;
+                            localItem.EndTime = TempItem.EndTime;
+                            localItem.HouseLeaseCount = TempItem.HouseLeaseCount;
+                            localItem.HouseTrade = TempItem.HouseTrade;
+                            localItem.IP = TempItem.IP;
+                            localItem.LastModify = TempItem.LastModify.ToString("yyyy-MM-dd HH:mm:ss.fff");
+                            localItem.Num = TempItem.Num;
+                            localItem.SiteAccount = TempItem.SiteAccount;
+                            localItem.SiteId = TempItem.SiteId;
+                            localItem.SitePassword = Functions.Encrypt(TempItem.SitePassword, "ENCRYPTION_KEY");
+                            localItem.Status = TempItem.Status;
+                            localItem.UnitPrice = TempItem.UnitPrice;
+                            localItem.UsedTime = TempItem.UsedTime;
+                            ClientDAL.T_BZ_CustomerSite C_T_BZ_CustomerSite = new ClientDAL.T_BZ_CustomerSite();
+                            C_T_BZ_CustomerSite.Delete(localItem.CustId, localItem.SiteId);
+                            C_T_BZ_CustomerSite.Add(localItem);
+                            ++Temp;//´æ´¢ÊýÁ¿
+                        }
+                    }
+                    ++PageIndex;
+                    isSuccess = true;
+                }
+                return isSuccess;
+            }
+            catch (Exception ex)
+            {
+                Functions.WriteErrorLog(ex.ToString());
+                return isSuccess;
+            }
+            #endregion
+        }
+        /// <summary>
+        /// »ñÈ¡¿Í»§ÐÅÏ¢
+        /// </summary>
+        /// <returns></returns>
+        public static bool GetCustomerInfo(Account acc)
+        {
+            bool result = false;
+
+            try
+            {
+                RowResult<ServerModel.T_BZ_Customer> customer = Service.BaseService.SelectCustomer(acc);
+                if (customer.OperResult == OperResultEnum.Success)
+                {
+                    _customer = customer.Obj;
+                    result = true;
+                }
+
+
+                return result;
+            }
+            catch (Exception ex)
+            {
+                Functions.WriteErrorLog(ex.ToString());
+                return result;
+            }
+        }
+
+        /// <summary>
+        /// ÔöÒ»Ìõ¼ÇÂ¼
+        /// </summary>
+        /// <param name="acc"></param>
+        /// <returns></returns>
+        public static RowResult<long> AddLoginLog(Account acc)
+        {
+            ServerModel.T_BZ_CustomerLogin log = new ServerModel.T_BZ_CustomerLogin();
+            log.IP = "";
+            log.LogTime = DateTime.Now;
+            log.LogType = 1;
+            log.ExetTime = DateTime.Now;
+            log.Mac = GetMacAddress();
+            RowResult<long> result = Service.BaseService.AddCustomerLogin(acc, log);
+            return result;
+        }
+
+        /// <summary>
+        /// ¸üÐÂµÇÂ¼µÄÊ±¼ä
+        /// </summary>
+        /// <param name="logtype"></param>
+        /// <returns></returns>
+        public static RowResult<long> updateExetTimeTime(Account acc, long logtype)
+        {
+
+            RowResult<long> result = null;
+            try
+            {
+                result = Service.BaseService.UpdateExetTimeTime(acc, logtype);
+            }
+            catch (Exception ex)
+            {
+                PubFunction.Functions.WriteErrorLog(ex.ToString());
+            }
+            return result;
+        }
+
+        public static RowResult<long> AddSitesLogin(Account acc, long siteId)
+        {
+            ServerModel.T_BZ_SitesLogin log = new ServerModel.T_BZ_SitesLogin();
+            log.IP = "";
+            log.LogTime = DateTime.Now;
+            log.LogType = 2;
+            log.ExetTime = DateTime.Now;
+            log.Siteid = siteId;
+            RowResult<long> result = Service.SiteService.AddSitesLogin(acc, log);
+            return result;
+        }
+
+
+        /// <summary>
+        /// ÏÂÔØ×îÐÂµÄ×éºÏÖ¤ÅäÖÃ
+        /// </summary>
+        /// <returns></returns>
+        public static bool DownConfigCard(Account acc)
+        {
+            bool result = false;
+            try
+            {
+                //µÚÒ»²½£¬±È½Ï
+                List<VerItem> cardList = _releaseVerCompare("ConfigCard", true, ConfigPath);
+                //µÚ¶þ²½£¬ÏÂÔØ
+                if (cardList != null && cardList.Count > 0)
+                {
+                    List<string> _lstNeedDown = new List<string>();
+
+                    foreach (var itm in cardList)
+                    {
+                        if (itm != null && !string.IsNullOrEmpty(itm.Value))
+                        {
+                            _lstNeedDown.Add(itm.Value);
+                        }
+                    }
+                    if (_lstNeedDown.Count > 0)
+                    {
+                        result = DownConfigCard(acc, _lstNeedDown.ToArray());
+                    }
+                }
+                result = true;
+                return result;
+            }
+            catch (Exception ex)
+            {
+
+                Functions.WriteErrorLog(ex.ToString());
+                return result;
+            }
+        }
+
+        /// <summary>
+        /// ÏÂÔØÖ¸¶¨µÄ×éºÏÖ¤ÅäÖÃ
+        /// ÏÂÔØºóµÄÎÄ¼þÇ°×ºÎªpath
+        /// </summary>
+        /// <param name="cardNames"></param>
+        /// <returns></returns>
+        public static bool DownConfigCard(Account acc, params string[] cardNames)
+        {
+            bool result = false;
+            try
+            {
+                if (cardNames == null || cardNames.Length == 0)
+                    return result;
+
+                #region ÏÂÔØ
+                Ver _newVer = _relaseVer;
+                string _configPath = ConfigPath;
+
+                if (!Directory.Exists(_configPath))
+                    Directory.CreateDirectory(_configPath);
+
+                string _configFullPath = Path.GetFullPath(_configPath).TrimEnd(Path.DirectorySeparatorChar, Path.AltDirectorySeparatorChar) + Path.DirectorySeparatorChar;
+
+                WebClient client = new WebClient();
+                VerItem _verItem;
+                byte[] _data;
+                int _downLoadErrCount;
+                string _surePath;
+
+                foreach (var cardName in cardNames)
+                {
+                    if (! string.IsNullOrEmpty(cardName))
+                    {
+                        _verItem = _newVer.Item.Find(w => w.Value == cardName);
+
+                        if (_verItem != null && !string.IsNullOrEmpty(_verItem.ResUrl))
+                        {
+                            _downLoadErrCount = 3;//ÏÂÔØ³öÏÖ²»ÁËÎÊÌâÖØ¸´ÏÂÔØ
+                            while (_downLoadErrCount-- > 0)
+                            {
+                                try
+                                {
+                                    _surePath = Path.GetFullPath(Path.Combine(_configPath, cardName));
+                                    if (!_surePath.StartsWith(_configFullPath, StringComparison.OrdinalIgnoreCase))
+                                        break;
+
+                                    _data = client.DownloadData(_verItem.ResUrl);
+
+                                    if (_data != null && _data.Length > 0)
+                                    {
+                                        if (File.Exists(_surePath))
+                                            File.Delete(_surePath);
+
+                                        File.WriteAllBytes(_surePath, _data);
+                                    }
+                                    break;
+                                }
+                                catch { }
+                            }
+                        }
+                    }
+                }
+                #endregion
+                result = true;
+            }
+            catch (Exception ex)
+            {
+                Functions.WriteErrorLog(ex.ToString());
+            }
+
+            return result;
+        }
+
+        /// <summary>
+        /// »ñÈ¡×îºóÒ»´ÎÏÂÔØ»§ÐÍÊý¾ÝÊ±¼ä
+        /// </summary>
+        /// <param name="topMinLastModifyTime"></param>
+        /// <returns></returns>
+        private static string getHouseTradeLastModify(string topMinLastModifyTime)
+        {
+            string strModifyTime = "1900-01-01 00:00:00";
+
+            StringBuilder strSql = new StringBuilder();
+
+            strSql.Append("select Max(LastModify) from T_BZ_HouseTrade ");
+            strSql.Append("where CustId=" + CustId + " and LastModify<'" + EscapeSql(topMinLastModifyTime) + "'");
+
+            DataTable dtLast = DbHelperOleDb.GetDataTable(strSql + "");
+
+            if (dtLast != null && dtLast.Rows.Count > 0)
+            {
+                string val = dtLast.Rows[0][0].ToString();
+                if (!string.IsNullOrEmpty(val))
+                {
+                    strModifyTime = val;
+                }
+            }
+            return strModifyTime;
+        }
+
+        /// <summary>
+        /// »ñÈ¡×îºóÒ»´ÎÏÂÔØ×âÐÍÊý¾ÝÊ±¼ä
+        /// </summary>
+        /// <param name="topMinLastModifyTime"></param>
+        /// <returns></returns>
+        private static string getHouseLeaseLastModify(string topMinLastModifyTime)
+        {
+            string strModifyTime = "1900-01-01 00:00:00";
+
+            StringBuilder strSql = new StringBuilder();
+
+            strSql.Append("select Max(LastModify) from T_BZ_HouseLease ");
+            strSql.Append("where CustId=" + CustId + " and  LastModify<'" + EscapeSql(topMinLastModifyTime) + "'");
+
+            DataTable dtLast = DbHelperOleDb.GetDataTable(strSql + "");
+
+
+            if (dtLast != null && dtLast.Rows.Count > 0)
+            {
+                string val = dtLast.Rows[0][0].ToString();
+                if (!string.IsNullOrEmpty(val))
+                {
+                    strModifyTime = val;
+                }
+            }
+            return strModifyTime;
+        }
+
+        /// <summary>
+        /// »ñÈ¡ÏÂÔØµÄ»§ÐÍTraIDÁÐ±í
+        /// </summary>
+        /// <returns></returns>
+        private static List<string> getHouseTradeTraIdList()
+        {
+            List<string> strIdList = null;
+            try
+            {
+                string strSql = "select top 20 TraId from T_BZ_HouseTrade where custid=" + Customer.CustId + " order by  LastModify desc";
+                DataTable dt = DbHelperOleDb.GetDataTable(strSql + "");
+                if (dt != null && dt.Rows.Count > 0)
+                {
+                    strIdList = new List<string>();
+                    string strId = "";
+                    foreach (DataRow row in dt.Rows)
+                    {
+                        strId = "";
+                        strId = row[0].ToString();
+                        if (!string.IsNullOrEmpty(strId))
+                        {
+                            strIdList.Add(strId);
+                        }
+                    }
+                }
+                return strIdList;
+            }
+            catch
+            {
+                return strIdList;
+            }
+        }
+        /// <summary>
+        /// »ñÈ¡ÏÂÔØµÄ×âÐÍleaIDÁÐ±í
+        /// </summary>
+        /// <returns></returns>
+        private static List<string> getHouseLeaseLeaIdList()
+        {
+            List<string> strIdList = null;
+            try
+            {
+                string strSql = "select top 20 LeaId from T_BZ_HouseLease where custid=" + Customer.CustId + " order by  LastModify desc";
+                DataTable dt = DbHelperOleDb.GetDataTable(strSql + "");
+                if (dt != null && dt.Rows.Count > 0)
+                {
+                    strIdList = new List<string>();
+                    string strId = "";
+                    foreach (DataRow row in dt.Rows)
+                    {
+                        strId = "";
+                        strId = row[0].ToString();
+                        if (!string.IsNullOrEmpty(strId))
+                        {
+                            strIdList.Add(strId);
+                        }
+                    }
+                }
+                return strIdList;
+            }
+            catch
+            {
+                return null;
+            }
+        }
+        /// <summary>
+        /// ÏÂÔØ»§ÐÍ
+        /// </summary>
+        /// <returns></returns>
+        public static bool DownHouseTrade(Account acc)
+        {
+            bool result = false;
+            string _topLastModifyTime = ""; //×öÎªÖ´ÐÐÏÂÔØµÄÊ±¼äÐÞ¸Ä²î£¬¸Ã×Ö¶ÎÊÇ¼´½«ÏÂÔØµÄÊý¾ÝÖÐ×îÐÂµÄ¼ÇÂ¼Ê±¼ä
+
+            string _modifyTime = "";
+            try
+            {
+                #region ²éËÑÌõ¼þ
+
+                //»ñÈ¡Éè¶¨µÄÏÂÔØÊý¾Ý¿ªÊ¼Ê±¼äµãÉèÖÃ
+                _modifyTime = GetGlobolString(Customer.UserName + "HouseTradeTime", "1900-01-01 00:00:00");
+
+                //»ñÈ¡ÏÂÔØÊý¾Ý½ØÖ¹Ê±¼äµãÉèÖÃ
+                _topLastModifyTime = getHouseTradeLastModify(_modifyTime);
+
+
+                if (!string.IsNullOrEmpty(_topLastModifyTime))
+                {
+                    if (!string.IsNullOrEmpty(_modifyTime))
+                    {
+
+                        #region lastModify
+                        SearchCondition conditionBeforeTime = new SearchCondition();
+                        conditionBeforeTime.Operator = ConditionOperatorType.EQ;
+                        conditionBeforeTime.PropertyField = "LastModify";
+                        conditionBeforeTime.PropertyValue = _topLastModifyTime ?? "";
+
+
+                        SearchCondition conditionAfterTime = new SearchCondition();
+                        conditionAfterTime.Operator = ConditionOperatorType.GE;
+                        conditionAfterTime.PropertyField = "LastModify";
+                        conditionAfterTime.PropertyValue = _modifyTime ?? "";
+
+                        #endregion
+
+                        SearchCondition[] searchCondition = new SearchCondition[] { conditionBeforeTime, conditionAfterTime };
+
+
+                        #endregion
+
+                        #region Êý¾ÝÏÂÔØ
+
+
+                        SearchResult<ServerModel.T_BZ_HouseTrade> searchResult = null;
+                        int pageIndex = 1;
+                        Int64 pageCount = 1;
+
+                        while (pageCount-- > 0)
+                        {
+                            searchResult = Service.HouseService.SelectHouseTrade(acc, pageIndex, searchCondition);
+
+                            if (searchResult.OperResult == OperResultEnum.Success)
+                            {
+                                if (pageIndex == 1)
+                                {
+                                    //¼ÆËã×ÜÒ³Êý
+                                    pageCount = searchResult.TotalRecordCount % _downDataNum == 0 ? searchResult.TotalRecordCount / _downDataNum : searchResult.TotalRecordCount / _downDataNum + 1;
+                                    if (pageCount == 1)
+                                    {
+                                        pageCount = 0;
+                                    }
+                                    else
+                                    {
+                                        pageCount--;
+                                    }
+                                }
+
+                                int Temp = 0;//ÓÃÀ´¼ÇÂ¼¸Ã·ÖÒ³ÏÂ¹²ÓÐ¶àÉÙÌõÊý¾Ý½øÐÐÁË´æ´¢
+                                foreach (ServerModel.T_BZ_HouseTrade houseTrade in searchResult.Items)
+                                {
+                                    _doDownHouseTrade(houseTrade);
+
+                                    ++Temp;//´æ´¢ÊýÁ¿
+                                }
+                                ++pageIndex;
+                            }
+                        }
+                    }
+                }
+
+
+                return result;
+            }
+            catch (Exception ex)
+            {
+                Functions.WriteErrorLog(ex.ToString());
+                return result;
+            }
+
+            #endregion
+
+        }
+        /// <summary>
+        /// ÏÂÔØ×âÐÍ
+        /// </summary>
+        /// <returns></returns>
+        public static bool DownHouseLease(Account acc)
+        {
+            bool result = false;
+
+            string _topLastModifyTime = ""; //×öÎªÖ´ÐÐÏÂÔØµÄÊ±¼äÐÞ¸Ä²î£¬¸Ã×Ö¶ÎÊÇ¼´½«ÏÂÔØµÄÊý¾ÝÖÐ×îÐÂµÄ¼ÇÂ¼Ê±¼ä
+
+            string _modifyTime = "";
+            try
+            {
+                #region ²éËÑÌõ¼þ
+                //»ñÈ¡Éè¶¨µÄÏÂÔØÊý¾Ý¿ªÊ¼Ê±¼äµãÉèÖÃ
+                _modifyTime = GetGlobolString(Customer.UserName + "HouseLeaseTime", "1900-01-01 00:00:00");
+
+                //»ñÈ¡ÏÂÔØÊý¾Ý½ØÖ¹Ê±¼äµãÉèÖÃ
+                _topLastModifyTime = getHouseLeaseLastModify(_modifyTime);
+
+
+                if (!string.IsNullOrEmpty(_topLastModifyTime))
+                {
+                    if (!string.IsNullOrEmpty(_modifyTime))
+                    {
+
+                        #region lastModify
+                        SearchCondition conditionBeforeTime = new SearchCondition();
+                        conditionBeforeTime.Operator = ConditionOperatorType.EQ;
+                        conditionBeforeTime.PropertyField = "LastModify";
+                        conditionBeforeTime.PropertyValue = _topLastModifyTime ?? "";
+
+
+                        SearchCondition conditionAfterTime = new SearchCondition();
+                        conditionAfterTime.Operator = ConditionOperatorType.GE;
+                        conditionAfterTime.PropertyField = "LastModify";
+                        conditionAfterTime.PropertyValue = _modifyTime ?? "";
+                        #endregion
+
+                        #endregion
+                        SearchCondition[] searchCondition = new SearchCondition[] { conditionBeforeTime, conditionAfterTime };
+
+                        #region Êý¾ÝÏÂÔØ
+
+                        //·µ»Ø×Ö¶ÎÏÂÔØÖ¸Ê¾
+                        int downIndex = 1;
+
+                        Int64 pageCount = 1;
+
+                        SearchResult<ServerModel.T_BZ_HouseLease> searchResult = null;
+
+                        while (pageCount-- > 0)
+                        {
+                            searchResult = Service.HouseService.SelectHouseLease(acc, downIndex, searchCondition);
+
+                            if (searchResult.OperResult == OperResultEnum.Success)
+                            {
+                                if (downIndex == 1)
+                                {
+                                    //¼ÆËã×ÜÒ³Êý
+                                    pageCount = searchResult.TotalRecordCount % _downDataNum == 0 ? searchResult.TotalRecordCount / _downDataNum : searchResult.TotalRecordCount / _downDataNum + 1;
+                                    if (pageCount == 1)
+                                    {
+                                        pageCount = 0;
+                                    }
+                                    else
+                                    {
+                                        pageCount--;
+                                    }
+                                }
+
+                                int Temp = 0;//ÓÃÀ´¼ÇÂ¼¸Ã·ÖÒ³ÏÂ¹²ÓÐ¶àÉÙÌõÊý¾Ý½øÐÐÁË´æ´¢
+                                foreach (ServerModel.T_BZ_HouseLease houseTrade in searchResult.Items)
+                                {
+                                    _doDownHouseLease(houseTrade);
+                                    ++Temp;//´æ´¢ÊýÁ¿
+                                }
+                                ++downIndex;
+                            }
+                        }
+                        #endregion
+                    }
+                }
+
+
+                return result;
+            }
+            catch (Exception ex)
+            {
+                Functions.WriteErrorLog(ex.ToString());
+                return result;
+            }
+        }
+
+        /// <summary>
+        /// ´¦Àí½øÒ»°æÏÂÔØ»§ÐÍº¯Êý
+        /// </summary>
+        /// <param name="houseTrade">Ò»´ÎÊýÁ¿µÄ×é¼þÀàÐÍ</param>
+        private static void _doDownHouseTrade(ServerModel.T_BZ_HouseTrade houseTrade)
+        {
+            try
+            {
+                ClientModel.T_BZ_HouseTrade localItem = new ClientModel.T_BZ_HouseTrade();
+                localItem.Area = houseTrade.Area;
+                localItem.BirthYear = houseTrade.BirthYear;
+                localItem.BuildingId = houseTrade.BuildingId;
+                localItem.BuildingName = houseTrade.BuildingName;
+                localItem.Cookroom = houseTrade.Cookroom;
+                localItem.CreateTime = houseTrade.CreateTime;
+                localItem.CustId = houseTrade.CustId;
+                localItem.Deck = houseTrade.Deck;
+                localItem.Direction = houseTrade.Direction;
+                localItem.Floor = houseTrade.Floor;
+                localItem.FloorCount = houseTrade.FloorCount;
+                localItem.HollCount = houseTrade.HollCount;
+                localItem.HouKind = houseTrade.HouKind;
+                localItem.HouseCommend = houseTrade.HouseCommend;
+                localItem.LastModify = houseTrade.LastModify.ToString("yyyy-MM-dd HH:mm:ss.fff");
+                localItem.TraId = houseTrade.TraId;
+                localItem.LooCount = houseTrade.LooCount;
+                localItem.Price = houseTrade.Price;
+                localItem.RecordStatus = houseTrade.RecordStatus;
+                localItem.Remark = houseTrade.Remark;
+                localItem.RoomCount = houseTrade.RoomCount;
+                localItem.Terrace = houseTrade.Terrace;
+                if (houseTrade.CooperationContent == null)
+                {
+                    localItem.CooperationContent = "";
+                }
+                else
+                {
+                    localItem.CooperationContent = houseTrade.CooperationContent;
+                }
+
+                int _cooperationType;
+                _cooperationType = houseTrade.CooperationType;
+                localItem.CooperationType = houseTrade.CooperationType;
+                if (houseTrade.HouseFixings == null)
+                {
+                    localItem.HouseFixings = "";
+                }
+                else
+                {
+                    localItem.HouseFixings = houseTrade.HouseFixings;
+                }
+                if (houseTrade.HouseFeatures == null)
+                {
+                    localItem.HouseFeatures = "";
+                }
+                else
+                {
+                    localItem.HouseFeatures = houseTrade.HouseFeatures;
+                }
+                if (houseTrade.TraNo == null)
+                {
+                    localItem.TraNo = "";
+                }
+                else
+                {
+                    localItem.TraNo = houseTrade.TraNo;
+                }
+                ClientDAL.T_BZ_HouseTrade C_T_BZ_HouseTrade = new ClientDAL.T_BZ_HouseTrade();
+                C_T_BZ_HouseTrade.Delete(localItem.TraId);
+                C_T_BZ_HouseTrade.Add(localItem);
+            }
+            catch (Exception)
+            {
+
+            }
+        }
+
+        /// <summary>
+        /// ´¦Àí½øÒ»°æÏÂÔØ×âÐÍº¯Êý
+        /// </summary>
+        /// <param name="houseLease">Ò»´ÎÊýÁ¿µÄ×é¼þÀàÐÍ</param>
+        private static void _doDownHouseLease(ServerModel.T_BZ_HouseLease houseLease)
+        {
+            try
+            {
+                ClientModel.T_BZ_HouseLease localItem = new ClientModel.T_BZ_HouseLease();
+                localItem.Area = houseLease.Area;
+                localItem.Bail = houseLease.Bail;
+                localItem.BirthYear = houseLease.BirthYear;
+                localItem.BuildingId = houseLease.BuildingId;
+                localItem.BuildingName = houseLease.BuildingName;
+                localItem.Cookroom = houseLease.Cookroom;
+                localItem.CreateTime = houseLease.CreateTime;
+                localItem.CustId = houseLease.CustId;
+                localItem.Deck = houseLease.Deck;
+                localItem.Direction = houseLease.Direction;
+                localItem.Floor = houseLease.Floor;
+                localItem.FloorCount = houseLease.FloorCount;
+                localItem.HollCount = houseLease.HollCount;
+                localItem.HouKind = houseLease.HouKind;
+                localItem.HouseCommend = houseLease.HouseCommend;
+                if (houseLease.HouseFixings == null)
+                {
+                    localItem.HouseFixings = "";
+                }
+                else
+                {
+                    localItem.HouseFixings = houseLease.HouseFixings;
+                }
+                localItem.LastModify = houseLease.LastModify.ToString("yyyy-MM-dd HH:mm:ss.fff");
+                localItem.LeaId = houseLease.LeaId;
+                localItem.LeasePayway = houseLease.LeasePayway;
+                localItem.LeaseWay = houseLease.LeaseWay;
+                localItem.LooCount = houseLease.LooCount;
+                localItem.Price = houseLease.Price;
+                localItem.RecordStatus = houseLease.RecordStatus;
+                localItem.Remark = houseLease.Remark;
+                localItem.RoomCount = houseLease.RoomCount;
+                localItem.Terrace = houseLease.Terrace;
+                if (houseLease.CooperationContent == null)
+                {
+                    localItem.CooperationContent = "";
+                }
+                else
+                {
+                    localItem.CooperationContent = houseLease.CooperationContent;
+                }
+
+                int _cooperationType;
+                _cooperationType = houseLease.CooperationType;
+                localItem.CooperationType = houseLease.CooperationType;
+                if (houseLease.HouseFeatures == null)
+                {
+                    localItem.HouseFeatures = "";
+                }
+                else
+                {
+                    localItem.HouseFeatures = houseLease.HouseFeatures;
+                }
+                if (houseLease.LeaNo == null)
+                {
+                    localItem.LeaNo = "";
+                }
+                else
+                {
+                    localItem.LeaNo = houseLease.LeaNo;
+                }
+                localItem.UnitId = houseLease.UnitId;
+
+                ClientDAL.T_BZ_HouseLease C_T_BZ_HouseLease = new ClientDAL.T_BZ_HouseLease();
+                C_T_BZ_HouseLease.Delete(localItem.LeaId);
+                C_T_BZ_HouseLease.Add(localItem);
+            }
+            catch (Exception)
+            {
+
+            }
+        } 
+        #endregion
+
+    }
+}

@@ -1,0 +1,8 @@
+using System.Threading.Tasks;
+
+namespace ClientService.ClientSection;
+
+public interface IClientBranchService : IBaseService
+{
+    Task<object> GetUserBranches(int clientId, string clientUserId);
+}

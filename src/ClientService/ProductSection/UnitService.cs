@@ -1,0 +1,20 @@
+using AutoMapper;
+using ClientModel.ProductSection;
+using Core.InfrastructureLayer.Utility;
+using Core.MediatorMessages.ProductSection.Units;
+using Core.ServiceLayer.BaseService;
+using Microsoft.EntityFrameworkCore;
+using Model;
+using Model.ProductSection;
+using Mongo;
+using MongoDB.Driver;
+
+namespace ClientService.ProductSection
+{
+  public class UnitService : BaseBusinessService<Unit, UnitViewModel>, IUnitService
+  {
+    public UnitService(SqlContext db, IMapper mapper, IMongoDatabaseSettings mongoDBSettings, IMongoClient mongoClient) : base(db, mapper, mongoDBSettings, mongoClient)
+    {
+    }
+  }
+}

@@ -1,0 +1,10 @@
+using ClientModel.ManufacturingSection;
+using Core.Model;
+
+namespace ClientService.ManufacturingSection
+{
+    public interface IManufacturingService : IBaseBusinessService<Model.ManufacturingSection.Manufacturing, ManufacturingViewModel>
+    {
+        Task<SearchResponseViewModel?> Search(ManufacturingSearchModel model, int clientId, string clientUserId);
+    }
+}

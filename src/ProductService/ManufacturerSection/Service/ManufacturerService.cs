@@ -1,0 +1,19 @@
+using AutoMapper;
+using ClientModel.OrderSection;
+using ClientModel.ProductSection;
+using ClientService;
+using Microsoft.EntityFrameworkCore;
+using Model;
+using Model.ProductSection;
+using Mongo;
+using MongoDB.Bson;
+using MongoDB.Driver;
+
+namespace ClientService.ProductSection;
+
+public class ManufacturerService(SqlContext db, IMapper mapper, IMongoDatabaseSettings mongoDBSettings,
+    IMongoClient mongoClient)
+    : BaseBusinessService<Manufacturer, ManufacturerViewModel>(db, mapper, mongoDBSettings, mongoClient),
+        IManufacturerService
+{
+}
