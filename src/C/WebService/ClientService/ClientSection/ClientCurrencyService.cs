@@ -1,6 +1,5 @@
 using AutoMapper;
 using ClientModel.ClientSection;
-using ClientService.Helper;
 using Model;
 using Model.ClientSection;
 using MongoDB.Driver;

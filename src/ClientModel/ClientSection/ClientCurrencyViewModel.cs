@@ -1,0 +1,11 @@
+using Core.Interface;
+
+namespace ClientModel.ClientSection
+{
+    public class ClientCurrencyViewModel : ICodeInterface
+    {
+        public int ClientCurrencyId { get; set; }
+        public int? Code { get; set; }
+        public string Name { get; set; } = "";
+    }
+}

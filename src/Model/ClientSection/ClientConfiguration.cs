@@ -1,0 +1,10 @@
+namespace Model.ClientSection
+{
+    public class ClientConfiguration
+    {
+        public int ClientConfigurationId { get; set; }
+        public int ClientId { get; set; }
+        public int ClientConfigurationTypeId { get; set; }
+        public string Json { get; set; } = "";
+    }
+}

@@ -1,0 +1,7 @@
+namespace Model
+{
+    public class TreeModel
+    {
+        public int? ParentId { get; set; }
+    }
+}
