@@ -1,4 +1,5 @@
 using AutoMapper;
+using Core.Model.ClientSection;
 using ClientModel.ClientSection;
 using Model.ClientSection;
 
@@ -9,6 +10,9 @@ namespace ClientModel.Profiles
         public ClientProfile()
         {
             CreateMap<ClientCurrency, ClientCurrencyViewModel>().ReverseMap();
+            CreateMap<Client, ClientViewModel>();
+            CreateMap<ClientMoneyTransaction, ClientMoneyTransactionViewModel>().ReverseMap();
+            CreateMap<ClientMoneyTransactionCategory, ClientMoneyTransactionCategoryViewModel>().ReverseMap();
         }
     }
 }
