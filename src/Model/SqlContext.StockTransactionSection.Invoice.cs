@@ -1,0 +1,11 @@
+using Microsoft.EntityFrameworkCore;
+using Model.StockTransactionSection.Invoice;
+
+namespace Model
+{
+    public partial class SqlContext
+    {
+        public DbSet<PurchaseInvoice> PurchaseInvoices { get; set; }
+        public DbSet<ReturnedPurchaseInvoice> ReturnedPurchaseInvoices { get; set; }
+    }
+}

@@ -1,0 +1,24 @@
+namespace Model.StockTransactionSection.Sales
+{
+    public class ReturnedSalesBill : BaseClientEntity
+    {
+        public int ReturnedSalesBillId { get; set; }
+        public int SalesBillId { get; set; }
+        public SalesBill SalesBill { get; set; } = null!;
+        public DateTime ReleaseDate { get; set; }
+        public float Total { get; set; }
+        public string? Notes { get; set; }
+        public ICollection<ReturnedSalesBillItem> ReturnedSalesBillItem { get; set; } = new List<ReturnedSalesBillItem>();
+    }
+
+    public class ReturnedSalesBillItem : BaseClientEntity
+    {
+        public int ReturnedSalesBillItemId { get; set; }
+        public int ReturnedSalesBillId { get; set; }
+        public int SalesBillItemId { get; set; }
+        public SalesBillItem SalesBillItem { get; set; } = null!;
+        public float Count { get; set; }
+        public float ItemPrice { get; set; }
+        public string? Notes { get; set; }
+    }
+}
