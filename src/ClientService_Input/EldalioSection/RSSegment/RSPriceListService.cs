@@ -1,7 +1,6 @@
 using AutoMapper;
 using ClientModel.EldalioSection.RSSegment.PriceList;
 using ClientModel.EldalioSection.RSSegment.SqlView;
-using ClientPdfReports.EldalioReports.RSSegment;
 using Core.Model;
 using DevExpress.XtraReports.UI;
 using Microsoft.EntityFrameworkCore;

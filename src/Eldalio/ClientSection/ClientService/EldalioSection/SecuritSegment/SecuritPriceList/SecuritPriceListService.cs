@@ -3,7 +3,6 @@ using ClientModel.EldalioSection.SecuritSegment.PriceList;
 using ClientModel.EldalioSection.SecuritSegment.SqlView;
 using ClientService.EldalioSection.SecuritSegment;
 using Core.Model;
-using Core.Service;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.EntityFrameworkCore.Storage;
 using Model;

@@ -1,7 +1,6 @@
 using AutoMapper;
 using ClientModel;
 using ClientModel.EldalioSection.SecuritSegment.SecuritSettings;
-using ClientService.Storage;
 using Microsoft.AspNetCore.Http;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.IdentityModel.Tokens;

@@ -1,0 +1,6 @@
+using ClientModel.EldalioSection.HandlerSegment.HandlerSettings;
+using Model.EldalioSection.HandlerSegment.HandlerSettings;
+
+namespace ClientService.EldalioSection.HandlerSegment.HandlerSettings;
+
+public interface IHandlerUnitService : IBaseBusinessService<HandlerUnit, HandlerUnitViewModel> { }
