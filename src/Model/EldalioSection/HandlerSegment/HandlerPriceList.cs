@@ -1,3 +1,4 @@
+using Model.ProductSection;
 using Model.EldalioSection.HandlerSegment.HandlerSettings;
 
 namespace Model.EldalioSection.HandlerSegment.PriceList
@@ -28,7 +29,9 @@ namespace Model.EldalioSection.HandlerSegment.PriceList
         public int HandlerPriceListId { get; set; }
         public HandlerPriceList? HandlerPriceList { get; set; }
         public int ProductId { get; set; }
+        public Product? Product { get; set; }
         public int? ProductUnitId { get; set; }
+        public ProductUnit? ProductUnit { get; set; }
         public float Price { get; set; }
     }
 }

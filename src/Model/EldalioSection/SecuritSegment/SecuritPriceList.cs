@@ -1,3 +1,4 @@
+using Model.ProductSection;
 using Model.EldalioSection.SecuritSegment.SecuritSettings;
 
 namespace Model.EldalioSection.SecuritSegment.PriceList
@@ -34,7 +35,9 @@ namespace Model.EldalioSection.SecuritSegment.PriceList
         public int SecuritPriceListId { get; set; }
         public SecuritPriceList? SecuritPriceList { get; set; }
         public int ProductId { get; set; }
+        public Product? Product { get; set; }
         public int? ProductUnitId { get; set; }
+        public ProductUnit? ProductUnit { get; set; }
         public float Price { get; set; }
     }
 }

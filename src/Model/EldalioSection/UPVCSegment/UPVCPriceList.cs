@@ -1,3 +1,4 @@
+using Model.ProductSection;
 using Model.EldalioSection.UPVCSegment.UPVCSettings;
 
 namespace Model.EldalioSection.UPVCSegment.PriceList
@@ -17,7 +18,9 @@ namespace Model.EldalioSection.UPVCSegment.PriceList
         public int UPVCPriceListId { get; set; }
         public UPVCPriceList? UPVCPriceList { get; set; }
         public int ProductId { get; set; }
+        public Product? Product { get; set; }
         public int? ProductUnitId { get; set; }
+        public ProductUnit? ProductUnit { get; set; }
         public int? UPVCUnitColorId { get; set; }
         public UPVCUnitColor? UPVCUnitColor { get; set; }
         public float Price { get; set; }

@@ -331,7 +331,7 @@ namespace ClientService.EldalioSection.HandlerSegment
                 model.Notes = await ShadowText(model.Notes);
 
                 var qurey = db.SV_HandlerPriceLists.Where(s => s.ClientId == clientId
-                && (string.IsNullOrEmpty(model.Notes) || s.Notes.Contains(model.Notes))
+                && (string.IsNullOrEmpty(model.Notes) || s.SearchNotes.Contains(model.Notes))
                 && (model.Code == null || s.Code == model.Code)
                 && (model.SupplierCompanyId == null || s.SupplierCompanyId == model.SupplierCompanyId)
                 && (model.SupplierId == null || s.SupplierId == model.SupplierId)

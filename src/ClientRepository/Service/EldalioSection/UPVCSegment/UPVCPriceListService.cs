@@ -255,7 +255,7 @@ namespace ClientService.EldalioSection.UPVCSegment
                     .AsNoTracking()
                     .Where(s =>
                         s.ClientId == clientId
-                        && (string.IsNullOrEmpty(model.Notes) || s.Notes.Contains(model.Notes))
+                        && (string.IsNullOrEmpty(model.Notes) || s.SearchNotes.Contains(model.Notes))
                         && (model.Code == null || s.Code == model.Code)
                         && (model.SupplierCompanyId == null || s.SupplierCompanyId == model.SupplierCompanyId)
                         && (model.SupplierId == null || s.SupplierId == model.SupplierId)

@@ -292,7 +292,7 @@ namespace ClientService.EldalioSection.SecuritSegment
             {
                 model.Notes = await this.ShadowText(model.Notes);
                 var qurey = this.db.SV_SecuritPriceLists.Where(s => s.ClientId == clientId
-                    && (string.IsNullOrEmpty(model.Notes) || s.Notes.Contains(model.Notes))
+                    && (string.IsNullOrEmpty(model.Notes) || s.SearchNotes.Contains(model.Notes))
                     && (model.Code == null || s.Code == model.Code)
                     && (model.SupplierCompanyId == null || s.SupplierCompanyId == model.SupplierCompanyId)
                     && (model.SupplierId == null || s.SupplierId == model.SupplierId))
