@@ -7,11 +7,9 @@ using Model;
 using Mongo;
 using ClientModel.StockTransactionSection;
 using ClientService.StockTransactionSection.Helper;
-using ClientModel.ArchiveSection;
 using MongoDB.Driver;
 using Mongo.Precalculated.StockTransaction;
 using Model.StockTransactionSection;
-using ClientService.ArchiveSection.Helper;
 
 namespace ClientService.StockTransactionSection
 {

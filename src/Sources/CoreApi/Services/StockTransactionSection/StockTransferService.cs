@@ -157,10 +157,10 @@ namespace ClientService.StockTransactionSection
                 await transaction.CommitAsync();
                 await transaction.DisposeAsync();
 
-                await stockTransactionLogHelper.Update(fromType, data.StockTransferId, model.FromClientStockId, model.TransferDate, transfer.StockTransferItem, clientId, clientUserId);
-                await stockTransactionLogHelper.Update(toType, data.StockTransferId, model.ToClientStockId, model.TransferDate, transfer.StockTransferItem, clientId, clientUserId);
-
                 var newItemList = await db.StockTransferItems.Where(s => s.ClientId == clientId && s.StockTransferId == data.StockTransferId).ToListAsync();
+                await stockTransactionLogHelper.Update(fromType, data.StockTransferId, model.FromClientStockId, model.TransferDate, newItemList, clientId, clientUserId);
+                await stockTransactionLogHelper.Update(toType, data.StockTransferId, model.ToClientStockId, model.TransferDate, newItemList, clientId, clientUserId);
+
                 await stockTransactionStatisticsHelper.UpdateStatistics(newItemList, -1, data.FromClientStockId, clientId, clientUserId);
                 await stockTransactionStatisticsHelper.UpdateStatistics(newItemList, 1, data.ToClientStockId, clientId, clientUserId);
 
