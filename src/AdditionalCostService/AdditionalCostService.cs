@@ -1,13 +1,6 @@
 using AutoMapper;
-using ClientService.Domain;
-using ClientService.Framework;
-using ClientService.Helpers;
 using ClientModel.ShipmentSection;
-using Core.ExceptionSection;
-using DevExpress.Data.Filtering;
 using Model;
-using Model.Authentication;
-using Model.MongoModels;
 using Model.ShipmentSection;
 using MongoDB.Driver;
 using Mongo;

@@ -1,14 +1,9 @@
 using AutoMapper;
 using ClientModel.MovingFurnitureSection;
 using ClientService.ClientUserSection;
-using ClientService.ClientUserSection.Helper;
 using ClientService.MovingFurnitureSection.Helper;
-using ClientService.MovingFurnitureSection.Interceptor;
 using Core.Enum.Table;
-using Core.Enum.Table.Client;
-using Core.EnumModel;
 using Core.Model;
-using Core.Numerical;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.EntityFrameworkCore.Diagnostics;
 using Microsoft.EntityFrameworkCore.Query;
@@ -64,7 +59,7 @@ namespace ClientService.MovingFurnitureSection
 
             var check = await _clientUserService.CheckPermission(clientUserId, clientId, PartTypeEnum.MovingFurniture, PermissionTypeEnum.View);
 
-            var movingFurnitureItems = new List<MovingFurnitureItem>();
+            var movingFurnitureItems = new List<MovingFurnitureItemViewModel>();
             if (check)
             {
                 movingFurnitureItems = await _editHelper.HandleMovingFurnitureItems(value.MovingFurnitureItem.AsQueryable());
@@ -82,6 +77,7 @@ namespace ClientService.MovingFurnitureSection
             {
                 MovingFurnitureId = s.MovingFurnitureId,
                 Code = s.Code,
+                CustomerId = s.CustomerId, CreatedId = s.CreatedId, CreatedDate = s.CreatedDate,
                 Customer = s.Customer,
                 User = s.User,
                 RequestDate = s.RequestDate,
@@ -118,8 +114,8 @@ namespace ClientService.MovingFurnitureSection
                 new[] { DateTypeEnum.Create, DateTypeEnum.Create_JustDay }.Contains(model.DateType) && s.CreatedDate >= model.FristDate && s.CreatedDate <= model.SecondDate);
             }
 
-            var result = new SearchResponseViewModel { TotalCount = query.Count() };
-            result.List = await query.OrderByDescending(s => s.Code).Skip((model.Page - 1) * model.Pagination).Take(model.Pagination).ToListAsync();
+            var result = new SearchResponseViewModel { Total = query.Count() };
+            result.Data = await query.OrderByDescending(s => s.Code).Skip((model.Page - 1) * model.Pagination).Take(model.Pagination).ToListAsync();
             return result;
         }
 
@@ -198,7 +194,7 @@ namespace ClientService.MovingFurnitureSection
                         movingFurnitureItem = Set2M(movingFurnitureItem, clientUserId);
                         
                         db.MovingFurnitureItems.Add(movingFurnitureItem);
-                        value.MovingFurnitureItem.Add(movingFurnitureItem);
+                        value.MovingFurnitureItem.Add(new MovingFurnitureItemViewModel(movingFurnitureItem));
                     }
                 }
             }
@@ -370,7 +366,7 @@ namespace ClientService.MovingFurnitureSection
         {
             try
             {
-                return await ExportReportCore(id, clientId, clientUserId);
+                return await Print(clientId, id, clientUserId);
             }
             catch (Exception ex)
             {
@@ -399,7 +395,7 @@ namespace ClientService.MovingFurnitureSection
                 }
                 mobile = mobile.Replace("+", "");
 
-                var file_path = await ExportReportCore(id, clientId, clientUserId);
+                var file_path = await Print(clientId, id, clientUserId);
 
                 var culture = new CultureInfo("ar-EG");
                 string message = config.MovingFurnitureClientMessage.Replace("{1}", movingFurniture.Customer.Name)

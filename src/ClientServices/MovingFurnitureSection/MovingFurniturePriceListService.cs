@@ -1,6 +1,5 @@
 using AutoMapper;
 using ClientModel.MovingFurnitureSection;
-using ClientService.MaterialMovingSection;
 using Core.Model;
 using Microsoft.EntityFrameworkCore;
 using Model;

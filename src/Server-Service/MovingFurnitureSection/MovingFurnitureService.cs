@@ -3,7 +3,6 @@ using ClientModel.MovingFurnitureSection;
 using Core;
 using Core.Model;
 using Microsoft.EntityFrameworkCore;
-using Model.SystemSection.Lookup;
 using Mongo;
 using MongoDB.Driver;
 using MongoDB.Driver.Linq;

@@ -1,7 +1,6 @@
 namespace ClientService.MovingFurnitureSection;
 
 using ClientModel.MovingFurnitureSection;
-using DevExpress.Printing.Native;
 using DevExpress.XtraReports.UI;
 using Microsoft.EntityFrameworkCore;
 using Model;
@@ -11,7 +10,7 @@ using ClientReport.MovingFurnitureSection;
 using Core.Helper;
 using Model.MovingFurnitureSection.Lookup;
 
-public class MovingFurnitureService : BaseBusinessService<MovingFurniture, MovingFurnitureViewModel>,
+public partial class MovingFurnitureService : BaseBusinessService<MovingFurniture, MovingFurnitureViewModel>,
     IMovingFurnitureService
 {
     public async Task<string> Print(int clientId, int id, string clientUserId)

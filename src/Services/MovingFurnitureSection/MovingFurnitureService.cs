@@ -1,5 +1,4 @@
 using ClientModel.MovingFurnitureSection;
-using ClientService.Services.ClientSection.ClientConfiguration;
 using Core.Enum.Table;
 using Core.Model.ClientSection;
 using Microsoft.EntityFrameworkCore;
@@ -8,7 +7,6 @@ using Mongo.RequestLog;
 using Newtonsoft.Json;
 using System.Globalization;
 using System.Net.Http;
-using static Mongo.RequestLog.RequestLogClient;
 using Post.AllSys;
 using Post.SMMControl;
 
@@ -36,7 +34,7 @@ public partial class MovingFurnitureService : BaseBusinessService<Model.MovingFu
                 }
                 mobile = mobile.Replace("+", "");
 
-                var url = await ExportReportCore(id, clientId, clientUserId);
+                var url = await Print(clientId, id, clientUserId);
                 CultureInfo cultureInfo = new CultureInfo("ar-EG");
                 var message = config.MovingFurnitureWorkerMessage.Replace("{1}", w.Name).Replace("{2}", data.RequestDate.ToString("dddd, dd MMMM yyyy", new CultureInfo("ar-EG"))).Replace("{5}", data.Customer.Name).Replace("{6}", data.Customer.Mobile);
                 message = data.ExecuteDate == null ? message.Replace("{3}", "") : message.Replace("{3}", ((DateTime)data.ExecuteDate).ToString("dddd, dd MMMM yyyy", new CultureInfo("ar-EG")));

@@ -18,6 +18,10 @@ namespace ClientService.MovingFurnitureSection.Helper
         Task MachineList(MovingFurnitureViewModel model, int movingFurnitureId);
         Task<MovingFurnitureViewModel> AdditionalCostList(MovingFurnitureViewModel model, int movingFurnitureId);
         Task<MovingFurnitureViewModel> ShipmentCostList(MovingFurnitureViewModel model, int movingFurnitureId);
+        Task<MovingFurnitureViewModel> WorkerList(MovingFurnitureViewModel model);
+        Task<MovingFurnitureViewModel> MachineList(MovingFurnitureViewModel model);
+        Task<MovingFurnitureViewModel> AdditionalCostList(MovingFurnitureViewModel model);
+        Task<List<MovingFurnitureItemViewModel>> HandleMovingFurnitureItems(IQueryable<MovingFurnitureItemViewModel> items);
 
     }
 
@@ -142,6 +146,43 @@ namespace ClientService.MovingFurnitureSection.Helper
             db.MovingFurnitureShipmentCosts.RemoveRange(removeList);
             await db.SaveChangesAsync();
             return model;
+        }
+
+        // Before a new order is written: its lists keep only the workers, machines and costs that exist, once each.
+        public async Task<MovingFurnitureViewModel> WorkerList(MovingFurnitureViewModel model)
+        {
+            if (model.WorkerList != null)
+                model.WorkerList = await db.Workers.Where(s => model.WorkerList.Contains(s.WorkerId)).Select(s => s.WorkerId).ToListAsync();
+            return model;
+        }
+
+        public async Task<MovingFurnitureViewModel> MachineList(MovingFurnitureViewModel model)
+        {
+            if (model.MachineList != null)
+                model.MachineList = await db.Machines.Where(s => model.MachineList.Contains(s.MachineId)).Select(s => s.MachineId).ToListAsync();
+            return model;
+        }
+
+        public async Task<MovingFurnitureViewModel> AdditionalCostList(MovingFurnitureViewModel model)
+        {
+            if (model.AdditionalCostList != null)
+            {
+                var costs = await db.AdditionalCosts.Where(s => model.AdditionalCostList.Contains(s.AdditionalCostId)).ToListAsync();
+                model.AdditionalCostList = costs.Select(s => s.AdditionalCostId).ToList();
+                model.AdditionalPrice = costs.Sum(s => s.Cost);
+            }
+            return model;
+        }
+
+        // The order's items as shown: in code order, each with its furniture type's name.
+        public async Task<List<MovingFurnitureItemViewModel>> HandleMovingFurnitureItems(IQueryable<MovingFurnitureItemViewModel> items)
+        {
+            var list = items.OrderBy(s => s.Code).ToList();
+            var typeIds = list.Select(s => s.FurnitureTypeId).Distinct().ToList();
+            var names = await db.FurnitureTypes.Where(s => typeIds.Contains(s.FurnitureTypeId)).ToDictionaryAsync(s => s.FurnitureTypeId, s => s.Name);
+            foreach (var item in list)
+                item.FurnitureTypeName = names.GetValueOrDefault(item.FurnitureTypeId);
+            return list;
         }
     }
 }

@@ -1,0 +1,9 @@
+using ClientModel.ShipmentSection;
+using Model.ShipmentSection;
+
+namespace ClientService.AdditionalCostSection
+{
+    public interface IAdditionalCostService : IBaseBusinessService<AdditionalCost, AdditionalCostViewModel>
+    {
+    }
+}
