@@ -6,7 +6,6 @@ using ClientPdfReports.CustomerSection;
 using Core.Helper;
 using Microsoft.EntityFrameworkCore;
 using Model;
-using Model.BaseSection;
 using Model.ClientSection;
 using Model.CustomerSection;
 using Model.ProductSection;

@@ -1,7 +1,6 @@
 using AutoMapper;
 using ClientModel.CustomerSection;
 using ClientPdfReports;
-using ClientService.Helper;
 using Core.Helper;
 using Microsoft.EntityFrameworkCore;
 using Model;

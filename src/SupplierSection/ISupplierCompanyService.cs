@@ -1,0 +1,8 @@
+using ClientModel.SupplierSection;
+using Model.SupplierSection;
+
+namespace ClientService.SupplierSection;
+
+public interface ISupplierCompanyService : IBaseBusinessService<SupplierCompany, SupplierCompanyViewModel>
+{
+}
