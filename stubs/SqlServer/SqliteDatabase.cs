@@ -49,7 +49,10 @@ namespace SqlServer
     {
         static readonly Regex DboPrefix = new(@"\[dbo\]\.\[(\w+)\]|\[dbo\]\.|\bdbo\.", RegexOptions.Compiled);
 
-        static void Rewrite(DbCommand command) => command.CommandText = DboPrefix.Replace(command.CommandText, m => m.Groups[1].Success ? m.Groups[1].Value : "");
+        // A table function call FROM FN_X(arg) reads the view FN_X that stands in for it (src/Model/Views), its Id column being the argument.
+        static readonly Regex TableFunction = new(@"\bFROM\s+(FN_\w+)\s*\(([^()]*)\)", RegexOptions.Compiled | RegexOptions.IgnoreCase);
+
+        static void Rewrite(DbCommand command) => command.CommandText = TableFunction.Replace(DboPrefix.Replace(command.CommandText, m => m.Groups[1].Success ? m.Groups[1].Value : ""), "FROM (SELECT * FROM $1 WHERE Id = $2)");
 
         public override InterceptionResult<DbDataReader> ReaderExecuting(DbCommand command, CommandEventData eventData, InterceptionResult<DbDataReader> result)
         {

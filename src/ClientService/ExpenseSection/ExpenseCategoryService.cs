@@ -1,7 +1,5 @@
 using AutoMapper;
 using ClientModel.ExpenseSection;
-using Core.MediatorMessages.ExpenseSection.ExpenseCategory;
-using Core.ServiceLayer.BaseService;
 using Microsoft.EntityFrameworkCore;
 using Model;
 using Model.ExpenseSection;

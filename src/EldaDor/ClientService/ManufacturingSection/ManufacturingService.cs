@@ -1,7 +1,5 @@
-using Audit;
 using AutoMapper;
 using ClientModel.ManufacturingSection;
-using ClientModel.ProductSection;
 using Core.Model;
 using Microsoft.EntityFrameworkCore;
 using Model;

@@ -1,13 +1,8 @@
-using ClientModel.Report;
 using ClientModel.RecipeSection;
-using ClientReport;
 using ClientService.RecipeSection;
-using Core.Utilities;
-using Core.Utilities.Exceptions;
 using DevExpress.XtraReports.UI;
 using Model;
 using AutoMapper;
-using ClientModel.Search.RecipeSection;
 using Model.RecipeSection;
 using Microsoft.EntityFrameworkCore;
 using Mongo;

@@ -16,8 +16,6 @@ using System.Linq.Expressions;
 using Mongo;
 using MongoDB.Driver;
 using static System.Runtime.InteropServices.JavaScript.JSType;
-using ClientService.ProductSection;
-using ClientModel.ProductSection;
 
 namespace ClientService.RecipeSection
 {
@@ -26,6 +24,7 @@ namespace ClientService.RecipeSection
         public RecipeService(SqlContext db, IMapper mapper, IMongoDatabaseSettings mongoDBSettings, IMongoClient mongoClient) : base(db, mapper, mongoDBSettings, mongoClient)
         {
             skipedProperty.Add("IsLock");
+            skipedProperty.AddRange([nameof(RecipeViewModel.RecipeAmount), nameof(RecipeViewModel.RecipeChoice)]);
         }
 
         public async override Task<RecipeViewModel> GetById(int id, int clientId, string clientUserId)
@@ -108,7 +107,7 @@ namespace ClientService.RecipeSection
                                         itemOptionAmount.CreatedDate = DateTime.UtcNow;
                                         itemOptionAmount.CreatedId = clientUserId;
                                         itemOptionAmount.Code = nxtAmount;
-                                        itemOptionAmount.RecipeChoiceOptionId = itemOption.RecipeChoiceOptionId;
+                                        itemOptionAmount.RecipeChoiceOption = itemOption;
                                         entity.RecipeAmount.Add(itemOptionAmount);
                                         nxtAmount = nxtAmount + 1;
                                     }
@@ -250,6 +249,50 @@ namespace ClientService.RecipeSection
             catch (Exception ex)
             {
                 await LogError(ex, this.GetType().Name + "/Search", clientId, clientUserId, model);
+                return null;
+            }
+        }
+
+        public async Task<dynamic?> SearchByTrem(string term, int? recipeCategoryId, string includeIds, int clientId, string clientUserId)
+        {
+            try
+            {
+                int[] ids = null;
+                if (!string.IsNullOrEmpty(includeIds))
+                {
+                    ids = includeIds.Split(',').Select(int.Parse).ToArray();
+                }
+
+                var data = db.Recipes.Where(s => s.ClientId == clientId
+                        && (recipeCategoryId == null || s.RecipeCategoryId == recipeCategoryId)
+                        && (string.IsNullOrEmpty(term) || Model.CustomDBFunction.ReplaceAndLower(s.Name).Contains(Model.CustomDBFunction.ReplaceAndLower(term))
+                            || s.Code.ToString().Contains(term)))
+                    .AsNoTracking()
+                    .OrderBy(s => s.Name)
+                    .Take(20);
+                if (ids != null)
+                {
+                    var data2 = db.Recipes.AsNoTracking().Where(s => s.ClientId == clientId && ids.Contains(s.RecipeId));
+                    data = data.Concat(data2);
+                }
+
+                return await data.Select(s => new
+                    {
+                        s.RecipeId,
+                        s.Code,
+                        s.Name,
+                        s.RecipeCategoryId,
+                        s.CookingMinutes,
+                        s.BasePrice,
+                        s.Image,
+                        s.IsLock,
+                    })
+                    .Distinct()
+                    .ToListAsync();
+            }
+            catch (Exception ex)
+            {
+                await LogError(ex, this.GetType().Name + "/SearchByTrem", clientId, clientUserId, term);
                 return null;
             }
         }
