@@ -1,0 +1,7 @@
+CREATE VIEW SV_HandlerAssay AS
+SELECT a.HandlerAssayId, a.ClientId, a.Code, a.ClientBranchId, a.ReleaseDate, FN_ShadowText(a.Notes) AS Notes,
+    a.CustomerId, c.Name AS CustomerName, a.SellerId, s.Name AS SellerName,
+    a.ProfitRatio, a.TotalProductCost, a.TotalExpenses
+FROM HandlerAssaies a
+JOIN Customers c ON c.CustomerId = a.CustomerId
+LEFT JOIN Sellers s ON s.SellerId = a.SellerId;
