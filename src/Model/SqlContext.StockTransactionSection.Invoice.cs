@@ -6,6 +6,7 @@ namespace Model
     public partial class SqlContext
     {
         public DbSet<PurchaseInvoice> PurchaseInvoices { get; set; }
+        public DbSet<PurchaseInvoiceItem> PurchaseInvoiceItems { get; set; }
         public DbSet<ReturnedPurchaseInvoice> ReturnedPurchaseInvoices { get; set; }
     }
 }

@@ -4,23 +4,15 @@ using DevExpress.XtraReports.UI;
 using Microsoft.EntityFrameworkCore;
 using MongoDB.Driver;
 using Mongo;
-using Native.Api;
 using MongoDB.Bson;
 using System.Linq.Expressions;
-using Utilities;
+using Model;
 using Model.ProductSection;
 using ClientPdfReports;
 using ClientModel.ProductSection;
-using ClientService.ExpenseSection;
-using ClientModel.IncomeSection;
-using ClientModel.SaleSection;
-using ClientModel.ReportSection;
 using DevExpress.XtraPrinting;
 using Microsoft.EntityFrameworkCore.Metadata.Conventions;
 using System.Text.Json;
-using ClientModel.BonusSection;
-using Model.ClientCommercial;
-using ClientModel.HelperModel;
 using ClientModel.SellerSection;
 
 namespace ClientService.ProductSection

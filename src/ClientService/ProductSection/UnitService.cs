@@ -1,8 +1,5 @@
 using AutoMapper;
 using ClientModel.ProductSection;
-using Core.InfrastructureLayer.Utility;
-using Core.MediatorMessages.ProductSection.Units;
-using Core.ServiceLayer.BaseService;
 using Microsoft.EntityFrameworkCore;
 using Model;
 using Model.ProductSection;

@@ -1,14 +1,8 @@
 using ClientModel.ProductSection;
-using Core.Database.Stored_Procedures;
-using Core.Services;
-using Core.Services.Interfaces;
 using Model;
-using ClientService.DTOModels.ProductSection;
 using Model.ProductSection;
 using Mongo;
 using MongoDB.Driver;
-using static Core.Database.Types.CrudOptions;
-using ClientModel.ProductSection.ProductCategoryEntity;
 using AutoMapper;
 
 namespace ClientService.ProductSection

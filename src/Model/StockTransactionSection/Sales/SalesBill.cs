@@ -1,6 +1,8 @@
+using Core.Interface;
 using Model.ClientSection;
 using Model.CustomerSection;
 using Model.ProductSection;
+using Model.SellerSection;
 
 namespace Model.StockTransactionSection.Sales
 {
@@ -10,10 +12,11 @@ namespace Model.StockTransactionSection.Sales
         public int CustomerId { get; set; }
         public Customer Customer { get; set; } = null!;
         public int SellerId { get; set; }
+        public Seller? Seller { get; set; }
         public int ClientStockId { get; set; }
         public ClientStock ClientStock { get; set; } = null!;
         public int ClientBranchId { get; set; }
-        public int? ProductPriceTypeId { get; set; }
+        public int ProductPriceTypeId { get; set; }
         public ProductPriceType? ProductPriceType { get; set; }
         public DateTime ReleaseDate { get; set; }
         public DateTime? DueDate { get; set; }
@@ -29,10 +32,11 @@ namespace Model.StockTransactionSection.Sales
         public ICollection<ReturnedSalesBill> ReturnedSalesBill { get; set; } = new List<ReturnedSalesBill>();
     }
 
-    public class SalesBillItem : BaseClientEntity
+    public class SalesBillItem : BaseClientEntity, IStockItemInterface
     {
         public int SalesBillItemId { get; set; }
         public int SalesBillId { get; set; }
+        public SalesBill? SalesBill { get; set; }
         public int ProductId { get; set; }
         public Product Product { get; set; } = null!;
         public int ProductUnitId { get; set; }
@@ -42,7 +46,7 @@ namespace Model.StockTransactionSection.Sales
         public float ItemPrice { get; set; }
         public float ItemDiscount { get; set; }
         public float ItemVat { get; set; }
-        public float SellingCommission { get; set; }
+        public decimal SellingCommission { get; set; }
         public DateTime? ExpirationDate { get; set; }
         public string? Notes { get; set; }
         public ICollection<ReturnedSalesBillItem> ReturnedSalesBillItem { get; set; } = new List<ReturnedSalesBillItem>();

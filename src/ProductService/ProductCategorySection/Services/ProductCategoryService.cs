@@ -1,5 +1,4 @@
 using AutoMapper;
-using ClientModel.OrderSection;
 using ClientModel.ProductSection;
 using ClientService;
 using Microsoft.EntityFrameworkCore;
