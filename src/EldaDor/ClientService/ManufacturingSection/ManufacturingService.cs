@@ -1,5 +1,6 @@
 using AutoMapper;
 using ClientModel.ManufacturingSection;
+using ClientModel.ProductSection;
 using Core.Model;
 using Microsoft.EntityFrameworkCore;
 using Model;

@@ -16,6 +16,8 @@ using System.Linq.Expressions;
 using Mongo;
 using MongoDB.Driver;
 using static System.Runtime.InteropServices.JavaScript.JSType;
+using ClientService.ProductSection;
+using ClientModel.ProductSection;
 
 namespace ClientService.RecipeSection
 {
