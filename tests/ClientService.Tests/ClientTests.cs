@@ -1,0 +1,171 @@
+using System.IdentityModel.Tokens.Jwt;
+using System.Security.Claims;
+using ClientModel.ClientSection;
+using ClientService.ClientSection;
+using ClientService.ClientUserSection;
+using Core.Enum.Table;
+using Core.Helper;
+using Core.Security;
+using Microsoft.Extensions.Options;
+using Model.ClientSection;
+using Model.ClientUserSection;
+using Newtonsoft.Json;
+
+namespace ClientService.Tests
+{
+    public class ClientTests
+    {
+        static string Json(object o) => JsonConvert.SerializeObject(o);
+
+        // User "u1" (ali / secret) of client 1 with a menu module, a permission and the Money configuration.
+        static void SeedUser(TestHost host)
+        {
+            host.Db.ClientUsers.Add(new ClientUser { Id = TestHost.UserId, ClientId = 1, UserName = "ali", Name = "Ali", PasswordHash = IdentityHelper.HashPassword("secret") });
+            host.Db.ClientModules.Add(new ClientModule { ClientModuleId = 1, ClientId = 1, Name = "Sales", Url = "/sales" });
+            host.Db.ClientUserClientModules.Add(new ClientUserClientModule { ClientUserId = TestHost.UserId, ClientModuleId = 1 });
+            host.Db.ClientUserPermissions.Add(new ClientUserPermission { ClientUserId = TestHost.UserId, PartTypeId = PartTypeEnum.Sales, PermissionTypeId = PermissionTypeEnum.Discount });
+            host.Db.ClientConfigurations.Add(new ClientConfiguration { ClientId = 1, ClientConfigurationTypeId = (int)ClientConfigurationTypeEnum.Money, Json = "{\"RSAssayProfitRatio\":10}" });
+            host.Db.SaveChanges();
+        }
+
+        static AuthenticateService Auth(TestHost host) => new(host.Service<ClientUserService>(),
+            Options.Create(new TokenManagement { Secret = "a-secret-key-of-at-least-32-bytes!", Issuer = "erp", Audience = "app", AccessExpiration = 1, RefreshExpiration = 7 }),
+            host.Service<ClientLockerService>(), host.Service<ClientService.ClientSection.ClientService>(), host.Mapper,
+            host.Service<ClientBranchService>(), host.Service<ClientStockService>());
+
+        [Fact]
+        public async Task Login_IssuesJwtAndRefreshToken_WithTheUsersProfileMenuAndAccess()
+        {
+            using var host = new TestHost();
+            SeedUser(host);
+
+            var result = await Auth(host).IsAuthenticated(new TokenRequest { Username = "ali", Password = "secret" });
+
+            Assert.True(result.IsAuthenticated);
+            var access = result.AccessToken;
+            var jwt = new JwtSecurityTokenHandler().ReadJwtToken(access.Token);
+            Assert.Equal(("erp", "1", TestHost.UserId), (jwt.Issuer, jwt.Claims.First(c => c.Type == "ClientId").Value, jwt.Claims.First(c => c.Type == ClaimTypes.NameIdentifier).Value));
+            Assert.Equal(("ali", "Client One", "Sales"), (access.Profile.UserName, access.ClientName, Assert.Single(access.Menu).Name));
+            Assert.Equal("[{\"Name\":\"Main\",\"Code\":1,\"IsMain\":true,\"ClientBranchId\":1}]", Json(access.Branches));
+            Assert.Equal("[{\"ClientStockId\":1,\"Code\":1,\"Name\":\"Stock\",\"ClientBranchId\":1}]", Json(access.Stocks));
+            Assert.Equal("[{\"ClientLockerId\":1,\"Code\":1,\"Name\":\"Locker\",\"ClientBranchId\":1}]", Json(access.Lockers));
+            Assert.Equal("[{\"PartTypeId\":1,\"PermissionTypeId\":4}]", Json(access.UserPermissions));
+            Assert.Equal("[{\"ClientConfigurationTypeId\":1,\"Json\":\"{\\\"RSAssayProfitRatio\\\":10}\"}]", Json(access.Config));
+
+            var users = host.Service<ClientUserService>();
+            var stored = await users.GetRefreshToken(access.Refresh.Token);
+            Assert.Equal(TestHost.UserId, stored.ClientUserId);
+            Assert.Equal(1, await users.RemoveRefreshToken(access.Refresh.Token));
+            Assert.Null(await users.GetRefreshToken(access.Refresh.Token));
+
+            var again = await Auth(host).IsAuthenticated(host.Db.ClientUsers.Single());
+            Assert.True(again.IsAuthenticated);
+            Assert.NotEmpty(again.AccessToken.Token);
+        }
+
+        [Fact]
+        public async Task Login_Refused_ForEmptyFieldsWrongPasswordAndInactiveClient()
+        {
+            using var host = new TestHost();
+            SeedUser(host);
+            var auth = Auth(host);
+
+            Assert.False((await auth.IsAuthenticated(new TokenRequest { Username = "", Password = "secret" })).IsAuthenticated);
+            Assert.False((await auth.IsAuthenticated(new TokenRequest { Username = "ali", Password = "" })).IsAuthenticated);
+            Assert.False((await auth.IsAuthenticated(new TokenRequest { Username = "ali", Password = "Secret" })).IsAuthenticated);
+            host.Db.Clients.Find(1).IsActive = false;
+            host.Db.SaveChanges();
+            var inactive = await auth.IsAuthenticated(new TokenRequest { Username = "ali", Password = "secret" });
+            Assert.Equal((false, true), (inactive.IsAuthenticated, inactive.IsValidUserModel.IsValidUser));
+            Assert.Empty(host.Db.ClientUserRefreshTokens);
+        }
+
+        [Fact]
+        public async Task ClientUser_ChangePassword_Permissions_AndPhoto()
+        {
+            using var host = new TestHost();
+            SeedUser(host);
+            var users = host.Service<ClientUserService>();
+
+            Assert.Equal(0, await users.ChangePassword(new ChangePassword { OldPassword = "wrong", NewPassword = "new-one" }, 1, TestHost.UserId));
+            Assert.Equal(1, await users.ChangePassword(new ChangePassword { OldPassword = "secret", NewPassword = "new-one" }, 1, TestHost.UserId));
+            Assert.False((await users.IsValidUser("ali", "secret")).IsValidUser);
+            Assert.True((await users.IsValidUser("ali", "new-one")).IsValidUser);
+            Assert.DoesNotContain("new-one", host.Db.ClientUsers.Single().PasswordHash);
+
+            Assert.True(await users.CheckPermission(TestHost.UserId, 1, PartTypeEnum.Sales, PermissionTypeEnum.Discount));
+            Assert.False(await users.CheckPermission(TestHost.UserId, 1, PartTypeEnum.Sales, PermissionTypeEnum.ChangeBillPricing));
+            Assert.False(await users.CheckPermission(TestHost.UserId, 2, PartTypeEnum.Sales, PermissionTypeEnum.Discount));
+
+            var photo = await users.UpdateClientUserPhoto("me.png", "https://files/users/", 1, TestHost.UserId);
+            Assert.Equal(("me.png", "https://files/users/me.png"), (photo.Photo, photo.PhotoUrl));
+            Assert.Null(await users.UpdateClientUserPhoto("me.png", "https://files", 2, TestHost.UserId));
+        }
+
+        [Fact]
+        public async Task Client_ProfileAndConfiguration()
+        {
+            using var host = new TestHost();
+            SeedUser(host);
+            var clients = host.Service<ClientService.ClientSection.ClientService>();
+
+            var client = await clients.GetById(1);
+            Assert.Equal((1, "Client One", true), (client.ClientId, client.Name, client.IsActive));
+            Assert.Null(await clients.GetById(9));
+            Assert.Equal("[]", Json(await clients.GetClientConfiguration(2)));
+        }
+
+        [Fact]
+        public async Task UserBranchesStocksLockers_OnlyThoseOfTheUserInTheClient()
+        {
+            using var host = new TestHost();
+            host.Db.ClientUserClientLockers.Add(new ClientUserClientLocker { ClientUserId = TestHost.UserId, ClientLockerId = 1, IsDeleted = true });
+            host.Db.SaveChanges();
+
+            Assert.Equal("[{\"ClientLockerId\":1,\"Code\":1,\"Name\":\"Locker\",\"ClientBranchId\":1}]", Json(await host.Service<ClientLockerService>().GetUserLockers(1, TestHost.UserId)));
+            Assert.Equal("[]", Json(await host.Service<ClientBranchService>().GetUserBranches(2, TestHost.UserId)));
+            Assert.Equal("[]", Json(await host.Service<ClientStockService>().GetUserStocks(1, "u2")));
+        }
+
+        [Fact]
+        public async Task MoneyTransfer_InsertEditDelete_TwoLinkedRows()
+        {
+            using var host = new TestHost();
+            host.Db.ClientLockers.Add(new ClientLocker { ClientLockerId = 2, ClientId = 1, ClientBranchId = 1, Code = 2, Name = "Safe" });
+            host.Db.SaveChanges();
+            var transfers = host.Service<ClientMoneyTransferService>();
+            var model = new ClientMoneyTransferViewModel { ClientLockerFrom = 1, ClientLockerTo = 2, ClientBranchId = 1, Amount = 150, Notes = "to safe", TransactionDate = new DateTime(2026, 1, 5) };
+
+            Assert.True(await transfers.Insert(model, 1, TestHost.UserId));
+            var rows = host.Db.ClientMoneyTransactions.OrderBy(s => s.ClientMoneyTransactionId).ToList();
+            Assert.Equal([(1, 0f, 150f, 1), (2, 150f, 0f, 2)], rows.Select(r => (r.ClientLockerId, r.In, r.Out, r.Code)));
+            Assert.Equal((rows[1].ClientMoneyTransactionId, rows[0].ClientMoneyTransactionId), (rows[0].RelatedClientMoneyTransactionId, rows[1].RelatedClientMoneyTransactionId));
+
+            model.ClientMoneyTransactionFromId = rows[0].ClientMoneyTransactionId;
+            model.ClientMoneyTransactionToId = rows[1].ClientMoneyTransactionId;
+            model.Amount = 90;
+            Assert.True(await transfers.Edit(model, 1, TestHost.UserId));
+            host.Db.ChangeTracker.Clear();
+            Assert.Equal([90f, 90f], host.Db.ClientMoneyTransactions.Select(r => r.In + r.Out));
+
+            Assert.True(await transfers.Delete(rows[1].ClientMoneyTransactionId, 1, TestHost.UserId));
+            Assert.Empty(host.Db.ClientMoneyTransactions);
+            Assert.Null(await transfers.Delete(rows[1].ClientMoneyTransactionId, 1, TestHost.UserId));
+
+            Assert.Null(await transfers.Insert(new ClientMoneyTransferViewModel { ClientLockerFrom = 1, ClientLockerTo = 1, Amount = 10 }, 1, TestHost.UserId));
+            Assert.Null(await transfers.Insert(new ClientMoneyTransferViewModel { ClientLockerFrom = 1, ClientLockerTo = 2, Amount = 0 }, 1, TestHost.UserId));
+            Assert.Empty(host.Db.ClientMoneyTransactions);
+        }
+
+        [Fact]
+        public async Task Lookups_MoneyTransactionCategories()
+        {
+            using var host = new TestHost();
+            var categories = host.Service<ClientMoneyTransactionCategoryService>();
+            var rent = await categories.Insert(new ClientMoneyTransactionCategoryViewModel { Name = "Rent" }, 1, TestHost.UserId);
+            await categories.Insert(new ClientMoneyTransactionCategoryViewModel { Name = "Other" }, 2, "u2");
+            Assert.Equal(1, rent.Code);
+            Assert.Equal(["Rent"], (await categories.GetAll(1, TestHost.UserId)).Select(c => c.Name));
+        }
+    }
+}
