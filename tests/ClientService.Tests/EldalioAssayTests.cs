@@ -1,9 +1,64 @@
+using ClientService.EldalioSection;
 using ClientService.EldalioSection.UPVCSegment.Cutting;
+using Model.ClientSection;
+using Model.CustomerSection;
+using Model.EldalioSection.HandlerSegment.Assay;
+using Model.EldalioSection.HandlerSegment.PriceList;
+using Model.EldalioSection.RSSegment.Assay;
+using Model.EldalioSection.SecuritSegment.Assay;
+using Model.EldalioSection.SecuritSegment.PriceList;
 
 namespace ClientService.Tests
 {
     public class EldalioAssayTests
     {
+        const string Money = "{\"RSAssayProfitRatio\":10,\"SecuritAssayProfitRatio\":10,\"HandlerAssayProfitRatio\":10,\"UPVCAssayProfitRatio\":10}";
+
+        // Client 1's customer 1 and, when money is given, its money configuration (type 1) and finance configuration (type 2).
+        static void Seed(TestHost host, string? money = Money)
+        {
+            host.Db.Customers.Add(new Customer { CustomerId = 1, ClientId = 1, Code = 7, Name = "Ahmed Ali", Mobile = "01000000000" });
+            if (money != null)
+                host.Db.ClientConfigurations.AddRange(new ClientConfiguration { ClientId = 1, ClientConfigurationTypeId = 1, Json = money },
+                    new ClientConfiguration { ClientId = 1, ClientConfigurationTypeId = 2, Json = money });
+            host.Db.SaveChanges();
+        }
+
+        static string Text(string path) => File.ReadAllText(path);
+
+        [Fact]
+        public async Task Reports_ExportEachSegmentsAssayAndNullForAnUnknownOne()
+        {
+            using var host = new TestHost();
+            Seed(host);
+            host.Db.RSAssaies.Add(new RSAssay { RSAssayId = 1, ClientId = 1, Code = 3, CustomerId = 1, ReleaseDate = new DateTime(2026, 1, 5), TotalProductCost = 1000, ProfitRatio = 10,
+                RSAssayItem = [new RSAssayItem { ClientId = 1, Code = 1, Width = 200, Height = 150, Amount = 2, UnitCost = 1000, PriceBreakdown = "tier" }] });
+            host.Db.HandlerPriceLists.Add(new HandlerPriceList { HandlerPriceListId = 1, ClientId = 1, Code = 1, Notes = "handrail list" });
+            host.Db.HandlerAssaies.Add(new HandlerAssay { HandlerAssayId = 1, ClientId = 1, Code = 4, CustomerId = 1, HandlerPriceListId = 1, TotalProductCost = 500, ProfitRatio = 4,
+                HandlerAssayItem = [new HandlerAssayItem { ClientId = 1, Code = 1, Width = 0, Height = 300, Amount = 2, UnitCost = 500 }] });
+            host.Db.SecuritPriceLists.Add(new SecuritPriceList { SecuritPriceListId = 1, ClientId = 1, Code = 1 });
+            host.Db.SecuritAssaies.Add(new SecuritAssay { SecuritAssayId = 1, ClientId = 1, Code = 5, CustomerId = 1, SecuritPriceListId = 1, TotalProductCost = 200, ProfitRatio = 10,
+                SecuritAssayItem = [new SecuritAssayItem { ClientId = 1, Code = 1, Width = 100, Height = 100, Amount = 1, UnitCost = 200 }] });
+            host.Db.SaveChanges();
+            var reports = new EldalioAssayReportHelper(host.Db);
+
+            var rs = Text(await reports.ExportRSReport(1, 1, "u1"));
+            Assert.Contains("AssayCode: 3", rs);
+            Assert.Contains("Total: 1100", rs);
+            Assert.Contains("MeterTotal: 6", rs);
+            Assert.Contains("Ahmed Ali", rs);
+            // default ratio 10 above the assay's 4: the 6 points' profit leaves the subtotal
+            var handler = Text(await reports.ExportHandlerReport(1, 1, "u1"));
+            Assert.Contains("Subtotal: 520", handler);
+            Assert.Contains("MeterTotal: 6", handler);
+            Assert.Contains("handrail list", handler);
+            Assert.Contains("Total: 220", Text(await reports.ExportSecuritReport(1, 1, "u1")));
+
+            Assert.Null(await reports.ExportRSReport(99, 1, "u1"));
+            Assert.Null(await reports.ExportHandlerReport(1, 2, "u1"));
+            Assert.Null(await reports.ExportSecuritReport(99, 1, "u1"));
+        }
+
         [Fact]
         public void CuttingEngine_BuildsPremierHingedWindowAndAggregates()
         {

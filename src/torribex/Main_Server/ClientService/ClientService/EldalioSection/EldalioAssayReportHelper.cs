@@ -334,6 +334,78 @@ namespace ClientService.EldalioSection
         }
         #endregion
 
+        #region UPVC
+
+        public async Task<string?> ExportUPVCReport(int id, int clientId, string? clientUserId)
+        {
+            var data = await _db.UPVCAssaies
+                .Include(s => s.Customer)
+                .Include(s => s.Seller)
+                .Include(s => s.UPVCPriceList)
+                .FirstOrDefaultAsync(s => s.UPVCAssayId == id && s.ClientId == clientId);
+            if (data == null) return null;
+
+            MoneyConfig moneyConfig = await GetMoneyConfig(clientId);
+
+            List<UPVCAssayItemReportModel> units = (await _db.UPVCAssayItems
+                .AsNoTracking()
+                .Include(s => s.UPVCUnit)
+                .Include(s => s.UPVCUnitColor)
+                .Include(s => s.UPVCGlassType)
+                .Include(s => s.SilkType)
+                .Include(s => s.AsbisarType)
+                .Where(s => s.UPVCAssayId == id && s.ClientId == clientId)
+                .OrderBy(s => s.Code)
+                .ToListAsync())
+                .Select(s => new UPVCAssayItemReportModel
+                {
+                    Code = s.Code,
+                    Width = s.Width,
+                    Height = s.Height,
+                    ActualWidth = s.Width,
+                    ActualHeight = s.Height,
+                    Amount = s.Amount,
+                    Notes = BuildReportNotes(s.Notes, s.PriceBreakdown),
+                    UPVCUnit = s.UPVCUnit?.Name ?? "",
+                    UPVCUnitImage = s.AzurePath ?? s.UPVCUnit?.AzurePath,
+                    UPVCUnitColor = s.UPVCUnitColor?.Name ?? "",
+                    Glass = s.UPVCGlassType?.Name ?? "",
+                    GlassType = s.UPVCGlassType?.Name ?? "",
+                    SilkType = s.SilkType?.Name ?? "",
+                    AsbisarType = s.AsbisarType?.Name ?? "",
+                    HasArch = s.HasArch,
+                    UnitCost = s.UnitCost
+                })
+                .ToList();
+
+            double meterTotal = units.Sum(s => (s.ActualWidth * s.ActualHeight * s.Amount) / 10000);
+
+            return Export(
+                units,
+                new AssayReportHeader
+                {
+                    Code = data.Code,
+                    CustomerName = data.Customer?.Name ?? "",
+                    SellerName = data.Seller?.Name,
+                    CustomerCode = data.Customer?.Code ?? 0,
+                    CustomerPhone = data.Customer?.Mobile,
+                    PriceListNotes = data.UPVCPriceList?.Notes ?? "",
+                    TotalProductCost = data.TotalProductCost,
+                    ProfitRatio = data.ProfitRatio,
+                    TotalExpenses = data.TotalExpenses,
+                    DefaultProfitRatio = moneyConfig.UPVCAssayProfitRatio,
+                    ReleaseDate = data.ReleaseDate
+                },
+                meterTotal,
+                clientId,
+                clientUserId,
+                reportFilePrefix: "UPVCAssayReport",
+                documentTitle: "مقايسة UPVC",
+                meterTotalLabel: "إجمالي المساحة (م²)",
+                meterMoneyLabel: "متوسط سعر المتر المربع");
+        }
+        #endregion
+
         private static string Export(
             List<UPVCAssayItemReportModel> list,
             AssayReportHeader header,
@@ -382,7 +454,7 @@ namespace ClientService.EldalioSection
 
         private async Task<MoneyConfig> GetMoneyConfig(int clientId)
         {
-            var configContent = await _db.ClientConfigurations.FirstOrDefaultAsync(s => s.ClientId == clientId && s.ClientConfigurationTypeId == EnumClientConfigurationType.MoneyConfig)
+            var configContent = await _db.ClientConfigurations.FirstOrDefaultAsync(s => s.ClientId == clientId && s.ClientConfigurationTypeId == (int)Core.Enum.Table.ClientConfigurationTypeEnum.Money)
                 ?? throw new Exception("Error in Money Config");
             return Newtonsoft.Json.JsonConvert.DeserializeObject<MoneyConfig>(configContent.Json)
                 ?? throw new Exception("Error in Money Config");
