@@ -304,7 +304,7 @@ namespace ClientService.ProductSection
                 {
                     Total = await productsResult.CountAsync()
                 };
-                viewModel.Data = await productsResult.Take(model.Take).Skip(model.Skip).ToListAsync();
+                viewModel.Data = await productsResult.Skip(model.Skip).Take(model.Take).ToListAsync();
                 return viewModel;
             }
             catch (Exception ex)
