@@ -8,5 +8,6 @@ namespace Model
         public DbSet<PurchaseInvoice> PurchaseInvoices { get; set; }
         public DbSet<PurchaseInvoiceItem> PurchaseInvoiceItems { get; set; }
         public DbSet<ReturnedPurchaseInvoice> ReturnedPurchaseInvoices { get; set; }
+        public DbSet<ReturnedPurchaseInvoiceItem> ReturnedPurchaseInvoiceItems { get; set; }
     }
 }

@@ -15,6 +15,7 @@ namespace Model.StockTransactionSection.Sales
     {
         public int ReturnedSalesBillItemId { get; set; }
         public int ReturnedSalesBillId { get; set; }
+        public ReturnedSalesBill? ReturnedSalesBill { get; set; }
         public int SalesBillItemId { get; set; }
         public SalesBillItem SalesBillItem { get; set; } = null!;
         public float Count { get; set; }
