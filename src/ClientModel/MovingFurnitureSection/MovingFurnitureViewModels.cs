@@ -10,6 +10,8 @@ namespace ClientModel.MovingFurnitureSection
         public int? Code { get; set; }
         public int CustomerId { get; set; }
         public int ClientBranchId { get; set; }
+        public int? MovingFurniturePriceListId { get; set; }
+        public object? MovingFurniturePriceList { get; set; }
         public DateTime RequestDate { get; set; }
         public DateTime? ExecuteDate { get; set; }
         public string? StartTime { get; set; }
@@ -22,6 +24,7 @@ namespace ClientModel.MovingFurnitureSection
         public float AdditionalPrice { get; set; }
         public float ShipmentPrice { get; set; }
         public float TotalPay { get; set; }
+        public float TotalPaid { get; set; }
         public List<MovingFurnitureItemViewModel> MovingFurnitureItem { get; set; } = [];
         public List<int>? MovingFurnitureItem_Delete { get; set; }
         public List<int>? WorkerList { get; set; }

@@ -18,6 +18,7 @@ namespace Model.MovingFurnitureSection
         public int MovingFurnitureId { get; set; }
         public int CustomerId { get; set; }
         public int ClientBranchId { get; set; }
+        public int? MovingFurniturePriceListId { get; set; }
         public DateTime RequestDate { get; set; }
         public DateTime? ExecuteDate { get; set; }
         public string? StartTime { get; set; }

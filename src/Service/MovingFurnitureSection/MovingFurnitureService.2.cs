@@ -1,7 +1,6 @@
 using AutoMapper;
 using ClientModel.MovingFurnitureSection;
 using Core.Enum.Table;
-using DevExpress.XtraPrinting.Native;
 using Microsoft.AspNetCore.Http;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.IdentityModel.Tokens;
@@ -10,7 +9,6 @@ using Model.MovingFurnitureSection;
 using Model.MovingFurnitureSection.Lookup;
 using Mongo;
 using MongoDB.Driver;
-using Post.Service;
 using System.Collections.Generic;
 using System.Linq.Expressions;
 using System.Net.Http.Json;
@@ -98,7 +96,7 @@ public partial class MovingFurnitureService : BaseBusinessService<MovingFurnitur
         }
         catch (Exception ex)
         {
-            await LogError(ex, $"{GetType().Name}/GetById", clientId, clientUserId, id);
+            await LogError(ex, $"{GetType().Name}/GetById", clientId, clientUserId.ToString(), id);
             return null;
         }
     }
