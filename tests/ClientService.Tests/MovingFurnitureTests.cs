@@ -2,6 +2,7 @@ using System.Text;
 using ClientModel.MovingFurnitureSection;
 using ClientModel.MovingFurnitureSection.Lookup;
 using ClientModel.ShipmentSection;
+using ClientService.ClientUserSection;
 using ClientService.MovingFurnitureSection;
 using ClientService.MovingFurnitureSection.Helper;
 using ClientService.MovingFurnitureSection.Lookup;
@@ -58,6 +59,141 @@ namespace ClientService.Tests
                 })
             });
             host.Db.SaveChanges();
+        }
+
+        static MovingFurnitureService Service(TestHost host, bool allowed = true)
+        {
+            var http = new HttpContextAccessor { HttpContext = new DefaultHttpContext() };
+            http.HttpContext.Request.Scheme = "https";
+            http.HttpContext.Request.Host = new HostString("erp.test");
+            if (allowed)
+            {
+                host.Db.ClientUserPermissions.AddRange(new ClientUserPermission { ClientUserId = TestHost.UserId, PartTypeId = PartTypeEnum.MovingFurniture, PermissionTypeId = PermissionTypeEnum.View },
+                    new ClientUserPermission { ClientUserId = TestHost.UserId, PartTypeId = PartTypeEnum.MovingFurniture, PermissionTypeId = PermissionTypeEnum.Discount });
+                host.Db.SaveChanges();
+            }
+            return host.Service<MovingFurnitureService>(host.Service<ClientUserService>(), host.Service<MovingFurnitureEditHelper>(), http);
+        }
+
+        static MovingFurnitureViewModel Order(int customerId = 1) => new()
+        {
+            CustomerId = customerId, ClientBranchId = 1, RequestDate = new DateTime(2026, 5, 1), ExecuteDate = new DateTime(2026, 5, 3), StartTime = "09:30",
+            Discount = 20, Notes = "third floor", WorkerList = [1], MachineList = [1, 9], AdditionalCostList = [1],
+            MovingFurnitureItem =
+            [
+                new() { MovingType = MovingTypeEnum.Up, Floor = 0, FloorTo = 3, FurnitureTypeId = 1, Count = 2, ItemPrice = 100, ItemDiscount = 10 },
+                new() { MovingType = MovingTypeEnum.Down, Floor = 2, FloorTo = 0, FurnitureTypeId = 2, Count = 1, ItemPrice = 50, ItemDiscountPercentage = 20, IsPercentage = true }
+            ]
+        };
+
+        [Fact]
+        public async Task Orders_InsertGetSearchEditLightEditDelete()
+        {
+            using var host = new TestHost();
+            Seed(host);
+            var service = Service(host);
+
+            var inserted = await service.Insert(Order(), 1, "u1");
+            Assert.Equal((1, 220f, 30f, 20f), (inserted.Code, inserted.Total, inserted.AdditionalPrice, inserted.Discount));
+            int id = inserted.MovingFurnitureId.Value;
+
+            var order = await service.GetById(id, 1, "u1");
+            Assert.Equal(["Sofa", "Bed"], order.MovingFurnitureItem.Select(s => s.FurnitureTypeName));
+            Assert.Equal([1, 1], order.WorkerList.Concat(order.MachineList));
+
+            var found = await service.Search(new MovingFurnitureSearchModel { CustomerId = 1, Text = "Ahm", Status = [1] }, 1, "u1");
+            Assert.Equal(1, found.Total);
+            Assert.Empty((List<MovingFurniture>)(await service.Search(new MovingFurnitureSearchModel { UserId = "u2" }, 1, "u1")).Data);
+
+            order.MovingFurnitureItem[0].Count = 3;
+            order.MovingFurnitureItem_Delete = [order.MovingFurnitureItem[1].MovingFurnitureItemId.Value];
+            order.MovingFurnitureItem.RemoveAt(1);
+            order.MachineList = [2];
+            order.ShipmentCostList = [1];
+            order.Notes = "changed";
+            var edited = await service.Edit(order, 1, "u1");
+            Assert.Equal((270f, 30f, 70f, "changed", 3), (edited.Total, edited.AdditionalPrice, edited.ShipmentPrice, edited.Notes, edited.MovingFurnitureItem.Single().Count));
+            Assert.Equal([2, 1], edited.MachineList.Concat(edited.ShipmentCostList));
+
+            edited.WorkerList = [];
+            edited.MachineList = [1, 2];
+            var light = await service.LightEdit(edited, 1, "u1");
+            Assert.Equal((0, 2), (light.WorkerList.Count, light.MachineList.Count));
+
+            await Assert.ThrowsAsync<Exception>(() => service.GetAll(1, "u1"));
+            Assert.True(await service.Delete(id, 1, "u1"));
+            Assert.False(await service.Delete(id, 1, "u1"));
+            Assert.Empty(host.Db.MovingFurnitureItems);
+        }
+
+        [Fact]
+        public async Task Orders_ErrorPaths()
+        {
+            using var host = new TestHost();
+            Seed(host);
+            var service = Service(host, allowed: false);
+
+            var error = await Assert.ThrowsAsync<Exception>(() => service.Insert(Order(customerId: 99), 1, "u1"));
+            Assert.Equal("Customer Not Found", error.Message);
+
+            var inserted = await service.Insert(Order(), 1, "u1");
+            Assert.Equal((0f, 250f), (inserted.Discount, inserted.Total));
+            var order = await service.GetById(inserted.MovingFurnitureId.Value, 1, "u1");
+            Assert.Empty(order.MovingFurnitureItem);
+
+            order.CustomerId = 2;
+            Assert.Null(await service.Edit(order, 1, "u1"));
+            Assert.Contains(host.MongoDocuments<Mongo.ErrorLog.ServiceErrorLog>("ServiceErrorLog"), l => l.Message == "You Can't Edit Customer Id");
+        }
+
+        [Fact]
+        public async Task ExportReport_PdfHoldsItemsAndTotals()
+        {
+            using var host = new TestHost();
+            Seed(host);
+            var service = Service(host);
+            var order = await service.Insert(Order(), 1, "u1");
+            host.Db.MovingFurniturePayments.Add(new MovingFurniturePayment { ClientId = 1, Code = 1, MovingFurnitureId = order.MovingFurnitureId.Value, Paid = 50 });
+            host.Db.SaveChanges();
+
+            Assert.Equal((50f, 2), ((await service.GetById(1, 0, order.MovingFurnitureId.Value)).TotalPaid, order.MovingFurnitureItem.Count));
+            var path = await service.ExportReport(order.MovingFurnitureId.Value, 1, "u1");
+            var pdf = Encoding.UTF8.GetString(File.ReadAllBytes(path));
+            Assert.StartsWith("%PDF", pdf);
+            foreach (var text in new[] { "Name: Sofa", "MovingType: طالع", "Count: 2; ItemPrice: 100; ItemDiscount: 10; Total: 180", "Name: Bed",
+                "Total: 220", "AdditionalPrice: 30", "Discount: 20", "FullTotal: 230", "TotalPaid: 50", "RemainingTotalPaid: 180", "CustomerName: Ahmed", "ClientName: Client One", "TotalByWords: فقط مائة وثمانون ريالاً" })
+                Assert.Contains(text, pdf);
+        }
+
+        [Fact]
+        public async Task Messages_ThroughTheGateways_AreLogged()
+        {
+            using var host = new TestHost();
+            Seed(host);
+            PostSettings(host, PostTypeEnum.AllSys);
+            var service = Service(host);
+            int id = (await service.Insert(Order(), 1, "u1")).MovingFurnitureId.Value;
+            int shortMobile = (await service.Insert(Order(customerId: 2), 1, "u1")).MovingFurnitureId.Value;
+
+            Assert.True(await service.SendPDFClient(id, "https", "erp.test", 1, "u1"));
+            Assert.Contains(PostGatewayServer.Messages, m => m.Gateway == "AllSys" && m.Mobile == "201012345678" && m.Message.StartsWith("Dear Ahmed") && m.File.EndsWith(".pdf"));
+            Assert.False(await service.SendPDFClient(shortMobile, "https", "erp.test", 1, "u1"));
+
+            var config = host.Db.ClientConfigurations.Single();
+            config.Json = config.Json.Replace("\"ConfirmMessageBy\":" + (int)PostTypeEnum.AllSys, "\"ConfirmMessageBy\":" + (int)PostTypeEnum.SMMControl);
+            host.Db.SaveChanges();
+            Assert.True(await service.SendPDFWorker(id, "https", "erp.test", 1, "u1"));
+            Assert.Contains(PostGatewayServer.Messages, m => m.Gateway == "SMMControl" && m.Mobile == "201198765432" && m.Message == "Hi Sayed, customer Ahmed 01012345678" && m.File.StartsWith("https://erp.test/1/"));
+
+            var done = host.Db.MovingFurnitures.Where(s => s.CustomerId == 1).ToList();
+            done.ForEach(s => s.Status = 2);
+            host.Db.SaveChanges();
+            Assert.True(await service.FeedbackMessage(new DateTime(2026, 5, 3), 1, "u1"));
+            Assert.Contains(PostGatewayServer.Messages, m => m.Gateway == "SMMControl" && m.Message == "Thanks Ahmed");
+
+            var logs = host.MongoDocuments<HttpClientRequestLog>("HttpClientRequestLog");
+            Assert.Equal(["AllSys", "SMMControl", "SMMControl"], logs.Select(l => l.HttpClientRequestLogType));
+            Assert.All(logs, l => Assert.Equal(System.Net.HttpStatusCode.OK, l.StatusCode));
         }
 
         [Fact]
