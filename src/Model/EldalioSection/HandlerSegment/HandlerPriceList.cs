@@ -1,5 +1,4 @@
 using Model.ProductSection;
-using Model.EldalioSection.HandlerSegment.HandlerSettings;
 
 namespace Model.EldalioSection.HandlerSegment.PriceList
 {
@@ -19,7 +18,6 @@ namespace Model.EldalioSection.HandlerSegment.PriceList
         public int HandlerPriceListId { get; set; }
         public HandlerPriceList? HandlerPriceList { get; set; }
         public int? HandlerUnitId { get; set; }
-        public HandlerUnit? HandlerUnit { get; set; }
         public float Price { get; set; }
     }
 

@@ -1,5 +1,3 @@
-using Model.EldalioSection.RSSegment.RSSettings;
-
 namespace Model.EldalioSection.RSSegment.PriceList
 {
     // A supplier's rolling-shutter prices: per square meter of a unit, per motor and per remote.
@@ -15,13 +13,9 @@ namespace Model.EldalioSection.RSSegment.PriceList
     {
         public int RSPriceListItemId { get; set; }
         public int RSPriceListId { get; set; }
-        public RSPriceList? RSPriceList { get; set; }
         public int? RSUnitId { get; set; }
-        public RSUnit? RSUnit { get; set; }
         public int? RSMotorTypeId { get; set; }
-        public RSMotorType? RSMotorType { get; set; }
         public int? RSRemoteTypeId { get; set; }
-        public RSRemoteType? RSRemoteType { get; set; }
         public float Price { get; set; }
     }
 }
@@ -38,7 +32,6 @@ namespace Model.EldalioSection.RSSegment.RSSettings
     {
         public int RSUnitId { get; set; }
         public int RSUnitTypeId { get; set; }
-        public RSUnitType? RSUnitType { get; set; }
         public string Name { get; set; } = "";
         // kg per square meter
         public decimal UnitWeight { get; set; }

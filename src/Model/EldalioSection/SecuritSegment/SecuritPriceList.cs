@@ -1,5 +1,4 @@
 using Model.ProductSection;
-using Model.EldalioSection.SecuritSegment.SecuritSettings;
 
 namespace Model.EldalioSection.SecuritSegment.PriceList
 {
@@ -19,13 +18,9 @@ namespace Model.EldalioSection.SecuritSegment.PriceList
         public int SecuritPriceListId { get; set; }
         public SecuritPriceList? SecuritPriceList { get; set; }
         public int? SecuritUnitId { get; set; }
-        public SecuritUnit? SecuritUnit { get; set; }
         public int? SecuritUnitTypeId { get; set; }
-        public SecuritUnitType? SecuritUnitType { get; set; }
         public int? SecuritColorId { get; set; }
-        public SecuritColor? SecuritColor { get; set; }
         public int? SecuritGlassTypeId { get; set; }
-        public SecuritGlassType? SecuritGlassType { get; set; }
         public float Price { get; set; }
     }
 

@@ -1,6 +1,3 @@
-using Model.ProductSection;
-using Model.EldalioSection.UPVCSegment.UPVCSettings;
-
 namespace Model.EldalioSection.UPVCSegment.PriceList
 {
     // A supplier's UPVC prices: per product unit and color.
@@ -18,11 +15,8 @@ namespace Model.EldalioSection.UPVCSegment.PriceList
         public int UPVCPriceListId { get; set; }
         public UPVCPriceList? UPVCPriceList { get; set; }
         public int ProductId { get; set; }
-        public Product? Product { get; set; }
         public int? ProductUnitId { get; set; }
-        public ProductUnit? ProductUnit { get; set; }
         public int? UPVCUnitColorId { get; set; }
-        public UPVCUnitColor? UPVCUnitColor { get; set; }
         public float Price { get; set; }
     }
 }
