@@ -221,7 +221,8 @@ namespace ClientService.Tests
             using var host = Seeded();
             host.Db.SecuritUnits.Add(new SecuritUnit { SecuritUnitId = 1, ClientId = 1, Code = 1, Name = "Door" });
             host.Db.UPVCUnits.Add(new UPVCUnit { UPVCUnitId = 1, ClientId = 1, Code = 1, Name = "Window" });
-            host.Db.UPVCAssayItems.Add(new UPVCAssayItem { UPVCAssayItemId = 1, ClientId = 1, Code = 1 });
+            host.Db.Customers.Add(new Model.CustomerSection.Customer { CustomerId = 1, ClientId = 1, Code = 1, Name = "Customer" });
+            host.Db.UPVCAssaies.Add(new UPVCAssay { UPVCAssayId = 1, ClientId = 1, Code = 1, CustomerId = 1, UPVCAssayItem = { new UPVCAssayItem { UPVCAssayItemId = 1, ClientId = 1, Code = 1 } } });
             host.Db.SaveChanges();
 
             var securit = host.Service<SecuritUnitService>();
