@@ -128,6 +128,52 @@ namespace ClientService.Tests
         }
 
         [Fact]
+        public async Task MoneyLedger_InsertRemove_CrudSearchStatisticsSummariesAndReport()
+        {
+            using var host = new TestHost();
+            var ledger = host.Service<ClientMoneyTransactionService>();
+            var day1 = new DateTime(2026, 1, 5, 10, 0, 0);
+            var cash = await ledger.Insert(500, 0, day1, 1, 1, ClientMoneyTransactionTypeEnum.CollectCustomer, 1, TestHost.UserId);
+            await ledger.Insert(0, 120, day1.AddMonths(1), 1, 1, ClientMoneyTransactionTypeEnum.Expense, 1, TestHost.UserId);
+            var manual = await ledger.Insert(new ClientMoneyTransactionViewModel { In = 30, TransactionDate = day1, ClientBranchId = 1, ClientLockerId = 1, Notes = "petty cash" }, 1, TestHost.UserId);
+            Assert.Equal((1, 3), (cash.Code, manual.Code));
+
+            var all = new ClientMoneyTransactionSearchModel { DateFrom = day1.AddDays(-1), DateTo = day1.AddMonths(2) };
+            var found = await ledger.Search(new ClientMoneyTransactionSearchModel { Notes = "petty", DateFrom = day1, DateTo = day1 }, 1, TestHost.UserId);
+            Assert.Equal(1, found.Total);
+            Assert.Contains("\"ClientLockerName\":\"Locker\"", Json(found.Data));
+            Assert.Equal("{\"In\":530.0,\"Out\":120.0,\"TotalIn\":530.0,\"TotalOut\":120.0}", Json(await ledger.Statistics(all, 1, TestHost.UserId)));
+            Assert.Equal("[{\"Day\":5,\"Year\":2026,\"Month\":2,\"In\":0.0,\"Out\":120.0},{\"Day\":5,\"Year\":2026,\"Month\":1,\"In\":530.0,\"Out\":0.0}]", Json((await ledger.SummeryByDay(all, 1, TestHost.UserId)).Data));
+            Assert.Equal(2, (await ledger.SummeryByMonth(all, 1, TestHost.UserId)).Total);
+            Assert.Equal("[{\"Year\":2026,\"In\":530.0,\"Out\":120.0}]", Json((await ledger.SummeryByYear(all, 1, TestHost.UserId)).Data));
+            Assert.Equal(3, (await ledger.SummeryByType(all, 1, TestHost.UserId)).Total);
+            Assert.Equal("[{\"ClientLockerId\":1,\"Code\":1,\"In\":530.0,\"Out\":120.0,\"ClientLocker\":\"Locker\"}]", Json((await ledger.SummeryByLocker(all, 1, TestHost.UserId)).Data));
+
+            var report = await ledger.ExportSummeryByLocker(all, 1, TestHost.UserId);
+            var text = System.Text.Encoding.UTF8.GetString(File.ReadAllBytes(report));
+            Assert.Contains("Client One", text);
+            Assert.Contains("Balance: 410", text);
+
+            Assert.Equal(1, await ledger.Remove(1, cash.ClientMoneyTransactionId, ClientMoneyTransactionTypeEnum.CollectCustomer));
+            Assert.True(await ledger.Delete(manual.ClientMoneyTransactionId, 1, TestHost.UserId));
+            Assert.Equal([120f], host.Db.ClientMoneyTransactions.Select(s => s.Out));
+        }
+
+        [Fact]
+        public async Task MoneyLedger_Refuses_InAndOutTogether_AndLockersTheUserDoesNotHold()
+        {
+            using var host = new TestHost();
+            host.Db.ClientLockers.Add(new ClientLocker { ClientLockerId = 2, ClientId = 1, ClientBranchId = 1, Code = 2, Name = "Safe" });
+            host.Db.SaveChanges();
+            var ledger = host.Service<ClientMoneyTransactionService>();
+
+            await Assert.ThrowsAsync<Exception>(() => ledger.Insert(10, 5, DateTime.UtcNow, 1, 1, ClientMoneyTransactionTypeEnum.Transfer, 1, TestHost.UserId));
+            await Assert.ThrowsAsync<Exception>(() => ledger.Insert(new ClientMoneyTransactionViewModel { In = 10, ClientBranchId = 1, ClientLockerId = 2 }, 1, TestHost.UserId));
+            Assert.Null(await ledger.Search(new ClientMoneyTransactionSearchModel { ClientLockerList = [2] }, 1, TestHost.UserId));
+            Assert.Empty(host.Db.ClientMoneyTransactions);
+        }
+
+        [Fact]
         public async Task MoneyTransfer_InsertEditDelete_TwoLinkedRows()
         {
             using var host = new TestHost();

@@ -1,4 +1,7 @@
 using Core.Enum.Table;
+using Model.CustomerSection;
+using Model.ExpenseSection;
+using Model.SupplierSection;
 
 namespace Model.ClientSection
 {
@@ -18,6 +21,14 @@ namespace Model.ClientSection
         public ClientLocker ClientLocker { get; set; } = null!;
         public int? RelatedClientMoneyTransactionId { get; set; }
         public ClientMoneyTransaction? RelatedClientMoneyTransaction { get; set; }
+
+        // The documents that made the movement; each points here by its own key (see ClientMoneyTransactionConfiguration).
+        public CustomerMoneyTransaction? CashCustomerMoneyTransaction { get; set; }
+        public CustomerMoneyTransaction? VisaCustomerMoneyTransaction { get; set; }
+        public SupplierMoneyTransaction? SupplierMoneyTransaction { get; set; }
+        public Expense? Expense { get; set; }
+        public CustomerBankCheck? CustomerBankCheck { get; set; }
+        public CustomerBankCheck? CollectionCustomerBankCheck { get; set; }
     }
 
     public class ClientMoneyTransactionCategory : BaseClientEntity

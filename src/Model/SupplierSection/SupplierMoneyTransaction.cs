@@ -9,6 +9,7 @@ namespace Model.SupplierSection
     {
         public int SupplierMoneyTransactionId { get; set; }
         public int SupplierId { get; set; }
+        public Supplier Supplier { get; set; } = null!;
         public float In { get; set; }
         public float Out { get; set; }
         public int? ClientLockerId { get; set; }
