@@ -9,6 +9,10 @@ using Core.Security;
 using Microsoft.Extensions.Options;
 using Model.ClientSection;
 using Model.ClientUserSection;
+using Model.CustomerSection;
+using Model.ProductSection;
+using Model.SellerSection;
+using Model.StockTransactionSection.Sales;
 using Newtonsoft.Json;
 
 namespace ClientService.Tests
@@ -201,6 +205,33 @@ namespace ClientService.Tests
             Assert.Null(await transfers.Insert(new ClientMoneyTransferViewModel { ClientLockerFrom = 1, ClientLockerTo = 1, Amount = 10 }, 1, TestHost.UserId));
             Assert.Null(await transfers.Insert(new ClientMoneyTransferViewModel { ClientLockerFrom = 1, ClientLockerTo = 2, Amount = 0 }, 1, TestHost.UserId));
             Assert.Empty(host.Db.ClientMoneyTransactions);
+        }
+
+        [Fact]
+        public async Task DailyJournal_PaymentsWithTheirBills_PostPaidBills_AndStatistics()
+        {
+            using var host = new TestHost();
+            var day = new DateTime(2026, 3, 1, 9, 0, 0);
+            host.Db.Customers.Add(new Customer { CustomerId = 1, ClientId = 1, Code = 1, Name = "Omar", Mobile = "0100" });
+            host.Db.Sellers.Add(new Seller { SellerId = 1, ClientId = 1, Code = 1, Name = "Sami" });
+            host.Db.ProductPriceTypes.Add(new ProductPriceType { ProductPriceTypeId = 1, ClientId = 1, Code = 1, Name = "Retail" });
+            host.Db.SalesBills.AddRange(
+                new SalesBill { SalesBillId = 1, ClientId = 1, Code = 1, CustomerId = 1, SellerId = 1, ClientStockId = 1, ClientBranchId = 1, ProductPriceTypeId = 1, ReleaseDate = day, Total = 100, Discount = 10 },
+                new SalesBill { SalesBillId = 2, ClientId = 1, Code = 2, CustomerId = 1, SellerId = 1, ClientStockId = 1, ClientBranchId = 1, ProductPriceTypeId = 1, ReleaseDate = day, Total = 50 });
+            host.Db.CustomerMoneyTransactions.Add(new CustomerMoneyTransaction { CustomerMoneyTransactionId = 1, ClientId = 1, Code = 1, CustomerId = 1, ClientBranchId = 1, CashLockerId = 1, PayCash = 90, TransactionDate = day });
+            host.Db.SalesBillPayments.Add(new SalesBillPayment { ClientId = 1, Code = 1, SalesBillId = 1, CustomerMoneyTransactionId = 1, Paid = 90 });
+            host.Db.SaveChanges();
+            var journal = host.Service<DailyJournalService>();
+            var model = new DailyJournalSearchModel { DateFrom = day, DateTo = day };
+
+            var payments = await journal.CustomerMoneyTransactionSummery(model, 1, TestHost.UserId);
+            var payment = Assert.IsType<DailyJournalSummeryViewModel>(Assert.Single((IEnumerable<DailyJournalSummeryViewModel>)payments.Data));
+            Assert.Equal(("Omar", "Locker", 90f, "Main"), (payment.CustomerName, payment.CashLocker, payment.TotalValue, payment.ClientBranch));
+            Assert.Contains("\"SalesBillCode\":1", Json(payment.SalesBills));
+            var postPaid = await journal.PostPaidBillsSummery(model, 1, TestHost.UserId);
+            Assert.Equal((1, 50f), (postPaid.Total, Assert.Single((IEnumerable<DailyJournalSummeryViewModel>)postPaid.Data).TotalValue));
+            Assert.Equal("{\"CustomerMoneyTransactionSummery\":{\"Count\":1,\"TotalVisa\":0.0,\"TotalCash\":90.0},\"PostPaidBillsSummery\":{\"Count\":1,\"Total\":50.0}}", Json(await journal.Statistics(model, 1, TestHost.UserId)));
+            Assert.Null(await journal.Statistics(new DailyJournalSearchModel { ClientLockerList = [2] }, 1, TestHost.UserId));
         }
 
         [Fact]

@@ -3,7 +3,6 @@ using ClientModel;
 using Core.Helper;
 using Model;
 using AutoMapper;
-using static Core.GeneralStatistics.Statistics;
 using Core.Model;
 using Mongo;
 using MongoDB.Driver;
@@ -28,7 +27,7 @@ namespace ClientService.ClientSection
             else await CheckClientUserClientBranch(model.ClientBranchList, clientUserId);
             if (model.ClientLockerList == null || model.ClientLockerList.Count == 0)
                 model.ClientLockerList = await GetClientUserLockers(clientUserId);
-            else await CheckClientUserClientBranch(model.ClientLockerList, clientUserId);
+            else await CheckClientUserClientLocker(model.ClientLockerList, clientUserId);
             model.DateFrom = DateTimeHelper.ChangeTime(model.DateFrom, 0, 0, 0, 0);
             model.DateTo = DateTimeHelper.ChangeTime(model.DateTo, 23, 59, 59, 0);
 

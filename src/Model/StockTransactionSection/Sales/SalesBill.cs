@@ -16,6 +16,7 @@ namespace Model.StockTransactionSection.Sales
         public int ClientStockId { get; set; }
         public ClientStock ClientStock { get; set; } = null!;
         public int ClientBranchId { get; set; }
+        public ClientBranch ClientBranch { get; set; } = null!;
         public int ProductPriceTypeId { get; set; }
         public ProductPriceType? ProductPriceType { get; set; }
         public DateTime ReleaseDate { get; set; }
