@@ -148,7 +148,8 @@ namespace ClientService.Tests
             Assert.Contains("\"ClientLockerName\":\"Locker\"", Json(found.Data));
             Assert.Equal("{\"In\":530.0,\"Out\":120.0,\"TotalIn\":530.0,\"TotalOut\":120.0}", Json(await ledger.Statistics(all, 1, TestHost.UserId)));
             Assert.Equal("[{\"Day\":5,\"Year\":2026,\"Month\":2,\"In\":0.0,\"Out\":120.0},{\"Day\":5,\"Year\":2026,\"Month\":1,\"In\":530.0,\"Out\":0.0}]", Json((await ledger.SummeryByDay(all, 1, TestHost.UserId)).Data));
-            Assert.Equal(2, (await ledger.SummeryByMonth(all, 1, TestHost.UserId)).Total);
+            var secondMonth = await ledger.SummeryByMonth(new ClientMoneyTransactionSearchModel { DateFrom = all.DateFrom, DateTo = all.DateTo, Skip = 1, Take = 1 }, 1, TestHost.UserId);
+            Assert.Equal((2, "[{\"Year\":2026,\"Month\":1,\"In\":530.0,\"Out\":0.0}]"), (secondMonth.Total, Json(secondMonth.Data)));
             Assert.Equal("[{\"Year\":2026,\"In\":530.0,\"Out\":120.0}]", Json((await ledger.SummeryByYear(all, 1, TestHost.UserId)).Data));
             Assert.Equal(3, (await ledger.SummeryByType(all, 1, TestHost.UserId)).Total);
             Assert.Equal("[{\"ClientLockerId\":1,\"Code\":1,\"In\":530.0,\"Out\":120.0,\"ClientLocker\":\"Locker\"}]", Json((await ledger.SummeryByLocker(all, 1, TestHost.UserId)).Data));

@@ -213,7 +213,7 @@ namespace ClientService.ClientSection
                 return new SearchResponseViewModel()
                 {
                     Total = qurey.Count(),
-                    Data = qurey.Take(model.Take).Skip(model.Skip).ToList()
+                    Data = qurey.Skip(model.Skip).Take(model.Take).ToList()
                 };
             }
             catch (Exception e)
@@ -268,7 +268,7 @@ namespace ClientService.ClientSection
                 return new SearchResponseViewModel()
                 {
                     Total = query.Count(),
-                    Data = query.Take(model.Take).Skip(model.Skip).ToList()
+                    Data = query.Skip(model.Skip).Take(model.Take).ToList()
                 };
             }
             catch (Exception e)
@@ -295,7 +295,7 @@ namespace ClientService.ClientSection
                 return new SearchResponseViewModel()
                 {
                     Total = query.Count(),
-                    Data = query.Take(model.Take).Skip(model.Skip).ToList()
+                    Data = query.Skip(model.Skip).Take(model.Take).ToList()
                 };
             }
             catch (Exception e)
@@ -321,7 +321,7 @@ namespace ClientService.ClientSection
                 return new SearchResponseViewModel()
                 {
                     Total = query.Count(),
-                    Data = query.Take(model.Take).Skip(model.Skip).ToList()
+                    Data = query.Skip(model.Skip).Take(model.Take).ToList()
                 };
             }
             catch (Exception e)
@@ -347,7 +347,7 @@ namespace ClientService.ClientSection
                 return new SearchResponseViewModel()
                 {
                     Total = query.Count(),
-                    Data = query.Take(model.Take).Skip(model.Skip).ToList()
+                    Data = query.Skip(model.Skip).Take(model.Take).ToList()
                 };
             }
             catch (Exception e)
