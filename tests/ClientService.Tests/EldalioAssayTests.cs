@@ -1,6 +1,20 @@
 using ClientService.EldalioSection;
 using ClientService.EldalioSection.UPVCSegment.Cutting;
+using System.Text;
+using ClientModel.EldalioSection.HandlerSegment.Assay;
+using ClientModel.EldalioSection.RSSegment.Assay;
+using ClientModel.EldalioSection.SecuritSegment.Assay;
+using ClientService.ClientUserSection;
+using ClientService.EldalioSection.HandlerSegment;
+using ClientService.EldalioSection.RSSegment;
+using ClientService.EldalioSection.SecuritSegment;
 using Model.ClientSection;
+using Model.ClientUserSection;
+using Model.EldalioSection.HandlerSegment.HandlerSettings;
+using Model.EldalioSection.RSSegment.PriceList;
+using Model.EldalioSection.RSSegment.RSSettings;
+using Model.EldalioSection.SecuritSegment.SecuritSettings;
+using Model.ProductSection;
 using Model.CustomerSection;
 using Model.EldalioSection.HandlerSegment.Assay;
 using Model.EldalioSection.HandlerSegment.PriceList;
@@ -25,6 +39,180 @@ namespace ClientService.Tests
         }
 
         static string Text(string path) => File.ReadAllText(path);
+
+        static ClientUserService Users(TestHost host) => host.Service<ClientUserService>();
+
+        // RS settings and price list 1: unit 1 at 100/m², any other unit at 80/m², motor 1 at 500, remote 1 at 200.
+        static void SeedRS(TestHost host)
+        {
+            host.Db.RSUnitTypes.Add(new RSUnitType { RSUnitTypeId = 1, ClientId = 1, Code = 1, Name = "هارد فوم" });
+            host.Db.RSUnits.AddRange(new RSUnit { RSUnitId = 1, ClientId = 1, Code = 1, RSUnitTypeId = 1, Name = "شريحة 5", UnitWeight = 5 },
+                new RSUnit { RSUnitId = 2, ClientId = 1, Code = 2, RSUnitTypeId = 1, Name = "شريحة 8", UnitWeight = 8 });
+            host.Db.RSUploadTypes.AddRange(new RSUploadType { RSUploadTypeId = 1, ClientId = 1, Code = 1, Name = "يدوي" },
+                new RSUploadType { RSUploadTypeId = 2, ClientId = 1, Code = 2, Name = "موتور" }, new RSUploadType { RSUploadTypeId = 3, ClientId = 1, Code = 3, Name = "ريموت" });
+            host.Db.RSMotorTypes.Add(new RSMotorType { RSMotorTypeId = 1, ClientId = 1, Code = 1, Name = "صيني" });
+            host.Db.RSRemoteTypes.Add(new RSRemoteType { RSRemoteTypeId = 1, ClientId = 1, Code = 1, Name = "ريموت 1" });
+            host.Db.RSPriceLists.Add(new RSPriceList { RSPriceListId = 1, ClientId = 1, Code = 1, RSPriceListItem = [
+                new RSPriceListItem { ClientId = 1, Code = 1, RSUnitId = 1, Price = 100 }, new RSPriceListItem { ClientId = 1, Code = 2, Price = 80 },
+                new RSPriceListItem { ClientId = 1, Code = 3, RSMotorTypeId = 1, Price = 500 }, new RSPriceListItem { ClientId = 1, Code = 4, RSRemoteTypeId = 1, Price = 200 }] });
+            host.Db.SaveChanges();
+        }
+
+        static RSAssayItemViewModel RSItem(int unit, int upload) =>
+            new() { Width = 200, Height = 150, Amount = 2, RSUnitTypeId = 1, RSUnitId = unit, RSUploadTypeId = upload, RSMotorTypeId = 1, RSRemoteTypeId = 1 };
+
+        // Product 1 in unit 1 ("piece"), handrail unit 1 and Securit unit/color/glass 1 with price lists 1.
+        static void SeedProductLists(TestHost host)
+        {
+            host.Db.Units.Add(new Unit { UnitId = 1, ClientId = 1, Code = 1, Name = "piece" });
+            host.Db.Products.Add(new Product { ProductId = 1, ClientId = 1, Code = 1, Name = "Lock", ProductUnit = [new ProductUnit { ProductUnitId = 1, ClientId = 1, UnitId = 1 }] });
+            host.Db.HandlerUnits.Add(new HandlerUnit { HandlerUnitId = 1, ClientId = 1, Code = 1, Name = "Steel" });
+            host.Db.HandlerPriceLists.Add(new HandlerPriceList { HandlerPriceListId = 1, ClientId = 1, Code = 1,
+                HandlerPriceListItem = [new HandlerPriceListItem { ClientId = 1, Code = 1, HandlerUnitId = 1, Price = 100 }],
+                HandlerProductPriceListItem = [new HandlerProductPriceListItem { ClientId = 1, Code = 1, ProductId = 1, ProductUnitId = 1, Price = 50 }] });
+            host.Db.SecuritUnits.Add(new SecuritUnit { SecuritUnitId = 1, ClientId = 1, Code = 1, Name = "Window" });
+            host.Db.SecuritColors.Add(new SecuritColor { SecuritColorId = 1, ClientId = 1, Code = 1, Name = "Black" });
+            host.Db.SecuritGlassTypes.Add(new SecuritGlassType { SecuritGlassTypeId = 1, ClientId = 1, Code = 1, Name = "Clear" });
+            host.Db.SecuritPriceLists.Add(new SecuritPriceList { SecuritPriceListId = 1, ClientId = 1, Code = 1,
+                SecuritPriceListItem = [new SecuritPriceListItem { ClientId = 1, Code = 1, SecuritUnitId = 1, SecuritColorId = 1, SecuritGlassTypeId = 1, Price = 300 }],
+                SecuritProductPriceListItem = [new SecuritProductPriceListItem { ClientId = 1, Code = 1, ProductId = 1, ProductUnitId = 1, Price = 50 }] });
+            host.Db.SaveChanges();
+        }
+
+        [Fact]
+        public async Task RSAssay_InsertEditSearchReportAndDelete()
+        {
+            using var host = new TestHost();
+            Seed(host);
+            SeedRS(host);
+            var service = host.Service<RSAssayService>(Users(host), new EldalioAssayReportHelper(host.Db));
+
+            var assay = await service.Insert(new RSAssayViewModel { CustomerId = 1, ClientBranchId = 1, RSPriceListId = 1, ReleaseDate = DateTime.UtcNow, Notes = "Villa  Gate",
+                RSAssayItem = [RSItem(1, 1), RSItem(1, 2)] }, 1, "u1");
+            Assert.Equal(10, assay.ProfitRatio);
+            Assert.Equal(600 + 1600, assay.TotalProductCost);
+            Assert.Equal(15, assay.RSAssayItem[0].NewtonPower);
+
+            assay.Notes = "Villa gate north";
+            assay.RSAssayItem_Delete = [assay.RSAssayItem[1].RSAssayItemId.Value];
+            assay.RSAssayItem = [assay.RSAssayItem[0]];
+            assay.RSAssayItem[0].Amount = 1;
+            var edited = await service.Edit(assay, 1, "u1");
+            Assert.Equal(300, edited.TotalProductCost);
+            Assert.Single(edited.RSAssayItem);
+
+            var found = await service.Search(new RSAssaySearchModel { Notes = "VILLA  Gate", Take = 10 }, 1, "u1");
+            Assert.Equal(1, found.Total);
+            Assert.Equal(0, (await service.Search(new RSAssaySearchModel { Notes = "villa", CustomerId = 2, Take = 10 }, 1, "u1")).Total);
+            Assert.Contains("Total: 330", Text(await service.ExportReport(edited.RSAssayId.Value, 1, "u1")));
+
+            Assert.True(await service.Delete(edited.RSAssayId.Value, 1, "u1"));
+            Assert.Null(await service.GetById(edited.RSAssayId.Value, 1, "u1"));
+            Assert.Empty(host.Db.RSAssayItems);
+        }
+
+        [Fact]
+        public async Task RSAssay_ItemPriceFollowsAreaTiersAndUploadType()
+        {
+            using var host = new TestHost();
+            Seed(host);
+            SeedRS(host);
+            var service = host.Service<RSAssayService>(Users(host), new EldalioAssayReportHelper(host.Db));
+
+            var items = (await service.Insert(new RSAssayViewModel { CustomerId = 1, ClientBranchId = 1, RSPriceListId = 1, ReleaseDate = DateTime.UtcNow,
+                RSAssayItem = [RSItem(1, 1), RSItem(1, 2), RSItem(1, 3), RSItem(2, 1)] }, 1, "u1")).RSAssayItem;
+
+            // 6 m² at the unit's 100 (the other unit at the general 80); motor 2 × 500 only when driven by motor or remote, remote 2 × 200 only by remote
+            Assert.Equal([600m, 1600m, 2000m, 480m], items.Select(i => i.UnitCost));
+            Assert.Equal([100f, 100f, 100f, 80f], items.Select(i => i.MeterPrice.Value));
+            Assert.Equal(6f, items[0].AreaSquareMeters);
+            Assert.DoesNotContain("موتور", items[0].PriceBreakdown);
+            Assert.Contains("ريموت", items[2].PriceBreakdown);
+        }
+
+        [Fact]
+        public async Task Assays_ClientWithoutMoneyConfigurationIsRefusedUnlessTheUserMayEditTheRatio()
+        {
+            using var host = new TestHost();
+            Seed(host, money: null);
+            SeedRS(host);
+            SeedProductLists(host);
+            var users = Users(host);
+            var rs = host.Service<RSAssayService>(users, new EldalioAssayReportHelper(host.Db));
+            var rsModel = new RSAssayViewModel { CustomerId = 1, ClientBranchId = 1, RSPriceListId = 1, ReleaseDate = DateTime.UtcNow, RSAssayItem = [RSItem(1, 1)] };
+
+            Assert.Null(await rs.Insert(rsModel, 1, "u1"));
+            Assert.Null(await host.Service<SecuritAssayService>(users, null, null, null).Insert(new SecuritAssayViewModel { CustomerId = 1, SecuritPriceListId = 1,
+                SecuritAssayItem = [new SecuritAssayItemViewModel { Width = 100, Height = 100, Amount = 1 }] }, 1, "u1"));
+            Assert.Null(await host.Service<HandlerAssayService>(users, null, null, null).Insert(new HandlerAssayViewModel { CustomerId = 1, HandlerPriceListId = 1 }, 1, "u1"));
+            Assert.Empty(host.Db.RSAssaies);
+            Assert.Empty(host.Db.SecuritAssaies);
+            Assert.Empty(host.Db.HandlerAssaies);
+
+            host.Db.ClientUsers.Add(new ClientUser { Id = "u1", ClientId = 1, UserName = "u1" });
+            host.Db.ClientUserPermissions.Add(new ClientUserPermission { ClientUserId = "u1", PartTypeId = Core.Enum.Table.PartTypeEnum.RSAssay, PermissionTypeId = Core.Enum.Table.PermissionTypeEnum.EditAssayProfitRatio });
+            host.Db.SaveChanges();
+            rsModel.ProfitRatio = 3;
+            Assert.Equal(3, (await rs.Insert(rsModel, 1, "u1")).ProfitRatio);
+        }
+
+        [Fact]
+        public async Task ParseFormImage_ReadsTheShutterFormThroughTheVisionApi()
+        {
+            await using var vision = await VisionApi.VisionApiServer.Start("http://127.0.0.1:0");
+            using var host = new TestHost();
+            Seed(host);
+            SeedRS(host);
+            host.Db.ClientConfigurations.Add(new ClientConfiguration { ClientId = 1, ClientConfigurationTypeId = 5, Json = "{\"VisionApiKey\":\"key\",\"VisionApiUrl\":\"" + vision.Urls.First() + "\"}" });
+            host.Db.SaveChanges();
+            var service = host.Service<RSAssayService>(Users(host), new EldalioAssayReportHelper(host.Db));
+            var form = "{\"customerName\":\"Ahmed Ali\",\"phone\":\"0100\",\"items\":[{\"width\":200,\"height\":150,\"amount\":2,\"unitType\":\"هارد\",\"uploadType\":\"ريموت\",\"hasArch\":true,\"color\":\"white\"},{\"width\":0,\"height\":100,\"amount\":1}]}";
+
+            var result = await service.ParseFormImage(new MemoryStream(Encoding.UTF8.GetBytes(form)), "form.jpg", "image/jpeg", 1, "u1");
+
+            Assert.Equal("Ahmed Ali - 0100", result.SuggestedNotes);
+            var item = Assert.Single(result.Items);
+            Assert.Equal((200f, 2, 1, 3, 1, 1), (item.Width, item.Amount, item.RSUnitId.Value, item.RSUploadTypeId.Value, item.RSMotorTypeId.Value, item.RSRemoteTypeId.Value));
+            Assert.Equal("دوران | لون: white", item.Notes);
+            Assert.Single(result.Warnings);
+        }
+
+        [Fact]
+        public async Task SecuritAndHandlerAssays_PriceItemsAndProductLines()
+        {
+            using var host = new TestHost();
+            Seed(host);
+            SeedProductLists(host);
+            var users = Users(host);
+            var reports = new EldalioAssayReportHelper(host.Db);
+            var securit = host.Service<SecuritAssayService>(users, null, null, reports);
+            var handler = host.Service<HandlerAssayService>(users, null, null, reports);
+
+            var s = await securit.Insert(new SecuritAssayViewModel { CustomerId = 1, ClientBranchId = 1, SecuritPriceListId = 1, Notes = "tower",
+                SecuritAssayItem = [new SecuritAssayItemViewModel { Width = 100, Height = 200, Amount = 1, SecuritUnitId = 1, SecuritColorId = 1, SecuritGlassTypeId = 1 }],
+                SecuritProductAssay = [new SecuritProductAssayViewModel { ProductId = 1, ProductUnitId = 1, Count = 2 }] }, 1, "u1");
+            Assert.Equal((600m, 100m, 700m, 10m), (s.SecuritAssayItem[0].UnitCost.Value, s.SecuritProductAssay[0].UnitCost.Value, s.TotalProductCost, s.ProfitRatio.Value));
+            s.SecuritProductAssay[0].Count = 3;
+            Assert.Equal(750, (await securit.Edit(s, 1, "u1")).TotalProductCost);
+            Assert.Equal(1, (await securit.Search(new SecuritAssaySearchModel { Notes = "TOWER", Take = 5 }, 1, "u1")).Total);
+            Assert.Contains("Lock", Text(await securit.ExportReport(s.SecuritAssayId.Value, 1, "u1")));
+            Assert.True(await securit.Delete(s.SecuritAssayId.Value, 1, "u1"));
+            Assert.Empty(host.Db.SecuritProductAssaies);
+
+            host.Db.ClientConfigurations.Add(new ClientConfiguration { ClientId = 1, ClientConfigurationTypeId = 7, Json = Money });
+            host.Db.SaveChanges();
+            var h = await handler.Insert(new HandlerAssayViewModel { CustomerId = 1, ClientBranchId = 1, HandlerPriceListId = 1, Notes = "stairs",
+                HandlerAssayItem = [new HandlerAssayItemViewModel { Height = 300, Amount = 2, HandlerUnitId = 1 }],
+                HandlerProductAssay = [new HandlerProductAssayViewModel { ProductId = 1, ProductUnitId = 1, Count = 2 }] }, 1, "u1");
+            Assert.Equal((6f, 600m, 700m), (h.HandlerAssayItem[0].LinearMeters.Value, h.HandlerAssayItem[0].UnitCost.Value, h.TotalProductCost));
+            h.HandlerAssayItem_Delete = [h.HandlerAssayItem[0].HandlerAssayItemId.Value];
+            h.HandlerAssayItem = null;
+            Assert.Equal(100, (await handler.Edit(h, 1, "u1")).TotalProductCost);
+            Assert.Equal(1, (await handler.Search(new HandlerAssaySearchModel { Notes = "stairs", CustomerId = 1, Take = 5 }, 1, "u1")).Total);
+            Assert.Contains("AssayCode: 1", Text(await handler.ExportReport(h.HandlerAssayId.Value, 1, "u1")));
+            Assert.True(await handler.Delete(h.HandlerAssayId.Value, 1, "u1"));
+            Assert.Empty(host.Db.HandlerAssaies);
+        }
 
         [Fact]
         public async Task Reports_ExportEachSegmentsAssayAndNullForAnUnknownOne()

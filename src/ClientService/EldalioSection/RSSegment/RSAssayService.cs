@@ -1,14 +1,10 @@
 using AutoMapper;
 using ClientModel.EldalioSection.RSSegment.Assay;
 using ClientModel.EldalioSection.RSSegment.SqlView;
-using ClientModel.EldalioSection.ShutterSegment.Assay;
 using ClientService.ClientUserSection;
-using Core.Arguments;
-using Core.Enum.Reports;
 using Core.Enum.Table;
 using Core.Model;
 using Core.Model.ClientSection;
-using Core.Service;
 using DevExpress.XtraReports.Parameters;
 using Microsoft.EntityFrameworkCore;
 using Model;
@@ -16,7 +12,6 @@ using Model.EldalioSection.RSSegment.Assay;
 using Model.EldalioSection.RSSegment.PriceList;
 using Model.EldalioSection.RSSegment.RSSettings;
 using Model.EldalioSection.RSSegment.SqlView;
-using Model.EldalioSection.ShutterSegment.ShutterSettings;
 using Model.ClientSection;
 using Mongo;
 using MongoDB.Driver;
@@ -184,7 +179,7 @@ namespace ClientService.EldalioSection.RSSegment
 
                         if (rsAssayItem == null)
                         {
-                            await InsertRSAssayItem(item, rsAssaymodel.RSAssayId.Value, model.RSPriceListId, clientId, clientUserId);
+                            await InsertRSAssayItem(item, rsAssaymodel.RSAssayId, model.RSPriceListId, clientId, clientUserId);
                             continue;
                         }
 
@@ -220,8 +215,9 @@ namespace ClientService.EldalioSection.RSSegment
                         }
                     }
                 }
+                await db.SaveChangesAsync();
 
-                await UpdateTotalProductCost(rsAssaymodel.RSAssayId.Value, clientId);
+                await UpdateTotalProductCost(rsAssaymodel.RSAssayId, clientId);
                 await db.SaveChangesAsync();
 
                 await transaction.CommitAsync();
@@ -343,14 +339,14 @@ namespace ClientService.EldalioSection.RSSegment
 
             var clientConfig = await db.ClientConfigurations
                 .FirstOrDefaultAsync(s => s.ClientId == clientId
-                && s.ClientConfigurationTypeId == ClientConfigurationTypeEnum.Money);
+                && s.ClientConfigurationTypeId == (int)ClientConfigurationTypeEnum.Money);
 
             if (clientConfig == null)
             {
                 return false;
             }
 
-            var moneyConfig = JsonConvert.DeserializeObject<ClientConfiguration.MoneyConfig>(clientConfig.Json);
+            var moneyConfig = JsonConvert.DeserializeObject<Core.Model.ClientSection.ClientConfiguration.MoneyConfig>(clientConfig.Json);
             if (moneyConfig == null)
             {
                 return false;
@@ -523,7 +519,7 @@ namespace ClientService.EldalioSection.RSSegment
                 await imageStream.CopyToAsync(ms);
                 var bytes = ms.ToArray();
 
-                var post = await this.ClientConfig<ClientConfiguration.PostConfig>(clientId, ClientConfigurationTypeEnum.Post);
+                var post = await this.ClientConfig<Core.Model.ClientSection.ClientConfiguration.PostConfig>(clientId, ClientConfigurationTypeEnum.Post);
                 var apiKey = post.VisionApiKey;
                 if (string.IsNullOrWhiteSpace(apiKey))
                     apiKey = Environment.GetEnvironmentVariable("VISION_API_KEY")

@@ -4,7 +4,6 @@ using Core.Model;
 using DevExpress.XtraReports.UI;
 using ClientModel.EldalioSection.SecuritSegment.Assay;
 using ClientModel.EldalioSection.SecuritSegment.SqlView;
-using ClientPdfReports.EldalioSection.SecuritSegment.Report;
 using ClientService.ClientUserSection;
 using ClientService.StockTransactionSection.Helper;
 using Microsoft.EntityFrameworkCore;

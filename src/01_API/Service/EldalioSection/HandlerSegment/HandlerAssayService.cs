@@ -82,7 +82,7 @@ namespace ClientService.EldalioSection.HandlerSegment
             }
             catch (Exception ex)
             {
-                await this.LogError(ex, source: "HandlerAssay/GetById", clientId, clientUserId, extraData: id);
+                await this.LogError(ex, url: "HandlerAssay/GetById", clientId, clientUserId, model: id);
                 return null;
             }
         }
@@ -97,7 +97,7 @@ namespace ClientService.EldalioSection.HandlerSegment
                 if (!await clientUserSer.CheckPermission(clientUserId, clientId, PartTypeEnum.HandlerAssay, PermissionTypeEnum.AllowBoth))
                 {
                     var clientCongiguration = await this.db.ClientConfigurations.FirstOrDefaultAsync(s => s.ClientId == clientId
-                                                                          && s.ClientConfigurationTypeId == ClientConfigurationTypeEnum.BillsPermissionConfigurations);
+                                                                          && s.ClientConfigurationTypeId == (int)ClientConfigurationTypeEnum.BillsPermissionConfigurations);
 
                     if (clientCongiguration == null)
                     {
@@ -155,10 +155,10 @@ namespace ClientService.EldalioSection.HandlerSegment
                 if (HandlerAssay.ClientStockId.HasValue)
                 {
                     await stockTransactionLogHelper.Insert(type: type,
-                        entityId: HandlerAssay.HandlerAssayId,
+                        id: HandlerAssay.HandlerAssayId,
                         clientStockId: HandlerAssay.ClientStockId.Value,
-                        transactionDate: HandlerAssay.ReleaseDate,
-                        productList: HandlerAssay.HandlerProductAssay,
+                        date: HandlerAssay.ReleaseDate,
+                        list: HandlerAssay.HandlerProductAssay,
                         clientId: clientId,
                         clientUserId: clientUserId);
                     await stockTransactionStatisticsHelper.UpdateStatistics(HandlerAssay.HandlerProductAssay, inOutType, HandlerAssay.ClientStockId.Value, clientId, clientUserId);
@@ -173,7 +173,7 @@ namespace ClientService.EldalioSection.HandlerSegment
             {
                 await transaction.RollbackAsync();
                 await transaction.DisposeAsync();
-                await this.LogError(ex, source: "HandlerAssay/Insert", clientId, clientUserId, extraData: model);
+                await this.LogError(ex, url: "HandlerAssay/Insert", clientId, clientUserId, model: model);
                 return null;
             }
             finally
@@ -199,7 +199,7 @@ namespace ClientService.EldalioSection.HandlerSegment
                 if (!await clientUserSer.CheckPermission(clientUserId, clientId, PartTypeEnum.HandlerAssay, PermissionTypeEnum.AllowBoth))
                 {
                     var clientCongiguration = await this.db.ClientConfigurations.FirstOrDefaultAsync(s => s.ClientId == clientId
-                                                                          && s.ClientConfigurationTypeId == ClientConfigurationTypeEnum.BillsPermissionConfigurations);
+                                                                          && s.ClientConfigurationTypeId == (int)ClientConfigurationTypeEnum.BillsPermissionConfigurations);
 
                     if (clientCongiguration == null)
                     {
@@ -334,10 +334,10 @@ namespace ClientService.EldalioSection.HandlerSegment
                 if (HandlerAssay.ClientStockId.HasValue)
                 {
                     await stockTransactionLogHelper.Update(type: type,
-                                    entityId: data.HandlerAssayId,
+                                    id: data.HandlerAssayId,
                                     clientStockId: HandlerAssay.ClientStockId.Value,
-                                    transactionDate: HandlerAssay.ReleaseDate,
-                                    productList: newItemList,
+                                    date: HandlerAssay.ReleaseDate,
+                                    list: newItemList,
                                     clientId: clientId,
                                     clientUserId: clientUserId);
                     await stockTransactionStatisticsHelper.UpdateStatistics(newItemList, inOutType, HandlerAssay.ClientStockId.Value, clientId, clientUserId);
@@ -351,7 +351,7 @@ namespace ClientService.EldalioSection.HandlerSegment
             {
                 await transaction.RollbackAsync();
                 await transaction.DisposeAsync();
-                await this.LogError(ex, source: "HandlerPriceList/Edit", clientId, clientUserId, extraData: model);
+                await this.LogError(ex, url: "HandlerPriceList/Edit", clientId, clientUserId, model: model);
                 return null;
             }
             finally
@@ -394,7 +394,7 @@ namespace ClientService.EldalioSection.HandlerSegment
             {
                 await transaction.RollbackAsync();
                 await transaction.DisposeAsync();
-                await this.LogError(ex, source: "HandlerAssay/Delete", clientId, clientUserId, extraData: id);
+                await this.LogError(ex, url: "HandlerAssay/Delete", clientId, clientUserId, model: id);
                 return false;
             }
             finally
@@ -430,7 +430,7 @@ namespace ClientService.EldalioSection.HandlerSegment
             }
             catch (Exception ex)
             {
-                await this.LogError(ex, source: "HandlerAssay/Search", clientId, clientUserId, extraData: model);
+                await this.LogError(ex, url: "HandlerAssay/Search", clientId, clientUserId, model: model);
                 return null;
             }
         }

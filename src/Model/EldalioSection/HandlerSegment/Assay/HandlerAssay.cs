@@ -1,4 +1,6 @@
 using Core.Interface;
+using Microsoft.EntityFrameworkCore;
+using Microsoft.EntityFrameworkCore.Metadata.Builders;
 using Model.EldalioSection.HandlerSegment.HandlerSettings;
 using Model.EldalioSection.HandlerSegment.PriceList;
 using Model.ProductSection;
@@ -13,6 +15,12 @@ namespace Model.EldalioSection.HandlerSegment.Assay
         public int? ClientStockId { get; set; }
         public ICollection<HandlerAssayItem> HandlerAssayItem { get; set; } = new List<HandlerAssayItem>();
         public ICollection<HandlerProductAssay> HandlerProductAssay { get; set; } = new List<HandlerProductAssay>();
+    }
+
+    // The product lines come with the assay: Edit and Delete take the stock statistics back by them.
+    public class HandlerAssayConfiguration : IEntityTypeConfiguration<HandlerAssay>
+    {
+        public void Configure(EntityTypeBuilder<HandlerAssay> builder) => builder.Navigation(s => s.HandlerProductAssay).AutoInclude();
     }
 
     public class HandlerAssayItem : BaseClientEntity

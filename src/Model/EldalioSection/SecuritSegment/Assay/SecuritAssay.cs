@@ -1,4 +1,6 @@
 using Core.Interface;
+using Microsoft.EntityFrameworkCore;
+using Microsoft.EntityFrameworkCore.Metadata.Builders;
 using Model.EldalioSection.SecuritSegment.PriceList;
 using Model.EldalioSection.SecuritSegment.SecuritSettings;
 using Model.ProductSection;
@@ -13,6 +15,12 @@ namespace Model.EldalioSection.SecuritSegment.Assay
         public int? ClientStockId { get; set; }
         public ICollection<SecuritAssayItem> SecuritAssayItem { get; set; } = new List<SecuritAssayItem>();
         public ICollection<SecuritProductAssay> SecuritProductAssay { get; set; } = new List<SecuritProductAssay>();
+    }
+
+    // The product lines come with the assay: Edit and Delete take the stock statistics back by them.
+    public class SecuritAssayConfiguration : IEntityTypeConfiguration<SecuritAssay>
+    {
+        public void Configure(EntityTypeBuilder<SecuritAssay> builder) => builder.Navigation(s => s.SecuritProductAssay).AutoInclude();
     }
 
     public class SecuritAssayItem : BaseClientEntity
