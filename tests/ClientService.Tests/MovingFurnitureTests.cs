@@ -187,9 +187,12 @@ namespace ClientService.Tests
 
             var done = host.Db.MovingFurnitures.Where(s => s.CustomerId == 1).ToList();
             done.ForEach(s => s.Status = 2);
+            host.Db.Customers.Add(new Customer { CustomerId = 3, ClientId = 2, Code = 1, Name = "Other", Mobile = "01055555555" });
+            host.Db.MovingFurnitures.Add(new MovingFurniture { ClientId = 2, Code = 1, CustomerId = 3, ClientBranchId = 1, Status = 2, RequestDate = done[0].RequestDate, ExecuteDate = done[0].ExecuteDate, CreatedId = TestHost.UserId });
             host.Db.SaveChanges();
             Assert.True(await service.FeedbackMessage(new DateTime(2026, 5, 3), 1, "u1"));
             Assert.Contains(PostGatewayServer.Messages, m => m.Gateway == "SMMControl" && m.Message == "Thanks Ahmed");
+            Assert.DoesNotContain(PostGatewayServer.Messages, m => m.Message == "Thanks Other");
 
             var logs = host.MongoDocuments<HttpClientRequestLog>("HttpClientRequestLog");
             Assert.Equal(["AllSys", "SMMControl", "SMMControl"], logs.Select(l => l.HttpClientRequestLogType));

@@ -79,7 +79,7 @@ public partial class MovingFurnitureService : BaseBusinessService<Model.MovingFu
     {
         try
         {
-            var dataList = await db.MovingFurnitures.Include(s => s.Customer).Where(s => s.ExecuteDate == executeDate && s.MovingFurnitureStatus.Value == "Done").ToListAsync();
+            var dataList = await db.MovingFurnitures.Include(s => s.Customer).Where(s => s.ClientId == clientId && s.ExecuteDate == executeDate && s.MovingFurnitureStatus.Value == "Done").ToListAsync();
             var config = await ClientConfig<Core.Model.ClientSection.ClientConfiguration.PostConfig>(clientId, ClientConfigurationTypeEnum.Post);
 
             foreach (var data in dataList)
