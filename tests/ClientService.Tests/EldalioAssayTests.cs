@@ -1,5 +1,10 @@
 using ClientService.EldalioSection;
+using ClientService.EldalioSection.UPVCSegment;
 using ClientService.EldalioSection.UPVCSegment.Cutting;
+using ClientModel.EldalioSection.UPVCSegment.Assay;
+using Model.EldalioSection.UPVCSegment.PriceList;
+using Model.EldalioSection.UPVCSegment.UPVCSettings;
+using Newtonsoft.Json.Linq;
 using System.Text;
 using ClientModel.EldalioSection.HandlerSegment.Assay;
 using ClientModel.EldalioSection.RSSegment.Assay;
@@ -289,6 +294,95 @@ namespace ClientService.Tests
             Assert.Equal(UpvcCuttingFormulaEngine.PremierSectorLabel, UpvcCuttingFormulaEngine.SectorLabel(null));
             Assert.Equal(UpvcCuttingFormulaEngine.FoxySectorLabel, UpvcCuttingFormulaEngine.SectorLabel("foxy"));
             Assert.Equal(UpvcCuttingFormulaEngine.FoxyEcoSectorLabel, UpvcCuttingFormulaEngine.SectorLabel("فوكسي اقتصادي"));
+        }
+
+        // UPVC unit 8 (a one-leaf hinged window) taking 3 of product 1 per m², priced 40 in color 1 and 30 in any other; frame unit 13.
+        static void SeedUPVC(TestHost host, string priceListNotes)
+        {
+            host.Db.Units.Add(new Unit { UnitId = 1, ClientId = 1, Code = 1, Name = "bar" });
+            host.Db.Products.Add(new Product { ProductId = 1, ClientId = 1, Code = 1, Name = "Profile", ProductUnit = [new ProductUnit { ProductUnitId = 1, ClientId = 1, UnitId = 1 }] });
+            host.Db.UPVCUnits.AddRange(new UPVCUnit { UPVCUnitId = 8, ClientId = 1, Code = 1, Name = "شباك مفصلي", Config = "{\"Products\":[{\"ProductId\":1,\"ProductUnitId\":1,\"PerSquareMeter\":3}]}" },
+                new UPVCUnit { UPVCUnitId = 13, ClientId = 1, Code = 2, Name = "حلق مفصلي كبير" });
+            host.Db.UPVCUnitColors.AddRange(new UPVCUnitColor { UPVCUnitColorId = 1, ClientId = 1, Code = 1, Name = "أبيض" }, new UPVCUnitColor { UPVCUnitColorId = 2, ClientId = 1, Code = 2, Name = "بني" });
+            host.Db.UPVCGlassTypes.Add(new UPVCGlassType { UPVCGlassTypeId = 1, ClientId = 1, Code = 1, Name = "سنجل" });
+            host.Db.SilkTypes.Add(new SilkType { SilkTypeId = 1, ClientId = 1, Code = 1, Name = "سلك عادي" });
+            host.Db.UPVCPriceLists.Add(new UPVCPriceList { UPVCPriceListId = 1, ClientId = 1, Code = 1, Notes = priceListNotes, UPVCPriceListItem = [
+                new UPVCPriceListItem { ClientId = 1, Code = 1, ProductId = 1, ProductUnitId = 1, UPVCUnitColorId = 1, Price = 40 },
+                new UPVCPriceListItem { ClientId = 1, Code = 2, ProductId = 1, ProductUnitId = 1, Price = 30 }] });
+            host.Db.SaveChanges();
+        }
+
+        static UPVCAssayItemViewModel UPVCItem(int color) => new() { Width = 100, Height = 120, Amount = 2, UPVCUnitId = 8, HaliqId = 13, UPVCUnitColorId = color, UPVCGlassTypeId = 1 };
+
+        [Fact]
+        public async Task UPVCAssay_InsertEditSearchReportsAndLatestCosts()
+        {
+            using var host = new TestHost();
+            Seed(host);
+            SeedUPVC(host, "بريمير");
+            var service = host.Service<UPVCAssayService>(Users(host), new EldalioAssayReportHelper(host.Db));
+
+            var assay = await service.Insert(new UPVCAssayViewModel { CustomerId = 1, ClientBranchId = 1, UPVCPriceListId = 1, ReleaseDate = DateTime.UtcNow, Notes = "Flat 4",
+                UPVCAssayItem = [UPVCItem(1), UPVCItem(2)] }, 1, "u1");
+            // 2.4 m² × 3 bars at 40 (color 1) and at the any-color 30
+            Assert.Equal((288m, 216m, 504m, 10m), (assay.UPVCAssayItem[0].UnitCost.Value, assay.UPVCAssayItem[1].UnitCost.Value, assay.TotalProductCost, assay.ProfitRatio.Value));
+
+            assay.UPVCAssayItem_Delete = [assay.UPVCAssayItem[1].UPVCAssayItemId.Value];
+            assay.UPVCAssayItem = [assay.UPVCAssayItem[0]];
+            assay.UPVCAssayItem[0].SilkTypeId = 1;
+            Assert.Equal(288, (await service.Edit(assay, 1, "u1")).TotalProductCost);
+            Assert.Equal(1, (await service.Search(new UPVCAssaySearchModel { Notes = "flat 4", Take = 5 }, 1, "u1")).Total);
+            Assert.Contains("Total: 316.8", Text(await service.ExportReport(assay.UPVCAssayId.Value, 1, "u1")));
+
+            var cutting = Text(await service.ExportCuttingReport(assay.UPVCAssayId.Value, 1, "u1"));
+            Assert.Contains("مفصلي 70 — 1 ضلفة شباك", cutting);
+            Assert.Contains("ضلفة سلك", cutting);
+            Assert.Null(await service.ExportCuttingReport(99, 1, "u1"));
+
+            var latest = JObject.FromObject(await service.GetLatestCostsForCustomer(1, 1, "u1"));
+            Assert.Equal(288m, latest.Value<decimal>("TotalProductCost"));
+            Assert.Single(latest["Items"]);
+            Assert.Null(await service.GetLatestCostsForCustomer(2, 1, "u1"));
+
+            Assert.True(await service.Delete(assay.UPVCAssayId.Value, 1, "u1"));
+            Assert.Empty(host.Db.UPVCAssayItems);
+        }
+
+        [Fact]
+        public async Task UPVCAssay_CuttingReportOnlyForPriceListsWithCuttingTables()
+        {
+            using var host = new TestHost();
+            Seed(host);
+            SeedUPVC(host, "ألومنيوم");
+            var service = host.Service<UPVCAssayService>(Users(host), new EldalioAssayReportHelper(host.Db));
+            var assay = await service.Insert(new UPVCAssayViewModel { CustomerId = 1, ClientBranchId = 1, UPVCPriceListId = 1, UPVCAssayItem = [UPVCItem(1)] }, 1, "u1");
+
+            Assert.Null(await service.ExportCuttingReport(assay.UPVCAssayId.Value, 1, "u1"));
+        }
+
+        [Fact]
+        public async Task UPVCAssay_ParseFormImageAndSendPdfToTheCustomer()
+        {
+            await using var vision = await VisionApi.VisionApiServer.Start("http://127.0.0.1:0");
+            var gateway = PostGateways.PostGatewayServer.Start("http://127.0.0.1:0");
+            Environment.SetEnvironmentVariable(Post.AllSys.AllSysInterceptor.BaseUrlVariable, gateway);
+            using var host = new TestHost();
+            Seed(host);
+            SeedUPVC(host, "فوكسي");
+            host.Db.ClientConfigurations.Add(new ClientConfiguration { ClientId = 1, ClientConfigurationTypeId = 5,
+                Json = "{\"ConfirmMessageBy\":1,\"AllSysApiKey\":\"k\",\"VisionApiKey\":\"key\",\"VisionApiUrl\":\"" + vision.Urls.First() + "\"}" });
+            host.Db.SaveChanges();
+            var service = host.Service<UPVCAssayService>(Users(host), new EldalioAssayReportHelper(host.Db));
+            var form = "{\"customerName\":\"Ahmed Ali\",\"items\":[{\"width\":100,\"height\":120,\"amount\":1,\"unit\":\"شباك مفصلي\",\"color\":\"ابيض\",\"glassType\":\"سنجل\",\"hasSilk\":true},{\"width\":90,\"height\":90,\"amount\":1,\"unit\":\"باب جرار\"}]}";
+
+            var parsed = await service.ParseFormImage(new MemoryStream(Encoding.UTF8.GetBytes(form)), "form.jpg", "image/jpeg", 1, "u1");
+            var item = Assert.Single(parsed.Items);
+            Assert.Equal((8, 1, 1, 1), (item.UPVCUnitId.Value, item.UPVCUnitColorId.Value, item.UPVCGlassTypeId.Value, item.SilkTypeId.Value));
+            Assert.Contains("باب جرار", Assert.Single(parsed.Warnings));
+
+            var assay = await service.Insert(new UPVCAssayViewModel { CustomerId = 1, ClientBranchId = 1, UPVCPriceListId = 1, UPVCAssayItem = parsed.Items }, 1, "u1");
+            Assert.True(await service.SendPDFClient(assay.UPVCAssayId.Value, "https", "example.test", 1, "u1"));
+            Assert.Contains(PostGateways.PostGatewayServer.Messages, m => m.Mobile == "201000000000" && m.Message.Contains("Ahmed Ali"));
         }
     }
 }
