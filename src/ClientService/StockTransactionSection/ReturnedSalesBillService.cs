@@ -129,7 +129,7 @@ public partial class ReturnedSalesBillService : BaseBusinessService<ReturnedSale
         }
         catch (Exception error)
         {
-            await LogError(error, $"{GetType().Name}/GetObjectById", clientId, clientUserId, id);
+            await LogError(error, $"{GetType().Name}/GetObjectById", (int)clientId, clientUserId.ToString(), id);
             return null;
         }
     }

@@ -18,6 +18,7 @@ namespace Model.SupplierSection
         public int ClientBranchId { get; set; }
         public int? ClientMoneyTransactionId { get; set; }
         public int? PurchaseInvoiceId { get; set; }
+        public PurchaseInvoice? PurchaseInvoice { get; set; }
         public int? ReturnedPurchaseInvoiceId { get; set; }
         public ReturnedPurchaseInvoice? ReturnedPurchaseInvoice { get; set; }
         public CustomerBankCheck? CustomerBankCheck { get; set; }

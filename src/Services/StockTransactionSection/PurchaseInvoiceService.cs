@@ -1,7 +1,6 @@
 using AutoMapper;
 using Core.Helper;
 using Core.Model;
-using Core.Service;
 using ClientPdfReports;
 using Mongo.Precalculated.StockTransaction;
 using Microsoft.EntityFrameworkCore;

@@ -5,7 +5,6 @@ namespace Core.Enum.Table
         Money = 1,
         Finance = 2,
         Product = 3,
-        Products = Product,
         Supplier = 4,
         Post = 5,
         Assay = 6,

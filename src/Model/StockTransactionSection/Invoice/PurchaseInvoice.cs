@@ -1,15 +1,26 @@
 using Core.Interface;
+using Model.ClientSection;
 using Model.ProductSection;
+using Model.SupplierSection;
 
 namespace Model.StockTransactionSection.Invoice
 {
     public class PurchaseInvoice : BaseClientEntity
     {
         public int PurchaseInvoiceId { get; set; }
+        public Client? Client { get; set; }
         public int ClientStockId { get; set; }
+        public ClientStock? ClientStock { get; set; }
+        public int ClientBranchId { get; set; }
+        public int SupplierId { get; set; }
+        public Supplier? Supplier { get; set; }
         public string? Notes { get; set; }
         public DateTime ReleaseDate { get; set; }
+        public DateTime? DueDate { get; set; }
+        public float Total { get; set; }
+        public float Discount { get; set; }
         public ICollection<PurchaseInvoiceItem> PurchaseInvoiceItem { get; set; } = new List<PurchaseInvoiceItem>();
+        public ICollection<ReturnedPurchaseInvoice> ReturnedPurchaseInvoice { get; set; } = new List<ReturnedPurchaseInvoice>();
     }
 
     public class PurchaseInvoiceItem : BaseClientEntity, IStockItemInterface
@@ -20,10 +31,13 @@ namespace Model.StockTransactionSection.Invoice
         public int ProductId { get; set; }
         public Product? Product { get; set; }
         public int ProductUnitId { get; set; }
+        public ProductUnit? ProductUnit { get; set; }
         public float Count { get; set; }
         public float ItemPrice { get; set; }
+        public float ItemDiscount { get; set; }
         public DateTime? ExpirationDate { get; set; }
         public string? Notes { get; set; }
+        public ICollection<ReturnedPurchaseInvoiceItem> ReturnedPurchaseInvoiceItem { get; set; } = new List<ReturnedPurchaseInvoiceItem>();
     }
 
     public class ReturnedPurchaseInvoice : BaseClientEntity
@@ -31,6 +45,8 @@ namespace Model.StockTransactionSection.Invoice
         public int ReturnedPurchaseInvoiceId { get; set; }
         public int PurchaseInvoiceId { get; set; }
         public PurchaseInvoice? PurchaseInvoice { get; set; }
+        public DateTime ReleaseDate { get; set; }
+        public float Total { get; set; }
         public string? Notes { get; set; }
         public ICollection<ReturnedPurchaseInvoiceItem> ReturnedPurchaseInvoiceItem { get; set; } = new List<ReturnedPurchaseInvoiceItem>();
     }
@@ -43,6 +59,7 @@ namespace Model.StockTransactionSection.Invoice
         public int PurchaseInvoiceItemId { get; set; }
         public PurchaseInvoiceItem? PurchaseInvoiceItem { get; set; }
         public float Count { get; set; }
+        public float ItemPrice { get; set; }
         public string? Notes { get; set; }
     }
 }

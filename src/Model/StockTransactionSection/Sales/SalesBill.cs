@@ -28,6 +28,13 @@ namespace Model.StockTransactionSection.Sales
         public float ShipmentPrice { get; set; }
         public decimal AdditionalExpenses { get; set; }
         public bool IsPaid { get; set; }
+        public DateTime? PayDate { get; set; }
+        public float DiscountRatio { get; set; }
+        public float PayedPricce { get; set; }
+        public float BankWire { get; set; }
+        // The employee who made the sale: one of the client's sellers.
+        public int? BasicEmployeeId { get; set; }
+        public Seller? BasicEmployee { get; set; }
         public ICollection<SalesBillItem> SalesBillItem { get; set; } = new List<SalesBillItem>();
         public ICollection<SalesBillPayment> SalesBillPayment { get; set; } = new List<SalesBillPayment>();
         public ICollection<ReturnedSalesBill> ReturnedSalesBill { get; set; } = new List<ReturnedSalesBill>();

@@ -65,7 +65,7 @@ namespace ClientService.StockTransactionSection
             }
             catch (Exception ex)
             {
-                await LogError(ex, $"{GetType().Name}/CheckReturnedSalesBill", clientId, clientUserId: clientUserId, salesBillCode);
+                await LogError(ex, $"{GetType().Name}/CheckReturnedSalesBill", clientId, clientUserId: null, salesBillCode);
                 return null;
             }
 

@@ -4,7 +4,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using ClientService.StockTransactionSection.Helper;
-using Core.Utility;
 using Core.Enum.Table;
 using Core.Model;
 using Core.Model.ClientSection.ClientConfiguration;
@@ -22,7 +21,7 @@ namespace ClientService.StockTransactionSection
                 var r = await db.ReturnedSalesBills.Where(s => s.ClientId == clientId).Include(s => s.ReturnedSalesBillItem).Include(s => s.SalesBill).ToListAsync();
                 foreach (var item in r)
                 {
-                    await blh.Update(type, item.ReturnedSalesBillId, item.SalesBill.ClientStockId, item.ReleaseDate, await GenerateStockItemList(item.ReturnedSalesBillId, clientId), clientId, clientUserId);
+                    await _stockTransactionLogHelper.Update(type, item.ReturnedSalesBillId, item.SalesBill.ClientStockId, item.ReleaseDate, await GenerateStockItemList(item.ReturnedSalesBillId, clientId), clientId, clientUserId);
                 }
             }
             catch (Exception ex)
@@ -33,7 +32,7 @@ namespace ClientService.StockTransactionSection
         private async Task ReturnedSalesBillValidation(ClientModel.StockTransactionSection.Sales.ReturnedSalesBillViewModel model, int clientId)
         {
             var salesBill = await db.SalesBills.FirstOrDefaultAsync(s => s.SalesBillId == model.SalesBillId && s.ClientId == clientId) ?? throw new Exception("It is not possible ... sales bill not found");
-            var SaleConfig = await ClientConfig<ProductConfig>(clientId, ClientConfigurationTypeEnum.Products);
+            var SaleConfig = await ClientConfig<ProductConfig>(clientId, ClientConfigurationTypeEnum.Product);
             var AllowedDate = salesBill.ReleaseDate.AddDays(SaleConfig.DaysAllowedReturns);
             if (salesBill.ReleaseDate > model.ReleaseDate || DateTime.UtcNow > AllowedDate)
             {

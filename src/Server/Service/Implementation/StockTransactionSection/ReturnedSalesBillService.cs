@@ -1,7 +1,6 @@
 using ClientModel.StockTransactionSection.Sales;
 using Core.Helper;
 using Core.Model;
-using Core.Service;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.EntityFrameworkCore.Storage;
 using Model;
@@ -69,9 +68,8 @@ namespace ClientService.StockTransactionSection
                 .ToListAsync();
             return new SearchResponseViewModel
             {
-                data = list,
-                recordTotal = list.Count,
-                recordsFiltered = list.Count
+                Data = list,
+                Total = list.Count
             };
         }
 
@@ -84,7 +82,7 @@ namespace ClientService.StockTransactionSection
             {
                 await ReturnedSalesBillValidation(model, clientId);
                 ReturnedSalesBill bill = Mapper.Map<ReturnedSalesBill>(model);
-                bill = await Set(bill, clientId, clientUserId);
+                bill = await Set4C(bill, clientId, clientUserId);
                 bill.ReturnedSalesBillItem = [];
                 var i = 0;
                 int nxt = await NextCode<ReturnedSalesBillItem>(clientId);
@@ -164,7 +162,7 @@ namespace ClientService.StockTransactionSection
                     {
                         x = Mapper.Map<ReturnedSalesBillItem>(item);
                         x.ReturnedSalesBillId = data.ReturnedSalesBillId;
-                        x = await Set(x, clientId, clientUserId);
+                        x = await Set4C(x, clientId, clientUserId);
                         await db.ReturnedSalesBillItems.AddAsync(x);
                         await db.SaveChangesAsync();
                         continue;
@@ -173,7 +171,7 @@ namespace ClientService.StockTransactionSection
                     x.Notes = item.Notes;
                     x.ItemPrice = item.ItemPrice;
 
-                    x = Set(x, clientUserId);
+                    x = Set2M(x, clientUserId);
                     await db.SaveChangesAsync();
                 }
 
@@ -259,7 +257,7 @@ namespace ClientService.StockTransactionSection
                     ProductName = s.Product.Name,
                     ProductCode = s.Product.Code,
                     ProductUnitId = s.ProductUnitId,
-                    UnitName = s.Product.ProductUnit.Unit.Name,
+                    UnitName = s.ProductUnit.Unit.Name,
                 })
                 .ToListAsync();
             return new {

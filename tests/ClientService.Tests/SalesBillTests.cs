@@ -1,0 +1,141 @@
+using System.Text.Json;
+using ClientModel.StockTransactionSection.Invoice;
+using ClientModel.StockTransactionSection.Sales;
+using ClientService.ClientUserSection;
+using ClientService.CustomerSection.Helper;
+using ClientService.ProductSection.Helper;
+using ClientService.SellerSection.Helper;
+using ClientService.StockTransactionSection;
+using ClientService.StockTransactionSection.Helper;
+using ClientService.SupplierSection.Helper;
+using Core.Enum.Table;
+using Model.ClientSection;
+using Model.ClientUserSection;
+using Model.CustomerSection;
+using Model.ProductSection;
+using Model.SellerSection;
+using Model.SupplierSection;
+using Mongo.Precalculated.Customer;
+using Mongo.Precalculated.StockTransaction;
+
+namespace ClientService.Tests
+{
+    public class SalesBillTests
+    {
+        static readonly DateTime Today = DateTime.UtcNow.Date;
+
+        // Customer 1 "Ali", seller 1 "Sami", price type 1 with a selling commission of 2.5 on product 1 "Milk"
+        // (one unit, "Piece"), supplier 1 "Nile", returns allowed for 30 days, stock 2 the user doesn't hold;
+        // user u1 may change bill pricing.
+        static TestHost Seed()
+        {
+            var host = new TestHost();
+            host.Db.ClientStocks.Add(new ClientStock { ClientStockId = 2, ClientId = 1, ClientBranchId = 1, Code = 2, Name = "Store" });
+            host.Db.ClientUsers.Add(new ClientUser { Id = "u1", ClientId = 1, UserName = "u1", Name = "User" });
+            host.Db.ClientUserPermissions.Add(new ClientUserPermission { ClientUserId = "u1", PartTypeId = PartTypeEnum.SalesInvoices, PermissionTypeId = PermissionTypeEnum.ChangeBillPricing });
+            host.Db.ClientConfigurations.Add(new ClientConfiguration { ClientId = 1, ClientConfigurationTypeId = (int)ClientConfigurationTypeEnum.Product, Json = "{\"DaysAllowedReturns\":30}" });
+            host.Db.Customers.Add(new Customer { CustomerId = 1, ClientId = 1, Code = 1, Name = "Ali", Mobile = "0100" });
+            host.Db.Sellers.Add(new Seller { SellerId = 1, ClientId = 1, Code = 1, Name = "Sami" });
+            host.Db.Suppliers.Add(new Supplier { SupplierId = 1, ClientId = 1, Code = 1, Name = "Nile", Mobile = "0200" });
+            host.Db.ProductPriceTypes.Add(new ProductPriceType { ProductPriceTypeId = 1, ClientId = 1, Code = 1, Name = "Retail" });
+            host.Db.Products.Add(new Product
+            {
+                ProductId = 1, ClientId = 1, Code = 1, Name = "Milk", BarCode = "622001",
+                ProductUnit = [new ProductUnit { ProductUnitId = 1, ClientId = 1, Code = 1, Unit = new Unit { UnitId = 1, ClientId = 1, Code = 1, Name = "Piece" }, Order = 1, ConversionFactor = 0,
+                    ProductPrice = [new ProductPrice { ClientId = 1, Code = 1, ProductId = 1, ProductPriceTypeId = 1, Cost = 10, SellingCommission = 2.5m }] }]
+            });
+            host.Db.SaveChanges();
+            host.Db.ChangeTracker.Clear();
+            return host;
+        }
+
+        static IStockTransactionLogHelper Log(TestHost host) => host.Service<StockTransactionLogHelper>();
+        static IStockTransactionStatisticsHelper Statistics(TestHost host) => host.Service<StockTransactionStatisticsHelper>(host.Service<ProductHelper>());
+        static ICustomerStatisticsHelper CustomerStatistics(TestHost host) => host.Service<CustomerStatisticsHelper>();
+        static ICustomerTransactionLogHelper CustomerLog(TestHost host) => host.Service<CustomerTransactionLogHelper>();
+        static ISuppliersStatisticsHelper SupplierStatistics(TestHost host) => host.Service<SuppliersStatisticsHelper>();
+
+        static SalesBillService Sales(TestHost host) => new(host.Db, host.Mapper, CustomerStatistics(host), host.MongoSettings, host.Mongo,
+            host.Service<ClientUserService>(), Log(host), Statistics(host), CustomerLog(host), host.Service<SellerHelper>());
+        static ReturnedSalesBillService Returns(TestHost host) => host.Service<ReturnedSalesBillService>(CustomerStatistics(host), Log(host), Statistics(host), CustomerLog(host));
+        static PurchaseInvoiceService Purchases(TestHost host) => host.Service<PurchaseInvoiceService>(SupplierStatistics(host), Log(host), Statistics(host));
+        static ReturnedPurchaseInvoiceService PurchaseReturns(TestHost host) => host.Service<ReturnedPurchaseInvoiceService>(Log(host), SupplierStatistics(host), Statistics(host));
+
+        static JsonElement Json(object? value) => JsonSerializer.SerializeToElement(value);
+        static double Quantity(TestHost host) => host.MongoDocuments<StockTransactionStatistics>("StockTransactionStatistics").Where(s => s.ClientStockId == 1).Sum(s => s.Quantity);
+        static CustomerStatistics Customer(TestHost host) => host.MongoDocuments<CustomerStatistics>("CustomerStatistics").Single();
+        static List<CustomerTransactionLog> Statement(TestHost host) => host.MongoDocuments<CustomerTransactionLog>("CustomerTransactionLog");
+
+        // 3 pieces at 10 less 2 each, VAT 50%: 3 * 8 * 1.5 = 36, less a bill discount of 6.
+        static SalesBillViewModel Bill(int stock = 1, float count = 3) => new()
+        {
+            ClientStockId = stock, ClientBranchId = 1, ProductPriceTypeId = 1, CustomerId = 1, SellerId = 1, ReleaseDate = Today, Notes = "morning round", Discount = 6,
+            SalesBillItem = [new SalesBillItemViewModel { ProductId = 1, ProductUnitId = 1, Count = count, ItemPrice = 10, ItemDiscount = 2, ItemVat = 50, Color = "White" }]
+        };
+
+        static async Task<int> InsertBill(TestHost host) => Json(await Sales(host).Insert(Bill(), 1, "u1")).GetProperty("SalesBillId").GetInt32();
+
+        [Fact]
+        public async Task SalesBill_InsertGetSearchEditExportRebuildDelete()
+        {
+            using var host = Seed();
+            var service = Sales(host);
+
+            var bill = Json(await service.Insert(Bill(), 1, "u1"));
+            var id = bill.GetProperty("SalesBillId").GetInt32();
+            Assert.Equal((1, 36f, "Ali"), (bill.GetProperty("Code").GetInt32(), bill.GetProperty("Total").GetSingle(), bill.GetProperty("Customer").GetString()));
+            var item = bill.GetProperty("SalesBillItem")[0];
+            Assert.Equal((2.5m, 3f), (item.GetProperty("SellingCommission").GetDecimal(), item.GetProperty("Count").GetSingle()));
+            Assert.Equal("Retail", bill.GetProperty("ProductPriceType").GetProperty("productPriceType")[0].GetProperty("name").GetString());
+            Assert.True(host.Db.Products.Single().IsLock);
+            Assert.Equal(-3, Quantity(host));
+            Assert.Equal((1, 30f, -30f), (Customer(host).SalesBillCount, Customer(host).SalesBillTotal, Customer(host).Balance));
+            var line = Assert.Single(Statement(host));
+            Assert.Equal((CustomerTransactionLogTypeEnum.SalesBill, 30f, -30f, "Milk"), (line.Type, line.Credit, line.Balance, line.Products[0].Name));
+            Assert.Equal(StockTransactionLogTypeEnum.SalesBill, Assert.Single(host.MongoDocuments<StockTransactionLog>("StockTransactionLog")).Type);
+
+            var found = await service.Search(new SalesBillSearchModel { Notes = "MORNING round", CustomerId = 1, ReleaseDateFrom = Today, ReleaseDateTo = Today, Take = 10 }, 1, "u1");
+            Assert.Equal((1, "Sami"), (found.Total, Json(found.Data)[0].GetProperty("SellerName").GetString()));
+            Assert.Equal(0, (await service.Search(new SalesBillSearchModel { SellerId = 2, Take = 10 }, 1, "u1")).Total);
+
+            var edit = Bill(count: 4);
+            edit.SalesBillId = id;
+            edit.SalesBillItem[0].SalesBillItemId = item.GetProperty("SalesBillItemId").GetInt32();
+            edit.SalesBillItem.Add(new SalesBillItemViewModel { ProductId = 1, ProductUnitId = 1, Count = 1, ItemPrice = 10, ItemVat = 0 });
+            var edited = Json(await service.Edit(edit, 1, "u1"));
+            Assert.Equal((58f, 2), (edited.GetProperty("Total").GetSingle(), edited.GetProperty("SalesBillItem").GetArrayLength()));
+            Assert.Equal(-5, Quantity(host));
+            Assert.Equal(-52f, Customer(host).Balance);
+            Assert.Equal(-52f, Assert.Single(Statement(host)).Balance);
+
+            foreach (var export in new[] { service.ExportReport(id, 1, "u1"), service.ExportA5Report(id, 1, "u1"), service.ExportReceiptReport(id, 1, "u1") })
+            {
+                var text = File.ReadAllText((await export)!);
+                Assert.Contains("Milk", text);
+                Assert.Contains("622001", text);
+                Assert.Contains("Sami", text);
+            }
+
+            await host.Mongo.GetDatabase("test").GetCollection<StockTransactionLog>("StockTransactionLog").DeleteManyAsync(MongoDB.Driver.FilterDefinition<StockTransactionLog>.Empty);
+            await service.RebuildLog(1, "u1");
+            Assert.Equal([1d, 4d], host.MongoDocuments<StockTransactionLog>("StockTransactionLog").Select(l => l.Quantity).Order());
+
+            Assert.True(await service.Delete(id, 1, "u1"));
+            Assert.Equal(0, Quantity(host));
+            Assert.Equal(0f, Customer(host).Balance);
+            Assert.Empty(Statement(host));
+            Assert.Empty(host.MongoDocuments<StockTransactionLog>("StockTransactionLog"));
+            Assert.Null(await service.GetById(id, 1, "u1"));
+        }
+
+        [Fact]
+        public async Task SalesBill_WithoutItemsOrOnAStockNotHeld_IsRefused()
+        {
+            using var host = Seed();
+            var service = Sales(host);
+            Assert.Null(await service.Insert(new SalesBillViewModel { ClientStockId = 1, CustomerId = 1, SellerId = 1 }, 1, "u1"));
+            Assert.Null(await service.Insert(Bill(stock: 2), 1, "u1"));
+            Assert.Empty(host.Db.SalesBills);
+        }
+    }
+}
