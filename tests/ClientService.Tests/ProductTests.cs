@@ -112,7 +112,7 @@ namespace ClientService.Tests
 
             host.Db.PurchaseInvoices.Add(new PurchaseInvoice
             {
-                ClientId = 1, Code = 1, ReleaseDate = new DateTime(2026, 1, 1),
+                ClientId = 1, Code = 1, ClientStockId = 1, Supplier = new() { ClientId = 1, Code = 1, Name = "Nile" }, ReleaseDate = new DateTime(2026, 1, 1),
                 PurchaseInvoiceItem = [new() { ClientId = 1, Code = 1, ProductId = milk.ProductId.Value, ProductUnitId = carton, Count = 1, ItemPrice = 1200 }, new() { ClientId = 1, Code = 2, ProductId = milk.ProductId.Value, ProductUnitId = box, Count = 1, ItemPrice = 80 }]
             });
             SalesBill(host, priceTypeId, (milk.ProductId.Value, piece, 1, 15, 0));

@@ -203,7 +203,7 @@ namespace ClientService.Tests
             Assert.True(await statistics.Recalculate(1, "u1"));
             Assert.Equal(expected, Quantities(host));
             var purchased = new PurchaseInvoiceItem { ClientId = 1, Code = 1, ProductId = 1, ProductUnitId = 1, Count = 2, ExpirationDate = Expiry };
-            var invoice = new PurchaseInvoice { ClientId = 1, Code = 1, ClientStockId = 2, PurchaseInvoiceItem = [purchased] };
+            var invoice = new PurchaseInvoice { ClientId = 1, Code = 1, ClientStockId = 2, Supplier = new() { ClientId = 1, Code = 1, Name = "Nile" }, PurchaseInvoiceItem = [purchased] };
             host.Db.ReturnedPurchaseInvoices.Add(new ReturnedPurchaseInvoice { ClientId = 1, Code = 1, PurchaseInvoice = invoice, ReturnedPurchaseInvoiceItem = [new() { ClientId = 1, Code = 1, Count = 1, PurchaseInvoiceItem = purchased }] });
             host.Db.SaveChanges();
             Assert.True(await statistics.Recalculate(1, "u1"));
