@@ -1,4 +1,7 @@
 using ClientService.EldalioSection;
+using ClientService.ProductSection.Helper;
+using ClientService.StockTransactionSection.Helper;
+using Mongo.Precalculated.StockTransaction;
 using ClientService.EldalioSection.UPVCSegment;
 using ClientService.EldalioSection.UPVCSegment.Cutting;
 using ClientModel.EldalioSection.UPVCSegment.Assay;
@@ -70,7 +73,7 @@ namespace ClientService.Tests
         static void SeedProductLists(TestHost host)
         {
             host.Db.Units.Add(new Unit { UnitId = 1, ClientId = 1, Code = 1, Name = "piece" });
-            host.Db.Products.Add(new Product { ProductId = 1, ClientId = 1, Code = 1, Name = "Lock", ProductUnit = [new ProductUnit { ProductUnitId = 1, ClientId = 1, UnitId = 1 }] });
+            host.Db.Products.Add(new Product { ProductId = 1, ClientId = 1, Code = 1, Name = "Lock", ProductUnit = [new ProductUnit { ProductUnitId = 1, ClientId = 1, UnitId = 1, Order = 1, ConversionFactor = 0 }] });
             host.Db.HandlerUnits.Add(new HandlerUnit { HandlerUnitId = 1, ClientId = 1, Code = 1, Name = "Steel" });
             host.Db.HandlerPriceLists.Add(new HandlerPriceList { HandlerPriceListId = 1, ClientId = 1, Code = 1,
                 HandlerPriceListItem = [new HandlerPriceListItem { ClientId = 1, Code = 1, HandlerUnitId = 1, Price = 100 }],
@@ -190,33 +193,44 @@ namespace ClientService.Tests
             SeedProductLists(host);
             var users = Users(host);
             var reports = new EldalioAssayReportHelper(host.Db);
-            var securit = host.Service<SecuritAssayService>(users, null, null, reports);
-            var handler = host.Service<HandlerAssayService>(users, null, null, reports);
+            var log = host.Service<StockTransactionLogHelper>();
+            var statistics = host.Service<StockTransactionStatisticsHelper>(host.Service<ProductHelper>());
+            var securit = host.Service<SecuritAssayService>(users, log, statistics, reports);
+            var handler = host.Service<HandlerAssayService>(users, log, statistics, reports);
+            double Quantity() => host.MongoDocuments<StockTransactionStatistics>("StockTransactionStatistics").Sum(q => q.Quantity);
 
-            var s = await securit.Insert(new SecuritAssayViewModel { CustomerId = 1, ClientBranchId = 1, SecuritPriceListId = 1, Notes = "tower",
+            var s = await securit.Insert(new SecuritAssayViewModel { CustomerId = 1, ClientBranchId = 1, SecuritPriceListId = 1, Notes = "tower", ClientStockId = 1,
                 SecuritAssayItem = [new SecuritAssayItemViewModel { Width = 100, Height = 200, Amount = 1, SecuritUnitId = 1, SecuritColorId = 1, SecuritGlassTypeId = 1 }],
                 SecuritProductAssay = [new SecuritProductAssayViewModel { ProductId = 1, ProductUnitId = 1, Count = 2 }] }, 1, "u1");
             Assert.Equal((600m, 100m, 700m, 10m), (s.SecuritAssayItem[0].UnitCost.Value, s.SecuritProductAssay[0].UnitCost.Value, s.TotalProductCost, s.ProfitRatio.Value));
+            Assert.Equal(-2, Quantity());
+            Assert.Equal((StockTransactionLogTypeEnum.SecuritAssay, 2d), host.MongoDocuments<StockTransactionLog>("StockTransactionLog").Select(l => (l.Type, l.Quantity)).Single());
             s.SecuritProductAssay[0].Count = 3;
             Assert.Equal(750, (await securit.Edit(s, 1, "u1")).TotalProductCost);
+            Assert.Equal(-3, Quantity());
             Assert.Equal(1, (await securit.Search(new SecuritAssaySearchModel { Notes = "TOWER", Take = 5 }, 1, "u1")).Total);
             Assert.Contains("Lock", Text(await securit.ExportReport(s.SecuritAssayId.Value, 1, "u1")));
             Assert.True(await securit.Delete(s.SecuritAssayId.Value, 1, "u1"));
             Assert.Empty(host.Db.SecuritProductAssaies);
+            Assert.Equal(0, Quantity());
+            Assert.Empty(host.MongoDocuments<StockTransactionLog>("StockTransactionLog"));
 
             host.Db.ClientConfigurations.Add(new ClientConfiguration { ClientId = 1, ClientConfigurationTypeId = 7, Json = Money });
             host.Db.SaveChanges();
-            var h = await handler.Insert(new HandlerAssayViewModel { CustomerId = 1, ClientBranchId = 1, HandlerPriceListId = 1, Notes = "stairs",
+            var h = await handler.Insert(new HandlerAssayViewModel { CustomerId = 1, ClientBranchId = 1, HandlerPriceListId = 1, Notes = "stairs", ClientStockId = 1,
                 HandlerAssayItem = [new HandlerAssayItemViewModel { Height = 300, Amount = 2, HandlerUnitId = 1 }],
                 HandlerProductAssay = [new HandlerProductAssayViewModel { ProductId = 1, ProductUnitId = 1, Count = 2 }] }, 1, "u1");
             Assert.Equal((6f, 600m, 700m), (h.HandlerAssayItem[0].LinearMeters.Value, h.HandlerAssayItem[0].UnitCost.Value, h.TotalProductCost));
             h.HandlerAssayItem_Delete = [h.HandlerAssayItem[0].HandlerAssayItemId.Value];
             h.HandlerAssayItem = null;
+            Assert.Equal(-2, Quantity());
             Assert.Equal(100, (await handler.Edit(h, 1, "u1")).TotalProductCost);
+            Assert.Equal(-2, Quantity());
             Assert.Equal(1, (await handler.Search(new HandlerAssaySearchModel { Notes = "stairs", CustomerId = 1, Take = 5 }, 1, "u1")).Total);
             Assert.Contains("AssayCode: 1", Text(await handler.ExportReport(h.HandlerAssayId.Value, 1, "u1")));
             Assert.True(await handler.Delete(h.HandlerAssayId.Value, 1, "u1"));
             Assert.Empty(host.Db.HandlerAssaies);
+            Assert.Equal(0, Quantity());
         }
 
         [Fact]
