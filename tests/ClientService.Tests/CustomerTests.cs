@@ -63,5 +63,30 @@ namespace ClientService.Tests
             Assert.Null(await service.GetById(ahmed.CustomerId.Value, 1, "u1"));
             Assert.False(await service.Delete(ahmed.CustomerId.Value, 1, "u1"));
         }
+
+        [Fact]
+        public async Task AccountStatement_LogsRebuildDeleteAndPrint()
+        {
+            using var host = new TestHost();
+            var log = host.Service<CustomerTransactionLogHelper>();
+            var customer = AddCustomer(host, "Omar");
+            var bill = AddBill(host, customer.CustomerId, 100, 10, new DateTime(2026, 1, 1));
+            var check = new CustomerBankCheck { ClientId = 1, Code = 1, CustomerId = customer.CustomerId, BankCheckNo = "C1", Value = 15, ReleaseDate = new DateTime(2026, 1, 2), DueDate = new DateTime(2026, 3, 1), ClientBranchId = 1, ClientLockerId = 1,
+                ClientMoneyTransaction = new() { ClientId = 1, ClientBranchId = 1, ClientLockerId = 1, In = 15 } };
+            host.Db.CustomerBankChecks.Add(check);
+            host.Db.SaveChanges();
+
+            Assert.True(await log.LogSalesBill(bill.SalesBillId, 1, "u1"));
+            Assert.True(await log.LogCustomerBankCheck(check.CustomerBankCheckId, 1, "u1"));
+            List<float> Balances() => host.MongoDocuments<CustomerTransactionLog>("CustomerTransactionLog").OrderBy(s => s.Date).Select(s => s.Balance).ToList();
+            Assert.Equal([-90f, -75f], Balances());
+            Assert.Equal("Piece", host.MongoDocuments<CustomerTransactionLog>("CustomerTransactionLog")[0].Products.Single().UnitName);
+
+            Assert.True(await log.Rebuild(customer.CustomerId, 1, "u1"));
+            Assert.Equal([-90f, -75f], Balances());
+            Assert.True(File.Exists(await log.PrintAccountStatement(new CustomerAccountStatementViewModel { CustomerId = customer.CustomerId }, 1, "u1")));
+            Assert.True(await log.Delete(check.CustomerBankCheckId, CustomerTransactionLogTypeEnum.CustomerBankCheck, 1, "u1"));
+            Assert.Equal([-90f], Balances());
+        }
     }
 }

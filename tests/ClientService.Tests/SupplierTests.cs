@@ -1,0 +1,64 @@
+using ClientModel.SupplierSection;
+using ClientService.SupplierSection;
+using ClientService.SupplierSection.Helper;
+using Core.Enum.Table;
+using Model.ClientSection;
+using Model.SupplierSection;
+using Mongo.Precalculated;
+
+namespace ClientService.Tests
+{
+    public class SupplierTests
+    {
+        static void SupplierConfig(TestHost host, bool enableCodeEdit)
+        {
+            host.Db.ClientConfigurations.Add(new ClientConfiguration { ClientId = 1, ClientConfigurationTypeId = (int)ClientConfigurationTypeEnum.Supplier, Json = "{\"EnableCodeEdit\":" + enableCodeEdit.ToString().ToLower() + "}" });
+            host.Db.SaveChanges();
+        }
+
+        [Fact]
+        public async Task Supplier_CodeEditFollowsTheClientsConfig_SearchesAndCompanies()
+        {
+            using var host = new TestHost();
+            var service = host.Service<SupplierService>();
+            Assert.Null(await service.Insert(new SupplierViewModel { Name = "No config" }, 1, "u1"));
+            SupplierConfig(host, true);
+
+            var company = await host.Service<SupplierCompanyService>().Insert(new SupplierCompanyViewModel { Name = "Nile Trading" }, 1, "u1");
+            var first = await service.Insert(new SupplierViewModel { Name = "Hassan", Mobile = "0155", SupplierCompanyId = company.SupplierCompanyId }, 1, "u1");
+            var second = await service.Insert(new SupplierViewModel { Name = "Karim", Code = 40 }, 1, "u1");
+            Assert.Equal([1, 40], new[] { first.Code, second.Code });
+            second.Code = 41;
+            Assert.Equal(41, (await service.Edit(second, 1, "u1")).Code);
+
+            var search = await service.Search(new SupplierSearchModel { SupplierName = "Hass" }, 1, "u1");
+            Assert.Equal(1, search.Total);
+            Assert.Contains("Nile Trading", System.Text.Json.JsonSerializer.Serialize(search.Data));
+            var byTerm = System.Text.Json.JsonSerializer.Serialize(await service.SearchByTrem("karim", first.SupplierId.ToString(), 1, "u1"));
+            Assert.Contains("Karim", byTerm);
+            Assert.Contains("Hassan", byTerm);
+        }
+
+        [Fact]
+        public async Task SupplierBalance_InMinusOutMinusCheques_SearchAndReport()
+        {
+            using var host = new TestHost();
+            var helper = host.Service<SuppliersStatisticsHelper>();
+            var supplier = new Supplier { ClientId = 1, Code = 1, Name = "Hassan", SupplierCompany = new SupplierCompany { ClientId = 1, Name = "Nile" } };
+            host.Db.Suppliers.AddRange(supplier, new Supplier { ClientId = 1, Code = 2, Name = "Idle" });
+            host.Db.SaveChanges();
+            host.Db.SupplierMoneyTransactions.AddRange(
+                new SupplierMoneyTransaction { ClientId = 1, Code = 1, SupplierId = supplier.SupplierId, In = 500, ClientBranchId = 1 },
+                new SupplierMoneyTransaction { ClientId = 1, Code = 2, SupplierId = supplier.SupplierId, Out = 120, ClientBranchId = 1 });
+            host.Db.SupplierBankChecks.Add(new SupplierBankCheck { ClientId = 1, Code = 1, SupplierId = supplier.SupplierId, BankCheckNo = "S1", Value = 80, ClientBranchId = 1, ClientLockerId = 1 });
+            host.Db.SaveChanges();
+
+            Assert.True(await helper.Update(1, "u1"));
+            var balance = host.MongoDocuments<SuppliersStatistics>("SuppliersStatistics").Single(s => s.SupplierId == supplier.SupplierId);
+            Assert.Equal((500f - 120 - 80, "Nile"), (balance.Balance, balance.CompanyName));
+            Assert.Equal(1, (await helper.Search(new SupplierSearchModel { SupplierName = "hass" }, 1, "u1")).Total);
+            Assert.NotNull(await helper.GetById(supplier.SupplierId, 1, "u1"));
+            Assert.True(File.Exists(await helper.SupplierBalance("", 1, "u1")));
+        }
+    }
+}
