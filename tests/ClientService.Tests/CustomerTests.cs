@@ -22,12 +22,14 @@ namespace ClientService.Tests
         {
             if (!host.Db.Products.Any())
             {
+                host.Db.Sellers.Add(new Model.SellerSection.Seller { SellerId = 1, ClientId = 1, Code = 1, Name = "Seller" });
+                host.Db.ProductPriceTypes.Add(new ProductPriceType { ProductPriceTypeId = 9, ClientId = 1, Code = 9, Name = "Retail" });
                 host.Db.Products.Add(new Product { ProductId = 1, ClientId = 1, Code = 1, Name = "Chair", ProductUnit = { new ProductUnit { ProductUnitId = 1, ClientId = 1, Unit = new Unit { ClientId = 1, Name = "Piece" } } } });
                 host.Db.SaveChanges();
             }
             var bill = new SalesBill
             {
-                ClientId = 1, Code = host.Db.SalesBills.Count() + 1, CustomerId = customerId, ClientStockId = 1, ClientBranchId = 1, ReleaseDate = date, CreatedDate = date, Total = total, Discount = discount,
+                ClientId = 1, Code = host.Db.SalesBills.Count() + 1, CustomerId = customerId, SellerId = 1, ProductPriceTypeId = 9, ClientStockId = 1, ClientBranchId = 1, ReleaseDate = date, CreatedDate = date, Total = total, Discount = discount,
                 SalesBillItem = { new SalesBillItem { ClientId = 1, ProductId = 1, ProductUnitId = 1, Count = 1, ItemPrice = total } }
             };
             host.Db.SalesBills.Add(bill);
