@@ -1,6 +1,15 @@
 using ClientModel.CustomerSection;
+using Microsoft.EntityFrameworkCore;
 using ClientService.CustomerSection;
+using ClientService.ClientSection;
+using ClientService.ClientUserSection;
 using ClientService.CustomerSection.Helper;
+using ClientService.SupplierSection;
+using ClientService.SupplierSection.Helper;
+using Core.Enum.Table;
+using Model.ClientSection;
+using Model.ClientUserSection;
+using Model.SupplierSection;
 using Model.CustomerSection;
 using Model.ProductSection;
 using Model.StockTransactionSection.Sales;
@@ -36,6 +45,27 @@ namespace ClientService.Tests
             host.Db.SaveChanges();
             return bill;
         }
+
+        // The payment and cheque services over the real cash ledger; locker 2 is the user's visa locker.
+        static (CustomerMoneyTransactionService pay, CustomerBankCheckService checks, CustomerStatisticsHelper stats) Services(TestHost host)
+        {
+            host.Db.ClientLockers.Add(new ClientLocker { ClientLockerId = 2, ClientId = 1, ClientBranchId = 1, Code = 2, Name = "Visa" });
+            host.Db.ClientUserClientLockers.Add(new ClientUserClientLocker { ClientUserId = TestHost.UserId, ClientLockerId = 2 });
+            host.Db.SaveChanges();
+            var ledger = host.Service<ClientMoneyTransactionService>();
+            var stats = host.Service<CustomerStatisticsHelper>();
+            var log = host.Service<CustomerTransactionLogHelper>();
+            var supplierStats = host.Service<SuppliersStatisticsHelper>();
+            var supplierMoney = new SupplierMoneyTransactionService(host.Db, host.Mapper, ledger, supplierStats, host.MongoSettings, host.Mongo);
+            var insertHelper = host.Service<CustomerMoneyTransactionInsertHelper>(ledger, host.Service<ClientUserService>());
+            return (host.Service<CustomerMoneyTransactionService>(insertHelper, log, stats, ledger), host.Service<CustomerBankCheckService>(ledger, supplierMoney, stats, supplierStats, log), stats);
+        }
+
+        static CustomerMoneyTransactionViewModel Payment(int customerId, float cash, float visa, int? salesBillId = null) =>
+            new() { CustomerId = customerId, SalesBillId = salesBillId, PayCash = cash, PayVisa = visa, ClientBranchId = 1, CashLockerId = 1, VisaLockerId = 2, TransactionDate = DateTime.UtcNow };
+
+        static CustomerBankCheckViewModel Cheque(int customerId, float value) =>
+            new() { CustomerId = customerId, BankCheckNo = "B-1", Value = value, ReleaseDate = new DateTime(2026, 2, 1), DueDate = new DateTime(2026, 4, 1), ClientBranchId = 1, ClientLockerId = 1 };
 
         [Fact]
         public async Task Customer_InsertSearchEditDelete_SearchesIgnoreArabicLetterForms()
@@ -89,6 +119,103 @@ namespace ClientService.Tests
             Assert.True(File.Exists(await log.PrintAccountStatement(new CustomerAccountStatementViewModel { CustomerId = customer.CustomerId }, 1, "u1")));
             Assert.True(await log.Delete(check.CustomerBankCheckId, CustomerTransactionLogTypeEnum.CustomerBankCheck, 1, "u1"));
             Assert.Equal([-90f], Balances());
+        }
+
+        [Fact]
+        public async Task Payment_PaysOneBillOrTheOldestUnpaidBills_ThroughCashAndVisaLockers()
+        {
+            using var host = new TestHost();
+            var (pay, _, stats) = Services(host);
+            var customer = AddCustomer(host, "Omar");
+            var old = AddBill(host, customer.CustomerId, 100, 10, new DateTime(2026, 1, 1));
+            var newer = AddBill(host, customer.CustomerId, 50, 0, new DateTime(2026, 1, 5));
+            var single = AddBill(host, customer.CustomerId, 40, 0, new DateTime(2026, 1, 9));
+
+            Assert.True(await pay.Insert(Payment(customer.CustomerId, 100, 20), 1, "u1"));
+            Assert.True(await pay.Insert(Payment(customer.CustomerId, 30, 10, single.SalesBillId), 1, "u1"));
+            host.Db.ChangeTracker.Clear();
+            var paid = host.Db.SalesBills.OrderBy(s => s.SalesBillId).Select(s => new { s.IsPaid, Paid = s.SalesBillPayment.Sum(p => p.Paid) }).ToList();
+            Assert.Equal([(true, 90f), (false, 30f), (true, 40f)], paid.Select(s => (s.IsPaid, s.Paid)));
+            Assert.Equal([20f, 100f, 10f, 30f], host.Db.ClientMoneyTransactions.Where(s => s.TransactionTypeId == ClientMoneyTransactionTypeEnum.CollectCustomer).OrderBy(s => s.ClientMoneyTransactionId).Select(s => s.In));
+            Assert.Equal(160f, (await stats.GetById(customer.CustomerId, 1)).TotalPayCash + (await stats.GetById(customer.CustomerId, 1)).TotalPayVisa);
+            Assert.Equal(4, host.MongoDocuments<CustomerTransactionLog>("CustomerTransactionLog").Count);
+            Assert.Equal(2, (await pay.Search(new CustomerMoneyTransactionSearchModel { CustomerId = customer.CustomerId }, 1, "u1")).Total);
+
+            var first = host.Db.CustomerMoneyTransactions.OrderBy(s => s.Code).First();
+            Assert.True(await pay.Delete(first.CustomerMoneyTransactionId, 1, "u1"));
+            host.Db.ChangeTracker.Clear();
+            Assert.False(host.Db.SalesBills.Single(s => s.SalesBillId == old.SalesBillId).IsPaid);
+            Assert.Equal(2, host.Db.ClientMoneyTransactions.Count());
+            Assert.Equal(2, host.MongoDocuments<CustomerTransactionLog>("CustomerTransactionLog").Count);
+        }
+
+        [Fact]
+        public async Task Payment_Refused_WithoutLocker_WithNothingPaid_OrNotTheBillsRemainder()
+        {
+            using var host = new TestHost();
+            var (pay, _, _) = Services(host);
+            var customer = AddCustomer(host, "Omar");
+            var bill = AddBill(host, customer.CustomerId, 100, 10, new DateTime(2026, 1, 1));
+
+            var noLocker = Payment(customer.CustomerId, 10, 0);
+            noLocker.CashLockerId = noLocker.VisaLockerId = null;
+            Assert.False(await pay.Insert(noLocker, 1, "u1"));
+            Assert.False(await pay.Insert(Payment(customer.CustomerId, 0, 0), 1, "u1"));
+            Assert.False(await pay.Insert(Payment(customer.CustomerId, 50, 0, bill.SalesBillId), 1, "u1"));
+            Assert.Empty(host.Db.CustomerMoneyTransactions);
+            Assert.Empty(host.Db.ClientMoneyTransactions);
+        }
+
+        [Fact]
+        public async Task Balance_AfterABillAPaymentAndACheque_FollowsTheFormula_AndPrints()
+        {
+            using var host = new TestHost();
+            var (pay, checks, stats) = Services(host);
+            var customer = AddCustomer(host, "Omar", previousDebt: 7);
+            AddBill(host, customer.CustomerId, 100, 10, new DateTime(2026, 1, 1));
+            await pay.Insert(Payment(customer.CustomerId, 30, 20), 1, "u1");
+            await checks.Insert(Cheque(customer.CustomerId, 15), 1, "u1");
+
+            var balance = await stats.GetById(customer.CustomerId, 1);
+            Assert.Equal(-7f - 90 + 30 + 20 + 15, balance.Balance);
+            Assert.Equal(-32f, (await stats.Update(1, "u1") == true ? await stats.GetById(customer.CustomerId, 1) : null)!.Balance);
+            Assert.Equal(1, (await stats.Search(new CustomerSearchModel { CustomerName = "oma" }, 1, "u1")).Total);
+            Assert.True(File.Exists(await stats.CustomerBalance(customer.CustomerId.ToString(), 1, "u1")));
+        }
+
+        [Fact]
+        public async Task Cheque_EditTransferCollectAndTheirCancels_BankCollectionReport()
+        {
+            using var host = new TestHost();
+            var (_, checks, stats) = Services(host);
+            var customer = AddCustomer(host, "Omar");
+            var supplier = new Supplier { ClientId = 1, Code = 1, Name = "Hassan" };
+            host.Db.Suppliers.Add(supplier);
+            host.Db.SaveChanges();
+
+            var cheque = await checks.Insert(Cheque(customer.CustomerId, 15), 1, "u1");
+            cheque.Value = 25;
+            Assert.Equal(25f, (await checks.Edit(cheque, 1, "u1")).Value);
+            Assert.Equal(25f, host.Db.ClientMoneyTransactions.AsNoTracking().Single().In);
+            Assert.Equal(1, (await checks.Search(new CustomerBankCheckSearchModel { BankCheckNo = "B-" }, 1, "u1")).Total);
+            Assert.True(File.Exists(await checks.BankCollection(1, "u1")));
+
+            var transfer = new TransferMoneyToSupplierViewModel { CustomerBankCheckId = cheque.CustomerBankCheckId!.Value, SupplierId = supplier.SupplierId, ClientBranchId = 1, TransferDate = new DateTime(2026, 3, 1) };
+            Assert.True(await checks.TransferBankCheckToSupplier(transfer, 1, "u1"));
+            Assert.Equal(25f, host.Db.SupplierMoneyTransactions.Single().Out);
+            Assert.Null(await checks.Edit(cheque, 1, "u1"));
+            Assert.True(await checks.CancelTransferBankCheckToSupplier(cheque.CustomerBankCheckId.Value, 1, "u1"));
+            Assert.Empty(host.Db.SupplierMoneyTransactions);
+
+            var collection = new CustomerBankCheckCollectionViewModel { CustomerBankCheckId = cheque.CustomerBankCheckId.Value, ClientBranchId = 1, ClientLockerId = 2, TransferDate = new DateTime(2026, 4, 1) };
+            Assert.True(await checks.CustomerBankCheckCollection(collection, 1, "u1"));
+            Assert.Equal(3, host.Db.ClientMoneyTransactions.Count());
+            Assert.True(await checks.CancelCustomerBankCheckCollection(cheque.CustomerBankCheckId.Value, 1, "u1"));
+            Assert.Null(await checks.CancelCustomerBankCheckCollection(cheque.CustomerBankCheckId.Value, 1, "u1"));
+
+            Assert.True(await checks.Delete(cheque.CustomerBankCheckId.Value, 1, "u1"));
+            Assert.Empty(host.Db.ClientMoneyTransactions);
+            Assert.Equal(0f, (await stats.GetById(customer.CustomerId, 1)).Balance);
         }
     }
 }

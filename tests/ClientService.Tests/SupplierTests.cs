@@ -1,8 +1,10 @@
 using ClientModel.SupplierSection;
+using ClientService.ClientSection;
 using ClientService.SupplierSection;
 using ClientService.SupplierSection.Helper;
 using Core.Enum.Table;
 using Model.ClientSection;
+using Microsoft.EntityFrameworkCore;
 using Model.SupplierSection;
 using Mongo.Precalculated;
 
@@ -59,6 +61,53 @@ namespace ClientService.Tests
             Assert.Equal(1, (await helper.Search(new SupplierSearchModel { SupplierName = "hass" }, 1, "u1")).Total);
             Assert.NotNull(await helper.GetById(supplier.SupplierId, 1, "u1"));
             Assert.True(File.Exists(await helper.SupplierBalance("", 1, "u1")));
+        }
+
+        [Fact]
+        public async Task SupplierMoney_OutGoesThroughALocker_InDoesNot_EditSearchDelete()
+        {
+            using var host = new TestHost();
+            var ledger = host.Service<ClientMoneyTransactionService>();
+            var helper = host.Service<SuppliersStatisticsHelper>();
+            var service = new SupplierMoneyTransactionService(host.Db, host.Mapper, ledger, helper, host.MongoSettings, host.Mongo);
+            var supplier = new Supplier { ClientId = 1, Code = 1, Name = "Hassan" };
+            host.Db.Suppliers.Add(supplier);
+            host.Db.SaveChanges();
+            SupplierMoneyTransactionViewModel Money(float @in, float @out, int? locker) => new() { SupplierId = supplier.SupplierId, In = @in, Out = @out, ClientLockerId = locker, ClientBranchId = 1, TransactionDate = DateTime.UtcNow };
+
+            Assert.Null(await service.Insert(Money(0, 40, null), 1, "u1"));
+            var paid = await service.Insert(Money(0, 40, 1), 1, "u1");
+            await service.Insert(Money(300, 0, 1), 1, "u1");
+            Assert.Equal(40f, host.Db.ClientMoneyTransactions.AsNoTracking().Single().Out);
+            Assert.Equal(260f, host.MongoDocuments<SuppliersStatistics>("SuppliersStatistics").Single().Balance);
+
+            paid.Out = 60;
+            Assert.Equal(60f, (await service.Edit(paid, 1, "u1")).Out);
+            Assert.Equal(60f, host.Db.ClientMoneyTransactions.AsNoTracking().Single().Out);
+            Assert.Equal(2, (await service.Search(new SupplierMoneyTransactionsSearchModel { SupplierId = supplier.SupplierId }, 1, "u1")).Total);
+            Assert.True(await service.Delete(paid.SupplierMoneyTransactionId!.Value, 1, "u1"));
+            Assert.Empty(host.Db.ClientMoneyTransactions);
+            Assert.Equal(300f, host.MongoDocuments<SuppliersStatistics>("SuppliersStatistics").Single().Balance);
+        }
+
+        [Fact]
+        public async Task SupplierCheque_InsertEditSearchDelete_MovesTheLocker()
+        {
+            using var host = new TestHost();
+            var helper = host.Service<SuppliersStatisticsHelper>();
+            var service = host.Service<SupplierBankCheckService>(host.Service<ClientMoneyTransactionService>(), helper);
+            var supplier = new Supplier { ClientId = 1, Code = 1, Name = "Hassan" };
+            host.Db.Suppliers.Add(supplier);
+            host.Db.SaveChanges();
+
+            var cheque = await service.Insert(new SupplierBankCheckViewModel { SupplierId = supplier.SupplierId, BankCheckNo = "S-9", Value = 70, ReleaseDate = DateTime.UtcNow, DueDate = DateTime.UtcNow, ClientBranchId = 1, ClientLockerId = 1 }, 1, "u1");
+            cheque.Value = 90;
+            Assert.Equal(90f, (await service.Edit(cheque, 1, "u1")).Value);
+            Assert.Equal(90f, host.Db.ClientMoneyTransactions.AsNoTracking().Single().Out);
+            Assert.Equal(-90f, host.MongoDocuments<SuppliersStatistics>("SuppliersStatistics").Single().Balance);
+            Assert.Equal(1, (await service.Search(new SupplierBankCheckSearchModel { BankCheckNo = "S-" }, 1, "u1")).Total);
+            Assert.True(await service.Delete(cheque.SupplierBankCheckId!.Value, 1, "u1"));
+            Assert.Empty(host.Db.ClientMoneyTransactions);
         }
     }
 }

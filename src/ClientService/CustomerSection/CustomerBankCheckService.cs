@@ -126,7 +126,7 @@ namespace ClientService.CustomerSection
                 await CheckClientUserClientLocker(model.ClientLockerId, clientUserId);
 
                 var clientMoneyTransaction = await IClientMoneyTransactionService.Insert((float)model.Value,
-                    inTransaction: 0,
+                    Out: 0,
                     model.ReleaseDate, model.ClientLockerId, model.ClientBranchId,
                     Core.Enum.Table.ClientMoneyTransactionTypeEnum.CustomerBankCheckIn, clientId, clientUserId);
                 model.ClientMoneyTransactionId = clientMoneyTransaction.ClientMoneyTransactionId;
@@ -184,7 +184,7 @@ namespace ClientService.CustomerSection
                 else
                 {
                     var clientMoneyTransaction = await IClientMoneyTransactionService.Insert((float)model.Value,
-                                        inTransaction: 0,
+                                        Out: 0,
                                         model.ReleaseDate, model.ClientLockerId, model.ClientBranchId,
                                         Core.Enum.Table.ClientMoneyTransactionTypeEnum.CustomerBankCheckIn, clientId, clientUserId);
                     model.ClientMoneyTransactionId = clientMoneyTransaction.ClientMoneyTransactionId;
@@ -443,7 +443,7 @@ namespace ClientService.CustomerSection
 
                 foreach (var item in result)
                 {
-                    item.ValueByWords = new ToWord(item.Value, new CurrencyInfo(CurrencyInfo.Currencies.EGP)).ConvertToArabic();
+                    item.ValueByWords = new ToWord((decimal)item.Value, new CurrencyInfo(CurrencyInfo.Currencies.EGP)).ConvertToArabic();
                     searchResult.Add(item);
                     var data = await query
                         .Include(s => s.Customer)
@@ -467,7 +467,7 @@ namespace ClientService.CustomerSection
                     foreach (var itemInExcel in data)
                     {
                         itemInExcel.i = i;
-                        itemInExcel.ValueByWords = new ToWord(itemInExcel.Value, new CurrencyInfo(CurrencyInfo.Currencies.EGP)).ConvertToArabic();
+                        itemInExcel.ValueByWords = new ToWord((decimal)itemInExcel.Value, new CurrencyInfo(CurrencyInfo.Currencies.EGP)).ConvertToArabic();
                         i++;
                     }
                     searchResult.AddRange(data);
@@ -476,7 +476,7 @@ namespace ClientService.CustomerSection
                 var date = DateTime.UtcNow;
                 var reportDateTime = date.ToString("MMMM dd, yyyy H:mm:ss", new CultureInfo("ar-EG"));
                 var total = result.Sum(s => s.Value);
-                var totalName = new ToWord(total, new CurrencyInfo(CurrencyInfo.Currencies.EGP));
+                var totalName = new ToWord((decimal)total, new CurrencyInfo(CurrencyInfo.Currencies.EGP));
                 return ReportPdfExporter.ExportBankCollection(
                     new BankCollectionReportHeader
                     {

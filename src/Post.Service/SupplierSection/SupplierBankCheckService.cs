@@ -11,7 +11,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Linq.Expressions;
 using System.Threading.Tasks;
-using static Core.Enum.Table.EnumHelper.RoleEnumType;
 using Model;
 using ClientModel.SupplierSection;
 using ClientService.SupplierSection.Helper;

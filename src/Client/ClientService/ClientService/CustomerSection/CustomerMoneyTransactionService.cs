@@ -14,7 +14,7 @@ using Model.CustomerSection;
 using Model.StockTransactionSection.Sales;
 using Mongo;
 using MongoDB.Driver;
-using static Mongo.Precalculated.Customer;
+using Mongo.Precalculated.Customer;
 
 namespace ClientService.CustomerSection
 {
