@@ -17,6 +17,7 @@ using Model.SellerSection;
 using Model.SupplierSection;
 using Mongo.Precalculated.Customer;
 using Mongo.Precalculated.StockTransaction;
+using MongoDB.Driver;
 
 namespace ClientService.Tests
 {
@@ -116,7 +117,7 @@ namespace ClientService.Tests
                 Assert.Contains("Sami", text);
             }
 
-            await host.Mongo.GetDatabase("test").GetCollection<StockTransactionLog>("StockTransactionLog").DeleteManyAsync(MongoDB.Driver.FilterDefinition<StockTransactionLog>.Empty);
+            await host.Mongo.GetDatabase("test").GetCollection<StockTransactionLog>("StockTransactionLog").DeleteManyAsync(FilterDefinition<StockTransactionLog>.Empty);
             await service.RebuildLog(1, "u1");
             Assert.Equal([1d, 4d], host.MongoDocuments<StockTransactionLog>("StockTransactionLog").Select(l => l.Quantity).Order());
 
@@ -136,6 +137,139 @@ namespace ClientService.Tests
             Assert.Null(await service.Insert(new SalesBillViewModel { ClientStockId = 1, CustomerId = 1, SellerId = 1 }, 1, "u1"));
             Assert.Null(await service.Insert(Bill(stock: 2), 1, "u1"));
             Assert.Empty(host.Db.SalesBills);
+        }
+
+        static ReturnedSalesBillViewModel Return(int salesBillId, int salesBillItemId, float count, DateTime date) => new()
+        {
+            SalesBillId = salesBillId, ReleaseDate = date, Notes = "torn box",
+            ReturnedSalesBillItem = [new ReturnedSalesBillItemViewModel { SalesBillItemId = salesBillItemId, Count = count, ItemPrice = 8 }]
+        };
+
+        [Fact]
+        public async Task ReturnedSalesBill_InsertCheckEditExportRebuildDelete_AndTheRefusedReturns()
+        {
+            using var host = Seed();
+            var billId = await InsertBill(host);
+            var itemId = host.Db.SalesBillItems.Single().SalesBillItemId;
+            var service = Returns(host);
+
+            Assert.Null(await service.Insert(Return(billId, itemId, 1, Today.AddDays(-1)), 1, "u1"));
+            Assert.Null(await service.Insert(Return(billId, itemId, 4, Today), 1, "u1"));
+            Assert.Empty(host.Db.ReturnedSalesBills);
+
+            var returned = Assert.IsType<ReturnedSalesBillViewModel>(await service.Insert(Return(billId, itemId, 1, Today), 1, "u1"));
+            Assert.Equal((1, 8f, 1f, "Ali"), (returned.Code, returned.Total, returned.ItemsCount, returned.CustomerName));
+            Assert.Equal(("Milk", "Piece"), (returned.ReturnedSalesBillItem[0].ProductName, returned.ReturnedSalesBillItem[0].ProductUnitName));
+            Assert.Equal(-2, Quantity(host));
+            Assert.Equal((8f, -22f), (Customer(host).TotalReturned, Customer(host).Balance));
+            Assert.Equal([-30f, -22f], Statement(host).Select(l => l.Balance));
+            Assert.Equal(1, (await service.Search(new ReturnedSalesBillSearchModel { SalesBillId = billId }, 1, "u1")).Total);
+
+            var check = Json(await service.CheckReturnedSalesBill(1, 1, 1, "u1"));
+            Assert.Equal(("Ali", "Piece"), (check.GetProperty("detail").GetProperty("CustomerName").GetString(), check.GetProperty("items")[0].GetProperty("UnitName").GetString()));
+            Assert.Equal(1f, Json(await service.CheckReturnedSalesBill(1, 1, (int?)1)).GetProperty("salesBill").GetProperty("SalesBillItem")[0].GetProperty("UsedCount").GetSingle());
+            Assert.Equal("Ali", Json(await service.GetById(1L, 0L, returned.ReturnedSalesBillId!.Value)).GetProperty("returned").GetProperty("SalesBill").GetProperty("Customer").GetString());
+
+            returned.ReturnedSalesBillItem[0].Count = 2;
+            var edited = Assert.IsType<ReturnedSalesBillViewModel>(await service.Edit(returned, 1, "u1"));
+            Assert.Equal((16f, 2f), (edited.Total, edited.ItemsCount));
+            Assert.Equal(-1, Quantity(host));
+            Assert.Equal(-14f, Customer(host).Balance);
+            Assert.Contains("Milk", File.ReadAllText((await service.ExportReport(edited.ReturnedSalesBillId!.Value, 1, "u1"))!));
+
+            await host.Mongo.GetDatabase("test").GetCollection<StockTransactionLog>("StockTransactionLog").DeleteManyAsync(l => l.Type == StockTransactionLogTypeEnum.ReturnedSalesBill);
+            await service.RebuildLog(1, "u1");
+            Assert.Equal(2d, host.MongoDocuments<StockTransactionLog>("StockTransactionLog").Single(l => l.Type == StockTransactionLogTypeEnum.ReturnedSalesBill).Quantity);
+
+            Assert.True(await service.Delete(edited.ReturnedSalesBillId!.Value, 1, "u1"));
+            Assert.Equal(-3, Quantity(host));
+            Assert.Equal(-30f, Customer(host).Balance);
+            Assert.Single(Statement(host));
+        }
+
+        static PurchaseInvoiceViewModel Invoice(float count = 10) => new()
+        {
+            ClientStockId = 1, ClientBranchId = 1, SupplierId = 1, ReleaseDate = Today, Notes = "weekly load", Discount = 5,
+            PurchaseInvoiceItem = [new PurchaseInvoiceItemViewModel { ProductId = 1, ProductUnitId = 1, Count = count, ItemPrice = 6, ItemDiscount = 1 }]
+        };
+
+        static float SupplierBalance(TestHost host) => host.MongoDocuments<Mongo.Precalculated.SuppliersStatistics>("SuppliersStatistics").Single().Balance;
+
+        [Fact]
+        public async Task PurchaseInvoice_InsertGetSearchEditExportRebuildDelete()
+        {
+            using var host = Seed();
+            var service = Purchases(host);
+
+            var invoice = Json(await service.Insert(Invoice(), 1, "u1"));
+            var id = invoice.GetProperty("PurchaseInvoiceId").GetInt32();
+            Assert.Equal((1, 50f, "Nile"), (invoice.GetProperty("Code").GetInt32(), invoice.GetProperty("Total").GetSingle(), invoice.GetProperty("Supplier").GetString()));
+            Assert.Equal(10, Quantity(host));
+            Assert.Equal(45f, SupplierBalance(host));
+
+            var found = await service.Search(new PurchaseInvoiceSearchModel { Notes = "WEEKLY load", SupplierId = 1, ReleaseDateFrom = Today, Take = 10 }, 1, "u1");
+            Assert.Equal((1, 45f), (found.Total, Json(found.Data)[0].GetProperty("Total").GetSingle()));
+
+            var edit = Invoice(12);
+            edit.PurchaseInvoiceId = id;
+            edit.Code = 1;
+            edit.PurchaseInvoiceItem[0].PurchaseInvoiceItemId = invoice.GetProperty("PurchaseInvoiceItem")[0].GetProperty("PurchaseInvoiceItemId").GetInt32();
+            Assert.Equal(60f, Json(await service.Edit(edit, 1, "u1")).GetProperty("Total").GetSingle());
+            Assert.Equal(12, Quantity(host));
+            Assert.Equal(55f, SupplierBalance(host));
+
+            var text = File.ReadAllText((await service.ExportReport(id, 1, "u1"))!);
+            Assert.Contains("Milk", text);
+            Assert.Contains("Client One", text);
+
+            await host.Mongo.GetDatabase("test").GetCollection<StockTransactionLog>("StockTransactionLog").DeleteManyAsync(FilterDefinition<StockTransactionLog>.Empty);
+            await service.RebuildLog(1, "u1");
+            Assert.Equal(12d, Assert.Single(host.MongoDocuments<StockTransactionLog>("StockTransactionLog")).Quantity);
+
+            Assert.True(await service.Delete(id, 1, "u1"));
+            Assert.Equal(0, Quantity(host));
+            Assert.Empty(host.Db.SupplierMoneyTransactions);
+        }
+
+        [Fact]
+        public async Task ReturnedPurchaseInvoice_InsertCheckSearchEditRebuildDelete_AndTheRefusedReturn()
+        {
+            using var host = Seed();
+            await Purchases(host).Insert(Invoice(), 1, "u1");
+            var item = host.Db.PurchaseInvoiceItems.Single();
+            var service = PurchaseReturns(host);
+            ReturnedPurchaseInvoiceViewModel Return(float count) => new()
+            {
+                PurchaseInvoiceId = item.PurchaseInvoiceId, ReleaseDate = Today, Notes = "leaking",
+                ReturnedPurchaseInvoiceItem = [new ReturnedPurchaseInvoiceItemViewModel { PurchaseInvoiceItemId = item.PurchaseInvoiceItemId, Count = count, ItemPrice = 5 }]
+            };
+
+            Assert.Null(await service.Insert(Return(11), 1, "u1"));
+            var returned = Json(await service.Insert(Return(2), 1, "u1")).GetProperty("returned");
+            var id = returned.GetProperty("ReturnedPurchaseInvoiceId").GetInt32();
+            Assert.Equal((10f, "Nile"), (returned.GetProperty("Total").GetSingle(), returned.GetProperty("PurchaseInvoice").GetProperty("Supplier").GetString()));
+            Assert.Equal(8, Quantity(host));
+            Assert.Equal(35f, SupplierBalance(host));
+
+            var check = Json(await service.CheckReturnedPurchaseInvoice(1, 1, 1, "u1"));
+            Assert.Equal(2f, check.GetProperty("purchaseInvoice").GetProperty("PurchaseInvoiceItem")[0].GetProperty("UsedCount").GetSingle());
+            var found = await service.Search(new ReturnedPurchaseInvoiceSearchModel { Notes = "LEAKING", SupplierId = 1, DateFrom = Today, Take = 10 }, 1, "u1");
+            Assert.Equal(("Nile", 1), (Json(found.Data)[0].GetProperty("PurchaseInvoice").GetProperty("SupplierName").GetString(), found.Total));
+
+            var edit = Return(3);
+            (edit.ReturnedPurchaseInvoiceId, edit.Code) = (id, 1);
+            edit.ReturnedPurchaseInvoiceItem[0].ReturnedPurchaseInvoiceItemId = returned.GetProperty("ReturnedPurchaseInvoiceItem")[0].GetProperty("ReturnedPurchaseInvoiceItemId").GetInt32();
+            Assert.Equal(15f, Json(await service.Edit(edit, 1, "u1")).GetProperty("returned").GetProperty("Total").GetSingle());
+            Assert.Equal(7, Quantity(host));
+            Assert.Equal(30f, SupplierBalance(host));
+
+            await host.Mongo.GetDatabase("test").GetCollection<StockTransactionLog>("StockTransactionLog").DeleteManyAsync(FilterDefinition<StockTransactionLog>.Empty);
+            await service.RebuildLog(1, "u1");
+            Assert.Equal(3d, Assert.Single(host.MongoDocuments<StockTransactionLog>("StockTransactionLog")).Quantity);
+
+            Assert.True(await service.Delete(id, 1, "u1"));
+            Assert.Equal(10, Quantity(host));
+            Assert.Equal(45f, host.Db.SupplierMoneyTransactions.Sum(s => s.In - s.Out)); // the supplier ledger; Delete leaves the statistics as they were
         }
     }
 }

@@ -174,7 +174,7 @@ public class ReturnedPurchaseInvoiceService
                 }
             }
 
-            bill.Total = model.ReturnedPurchaseInvoiceItem.Select(item => item.Count * item.ItemPrice).Sum();
+            data.Total = bill.Total = model.ReturnedPurchaseInvoiceItem.Select(item => item.Count * item.ItemPrice).Sum();
             await db.SaveChangesAsync();
 
 
@@ -455,7 +455,7 @@ public class ReturnedPurchaseInvoiceService
                     SupplierCode = s.PurchaseInvoice.Supplier!.Code,
                     SupplierName = s.PurchaseInvoice.Supplier.Name
                 }
-            }).Take(model.Take).Skip(model.Skip).ToListAsync();
+            }).Skip(model.Skip).Take(model.Take).ToListAsync();
 
             res.Data = r;
 

@@ -201,7 +201,7 @@ namespace ClientService.StockTransactionSection
                 model.Total = 0;
 
                 //this property is not matched by file base.Edit so it has to be skipped
-                skipedProperty.AddRange(new[] { (GetType().Name + "Item"), (GetType().Name + "Item_Delete") });
+                skipedProperty.AddRange(new[] { (TableName + "Item"), (TableName + "Item_Delete") });
 
                 PurchaseInvoiceViewModel? bill = await base.Edit(model, clientId, clientUserId);
                 if (bill?.PurchaseInvoiceId == null) throw new Exception("Error in Base Edit Purchase Invoice");

@@ -189,7 +189,7 @@ namespace ClientService.StockTransactionSection
                         }
                     }
                 }
-                bill.Total = model.ReturnedSalesBillItem.Select(item => item.Count * item.ItemPrice).Sum();
+                data.Total = bill.Total = model.ReturnedSalesBillItem.Select(item => item.Count * item.ItemPrice).Sum();
                 await db.SaveChangesAsync();
                 await transaction.CommitAsync();
                 await transaction.DisposeAsync();
