@@ -23,6 +23,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Threading.Tasks;
+using static ClientService.EldalioSection.FormNameMatcher;
 
 namespace ClientService.EldalioSection.RSSegment
 {
@@ -683,33 +684,10 @@ namespace ClientService.EldalioSection.RSSegment
                 return result;
         }
 
-        private static T? MatchByName<T>(IEnumerable<T> source, string? text, Func<T, string> nameSelector)
-            where T : class
-        {
-            if (string.IsNullOrWhiteSpace(text)) return null;
-
-            var needle = Normalize(text!);
-            return source.FirstOrDefault(s =>
-            {
-                var candidate = Normalize(nameSelector(s) ?? "");
-                return candidate.Length > 0 && (candidate.Contains(needle) || needle.Contains(candidate));
-            });
-        }
-
         private static bool ContainsAny(string? haystack, params string[] needles)
         {
             var value = Normalize(haystack ?? "");
             return needles.Any(n => value.Contains(Normalize(n)));
-        }
-
-        private static string Normalize(string value)
-        {
-            return value.Trim().ToLowerInvariant()
-                .Replace("أ", "ا")
-                .Replace("إ", "ا")
-                .Replace("آ", "ا")
-                .Replace("ة", "ه")
-                .Replace("ى", "ي");
         }
     }
 }

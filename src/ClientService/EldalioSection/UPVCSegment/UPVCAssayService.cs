@@ -21,6 +21,7 @@ using Post.AllSys;
 using Post.SMMControl;
 using Post.Vision;
 using System.Net;
+using static ClientService.EldalioSection.FormNameMatcher;
 
 namespace ClientService.EldalioSection.UPVCSegment
 {
@@ -533,18 +534,6 @@ namespace ClientService.EldalioSection.UPVCSegment
 
             assay.TotalProductCost = assay.UPVCAssayItem.Sum(s => s.UnitCost ?? 0);
             await db.SaveChangesAsync();
-        }
-
-        private static T? MatchByName<T>(IEnumerable<T> source, string? text, Func<T, string> nameSelector) where T : class
-        {
-            if (string.IsNullOrWhiteSpace(text)) return null;
-
-            var needle = CustomDBFunction.ReplaceAndLower(text.Trim());
-            return source.FirstOrDefault(s =>
-            {
-                var candidate = CustomDBFunction.ReplaceAndLower(nameSelector(s)?.Trim() ?? "");
-                return candidate.Length > 0 && (candidate.Contains(needle) || needle.Contains(candidate));
-            });
         }
     }
 }
