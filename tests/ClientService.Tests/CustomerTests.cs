@@ -140,6 +140,8 @@ namespace ClientService.Tests
             Assert.Equal(160f, (await stats.GetById(customer.CustomerId, 1)).TotalPayCash + (await stats.GetById(customer.CustomerId, 1)).TotalPayVisa);
             Assert.Equal(4, host.MongoDocuments<CustomerTransactionLog>("CustomerTransactionLog").Count);
             Assert.Equal(2, (await pay.Search(new CustomerMoneyTransactionSearchModel { CustomerId = customer.CustomerId }, 1, "u1")).Total);
+            var secondPage = await pay.Search(new CustomerMoneyTransactionSearchModel { CustomerId = customer.CustomerId, Skip = 1, Take = 1 }, 1, "u1");
+            Assert.Equal((2, 100f), (secondPage.Total, (float)Newtonsoft.Json.Linq.JToken.FromObject(secondPage.Data).Single()["PayCash"]));
 
             var first = host.Db.CustomerMoneyTransactions.OrderBy(s => s.Code).First();
             Assert.True(await pay.Delete(first.CustomerMoneyTransactionId, 1, "u1"));

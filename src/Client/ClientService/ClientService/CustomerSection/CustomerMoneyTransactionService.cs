@@ -79,8 +79,8 @@ namespace ClientService.CustomerSection
                         }
                     })
                 })
-               .Take(model.Take)
                .Skip(model.Skip)
+               .Take(model.Take)
                .ToListAsync();
 
                 return result;
