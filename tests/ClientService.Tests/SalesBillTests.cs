@@ -269,7 +269,7 @@ namespace ClientService.Tests
 
             Assert.True(await service.Delete(id, 1, "u1"));
             Assert.Equal(10, Quantity(host));
-            Assert.Equal(45f, host.Db.SupplierMoneyTransactions.Sum(s => s.In - s.Out)); // the supplier ledger; Delete leaves the statistics as they were
+            Assert.Equal(45f, SupplierBalance(host));
         }
     }
 }

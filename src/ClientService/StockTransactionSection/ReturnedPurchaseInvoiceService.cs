@@ -245,6 +245,7 @@ public class ReturnedPurchaseInvoiceService
             await transaction.CommitAsync();
             await transaction.DisposeAsync();
 
+            await suppliersStatisticsHelper.Update(data.PurchaseInvoice!.SupplierId, clientId, clientUserId);
             await stockTransactionStatisticsHelper.UpdateStatistics(list, inOutType * -1, data.PurchaseInvoice!.ClientStockId, clientId, clientUserId);
             await stockTransactionLogHelper.Delete(type, id, clientId, clientUserId);
 
