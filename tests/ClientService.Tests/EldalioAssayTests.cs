@@ -36,13 +36,12 @@ namespace ClientService.Tests
     {
         const string Money = "{\"RSAssayProfitRatio\":10,\"SecuritAssayProfitRatio\":10,\"HandlerAssayProfitRatio\":10,\"UPVCAssayProfitRatio\":10}";
 
-        // Client 1's customer 1 and, when money is given, its money configuration (type 1) and finance configuration (type 2).
+        // Client 1's customer 1 and, when money is given, its money configuration (type 1).
         static void Seed(TestHost host, string? money = Money)
         {
             host.Db.Customers.Add(new Customer { CustomerId = 1, ClientId = 1, Code = 7, Name = "Ahmed Ali", Mobile = "01000000000" });
             if (money != null)
-                host.Db.ClientConfigurations.AddRange(new ClientConfiguration { ClientId = 1, ClientConfigurationTypeId = 1, Json = money },
-                    new ClientConfiguration { ClientId = 1, ClientConfigurationTypeId = 2, Json = money });
+                host.Db.ClientConfigurations.Add(new ClientConfiguration { ClientId = 1, ClientConfigurationTypeId = 1, Json = money });
             host.Db.SaveChanges();
         }
 
@@ -215,12 +214,10 @@ namespace ClientService.Tests
             Assert.Equal(0, Quantity());
             Assert.Empty(host.MongoDocuments<StockTransactionLog>("StockTransactionLog"));
 
-            host.Db.ClientConfigurations.Add(new ClientConfiguration { ClientId = 1, ClientConfigurationTypeId = 7, Json = Money });
-            host.Db.SaveChanges();
             var h = await handler.Insert(new HandlerAssayViewModel { CustomerId = 1, ClientBranchId = 1, HandlerPriceListId = 1, Notes = "stairs", ClientStockId = 1,
                 HandlerAssayItem = [new HandlerAssayItemViewModel { Height = 300, Amount = 2, HandlerUnitId = 1 }],
                 HandlerProductAssay = [new HandlerProductAssayViewModel { ProductId = 1, ProductUnitId = 1, Count = 2 }] }, 1, "u1");
-            Assert.Equal((6f, 600m, 700m), (h.HandlerAssayItem[0].LinearMeters.Value, h.HandlerAssayItem[0].UnitCost.Value, h.TotalProductCost));
+            Assert.Equal((6f, 600m, 700m, 10m), (h.HandlerAssayItem[0].LinearMeters.Value, h.HandlerAssayItem[0].UnitCost.Value, h.TotalProductCost, h.ProfitRatio.Value));
             h.HandlerAssayItem_Delete = [h.HandlerAssayItem[0].HandlerAssayItemId.Value];
             h.HandlerAssayItem = null;
             Assert.Equal(-2, Quantity());

@@ -37,7 +37,7 @@ namespace ClientService.EldalioSection
         {
             if (!await clientUserSer.CheckPermission(clientUserId, clientId, PartTypeEnum.UpvcProfitPercent, PermissionTypeEnum.Show))
             {
-                var setting = await db.ClientConfigurations.FirstOrDefaultAsync(s => s.ClientId == clientId && s.ClientConfigurationTypeId == (int)ClientConfigurationTypeEnum.Finance);
+                var setting = await db.ClientConfigurations.FirstOrDefaultAsync(s => s.ClientId == clientId && s.ClientConfigurationTypeId == (int)ClientConfigurationTypeEnum.Money);
                 if (setting == null) return 0;
 
                 MoneyConfig? moneyConfig = JsonConvert.DeserializeObject<MoneyConfig>(setting.Json);
@@ -68,7 +68,7 @@ namespace ClientService.EldalioSection
         {
             if (!await clientUserSer.CheckPermission(clientUserId, clientId, PartTypeEnum.SecurityProfitPercent,PermissionTypeEnum.Show))
             {
-                var setting = await db.ClientConfigurations.FirstOrDefaultAsync(s => s.ClientId == clientId && s.ClientConfigurationTypeId == (int)ClientConfigurationTypeEnum.Finance);
+                var setting = await db.ClientConfigurations.FirstOrDefaultAsync(s => s.ClientId == clientId && s.ClientConfigurationTypeId == (int)ClientConfigurationTypeEnum.Money);
                 if (setting == null) return -1;
 
                 MoneyConfig? moneyConfig = JsonConvert.DeserializeObject<MoneyConfig>(setting.Json);

@@ -97,7 +97,7 @@ namespace ClientService.EldalioSection.HandlerSegment
                 if (!await clientUserSer.CheckPermission(clientUserId, clientId, PartTypeEnum.HandlerAssay, PermissionTypeEnum.AllowBoth))
                 {
                     var clientCongiguration = await this.db.ClientConfigurations.FirstOrDefaultAsync(s => s.ClientId == clientId
-                                                                          && s.ClientConfigurationTypeId == (int)ClientConfigurationTypeEnum.BillsPermissionConfigurations);
+                                                                          && s.ClientConfigurationTypeId == (int)ClientConfigurationTypeEnum.Money);
 
                     if (clientCongiguration == null)
                     {
@@ -199,7 +199,7 @@ namespace ClientService.EldalioSection.HandlerSegment
                 if (!await clientUserSer.CheckPermission(clientUserId, clientId, PartTypeEnum.HandlerAssay, PermissionTypeEnum.AllowBoth))
                 {
                     var clientCongiguration = await this.db.ClientConfigurations.FirstOrDefaultAsync(s => s.ClientId == clientId
-                                                                          && s.ClientConfigurationTypeId == (int)ClientConfigurationTypeEnum.BillsPermissionConfigurations);
+                                                                          && s.ClientConfigurationTypeId == (int)ClientConfigurationTypeEnum.Money);
 
                     if (clientCongiguration == null)
                     {
