@@ -170,8 +170,8 @@ namespace ClientService.Tests
                 dynamic service = Activator.CreateInstance(type, host.Db, host.Mapper, host.MongoSettings, host.Mongo)!;
                 var found = ((IEnumerable<SV_PriceListViewModel>)await service.SearchByTrem("احمد", null, 1, "u1")).ToList();
                 Assert.Equal(("Sami", "سعر أحمد"), (Assert.Single(found).SupplierName, found[0].Notes));
-                var withIncluded = (IEnumerable<SV_PriceListViewModel>)await service.SearchByTrem("احمد", "2,3", 1, "u1");
-                Assert.Equal([2, 1], withIncluded.Select(r => r.Code));
+                var withIncluded = (IEnumerable<SV_PriceListViewModel>)await service.SearchByTrem("احمد", "1,2,3", 1, "u1");
+                Assert.Equal([1, 2], withIncluded.Select(r => r.Code)); // list 1 is included and matches: once
             }
         }
 

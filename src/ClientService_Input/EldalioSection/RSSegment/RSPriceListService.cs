@@ -97,7 +97,7 @@ namespace ClientService.EldalioSection.RSSegment
                 }
 
 
-                return Mapper.Map<List<SV_RSPriceListViewModel>>(include.Concat(list).Distinct());
+                return Mapper.Map<List<SV_RSPriceListViewModel>>(include.Concat(list).DistinctBy(s => s.RSPriceListId));
             }
             catch (Exception ex)
             {

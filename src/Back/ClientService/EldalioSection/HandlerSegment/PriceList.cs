@@ -84,7 +84,7 @@ namespace ClientService.EldalioSection.HandlerSegment
                 {
                     include = await db.SV_HandlerPriceLists.Where(s => s.ClientId == clientId && ids.Contains(s.HandlerPriceListId)).AsNoTracking().ToListAsync();
                 }
-                return Mapper.Map<List<SV_HandlerPriceListViewModel>>(include.Concat(list).Distinct());
+                return Mapper.Map<List<SV_HandlerPriceListViewModel>>(include.Concat(list).DistinctBy(s => s.HandlerPriceListId));
             }
             catch (Exception ex)
             {

@@ -319,7 +319,7 @@ namespace ClientService.EldalioSection.UPVCSegment
                                         .AsNoTracking()
                                         .ToListAsync();
 
-                return Mapper.Map<List<SV_UPVCPriceListViewModel>>(include.Concat(list).Distinct());
+                return Mapper.Map<List<SV_UPVCPriceListViewModel>>(include.Concat(list).DistinctBy(s => s.UPVCPriceListId));
 
             }
             catch (Exception ex)

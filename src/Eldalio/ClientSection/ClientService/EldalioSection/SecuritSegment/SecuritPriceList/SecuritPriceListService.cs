@@ -337,7 +337,7 @@ namespace ClientService.EldalioSection.SecuritSegment
                     include = await this.db.SV_SecuritPriceLists.Where(s => s.ClientId == clientId && ids.Contains(s.SecuritPriceListId)).AsNoTracking().ToListAsync();
                 }
 
-                return this.Mapper.Map<List<SV_SecuritPriceListViewModel>>(include.Concat(list).Distinct());
+                return this.Mapper.Map<List<SV_SecuritPriceListViewModel>>(include.Concat(list).DistinctBy(s => s.SecuritPriceListId));
             }
             catch (Exception error)
             {
