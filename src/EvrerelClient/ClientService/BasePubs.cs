@@ -445,7 +445,7 @@ namespace ClientService
                                         Directory.CreateDirectory(dir);
                                     }
 
-                                    using (FileStream fs = new FileStream(targetImg, FileMode.OpenOrCreate, FileAccess.ReadWrite)
+                                    using (FileStream fs = new FileStream(targetImg, FileMode.Create, FileAccess.ReadWrite)
                                         )
                                     {
                                         using (BinaryWriter bw = new BinaryWriter(fs))
@@ -556,7 +556,7 @@ namespace ClientService
                                         Directory.CreateDirectory(dir);
                                     }
 
-                                    using (FileStream fs = new FileStream(targetImg, FileMode.OpenOrCreate, FileAccess.ReadWrite)
+                                    using (FileStream fs = new FileStream(targetImg, FileMode.Create, FileAccess.ReadWrite)
                                         )
                                     {
                                         using (BinaryWriter bw = new BinaryWriter(fs))
@@ -682,7 +682,7 @@ namespace ClientService
                                 {
                                     Directory.CreateDirectory(dir);
                                 }
-                                using (FileStream fs = new FileStream(targetImg, FileMode.OpenOrCreate, FileAccess.ReadWrite)
+                                using (FileStream fs = new FileStream(targetImg, FileMode.Create, FileAccess.ReadWrite)
                                     )
                                 {
                                     using (BinaryWriter bw = new BinaryWriter(fs))
@@ -809,7 +809,7 @@ namespace ClientService
                                     Directory.CreateDirectory(dir);
                                 }
 
-                                using (FileStream fs = new FileStream(targetImg, FileMode.OpenOrCreate, FileAccess.ReadWrite)
+                                using (FileStream fs = new FileStream(targetImg, FileMode.Create, FileAccess.ReadWrite)
                                     )
                                 {
                                     using (BinaryWriter bw = new BinaryWriter(fs))
