@@ -525,9 +525,9 @@ namespace ClientService
                             C_T_BZ_CustomerSite.Add(localItem);
                             ++Temp;//´æ´¢ÊýÁ¿
                         }
+                        ++PageIndex;
+                        isSuccess = true;
                     }
-                    ++PageIndex;
-                    isSuccess = true;
                 }
                 return isSuccess;
             }
@@ -926,6 +926,7 @@ namespace ClientService
                                     ++Temp;//´æ´¢ÊýÁ¿
                                 }
                                 ++pageIndex;
+                                result = true;
                             }
                         }
                     }
@@ -1021,6 +1022,7 @@ namespace ClientService
                                     ++Temp;//´æ´¢ÊýÁ¿
                                 }
                                 ++downIndex;
+                                result = true;
                             }
                         }
                         #endregion
