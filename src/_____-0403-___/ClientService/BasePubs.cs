@@ -138,7 +138,7 @@ namespace ClientService
             long rep = 1;
             //公司编号改为客户端的企业编号CustID
             string startTime = "1900-01-01 00:00:00";
-            string maxSql = "select Max(LastModify) from T_BZ_BuildingMapping where Source=0 and RecordStates=1 and CustId=" + CustId;
+            string maxSql = "select Max(LastModify) from T_BZ_BuildingMapping where Source=2 and RecordStates=1 and CustId=" + CustId;
 
             DataTable dt = DbHelperOleDb.GetDataTable(maxSql);
             if (dt != null && dt.Rows.Count > 0)
@@ -262,7 +262,7 @@ namespace ClientService
                         else
                         {
                             //本地没有，需向云端请求
-                            outServerBuildMap.Add(localHouseMdoel);
+                            outServerBuildMap.Add(model);
                         }
                     }
                     isDeal = true;
