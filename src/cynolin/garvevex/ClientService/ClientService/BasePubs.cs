@@ -714,7 +714,7 @@ namespace ClientService
 					{
 						if (area == 1)
 						{
-							num = ((searchResult.TotalRecordCount % (long)BasePubs._downDataNum == 0L) ? (searchResult.TotalRecordCount / (long)BasePubs._downDataNum) : (searchResult.TotalRecordCount / (long)BasePubs._downImgDataNum + 1L));
+							num = ((searchResult.TotalRecordCount % (long)BasePubs._downDataNum == 0L) ? (searchResult.TotalRecordCount / (long)BasePubs._downDataNum) : (searchResult.TotalRecordCount / (long)BasePubs._downDataNum + 1L));
 							if (num == 1L)
 							{
 								num = 0L;
