@@ -1490,11 +1490,11 @@ namespace ClientService
             try
             {
                 OperatorResult<long> r = new OperatorResult<long>();
+                r.Items = new List<RowResult<long>>();
                 foreach (ServerModel.T_BZ_HouseLeasePublishLog log in houseLeasePublish)
                 {
                     if (null != log)
                     {
-                        r.Items = new List<RowResult<long>>();
                         log.Account = GetSiteAccount(BasePubs.Customer.CustId, log.SiteId);
                         if (log.Result == 1)
                         {
@@ -1516,7 +1516,7 @@ namespace ClientService
                 _OperatorResult.Items = new List<RowResult<bool>>();
                 foreach (RowResult<long> rr in r.Items)
                 {
-                    ServerModel.T_BZ_HouseLeasePublishLog houseLeasePublishLog = houseLeasePublish[count];
+                    ServerModel.T_BZ_HouseLeasePublishLog houseLeasePublishLog = houseLeasePublish.Where(l => null != l).ElementAt(count);
                     bool t = false;
                     if (rr.OperResult == OperResultEnum.Success)
                     {
@@ -1563,14 +1563,13 @@ namespace ClientService
 
                         }
 
-
-                        count++;
                     }
                     RowResult<bool> rr1 = new RowResult<bool>();
                     rr1.OperResult = rr.OperResult;
                     rr1.Obj = t;
                     rr1.Message = rr.Message;
                     _OperatorResult.Items.Add(rr1);
+                    count++;
                 }
             }
             catch (Exception e)
@@ -1593,11 +1592,11 @@ namespace ClientService
             try
             {
                 OperatorResult<long> r = new OperatorResult<long>();
+                r.Items = new List<RowResult<long>>();
                 foreach (ServerModel.T_BZ_HouseTradePublishLog log in houseTradePublish)
                 {
                     if (null != log)
                     {
-                        r.Items = new List<RowResult<long>>();
                         log.Account = GetSiteAccount(BasePubs.Customer.CustId, log.SiteId);
                         if (log.Result == 1)
                         {
@@ -1618,7 +1617,7 @@ namespace ClientService
                 _OperatorResult.Items = new List<RowResult<bool>>();
                 foreach (RowResult<long> rr in r.Items)
                 {
-                    ServerModel.T_BZ_HouseTradePublishLog houseTradePublishLog = houseTradePublish[count];
+                    ServerModel.T_BZ_HouseTradePublishLog houseTradePublishLog = houseTradePublish.Where(l => null != l).ElementAt(count);
                     bool t = false;
                     if (rr.OperResult == OperResultEnum.Success)
                     {
@@ -1665,13 +1664,13 @@ namespace ClientService
                             }
                         }
 
-                        count++;
                     }
                     RowResult<bool> rr1 = new RowResult<bool>();
                     rr1.Message = rr.Message;
                     rr1.Obj = t;
                     rr1.OperResult = rr.OperResult;
                     _OperatorResult.Items.Add(rr1);
+                    count++;
                 }
             }
             catch (Exception e)
@@ -1743,11 +1742,11 @@ namespace ClientService
             {
 
                 OperatorResult<long> r = new OperatorResult<long>();
+                r.Items = new List<RowResult<long>>();
                 foreach (ServerModel.T_BZ_HouseLeaseImgPublishLog log in houseLeaseImgPublishLog)
                 {
                     if (null != log)
                     {
-                        r.Items = new List<RowResult<long>>();
                         log.Account = GetSiteAccount(BasePubs.Customer.CustId, log.SiteId);
                         if (log.Result == 1)
                         {
@@ -1767,7 +1766,7 @@ namespace ClientService
                 _OperatorResult.Items = new List<RowResult<bool>>();
                 foreach (RowResult<long> rr in r.Items)
                 {
-                    ServerModel.T_BZ_HouseLeaseImgPublishLog plog = houseLeaseImgPublishLog[count];
+                    ServerModel.T_BZ_HouseLeaseImgPublishLog plog = houseLeaseImgPublishLog.Where(l => null != l).ElementAt(count);
                     bool t = false;
                     if (rr.OperResult == OperResultEnum.Success)
                     {
@@ -1789,13 +1788,13 @@ namespace ClientService
                         m.TryTimes = plog.TryTimes;
                         ClientDAL.T_BZ_HouseLeaseImgPublishLog Da = new ClientDAL.T_BZ_HouseLeaseImgPublishLog();
                         Da.Add(m);
-                        count++;
                     }
                     RowResult<bool> rr1 = new RowResult<bool>();
                     rr1.OperResult = rr.OperResult;
                     rr1.Obj = t;
                     rr1.Message = rr.Message;
                     _OperatorResult.Items.Add(rr1);
+                    count++;
                 }
             }
             catch (Exception e)
@@ -1854,12 +1853,12 @@ namespace ClientService
             try
             {
                 OperatorResult<long> r = new OperatorResult<long>();
+                r.Items = new List<RowResult<long>>();
 
                 foreach (ServerModel.T_BZ_HouseTradeImgPublishLog log in houseTradeImgPublishLog)
                 {
                     if (null != log)
                     {
-                        r.Items = new List<RowResult<long>>();
                         log.Account = GetSiteAccount(BasePubs.Customer.CustId, log.SiteId);
                         if (log.Result == 1)
                         {
@@ -1879,7 +1878,7 @@ namespace ClientService
                 _OperatorResult.Items = new List<RowResult<bool>>();
                 foreach (RowResult<long> rr in r.Items)
                 {
-                    ServerModel.T_BZ_HouseTradeImgPublishLog thlog = houseTradeImgPublishLog[count];
+                    ServerModel.T_BZ_HouseTradeImgPublishLog thlog = houseTradeImgPublishLog.Where(l => null != l).ElementAt(count);
                     bool t = false;
                     if (rr.OperResult == OperResultEnum.Success)
                     {
@@ -1901,13 +1900,13 @@ namespace ClientService
                         m.TryTimes = thlog.TryTimes;
                         ClientDAL.T_BZ_HouseTradeImgPublishLog Da = new ClientDAL.T_BZ_HouseTradeImgPublishLog();
                         Da.Add(m);
-                        count++;
                     }
                     RowResult<bool> rr1 = new RowResult<bool>();
                     rr1.Message = rr.Message;
                     rr1.Obj = t;
                     rr1.OperResult = rr.OperResult;
                     _OperatorResult.Items.Add(rr1);
+                    count++;
                 }
             }
             catch (Exception e)
