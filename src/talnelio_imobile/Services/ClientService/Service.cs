@@ -22,7 +22,12 @@ namespace ClientService
             get {
                 try
                 {
-                    _baseService = CreateBaseService(_baseServiceAddr);
+                    var obj = _baseService as ICommunicationObject;
+                    if (_baseService == null || (obj != null && obj.State == CommunicationState.Faulted))
+                    {
+                        CloseBaseService();
+                        _baseService = CreateBaseService(_baseServiceAddr);
+                    }
                 }
                 catch (Exception ex)
                 {
@@ -40,7 +45,12 @@ namespace ClientService
             get {
                 try
                 {
-                    _houseService = CreateHouseService(_houseServiceAddr);
+                    var obj = _houseService as ICommunicationObject;
+                    if (_houseService == null || (obj != null && obj.State == CommunicationState.Faulted))
+                    {
+                        CloseHouseService();
+                        _houseService = CreateHouseService(_houseServiceAddr);
+                    }
                 }
                 catch (Exception ex)
                 {
@@ -58,7 +68,12 @@ namespace ClientService
             get {
                 try
                 {
-                    _siteService = CreateSiteService(_siteServiceAddr);
+                    var obj = _siteService as ICommunicationObject;
+                    if (_siteService == null || (obj != null && obj.State == CommunicationState.Faulted))
+                    {
+                        CloseSiteService();
+                        _siteService = CreateSiteService(_siteServiceAddr);
+                    }
                 }
                 catch (Exception ex)
                 {
