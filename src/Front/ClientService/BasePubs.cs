@@ -382,9 +382,11 @@ namespace ClientService
 
 
                                 //防止document对象为空
-                                while (webBrowserLogin.ReadyState != WebBrowserReadyState.Complete)
+                                DateTime waitEnd = DateTime.Now.AddSeconds(60);
+                                while (webBrowserLogin.ReadyState != WebBrowserReadyState.Complete && DateTime.Now < waitEnd)
                                 {
                                     Application.DoEvents();
+                                    Thread.Sleep(10);
                                 }
 
                                 //访问进入登录页面的时候,用于处理Cookie设置问题
