@@ -4,6 +4,7 @@ using ClientService.SupplierSection;
 using ClientService.SupplierSection.Helper;
 using Core.Enum.Table;
 using Model.ClientSection;
+using Model.ClientUserSection;
 using Microsoft.EntityFrameworkCore;
 using Model.SupplierSection;
 using Mongo.Precalculated;
@@ -63,6 +64,15 @@ namespace ClientService.Tests
             Assert.True(File.Exists(await helper.SupplierBalance("", 1, "u1")));
         }
 
+        static void SecondBranchAndLocker(TestHost host)
+        {
+            host.Db.ClientBranches.Add(new ClientBranch { ClientBranchId = 2, ClientId = 1, Code = 2, Name = "Second" });
+            host.Db.ClientLockers.Add(new ClientLocker { ClientLockerId = 2, ClientId = 1, ClientBranchId = 2, Code = 2, Name = "Second" });
+            host.Db.ClientUserClientBranches.Add(new ClientUserClientBranch { ClientUserId = "u1", ClientBranchId = 2 });
+            host.Db.ClientUserClientLockers.Add(new ClientUserClientLocker { ClientUserId = "u1", ClientLockerId = 2 });
+            host.Db.SaveChanges();
+        }
+
         [Fact]
         public async Task SupplierMoney_OutGoesThroughALocker_InDoesNot_EditSearchDelete()
         {
@@ -81,13 +91,31 @@ namespace ClientService.Tests
             Assert.Equal(40f, host.Db.ClientMoneyTransactions.AsNoTracking().Single().Out);
             Assert.Equal(260f, host.MongoDocuments<SuppliersStatistics>("SuppliersStatistics").Single().Balance);
 
-            paid.Out = 60;
+            SecondBranchAndLocker(host);
+            (paid.Out, paid.ClientBranchId, paid.TransactionDate) = (60, 2, new DateTime(2024, 5, 1));
             Assert.Equal(60f, (await service.Edit(paid, 1, "u1")).Out);
-            Assert.Equal(60f, host.Db.ClientMoneyTransactions.AsNoTracking().Single().Out);
+            var moved = host.Db.ClientMoneyTransactions.AsNoTracking().Single();
+            Assert.Equal((60f, 2, new DateTime(2024, 5, 1)), (moved.Out, moved.ClientBranchId, moved.TransactionDate));
             Assert.Equal(2, (await service.Search(new SupplierMoneyTransactionsSearchModel { SupplierId = supplier.SupplierId }, 1, "u1")).Total);
             Assert.True(await service.Delete(paid.SupplierMoneyTransactionId!.Value, 1, "u1"));
             Assert.Empty(host.Db.ClientMoneyTransactions);
             Assert.Equal(300f, host.MongoDocuments<SuppliersStatistics>("SuppliersStatistics").Single().Balance);
+        }
+
+        [Fact]
+        public async Task SupplierMoney_OutEditedIntoIn_DropsItsLockerMovement()
+        {
+            using var host = new TestHost();
+            var service = new SupplierMoneyTransactionService(host.Db, host.Mapper, host.Service<ClientMoneyTransactionService>(), host.Service<SuppliersStatisticsHelper>(), host.MongoSettings, host.Mongo);
+            var supplier = new Supplier { ClientId = 1, Code = 1, Name = "Hassan" };
+            host.Db.Suppliers.Add(supplier);
+            host.Db.SaveChanges();
+            var paid = await service.Insert(new() { SupplierId = supplier.SupplierId, Out = 40, ClientLockerId = 1, ClientBranchId = 1, TransactionDate = DateTime.UtcNow }, 1, "u1");
+            host.Db.ChangeTracker.Clear(); // a new request: the record is not tracked
+
+            (paid.In, paid.Out) = (40, 0);
+            Assert.Null((await service.Edit(paid, 1, "u1")).ClientMoneyTransactionId);
+            Assert.Empty(host.Db.ClientMoneyTransactions);
         }
 
         [Fact]

@@ -112,7 +112,6 @@ namespace ClientService.SupplierSection
                     // add to client money transactions 
                     var item = await db.ClientMoneyTransactions.FirstOrDefaultAsync(
                     a => a.ClientId == clientId
-                    && a.ClientBranchId == model.ClientBranchId
                     && a.ClientMoneyTransactionId == model.ClientMoneyTransactionId
                     && a.TransactionTypeId == ClientMoneyTransactionTypeEnum.SupplierTransactions);
 
@@ -121,6 +120,8 @@ namespace ClientService.SupplierSection
                         item.In = 0;
                         item.Out = model.Out;
                         item.ClientLockerId = model.ClientLockerId.Value;
+                        item.ClientBranchId = model.ClientBranchId;
+                        item.TransactionDate = model.TransactionDate;
 
                         item.ModifiedId = clientUserId;
                         item.ModifiedDate = DateTime.UtcNow;
@@ -135,7 +136,12 @@ namespace ClientService.SupplierSection
                     }
                 }
                 else if (model.ClientMoneyTransactionId is not null)
+                {
+                    // the record, once tracked, lets go of the movement when the movement is removed
+                    await GetById(model.SupplierMoneyTransactionId.Value, clientId);
                     await clientMoneyTransactionSer.Remove(clientId, model.ClientMoneyTransactionId!.Value, ClientMoneyTransactionTypeEnum.SupplierTransactions);
+                    model.ClientMoneyTransactionId = null;
+                }
 
                 var result = await base.Edit(model, clientId, clientUserId);
                 if (result is null)
