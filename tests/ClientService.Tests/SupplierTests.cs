@@ -129,9 +129,11 @@ namespace ClientService.Tests
             host.Db.SaveChanges();
 
             var cheque = await service.Insert(new SupplierBankCheckViewModel { SupplierId = supplier.SupplierId, BankCheckNo = "S-9", Value = 70, ReleaseDate = DateTime.UtcNow, DueDate = DateTime.UtcNow, ClientBranchId = 1, ClientLockerId = 1 }, 1, "u1");
-            cheque.Value = 90;
+            SecondBranchAndLocker(host);
+            (cheque.Value, cheque.ClientBranchId, cheque.ClientLockerId) = (90, 2, 2);
             Assert.Equal(90f, (await service.Edit(cheque, 1, "u1")).Value);
-            Assert.Equal(90f, host.Db.ClientMoneyTransactions.AsNoTracking().Single().Out);
+            var moved = host.Db.ClientMoneyTransactions.AsNoTracking().Single();
+            Assert.Equal((90f, 2, 2), (moved.Out, moved.ClientBranchId, moved.ClientLockerId));
             Assert.Equal(-90f, host.MongoDocuments<SuppliersStatistics>("SuppliersStatistics").Single().Balance);
             Assert.Equal(1, (await service.Search(new SupplierBankCheckSearchModel { BankCheckNo = "S-" }, 1, "u1")).Total);
             Assert.True(await service.Delete(cheque.SupplierBankCheckId!.Value, 1, "u1"));

@@ -149,13 +149,15 @@ namespace ClientService.SupplierSection
                 await CheckClientUserClientBranch(model.ClientBranchId, clientUserId);
                 await CheckClientUserClientLocker(model.ClientLockerId, clientUserId);
 
-                var oldMoneyTransaction = await db.ClientMoneyTransactions.FirstOrDefaultAsync(a => a.ClientId == clientId && a.ClientBranchId == model.ClientBranchId
+                var oldMoneyTransaction = await db.ClientMoneyTransactions.FirstOrDefaultAsync(a => a.ClientId == clientId
                         && a.ClientMoneyTransactionId == model.ClientMoneyTransactionId && a.TransactionTypeId == ClientMoneyTransactionTypeEnum.SupplierBankCheck);
                 if (oldMoneyTransaction != null)
                 {
                     oldMoneyTransaction.TransactionDate = model.ReleaseDate;
                     oldMoneyTransaction.In = 0;
                     oldMoneyTransaction.Out = (float)model.Value;
+                    oldMoneyTransaction.ClientBranchId = model.ClientBranchId;
+                    oldMoneyTransaction.ClientLockerId = model.ClientLockerId;
                     oldMoneyTransaction.ModifiedId = clientUserId;
                     oldMoneyTransaction.ModifiedDate = DateTime.UtcNow;
                     await db.SaveChangesAsync();
