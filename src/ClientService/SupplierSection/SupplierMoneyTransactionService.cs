@@ -183,9 +183,10 @@ namespace ClientService.SupplierSection
             if (data is null)
                 return false;
 
-            if (await base.Delete(id, clientId, clientUserId))
-                if (data.ClientMoneyTransactionId != null)
-                    await clientMoneyTransactionSer.Remove(clientId, data.ClientMoneyTransactionId.Value, ClientMoneyTransactionTypeEnum.SupplierTransactions);
+            if (!await base.Delete(id, clientId, clientUserId))
+                return false;
+            if (data.ClientMoneyTransactionId != null)
+                await clientMoneyTransactionSer.Remove(clientId, data.ClientMoneyTransactionId.Value, ClientMoneyTransactionTypeEnum.SupplierTransactions);
 
             await db.SaveChangesAsync();
 

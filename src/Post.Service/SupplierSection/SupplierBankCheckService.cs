@@ -194,10 +194,11 @@ namespace ClientService.SupplierSection
                     return false;
                 }
 
-                if (await base.Delete(id, clientId, clientUserId))
+                if (!await base.Delete(id, clientId, clientUserId))
                 {
-                    await clientMoneyTransactionService.Remove(clientId, data.ClientMoneyTransactionId, ClientMoneyTransactionTypeEnum.DebtBankCheck);
+                    return false;
                 }
+                await clientMoneyTransactionService.Remove(clientId, data.ClientMoneyTransactionId, ClientMoneyTransactionTypeEnum.DebtBankCheck);
 
                 await db.SaveChangesAsync();
                 await transaction.CommitAsync();
