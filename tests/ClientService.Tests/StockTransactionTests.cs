@@ -212,6 +212,7 @@ namespace ClientService.Tests
             var log = Log(host);
             var transfers = await log.Search(new StockTransactionReportSearchModel { LogTypeList = [StockTransactionLogTypeEnum.StockTransferTo, StockTransactionLogTypeEnum.StockOutcoming], ProductId = 1 }, 1, "u1");
             Assert.Equal(2, transfers.Total);
+            Assert.Equal(0, (await log.Search(new StockTransactionReportSearchModel { ProductId = 1 }, 2, "u1")).Total);
             var dated = await log.Search(new StockTransactionReportSearchModel { ClientStockList = [1], DateFrom = new DateTime(2026, 5, 2), DateTo = new DateTime(2026, 5, 3), RecordPerPage = 1 }, 1, "u1");
             Assert.Equal((2, "StockTransferFrom"), (dated.Total, Get(Rows(dated).Single(), "Type")));
         }

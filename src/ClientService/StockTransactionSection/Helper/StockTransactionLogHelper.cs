@@ -27,7 +27,7 @@ namespace ClientService.StockTransactionSection.Helper
             try
             {
                 var builder = Builders<StockTransactionLog>.Filter;
-                var filter = builder.Empty;
+                var filter = builder.Eq(log => log.ClientId, clientId);
 
                 if (model.ClientStockList != null && model.ClientStockList.Any())
                 {
