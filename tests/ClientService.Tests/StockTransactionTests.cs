@@ -161,6 +161,38 @@ namespace ClientService.Tests
         }
 
         [Fact]
+        public async Task StockDocuments_WhenTheLogFailsAfterSaving_ReportTheFailureAndKeepWhatWasSaved()
+        {
+            using var host = Seed();
+            var incoming = host.Service<StockIncomingService>(new ThrowingLog(), Statistics(host));
+            Assert.Null(await incoming.Insert(Incoming(1, (1, 2)), 1, "u1"));
+            var i = await incoming.GetById(host.Db.StockIncomings.Single().StockIncomingId, 1, "u1");
+            i.StockIncomingItem[0].Count = 3;
+            Assert.Null(await incoming.Edit(i, 1, "u1"));
+            Assert.Equal(3f, (await incoming.GetById(i.StockIncomingId!.Value, 1, "u1")).StockIncomingItem[0].Count);
+            Assert.False(await incoming.Delete(i.StockIncomingId.Value, 1, "u1"));
+            Assert.Empty(host.Db.StockIncomings);
+
+            var outcoming = host.Service<StockOutcomingService>(new ThrowingLog(), Statistics(host));
+            Assert.Null(await outcoming.Insert(new StockOutcomingViewModel { ClientStockId = 1, StockOutcomingItem = [new() { ProductId = 1, ProductUnitId = 2, Count = 4 }] }, 1, "u1"));
+            var o = await outcoming.GetById(host.Db.StockOutcomings.Single().StockOutcomingId, 1, "u1");
+            o!.StockOutcomingItem[0].Count = 6;
+            Assert.Null(await outcoming.Edit(o, 1, "u1"));
+            Assert.Equal(6f, (await outcoming.GetById(o.StockOutcomingId!.Value, 1, "u1"))!.StockOutcomingItem[0].Count);
+            Assert.False(await outcoming.Delete(o.StockOutcomingId.Value, 1, "u1"));
+            Assert.Empty(host.Db.StockOutcomings);
+
+            var transfer = host.Service<StockTransferService>(new ThrowingLog(), Statistics(host));
+            Assert.Null(await transfer.Insert(new StockTransferViewModel { FromClientStockId = 1, ToClientStockId = 2, StockTransferItem = [new() { ProductId = 1, ProductUnitId = 1, Count = 1 }] }, 1, "u1"));
+            var t = await transfer.GetById(host.Db.StockTransfers.Single().StockTransferId, 1, "u1");
+            t.StockTransferItem[0].Count = 2;
+            Assert.Null(await transfer.Edit(t, 1, "u1"));
+            Assert.Equal(2f, (await transfer.GetById(t.StockTransferId!.Value, 1, "u1")).StockTransferItem[0].Count);
+            Assert.False(await transfer.Delete(t.StockTransferId.Value, 1, "u1"));
+            Assert.Empty(host.Db.StockTransfers);
+        }
+
+        [Fact]
         public async Task OrderRequest_CrudSearch_LocksItsProducts()
         {
             using var host = Seed();
@@ -227,6 +259,15 @@ namespace ClientService.Tests
             var found = await Document<StockIncomingService>(host).Search(new StockIncomingSearchModel { StockDocumentClassificationList = [classification.StockDocumentClassificationId!.Value], Take = 10 }, 1, "u1");
             Assert.Equal("Gift", Get(Rows(found).Single(), "StockDocumentClassification"));
             Assert.Equal(["Gift"], (await service.GetAll(1, "u1")).Select(c => c.Name));
+        }
+
+        // A stock log store that is down: every call throws.
+        private class ThrowingLog : IStockTransactionLogHelper
+        {
+            public Task<SearchResponseViewModel> Search(StockTransactionReportSearchModel model, int clientId, string clientUserId) => throw new Exception("log store down");
+            public Task Insert<T>(string type, int id, int clientStockId, DateTime date, ICollection<T> list, int clientId, string clientUserId) where T : class, Core.Interface.IStockItemInterface => throw new Exception("log store down");
+            public Task Update<T>(string type, int id, int clientStockId, DateTime date, ICollection<T> list, int clientId, string clientUserId) where T : class, Core.Interface.IStockItemInterface => throw new Exception("log store down");
+            public Task Delete(string type, int id, int clientId, string clientUserId) => throw new Exception("log store down");
         }
     }
 }

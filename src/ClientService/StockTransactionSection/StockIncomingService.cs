@@ -109,7 +109,8 @@ namespace ClientService.StockTransactionSection
             }
             catch (Exception ex)
             {
-                await transaction.RollbackAsync();
+                if (db.Database.CurrentTransaction != null)
+                    await transaction.RollbackAsync();
                 await transaction.DisposeAsync();
                 await LogError(ex, GetType().Name + "/Insert", clientId, clientUserId, model);
                 return null;
@@ -187,7 +188,8 @@ namespace ClientService.StockTransactionSection
             }
             catch (Exception ex)
             {
-                await transaction.RollbackAsync();
+                if (db.Database.CurrentTransaction != null)
+                    await transaction.RollbackAsync();
                 await transaction.DisposeAsync();
                 await blt.UpdateStatistics(data.StockIncomingItem, inOutType, data.ClientStockId, clientId, clientUserId);
                 await LogError(ex, GetType().Name + "/Edit", clientId, clientUserId, model);
@@ -219,7 +221,8 @@ namespace ClientService.StockTransactionSection
             }
             catch (Exception ex)
             {
-                await transaction.RollbackAsync();
+                if (db.Database.CurrentTransaction != null)
+                    await transaction.RollbackAsync();
                 await transaction.DisposeAsync();
                 await LogError(ex, GetType().Name + "/Delete", clientId, clientUserId, id);
                 return false;

@@ -85,7 +85,8 @@ namespace ClientService.StockTransactionSection
             }
             catch (Exception ex)
             {
-                await transaction.RollbackAsync();
+                if (db.Database.CurrentTransaction != null)
+                    await transaction.RollbackAsync();
                 await LogError(ex, $"{GetType().Name}/Insert", clientId, clientUserId, model);
                 return null;
             }
@@ -151,7 +152,8 @@ namespace ClientService.StockTransactionSection
             }
             catch (Exception ex)
             {
-                await transaction.RollbackAsync();
+                if (db.Database.CurrentTransaction != null)
+                    await transaction.RollbackAsync();
                 await _stockTransactionStatisticsHelper.UpdateStatistics<StockOutcomingItem>(existingStockOutcoming.StockOutcomingItem, transactionDirection, existingStockOutcoming.ClientStockId, clientId, clientUserId);
                 await LogError(ex, $"{GetType().Name}/Edit", clientId, clientUserId, model);
                 return null;
@@ -173,7 +175,8 @@ namespace ClientService.StockTransactionSection
             }
             catch (Exception ex)
             {
-                await transaction.RollbackAsync();
+                if (db.Database.CurrentTransaction != null)
+                    await transaction.RollbackAsync();
                 await LogError(ex, $"{GetType().Name}/Delete", clientId, clientUserId, id);
                 return false;
             }

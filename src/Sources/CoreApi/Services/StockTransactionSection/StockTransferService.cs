@@ -84,7 +84,8 @@ namespace ClientService.StockTransactionSection
             }
             catch (Exception ex)
             {
-                await transaction.RollbackAsync();
+                if (db.Database.CurrentTransaction != null)
+                    await transaction.RollbackAsync();
                 await transaction.DisposeAsync();
                 await LogError(ex, GetType().Name + "/Insert", clientId, clientUserId, model);
                 return null;
@@ -168,7 +169,8 @@ namespace ClientService.StockTransactionSection
             }
             catch (Exception ex)
             {
-                await transaction.RollbackAsync();
+                if (db.Database.CurrentTransaction != null)
+                    await transaction.RollbackAsync();
                 await transaction.DisposeAsync();
                 await stockTransactionStatisticsHelper.UpdateStatistics(data.StockTransferItem, -1, data.FromClientStockId, clientId, clientUserId);
                 await stockTransactionStatisticsHelper.UpdateStatistics(data.StockTransferItem, 1, data.ToClientStockId, clientId, clientUserId);
@@ -205,7 +207,8 @@ namespace ClientService.StockTransactionSection
             }
             catch (Exception ex)
             {
-                await transaction.RollbackAsync();
+                if (db.Database.CurrentTransaction != null)
+                    await transaction.RollbackAsync();
                 await transaction.DisposeAsync();
                 await LogError(ex, GetType().Name + "/Delete", clientId, clientUserId, id);
                 return false;
