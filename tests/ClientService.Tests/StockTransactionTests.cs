@@ -3,6 +3,8 @@ using ClientService.ProductSection.Helper;
 using ClientService.StockTransactionSection;
 using ClientService.StockTransactionSection.Helper;
 using Core.Model;
+using Microsoft.EntityFrameworkCore;
+using Microsoft.EntityFrameworkCore.Diagnostics;
 using Model.ClientSection;
 using Model.ProductSection;
 using Model.StockTransactionSection.Invoice;
@@ -161,6 +163,40 @@ namespace ClientService.Tests
         }
 
         [Fact]
+        public async Task StockDocumentEdits_RefusedOrFailingToSave_LeaveTheStatisticsAsTheyWere()
+        {
+            using var host = Seed();
+            // The documents' edits run on a database that refuses to save edited items.
+            using var db = new Model.SqlContext(new DbContextOptionsBuilder<Model.SqlContext>().UseSqlite(host.Connection).AddInterceptors(new FailingItemSave()).Options);
+            T On<T>(params object[] helpers) => (T)Activator.CreateInstance(typeof(T), [db, host.Mapper, host.MongoSettings, host.Mongo, .. helpers])!;
+            var statistics = On<StockTransactionStatisticsHelper>(On<ProductHelper>());
+
+            var i = await Document<StockIncomingService>(host).Insert(Incoming(1, (1, 2)), 1, "u1");
+            var incoming = On<StockIncomingService>(Log(host), statistics);
+            i.ClientStockId = 2;
+            Assert.Null(await incoming.Edit(i, 1, "u1"));
+            (i.ClientStockId, i.StockIncomingItem[0].Count) = (1, 5);
+            Assert.Null(await incoming.Edit(i, 1, "u1"));
+            db.ChangeTracker.Clear();
+
+            var o = await Document<StockOutcomingService>(host).Insert(new StockOutcomingViewModel { ClientStockId = 1, StockOutcomingItem = [new() { ProductId = 1, ProductUnitId = 2, Count = 4, ExpirationDate = Expiry }] }, 1, "u1");
+            var outcoming = On<StockOutcomingService>(Log(host), statistics);
+            o.ClientStockId = 2;
+            Assert.Null(await outcoming.Edit(o, 1, "u1"));
+            (o.ClientStockId, o.StockOutcomingItem[0].Count) = (1, 5);
+            Assert.Null(await outcoming.Edit(o, 1, "u1"));
+            db.ChangeTracker.Clear();
+
+            var t = await Document<StockTransferService>(host).Insert(new StockTransferViewModel { FromClientStockId = 1, ToClientStockId = 2, StockTransferItem = [new() { ProductId = 1, ProductUnitId = 1, Count = 1, ExpirationDate = Expiry }] }, 1, "u1");
+            var transfer = On<StockTransferService>(Log(host), statistics);
+            t.FromClientStockId = 2;
+            Assert.Null(await transfer.Edit(t, 1, "u1"));
+            (t.FromClientStockId, t.StockTransferItem[0].Count) = (1, 5);
+            Assert.Null(await transfer.Edit(t, 1, "u1"));
+            Assert.Equal(new Dictionary<int, double> { [1] = 24 - 4 - 12, [2] = 12 }, Quantities(host));
+        }
+
+        [Fact]
         public async Task StockDocuments_WhenTheLogFailsAfterSaving_ReportTheFailureAndKeepWhatWasSaved()
         {
             using var host = Seed();
@@ -259,6 +295,13 @@ namespace ClientService.Tests
             var found = await Document<StockIncomingService>(host).Search(new StockIncomingSearchModel { StockDocumentClassificationList = [classification.StockDocumentClassificationId!.Value], Take = 10 }, 1, "u1");
             Assert.Equal("Gift", Get(Rows(found).Single(), "StockDocumentClassification"));
             Assert.Equal(["Gift"], (await service.GetAll(1, "u1")).Select(c => c.Name));
+        }
+
+        // A database that fails the save holding edited document items.
+        private class FailingItemSave : SaveChangesInterceptor
+        {
+            public override ValueTask<InterceptionResult<int>> SavingChangesAsync(DbContextEventData eventData, InterceptionResult<int> result, CancellationToken cancellationToken = default) =>
+                eventData.Context!.ChangeTracker.Entries<Core.Interface.IStockItemInterface>().Any(e => e.State == EntityState.Modified) ? throw new Exception("database unavailable") : ValueTask.FromResult(result);
         }
 
         // A stock log store that is down: every call throws.

@@ -127,12 +127,14 @@ namespace ClientService.StockTransactionSection
         {
             if (model.StockIncomingId == null || model.StockIncomingItem.Count == 0)
                 return null;
-            var data = await db.StockIncomings.Where(s => s.ClientId == clientId && s.StockIncomingId == model.StockIncomingId).Include(s => s.StockIncomingItem).FirstOrDefaultAsync() ?? throw new Exception("StockIncoming Not Found");
+            var data = await db.StockIncomings.Where(s => s.ClientId == clientId && s.StockIncomingId == model.StockIncomingId).Include(s => s.StockIncomingItem).AsNoTracking().FirstOrDefaultAsync() ?? throw new Exception("StockIncoming Not Found");
             using var transaction = db.Database.BeginTransaction();
+            bool reversed = false;
             try
             {
                 await CheckClientUserClientStock(model.ClientStockId, clientUserId);
                 await blt.UpdateStatistics(data.StockIncomingItem, -1 * inOutType, data.ClientStockId, clientId, clientUserId);
+                reversed = true;
                 skipedProperty.AddRange(["StockIncomingItem", "StockIncomingItem_Delete"]);
                 StockIncomingViewModel? incoming = await base.Edit(model, clientId, clientUserId);
                 if (incoming is null || incoming.StockIncomingId is null)
@@ -180,6 +182,7 @@ namespace ClientService.StockTransactionSection
                 }
                 await db.SaveChangesAsync();
                 await transaction.CommitAsync();
+                reversed = false;
                 await transaction.DisposeAsync();
                 List<StockIncomingItem> newItemList = await db.StockIncomingItems.Where(s => s.ClientId == clientId && s.StockIncomingId == data.StockIncomingId).ToListAsync();
                 await bls.Update(type, data.StockIncomingId, incoming.ClientStockId, incoming.IncomingDate, newItemList, clientId, clientUserId);
@@ -191,7 +194,8 @@ namespace ClientService.StockTransactionSection
                 if (db.Database.CurrentTransaction != null)
                     await transaction.RollbackAsync();
                 await transaction.DisposeAsync();
-                await blt.UpdateStatistics(data.StockIncomingItem, inOutType, data.ClientStockId, clientId, clientUserId);
+                if (reversed)
+                    await blt.UpdateStatistics(data.StockIncomingItem, inOutType, data.ClientStockId, clientId, clientUserId);
                 await LogError(ex, GetType().Name + "/Edit", clientId, clientUserId, model);
                 return null;
             }

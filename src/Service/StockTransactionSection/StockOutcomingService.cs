@@ -95,12 +95,14 @@ namespace ClientService.StockTransactionSection
         {
             if (model.StockOutcomingId is null || model.StockOutcomingItem.Count == 0)
                 return null;
-            var existingStockOutcoming = await db.StockOutcomings.Where(s => s.ClientId == clientId && s.StockOutcomingId == model.StockOutcomingId).Include(s => s.StockOutcomingItem).FirstOrDefaultAsync() ?? throw new Exception("StockOutcoming Not Found");
+            var existingStockOutcoming = await db.StockOutcomings.Where(s => s.ClientId == clientId && s.StockOutcomingId == model.StockOutcomingId).Include(s => s.StockOutcomingItem).AsNoTracking().FirstOrDefaultAsync() ?? throw new Exception("StockOutcoming Not Found");
             using var transaction = db.Database.BeginTransaction();
+            var reversed = false;
             try
             {
                 await CheckClientUserClientStock(model.ClientStockId, clientUserId);
                 await _stockTransactionStatisticsHelper.UpdateStatistics<StockOutcomingItem>(existingStockOutcoming.StockOutcomingItem, -transactionDirection, existingStockOutcoming.ClientStockId, clientId, clientUserId);
+                reversed = true;
                 skipedProperty.AddRange(new List<string> { "StockOutcomingItem", "StockOutcomingItem_Delete" });
                 var updatedStockOutcoming = await base.Edit(model, clientId, clientUserId);
                 if (updatedStockOutcoming?.StockOutcomingId is null)
@@ -144,6 +146,7 @@ namespace ClientService.StockTransactionSection
                 }
                 await db.SaveChangesAsync();
                 await transaction.CommitAsync();
+                reversed = false;
                 // get updated item
                 var newItemList = await db.StockOutcomingItems.Where(s => s.ClientId == clientId && s.StockOutcomingId == existingStockOutcoming.StockOutcomingId).ToListAsync();
                 await _stockTransactionLogHelper.Update<StockOutcomingItem>(transactionType, existingStockOutcoming.StockOutcomingId, updatedStockOutcoming.ClientStockId, updatedStockOutcoming.OutcomingDate, newItemList, clientId, clientUserId);
@@ -154,7 +157,8 @@ namespace ClientService.StockTransactionSection
             {
                 if (db.Database.CurrentTransaction != null)
                     await transaction.RollbackAsync();
-                await _stockTransactionStatisticsHelper.UpdateStatistics<StockOutcomingItem>(existingStockOutcoming.StockOutcomingItem, transactionDirection, existingStockOutcoming.ClientStockId, clientId, clientUserId);
+                if (reversed)
+                    await _stockTransactionStatisticsHelper.UpdateStatistics<StockOutcomingItem>(existingStockOutcoming.StockOutcomingItem, transactionDirection, existingStockOutcoming.ClientStockId, clientId, clientUserId);
                 await LogError(ex, $"{GetType().Name}/Edit", clientId, clientUserId, model);
                 return null;
             }

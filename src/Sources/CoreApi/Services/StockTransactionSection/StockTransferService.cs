@@ -103,14 +103,16 @@ namespace ClientService.StockTransactionSection
         {
             if (model.StockTransferId == null || model.StockTransferItem.Count == 0)
                 return null;
-            var data = await db.StockTransfers.Include(s => s.StockTransferItem).Where(s => s.StockTransferId == model.StockTransferId && s.ClientId == clientId).FirstOrDefaultAsync() ?? throw new Exception("Stock Transfer Not Found");
+            var data = await db.StockTransfers.Include(s => s.StockTransferItem).Where(s => s.StockTransferId == model.StockTransferId && s.ClientId == clientId).AsNoTracking().FirstOrDefaultAsync() ?? throw new Exception("Stock Transfer Not Found");
             var transaction = db.Database.BeginTransaction();
+            var reversed = false;
             try
             {
                 await CheckClientUserClientStock(model.FromClientStockId, clientUserId);
 
                 await stockTransactionStatisticsHelper.UpdateStatistics(data.StockTransferItem, 1, data.FromClientStockId, clientId, clientUserId);
                 await stockTransactionStatisticsHelper.UpdateStatistics(data.StockTransferItem, -1, data.ToClientStockId, clientId, clientUserId);
+                reversed = true;
 
                 skipedProperty.AddRange(new string[] { nameof(model.StockTransferItem), nameof(model.StockTransferItem_Delete) });
                 var transfer = await base.Edit(model, clientId, clientUserId);
@@ -156,14 +158,15 @@ namespace ClientService.StockTransactionSection
                 }
                 await db.SaveChangesAsync();
                 await transaction.CommitAsync();
+                reversed = false;
                 await transaction.DisposeAsync();
 
                 var newItemList = await db.StockTransferItems.Where(s => s.ClientId == clientId && s.StockTransferId == data.StockTransferId).ToListAsync();
                 await stockTransactionLogHelper.Update(fromType, data.StockTransferId, model.FromClientStockId, model.TransferDate, newItemList, clientId, clientUserId);
                 await stockTransactionLogHelper.Update(toType, data.StockTransferId, model.ToClientStockId, model.TransferDate, newItemList, clientId, clientUserId);
 
-                await stockTransactionStatisticsHelper.UpdateStatistics(newItemList, -1, data.FromClientStockId, clientId, clientUserId);
-                await stockTransactionStatisticsHelper.UpdateStatistics(newItemList, 1, data.ToClientStockId, clientId, clientUserId);
+                await stockTransactionStatisticsHelper.UpdateStatistics(newItemList, -1, model.FromClientStockId, clientId, clientUserId);
+                await stockTransactionStatisticsHelper.UpdateStatistics(newItemList, 1, model.ToClientStockId, clientId, clientUserId);
 
                 return await GetById(data.StockTransferId, clientId, clientUserId);
             }
@@ -172,8 +175,11 @@ namespace ClientService.StockTransactionSection
                 if (db.Database.CurrentTransaction != null)
                     await transaction.RollbackAsync();
                 await transaction.DisposeAsync();
-                await stockTransactionStatisticsHelper.UpdateStatistics(data.StockTransferItem, -1, data.FromClientStockId, clientId, clientUserId);
-                await stockTransactionStatisticsHelper.UpdateStatistics(data.StockTransferItem, 1, data.ToClientStockId, clientId, clientUserId);
+                if (reversed)
+                {
+                    await stockTransactionStatisticsHelper.UpdateStatistics(data.StockTransferItem, -1, data.FromClientStockId, clientId, clientUserId);
+                    await stockTransactionStatisticsHelper.UpdateStatistics(data.StockTransferItem, 1, data.ToClientStockId, clientId, clientUserId);
+                }
                 await LogError(ex, GetType().Name + "/Edit", clientId, clientUserId, model);
                 return null;
             }
