@@ -61,7 +61,7 @@ namespace ClientService.Tests
         }
 
         [Fact]
-        public async Task RecipeCategory_RefusesOneOfItsChildrenAsParent()
+        public async Task RecipeCategory_RefusesItselfOrOneOfItsChildrenAsParent()
         {
             using var host = new TestHost();
             var service = host.Service<RecipeCategoryService>();
@@ -75,6 +75,8 @@ namespace ClientService.Tests
             Assert.Null(await service.Edit(root, 1, "u1", "[dbo].[FN_RecipeCategoryChildren]"));
             // the SQL function refused the second edit before the service's own check (which throws and logs) ran
             Assert.Equal("A father cannot be one of the children.", Assert.Single(host.MongoDocuments<ServiceErrorLog>("ServiceErrorLog")).Message);
+            root.ParentId = root.RecipeCategoryId;
+            Assert.Null(await service.Edit(root, 1, "u1"));
             Assert.Null(host.Db.RecipeCategories.Find(root.RecipeCategoryId).ParentId);
 
             grandChild.ParentId = other.RecipeCategoryId;

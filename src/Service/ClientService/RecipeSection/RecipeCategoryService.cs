@@ -29,7 +29,7 @@ namespace ClientService.RecipeSection
                 if (model.ParentId != null)
                 {
                     List<int> children = await GetAllChildren(found.RecipeCategoryId);
-                    if (children.Contains(model.ParentId.Value))
+                    if (model.ParentId == found.RecipeCategoryId || children.Contains(model.ParentId.Value))
                         throw new Exception("A father cannot be one of the children.");
                 }
                 return await base.Edit(model,clinicId, clinicUserId);
