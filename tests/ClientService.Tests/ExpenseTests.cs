@@ -2,7 +2,9 @@ using ClientModel.ExpenseSection;
 using ClientService.ClientSection;
 using ClientService.ExpenseSection;
 using Core.Enum.Table;
+using Microsoft.EntityFrameworkCore;
 using Model.ClientSection;
+using Model.ClientUserSection;
 using Mongo.ErrorLog;
 
 namespace ClientService.Tests
@@ -38,6 +40,38 @@ namespace ClientService.Tests
             Assert.True(await service.Delete(rent.ExpenseId, 1, "u1"));
             Assert.Null(await service.GetById(rent.ExpenseId, 1, "u1"));
             Assert.False(host.Db.ClientMoneyTransactions.Any(t => t.ClientMoneyTransactionId == rent.ClientMoneyTransactionId));
+        }
+
+        [Fact]
+        public async Task Expense_EditToAnotherLockerOrBranch_MovesItsLockerRow()
+        {
+            using var host = new TestHost();
+            host.Db.ClientBranches.Add(new ClientBranch { ClientBranchId = 2, ClientId = 1, Code = 2, Name = "North" });
+            host.Db.ClientLockers.Add(new ClientLocker { ClientLockerId = 2, ClientId = 1, ClientBranchId = 2, Code = 2, Name = "Safe" });
+            host.Db.ClientUserClientBranches.Add(new ClientUserClientBranch { ClientUserId = TestHost.UserId, ClientBranchId = 2 });
+            host.Db.ClientUserClientLockers.Add(new ClientUserClientLocker { ClientUserId = TestHost.UserId, ClientLockerId = 2 });
+            host.Db.SaveChanges();
+            var service = Expenses(host);
+            var tea = await service.Insert(new ExpenseViewModel { Title = "Tea", Money = 20, ExpenseDate = DateTime.UtcNow, ClientBranchId = 1, ClientLockerId = 1 }, 1, "u1");
+            (int, int) Row() => host.Db.ClientMoneyTransactions.AsNoTracking().AsEnumerable().Select(t => (t.ClientBranchId, t.ClientLockerId)).Single();
+
+            tea.ClientLockerId = 2;
+            Assert.NotNull(await service.Edit(tea, 1, "u1"));
+            Assert.Equal((1, 2), Row());
+            tea.ClientBranchId = 2;
+            Assert.NotNull(await service.Edit(tea, 1, "u1"));
+            Assert.Equal((2, 2), Row());
+        }
+
+        [Fact]
+        public async Task Expense_InsertTheDatabaseRefuses_LeavesNoLockerRow()
+        {
+            using var host = new TestHost();
+            var service = Expenses(host);
+
+            Assert.Null(await service.Insert(new ExpenseViewModel { Title = "Tea", Money = 20, ExpenseDate = DateTime.UtcNow, ExpenseCategoryId = 99, ClientBranchId = 1, ClientLockerId = 1 }, 1, "u1"));
+            Assert.Empty(host.Db.Expenses);
+            Assert.Empty(host.Db.ClientMoneyTransactions);
         }
 
         [Fact]

@@ -49,6 +49,12 @@ namespace ClientService.ExpenseSection
 
                 model.ClientMoneyTransactionId = clientMoneyTransaction.ClientMoneyTransactionId;
                 ExpenseViewModel r = await base.Insert(model, clientId, clientUserId);
+                if (r == null)
+                {
+                    await transaction.RollbackAsync();
+                    await transaction.DisposeAsync();
+                    return null;
+                }
                 await transaction.CommitAsync();
                 await transaction.DisposeAsync();
 
@@ -75,7 +81,6 @@ namespace ClientService.ExpenseSection
                 await CheckClientUserClientLocker(model.ClientLockerId, clientUserId);
 
                 ClientMoneyTransaction data = await db.ClientMoneyTransactions.FirstOrDefaultAsync(a => a.ClientId == clientId
-                && a.ClientBranchId == model.ClientBranchId
                 && a.ClientMoneyTransactionId == model.ClientMoneyTransactionId
                 && a.TransactionTypeId == Core.Enum.Table.ClientMoneyTransactionTypeEnum.هزینه);
                 if (data != null)
@@ -83,6 +88,8 @@ namespace ClientService.ExpenseSection
                     data.TransactionDate = model.ExpenseDate;
                     data.In = 0;
                     data.Out = model.Money;
+                    data.ClientBranchId = model.ClientBranchId;
+                    data.ClientLockerId = model.ClientLockerId;
                     data.ModifiedId = clientUserId;
                     data.ModifiedDate = DateTime.UtcNow;
                     await db.SaveChangesAsync();
@@ -136,8 +143,9 @@ namespace ClientService.ExpenseSection
                 if (data == null)
                     return false;
 
-                if (await base.Delete(id, clientId, clientUserId))
-                    await _clientMoneyTransactionService.Remove(clientId, data.ClientMoneyTransactionId, Core.Enum.Table.ClientMoneyTransactionTypeEnum.هزینه);
+                if (!await base.Delete(id, clientId, clientUserId))
+                    return false;
+                await _clientMoneyTransactionService.Remove(clientId, data.ClientMoneyTransactionId, Core.Enum.Table.ClientMoneyTransactionTypeEnum.هزینه);
 
                 await db.SaveChangesAsync();
                 await transaction.CommitAsync();
