@@ -185,7 +185,7 @@ namespace ClientService.Tests
             Assert.True(await service.SendPDFWorker(id, "https", "erp.test", 1, "u1"));
             Assert.Contains(PostGatewayServer.Messages, m => m.Gateway == "SMMControl" && m.Mobile == "201198765432" && m.Message == "Hi Sayed, customer Ahmed 01012345678" && m.File.StartsWith("https://erp.test/1/"));
 
-            var done = host.Db.MovingFurnitures.Where(s => s.CustomerId == 1).ToList();
+            var done = host.Db.MovingFurnitures.ToList(); // Omar's short mobile is skipped, Ahmed is still thanked
             done.ForEach(s => s.Status = 2);
             host.Db.Customers.Add(new Customer { CustomerId = 3, ClientId = 2, Code = 1, Name = "Other", Mobile = "01055555555" });
             host.Db.MovingFurnitures.Add(new MovingFurniture { ClientId = 2, Code = 1, CustomerId = 3, ClientBranchId = 1, Status = 2, RequestDate = done[0].RequestDate, ExecuteDate = done[0].ExecuteDate, CreatedId = TestHost.UserId });

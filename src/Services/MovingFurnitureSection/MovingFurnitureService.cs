@@ -18,7 +18,7 @@ public partial class MovingFurnitureService : BaseBusinessService<Model.MovingFu
     {
         try
         {
-            var data = await db.MovingFurnitures.Include(s => s.Customer).Include(s => s.MovingFurnitureWorker).ThenInclude(mfw => mfw.Worker).FirstOrDefaultAsync(s => s.MovingFurnitureId == id) ?? throw new Exception("MovingFurniture Not Found");
+            var data = await db.MovingFurnitures.Include(s => s.Customer).Include(s => s.MovingFurnitureWorker).ThenInclude(mfw => mfw.Worker).FirstOrDefaultAsync(s => s.ClientId == clientId && s.MovingFurnitureId == id) ?? throw new Exception("MovingFurniture Not Found");
             var config = await ClientConfig<Core.Model.ClientSection.ClientConfiguration.PostConfig>(clientId, ClientConfigurationTypeEnum.Post);
 
             foreach (var item in data.MovingFurnitureWorker)
@@ -87,7 +87,7 @@ public partial class MovingFurnitureService : BaseBusinessService<Model.MovingFu
                 var mobile = data.Customer.Mobile;
                 if (string.IsNullOrEmpty(mobile) || mobile.Length < 10)
                 {
-                    return false;
+                    continue;
                 }
 
                 if (!mobile.StartsWith("+2"))
