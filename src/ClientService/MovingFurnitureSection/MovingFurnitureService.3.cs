@@ -61,8 +61,8 @@ namespace ClientService.MovingFurnitureSection
 
                         (model.MachineList == null || s.MovingFurnitureMachine.Any(m => model.MachineList.Contains(m.MachineId))) &&
 
-                        (model.DateFrom == null || s.ExecuteDate >= model.DateFrom) &&
-                        (model.DateTo == null || s.ExecuteDate <= model.DateTo) &&
+                        (model.DateFrom == null || s.RequestDate >= model.DateFrom) &&
+                        (model.DateTo == null || s.RequestDate <= model.DateTo) &&
 
                         (model.ExecuteDateFrom == null || s.ExecuteDate >= model.ExecuteDateFrom) &&
                         (model.ExecuteDateTo == null || s.ExecuteDate <= model.ExecuteDateTo) &&
@@ -330,8 +330,8 @@ namespace ClientService.MovingFurnitureSection
 
                         (model.ClientBranchList == null || model.ClientBranchList.Contains(s.ClientBranchId)) &&
 
-                        (model.DateFrom == null || s.ExecuteDate >= model.DateFrom) &&
-                        (model.DateTo == null || s.ExecuteDate <= model.DateTo) &&
+                        (model.DateFrom == null || s.RequestDate >= model.DateFrom) &&
+                        (model.DateTo == null || s.RequestDate <= model.DateTo) &&
 
                         (model.ExecuteDateFrom == null || s.ExecuteDate >= model.ExecuteDateFrom) &&
                         (model.ExecuteDateTo == null || s.ExecuteDate <= model.ExecuteDateTo) &&
@@ -360,7 +360,7 @@ namespace ClientService.MovingFurnitureSection
                 // order data by executedate or requestdate
                 if ((model.ExecuteDateFrom != null || model.ExecuteDateTo != null))
                 {
-                    data = data.OrderBy(s => s.ExecuteDate).ThenBy(s => s.WorkerList);
+                    data = data.OrderBy(s => s.ExecuteDate).ThenBy(s => s.WorkerList.Select(w => w.Name).FirstOrDefault());
                 }
                 else
                 {
