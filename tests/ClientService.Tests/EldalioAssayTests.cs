@@ -230,6 +230,35 @@ namespace ClientService.Tests
             Assert.Equal(0, Quantity());
         }
 
+        // A stock log whose every write fails, as when its store is down.
+        private class FailingStockLog : IStockTransactionLogHelper
+        {
+            public Task<Core.Model.SearchResponseViewModel> Search(ClientModel.StockTransactionSection.StockTransactionReportSearchModel model, int clientId, string clientUserId) => throw new NotSupportedException();
+            public Task Insert<T>(string type, int id, int clientStockId, DateTime date, ICollection<T> list, int clientId, string clientUserId) where T : class, Core.Interface.IStockItemInterface => throw new Exception("stock log is down");
+            public Task Update<T>(string type, int id, int clientStockId, DateTime date, ICollection<T> list, int clientId, string clientUserId) where T : class, Core.Interface.IStockItemInterface => throw new Exception("stock log is down");
+            public Task Delete(string type, int id, int clientId, string clientUserId) => throw new Exception("stock log is down");
+        }
+
+        [Fact]
+        public async Task SecuritAndHandlerAssays_StockLogFailingAfterTheSave_FailWithoutThrowing()
+        {
+            using var host = new TestHost();
+            Seed(host);
+            SeedProductLists(host);
+            var statistics = host.Service<StockTransactionStatisticsHelper>(host.Service<ProductHelper>());
+            var handler = host.Service<HandlerAssayService>(Users(host), new FailingStockLog(), statistics, new EldalioAssayReportHelper(host.Db));
+            var securit = host.Service<SecuritAssayService>(Users(host), new FailingStockLog(), statistics, new EldalioAssayReportHelper(host.Db));
+
+            Assert.Null(await handler.Insert(new HandlerAssayViewModel { CustomerId = 1, ClientBranchId = 1, HandlerPriceListId = 1, ClientStockId = 1,
+                HandlerProductAssay = [new HandlerProductAssayViewModel { ProductId = 1, ProductUnitId = 1, Count = 2 }] }, 1, "u1"));
+            Assert.Null(await securit.Insert(new SecuritAssayViewModel { CustomerId = 1, ClientBranchId = 1, SecuritPriceListId = 1, ClientStockId = 1,
+                SecuritProductAssay = [new SecuritProductAssayViewModel { ProductId = 1, ProductUnitId = 1, Count = 2 }] }, 1, "u1"));
+            Assert.Equal((100m, 100m), (host.Db.HandlerAssaies.Single().TotalProductCost, host.Db.SecuritAssaies.Single().TotalProductCost));
+            Assert.False(await securit.Delete(host.Db.SecuritAssaies.Single().SecuritAssayId, 1, "u1"));
+            Assert.Empty(host.Db.SecuritAssaies);
+            Assert.Equal(["stock log is down", "stock log is down", "stock log is down"], host.MongoDocuments<Mongo.ErrorLog.ServiceErrorLog>("ServiceErrorLog").Select(l => l.Message));
+        }
+
         [Fact]
         public async Task Reports_ExportEachSegmentsAssayAndNullForAnUnknownOne()
         {

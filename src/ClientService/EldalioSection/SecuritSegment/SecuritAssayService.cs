@@ -141,7 +141,7 @@ namespace ClientService.EldalioSection.SecuritSegment
             }
             catch (Exception ex)
             {
-                await transaction.RollbackAsync();
+                if (db.Database.CurrentTransaction != null) await transaction.RollbackAsync();
                 await transaction.DisposeAsync();
                 await LogError(ex, "SecuritAssay/Insert", clientId, clientUserId, model);
                 return null;
@@ -299,7 +299,7 @@ namespace ClientService.EldalioSection.SecuritSegment
             }
             catch (Exception ex)
             {
-                await transaction.RollbackAsync();
+                if (db.Database.CurrentTransaction != null) await transaction.RollbackAsync();
                 await transaction.DisposeAsync();
                 await LogError(ex, "SecuritPriceList/Edit", clientId, clientUserId, model);
                 return null;
@@ -345,7 +345,7 @@ namespace ClientService.EldalioSection.SecuritSegment
             }
             catch (Exception ex)
             {
-                await transaction.RollbackAsync();
+                if (db.Database.CurrentTransaction != null) await transaction.RollbackAsync();
                 await transaction.DisposeAsync();
                 await LogError(ex, "SecuritAssay/Delete", clientId, clientUserId, id);
                 return false;

@@ -171,7 +171,7 @@ namespace ClientService.EldalioSection.HandlerSegment
             }
             catch (Exception ex)
             {
-                await transaction.RollbackAsync();
+                if (db.Database.CurrentTransaction != null) await transaction.RollbackAsync();
                 await transaction.DisposeAsync();
                 await this.LogError(ex, url: "HandlerAssay/Insert", clientId, clientUserId, model: model);
                 return null;
@@ -349,7 +349,7 @@ namespace ClientService.EldalioSection.HandlerSegment
             }
             catch (Exception ex)
             {
-                await transaction.RollbackAsync();
+                if (db.Database.CurrentTransaction != null) await transaction.RollbackAsync();
                 await transaction.DisposeAsync();
                 await this.LogError(ex, url: "HandlerPriceList/Edit", clientId, clientUserId, model: model);
                 return null;
@@ -392,7 +392,7 @@ namespace ClientService.EldalioSection.HandlerSegment
             }
             catch (Exception ex)
             {
-                await transaction.RollbackAsync();
+                if (db.Database.CurrentTransaction != null) await transaction.RollbackAsync();
                 await transaction.DisposeAsync();
                 await this.LogError(ex, url: "HandlerAssay/Delete", clientId, clientUserId, model: id);
                 return false;
