@@ -10,6 +10,7 @@ using ClientService.ShipmentCostSection;
 using Core.Enum.Table;
 using Core.Model.ClientSection.ClientConfiguration;
 using Microsoft.AspNetCore.Http;
+using Microsoft.EntityFrameworkCore;
 using Model.ClientSection;
 using Model.ClientUserSection;
 using Model.CustomerSection;
@@ -144,6 +145,13 @@ namespace ClientService.Tests
             order.CustomerId = 2;
             Assert.Null(await service.Edit(order, 1, "u1"));
             Assert.Contains(host.MongoDocuments<Mongo.ErrorLog.ServiceErrorLog>("ServiceErrorLog"), l => l.Message == "You Can't Edit Customer Id");
+
+            // moved to a branch the user does not hold: saved, but not read back for him
+            host.Db.ClientBranches.Add(new ClientBranch { ClientBranchId = 2, ClientId = 1, Code = 2, Name = "North" });
+            host.Db.SaveChanges();
+            (order.CustomerId, order.ClientBranchId) = (1, 2);
+            Assert.Null(await service.Edit(order, 1, "u1"));
+            Assert.Equal(2, host.Db.MovingFurnitures.AsNoTracking().Single(s => s.MovingFurnitureId == order.MovingFurnitureId).ClientBranchId);
         }
 
         [Fact]

@@ -308,7 +308,7 @@ namespace ClientService.MovingFurnitureSection
             }
             catch (Exception ex)
             {
-                await transaction.RollbackAsync();
+                if (db.Database.CurrentTransaction != null) await transaction.RollbackAsync();
                 await LogError(ex, GetType().Name + "/Edit", clientId, clientUserId, model);
                 return null;
             }
@@ -329,7 +329,7 @@ namespace ClientService.MovingFurnitureSection
             }
             catch (Exception ex)
             {
-                await transaction.RollbackAsync();
+                if (db.Database.CurrentTransaction != null) await transaction.RollbackAsync();
                 await LogError(ex, GetType().Name + "/Edit", clientId, clientUserId, model);
                 return null;
             }
