@@ -10,6 +10,7 @@ using ClientService.ShipmentCostSection;
 using Core.Enum.Table;
 using Core.Model.ClientSection.ClientConfiguration;
 using Microsoft.AspNetCore.Http;
+using Microsoft.EntityFrameworkCore;
 using Model.ClientSection;
 using Model.ClientUserSection;
 using Model.CustomerSection;
@@ -144,6 +145,13 @@ namespace ClientService.Tests
             order.CustomerId = 2;
             Assert.Null(await service.Edit(order, 1, "u1"));
             Assert.Contains(host.MongoDocuments<Mongo.ErrorLog.ServiceErrorLog>("ServiceErrorLog"), l => l.Message == "You Can't Edit Customer Id");
+
+            // moved to a branch the user does not hold: saved, but not read back for him
+            host.Db.ClientBranches.Add(new ClientBranch { ClientBranchId = 2, ClientId = 1, Code = 2, Name = "North" });
+            host.Db.SaveChanges();
+            (order.CustomerId, order.ClientBranchId) = (1, 2);
+            Assert.Null(await service.Edit(order, 1, "u1"));
+            Assert.Equal(2, host.Db.MovingFurnitures.AsNoTracking().Single(s => s.MovingFurnitureId == order.MovingFurnitureId).ClientBranchId);
         }
 
         [Fact]
@@ -185,7 +193,7 @@ namespace ClientService.Tests
             Assert.True(await service.SendPDFWorker(id, "https", "erp.test", 1, "u1"));
             Assert.Contains(PostGatewayServer.Messages, m => m.Gateway == "SMMControl" && m.Mobile == "201198765432" && m.Message == "Hi Sayed, customer Ahmed 01012345678" && m.File.StartsWith("https://erp.test/1/"));
 
-            var done = host.Db.MovingFurnitures.Where(s => s.CustomerId == 1).ToList();
+            var done = host.Db.MovingFurnitures.ToList(); // Omar's short mobile is skipped, Ahmed is still thanked
             done.ForEach(s => s.Status = 2);
             host.Db.Customers.Add(new Customer { CustomerId = 3, ClientId = 2, Code = 1, Name = "Other", Mobile = "01055555555" });
             host.Db.MovingFurnitures.Add(new MovingFurniture { ClientId = 2, Code = 1, CustomerId = 3, ClientBranchId = 1, Status = 2, RequestDate = done[0].RequestDate, ExecuteDate = done[0].ExecuteDate, CreatedId = TestHost.UserId });
