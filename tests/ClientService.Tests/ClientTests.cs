@@ -195,11 +195,20 @@ namespace ClientService.Tests
             model.ClientMoneyTransactionFromId = rows[0].ClientMoneyTransactionId;
             model.ClientMoneyTransactionToId = rows[1].ClientMoneyTransactionId;
             model.Amount = 90;
+            Assert.Null(await transfers.Edit(model, 2, "u2"));
             Assert.True(await transfers.Edit(model, 1, TestHost.UserId));
             host.Db.ChangeTracker.Clear();
             Assert.Equal([90f, 90f], host.Db.ClientMoneyTransactions.Select(r => r.In + r.Out));
 
+            // the from leg of one transfer and the to leg of another are no pair
+            Assert.True(await transfers.Insert(model, 1, TestHost.UserId));
+            var other = host.Db.ClientMoneyTransactions.Max(s => s.ClientMoneyTransactionId);
+            model.ClientMoneyTransactionToId = other;
+            Assert.Null(await transfers.Edit(model, 1, TestHost.UserId));
+
+            Assert.Null(await transfers.Delete(rows[1].ClientMoneyTransactionId, 2, "u2"));
             Assert.True(await transfers.Delete(rows[1].ClientMoneyTransactionId, 1, TestHost.UserId));
+            Assert.True(await transfers.Delete(other, 1, TestHost.UserId));
             Assert.Empty(host.Db.ClientMoneyTransactions);
             Assert.Null(await transfers.Delete(rows[1].ClientMoneyTransactionId, 1, TestHost.UserId));
 

@@ -20,7 +20,7 @@ namespace ClientService.ClientSection
             try
             {
                 //from
-                ClientMoneyTransaction? from = await db.ClientMoneyTransactions.FirstOrDefaultAsync(s => s.ClientMoneyTransactionId == clientMoneyTransactionId && s.RelatedClientMoneyTransactionId != null && s.TransactionTypeId == ClientMoneyTransactionTypeEnum.HwaleMossarfeh);
+                ClientMoneyTransaction? from = await db.ClientMoneyTransactions.FirstOrDefaultAsync(s => s.ClientId == clientId && s.ClientMoneyTransactionId == clientMoneyTransactionId && s.RelatedClientMoneyTransactionId != null && s.TransactionTypeId == ClientMoneyTransactionTypeEnum.HwaleMossarfeh);
                 if (from == null)
                 {
                     await transaction.RollbackAsync();
@@ -59,7 +59,7 @@ namespace ClientService.ClientSection
             try
             {
                 //from
-                ClientMoneyTransaction? from = await db.ClientMoneyTransactions.FirstOrDefaultAsync(s => s.ClientMoneyTransactionId == model.ClientMoneyTransactionFromId && s.Out > 0 && s.ClientLockerId == model.ClientLockerFrom && s.RelatedClientMoneyTransactionId != null);
+                ClientMoneyTransaction? from = await db.ClientMoneyTransactions.FirstOrDefaultAsync(s => s.ClientId == clientId && s.ClientMoneyTransactionId == model.ClientMoneyTransactionFromId && s.Out > 0 && s.ClientLockerId == model.ClientLockerFrom && s.RelatedClientMoneyTransactionId != null);
                 if (from == null)
                 {
                     await transaction.RollbackAsync();
@@ -70,7 +70,7 @@ namespace ClientService.ClientSection
                 from.TransactionDate = model.TransactionDate;
                 from = Set2M(from, clientUserId);
                 //to
-                ClientMoneyTransaction? to = await db.ClientMoneyTransactions.FirstOrDefaultAsync(s => s.ClientMoneyTransactionId == model.ClientMoneyTransactionToId && s.In > 0 && s.ClientLockerId == model.ClientLockerTo && s.RelatedClientMoneyTransactionId != null);
+                ClientMoneyTransaction? to = await db.ClientMoneyTransactions.FirstOrDefaultAsync(s => s.ClientMoneyTransactionId == model.ClientMoneyTransactionToId && s.In > 0 && s.ClientLockerId == model.ClientLockerTo && s.RelatedClientMoneyTransactionId == from.ClientMoneyTransactionId);
                 if (to == null)
                 {
                     await transaction.RollbackAsync();
