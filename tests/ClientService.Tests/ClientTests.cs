@@ -227,8 +227,11 @@ namespace ClientService.Tests
             host.Db.ProductPriceTypes.Add(new ProductPriceType { ProductPriceTypeId = 1, ClientId = 1, Code = 1, Name = "Retail" });
             host.Db.SalesBills.AddRange(
                 new SalesBill { SalesBillId = 1, ClientId = 1, Code = 1, CustomerId = 1, SellerId = 1, ClientStockId = 1, ClientBranchId = 1, ProductPriceTypeId = 1, ReleaseDate = day, Total = 100, Discount = 10 },
-                new SalesBill { SalesBillId = 2, ClientId = 1, Code = 2, CustomerId = 1, SellerId = 1, ClientStockId = 1, ClientBranchId = 1, ProductPriceTypeId = 1, ReleaseDate = day, Total = 50 });
-            host.Db.CustomerMoneyTransactions.Add(new CustomerMoneyTransaction { CustomerMoneyTransactionId = 1, ClientId = 1, Code = 1, CustomerId = 1, ClientBranchId = 1, CashLockerId = 1, PayCash = 90, TransactionDate = day });
+                new SalesBill { SalesBillId = 2, ClientId = 1, Code = 2, CustomerId = 1, SellerId = 1, ClientStockId = 1, ClientBranchId = 1, ProductPriceTypeId = 1, ReleaseDate = day, Total = 50 },
+                new SalesBill { SalesBillId = 3, ClientId = 1, Code = 3, CustomerId = 1, SellerId = 1, ClientStockId = 1, ClientBranchId = 1, ProductPriceTypeId = 1, ReleaseDate = day.AddDays(1), Total = 30 });
+            host.Db.CustomerMoneyTransactions.AddRange(
+                new CustomerMoneyTransaction { CustomerMoneyTransactionId = 1, ClientId = 1, Code = 1, CustomerId = 1, ClientBranchId = 1, CashLockerId = 1, PayCash = 90, TransactionDate = day },
+                new CustomerMoneyTransaction { CustomerMoneyTransactionId = 2, ClientId = 1, Code = 2, CustomerId = 1, ClientBranchId = 1, CashLockerId = 1, PayCash = 40, TransactionDate = day.AddDays(1) });
             host.Db.SalesBillPayments.Add(new SalesBillPayment { ClientId = 1, Code = 1, SalesBillId = 1, CustomerMoneyTransactionId = 1, Paid = 90 });
             host.Db.SaveChanges();
             var journal = host.Service<DailyJournalService>();
@@ -242,6 +245,11 @@ namespace ClientService.Tests
             Assert.Equal((1, 50f), (postPaid.Total, Assert.Single((IEnumerable<DailyJournalSummeryViewModel>)postPaid.Data).TotalValue));
             Assert.Equal("{\"CustomerMoneyTransactionSummery\":{\"Count\":1,\"TotalVisa\":0.0,\"TotalCash\":90.0},\"PostPaidBillsSummery\":{\"Count\":1,\"Total\":50.0}}", Json(await journal.Statistics(model, 1, TestHost.UserId)));
             Assert.Null(await journal.Statistics(new DailyJournalSearchModel { ClientLockerList = [2] }, 1, TestHost.UserId));
+
+            // pages run from the newest day down
+            var firstPage = new DailyJournalSearchModel { DateFrom = day, DateTo = day.AddDays(1), Take = 1 };
+            Assert.Equal(2, ((IEnumerable<DailyJournalSummeryViewModel>)(await journal.CustomerMoneyTransactionSummery(firstPage, 1, TestHost.UserId)).Data).Single().Id);
+            Assert.Equal(3, ((IEnumerable<DailyJournalSummeryViewModel>)(await journal.PostPaidBillsSummery(firstPage, 1, TestHost.UserId)).Data).Single().Id);
         }
 
         [Fact]

@@ -152,7 +152,7 @@ namespace ClientService.ClientSection
                 return new SearchResponseViewModel()
                 {
                     Total = await query.CountAsync(),
-                    Data = await query.Skip(model.Skip).Take(model.Take).ToListAsync()
+                    Data = await query.OrderByDescending(s => s.TransactionDate).ThenByDescending(s => s.Id).Skip(model.Skip).Take(model.Take).ToListAsync()
                 };
             }
             catch (Exception ex)
@@ -172,7 +172,7 @@ namespace ClientService.ClientSection
                 return new SearchResponseViewModel()
                 {
                     Total = await query.CountAsync(),
-                    Data = await query.Skip(model.Skip).Take(model.Take).ToListAsync()
+                    Data = await query.OrderByDescending(s => s.TransactionDate).ThenByDescending(s => s.Id).Skip(model.Skip).Take(model.Take).ToListAsync()
                 };
             }
             catch (Exception ex)
