@@ -192,17 +192,24 @@ namespace ClientService.Tests
             var (_, checks, stats) = Services(host);
             var customer = AddCustomer(host, "Omar");
             var supplier = new Supplier { ClientId = 1, Code = 1, Name = "Hassan" };
-            host.Db.Suppliers.Add(supplier);
+            var otherClients = new Supplier { ClientId = 2, Code = 1, Name = "Other" };
+            host.Db.Suppliers.AddRange(supplier, otherClients);
             host.Db.SaveChanges();
 
             var cheque = await checks.Insert(Cheque(customer.CustomerId, 15), 1, "u1");
-            cheque.Value = 25;
+            host.Db.ClientBranches.Add(new ClientBranch { ClientBranchId = 2, ClientId = 1, Code = 2, Name = "Second" });
+            host.Db.ClientUserClientBranches.Add(new ClientUserClientBranch { ClientUserId = TestHost.UserId, ClientBranchId = 2 });
+            host.Db.SaveChanges();
+            (cheque.Value, cheque.ClientBranchId, cheque.ClientLockerId) = (25, 2, 2);
             Assert.Equal(25f, (await checks.Edit(cheque, 1, "u1")).Value);
-            Assert.Equal(25f, host.Db.ClientMoneyTransactions.AsNoTracking().Single().In);
+            var moved = host.Db.ClientMoneyTransactions.AsNoTracking().Single();
+            Assert.Equal((25f, 2, 2), (moved.In, moved.ClientBranchId, moved.ClientLockerId));
             Assert.Equal(1, (await checks.Search(new CustomerBankCheckSearchModel { BankCheckNo = "B-" }, 1, "u1")).Total);
             Assert.True(File.Exists(await checks.BankCollection(1, "u1")));
 
-            var transfer = new TransferMoneyToSupplierViewModel { CustomerBankCheckId = cheque.CustomerBankCheckId!.Value, SupplierId = supplier.SupplierId, ClientBranchId = 1, TransferDate = new DateTime(2026, 3, 1) };
+            var transfer = new TransferMoneyToSupplierViewModel { CustomerBankCheckId = cheque.CustomerBankCheckId!.Value, SupplierId = otherClients.SupplierId, ClientBranchId = 1, TransferDate = new DateTime(2026, 3, 1) };
+            Assert.Null(await checks.TransferBankCheckToSupplier(transfer, 1, "u1"));
+            transfer.SupplierId = supplier.SupplierId;
             Assert.True(await checks.TransferBankCheckToSupplier(transfer, 1, "u1"));
             Assert.Equal(25f, host.Db.SupplierMoneyTransactions.Single().Out);
             Assert.Null(await checks.Edit(cheque, 1, "u1"));
@@ -210,8 +217,10 @@ namespace ClientService.Tests
             Assert.Empty(host.Db.SupplierMoneyTransactions);
 
             var collection = new CustomerBankCheckCollectionViewModel { CustomerBankCheckId = cheque.CustomerBankCheckId.Value, ClientBranchId = 1, ClientLockerId = 2, TransferDate = new DateTime(2026, 4, 1) };
+            Assert.Null(await checks.CustomerBankCheckCollection(collection, 2, "u2"));
             Assert.True(await checks.CustomerBankCheckCollection(collection, 1, "u1"));
             Assert.Equal(3, host.Db.ClientMoneyTransactions.Count());
+            Assert.Null(await checks.CancelCustomerBankCheckCollection(cheque.CustomerBankCheckId.Value, 2, "u2"));
             Assert.True(await checks.CancelCustomerBankCheckCollection(cheque.CustomerBankCheckId.Value, 1, "u1"));
             Assert.Null(await checks.CancelCustomerBankCheckCollection(cheque.CustomerBankCheckId.Value, 1, "u1"));
 

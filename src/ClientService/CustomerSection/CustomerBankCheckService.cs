@@ -171,12 +171,14 @@ namespace ClientService.CustomerSection
 
                 await CheckClientUserClientLocker(model.ClientLockerId, clientUserId);
 
-                var clientMoneyTransactioninDb = await db.ClientMoneyTransactions.FirstOrDefaultAsync(a => a.ClientId == clientId && a.ClientBranchId == model.ClientBranchId && a.ClientMoneyTransactionId == model.ClientMoneyTransactionId && a.TransactionTypeId == Core.Enum.Table.ClientMoneyTransactionTypeEnum.CustomerBankCheckIn);
+                var clientMoneyTransactioninDb = await db.ClientMoneyTransactions.FirstOrDefaultAsync(a => a.ClientId == clientId && a.ClientMoneyTransactionId == model.ClientMoneyTransactionId && a.TransactionTypeId == Core.Enum.Table.ClientMoneyTransactionTypeEnum.CustomerBankCheckIn);
                 if (clientMoneyTransactioninDb != null)
                 {
                     clientMoneyTransactioninDb.TransactionDate = model.ReleaseDate;
                     clientMoneyTransactioninDb.In = (float)model.Value;
                     clientMoneyTransactioninDb.Out = 0;
+                    clientMoneyTransactioninDb.ClientBranchId = model.ClientBranchId;
+                    clientMoneyTransactioninDb.ClientLockerId = model.ClientLockerId;
                     clientMoneyTransactioninDb.ModifiedId = clientUserId;
                     clientMoneyTransactioninDb.ModifiedDate = DateTime.UtcNow;
                     await db.SaveChangesAsync();
@@ -244,8 +246,8 @@ namespace ClientService.CustomerSection
 
         public async Task<bool?> TransferBankCheckToSupplier(TransferMoneyToSupplierViewModel model, int clientId, string clientUserId)
         {
-            var supplier = await db.Suppliers.FirstOrDefaultAsync(s => s.SupplierId == model.SupplierId);
-            var customerBank = await db.CustomerBankChecks.FirstOrDefaultAsync(s => s.CustomerBankCheckId == model.CustomerBankCheckId);
+            var supplier = await db.Suppliers.FirstOrDefaultAsync(s => s.ClientId == clientId && s.SupplierId == model.SupplierId);
+            var customerBank = await db.CustomerBankChecks.FirstOrDefaultAsync(s => s.ClientId == clientId && s.CustomerBankCheckId == model.CustomerBankCheckId);
 
             if (supplier == null || customerBank == null)
             {
@@ -290,7 +292,7 @@ namespace ClientService.CustomerSection
 
         public async Task<bool?> CancelTransferBankCheckToSupplier(int customerBankCheckId, int clientId, string clientUserId)
         {
-            var customerBank = await db.CustomerBankChecks.FirstOrDefaultAsync(s => s.CustomerBankCheckId == customerBankCheckId);
+            var customerBank = await db.CustomerBankChecks.FirstOrDefaultAsync(s => s.ClientId == clientId && s.CustomerBankCheckId == customerBankCheckId);
 
             if (customerBank == null || customerBank.SupplierId == null || customerBank.SupplierMoneyTransactionId == null)
             {
@@ -326,7 +328,7 @@ namespace ClientService.CustomerSection
         {
             var customerBank = await db.CustomerBankChecks
                 .Include(s => s.ClientMoneyTransaction)
-                .FirstOrDefaultAsync(s => s.CustomerBankCheckId == model.CustomerBankCheckId);
+                .FirstOrDefaultAsync(s => s.ClientId == clientId && s.CustomerBankCheckId == model.CustomerBankCheckId);
             if (customerBank == null)
             {
                 return null;
@@ -382,7 +384,7 @@ namespace ClientService.CustomerSection
 
         public async Task<bool?> CancelCustomerBankCheckCollection(int customerBankCheckId, int clientId, string clientUserId)
         {
-            var customerBank = await db.CustomerBankChecks.FirstOrDefaultAsync(s => s.CustomerBankCheckId == customerBankCheckId);
+            var customerBank = await db.CustomerBankChecks.FirstOrDefaultAsync(s => s.ClientId == clientId && s.CustomerBankCheckId == customerBankCheckId);
             if (customerBank == null || customerBank.CollectionClientMoneyTransactionId == null)
             {
                 return null;
