@@ -119,6 +119,15 @@ namespace ClientService.Tests
             Assert.True(File.Exists(await log.PrintAccountStatement(new CustomerAccountStatementViewModel { CustomerId = customer.CustomerId }, 1, "u1")));
             Assert.True(await log.Delete(check.CustomerBankCheckId, CustomerTransactionLogTypeEnum.CustomerBankCheck, 1, "u1"));
             Assert.Equal([-90f], Balances());
+
+            host.Db.Products.Single().ProductCategory = new ProductCategory { ClientId = 1, Name = "Chairs" };
+            var returned = new ReturnedSalesBill { ClientId = 1, Code = 1, SalesBillId = bill.SalesBillId, ReleaseDate = new DateTime(2026, 1, 3), Total = 20,
+                ReturnedSalesBillItem = { new ReturnedSalesBillItem { ClientId = 1, SalesBillItemId = bill.SalesBillItem.Single().SalesBillItemId, Count = 1, ItemPrice = 20 } } };
+            host.Db.ReturnedSalesBills.Add(returned);
+            host.Db.SaveChanges();
+            host.Db.ChangeTracker.Clear();
+            Assert.True(await log.LogReturnSalesBill(returned.ReturnedSalesBillId, 1, "u1"));
+            Assert.Equal("Chairs", host.MongoDocuments<CustomerTransactionLog>("CustomerTransactionLog").Single(s => s.Type == CustomerTransactionLogTypeEnum.ReturnedSalesBill).Products.Single().ProductCategoryName);
         }
 
         [Fact]

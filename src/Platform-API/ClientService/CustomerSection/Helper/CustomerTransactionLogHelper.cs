@@ -213,7 +213,7 @@ public class CustomerTransactionLogHelper : BaseService, ICustomerTransactionLog
 
         await DeleteCore(id, type, clientId);
 
-        var model = await db.ReturnedSalesBills.Where(s => s.ReturnedSalesBillId == id && s.ClientId == clientId).Include(s => s.SalesBill).ThenInclude(s => s.Customer).Include(s => s.ReturnedSalesBillItem).ThenInclude(s => s.SalesBillItem).ThenInclude(s => s.Product).ThenInclude(s => s.ProductUnit).ThenInclude(s => s.Unit).FirstOrDefaultAsync() ?? throw new Exception("Returned Sales Bill Not Found");
+        var model = await db.ReturnedSalesBills.Where(s => s.ReturnedSalesBillId == id && s.ClientId == clientId).Include(s => s.SalesBill).ThenInclude(s => s.Customer).Include(s => s.ReturnedSalesBillItem).ThenInclude(s => s.SalesBillItem).ThenInclude(s => s.Product).ThenInclude(s => s.ProductCategory).Include(s => s.ReturnedSalesBillItem).ThenInclude(s => s.SalesBillItem).ThenInclude(s => s.Product).ThenInclude(s => s.ProductUnit).ThenInclude(s => s.Unit).FirstOrDefaultAsync() ?? throw new Exception("Returned Sales Bill Not Found");
         var log = new CustomerTransactionLog
         {
             Id = model.ReturnedSalesBillId
