@@ -94,6 +94,12 @@ namespace ClientService.Tests
             Assert.True(await service.Delete(ahmed.CustomerId.Value, 1, "u1"));
             Assert.Null(await service.GetById(ahmed.CustomerId.Value, 1, "u1"));
             Assert.False(await service.Delete(ahmed.CustomerId.Value, 1, "u1"));
+
+            // a customer asked for by id is listed though a hundred others match the term
+            host.Db.Customers.AddRange(Enumerable.Range(1, 100).Select(i => new Customer { ClientId = 1, Code = 10 + i, Name = "Sami " + i, Mobile = "0" }));
+            host.Db.SaveChanges();
+            var mona = host.Db.Customers.Single(s => s.Name == "Mona");
+            Assert.Contains("Mona", System.Text.Json.JsonSerializer.Serialize(await service.SearchByTrem("Sami", mona.CustomerId.ToString(), 1, "u1")));
         }
 
         [Fact]

@@ -104,7 +104,7 @@ namespace ClientService.CustomerSection
                         .Select(s => new { s.CustomerId, s.Code, s.GenderId, s.Name, s.Mobile, s.Email, s.Notes })
                         .AsNoTracking()
                         .ToListAsync();
-                    var results = exactResults.Concat(additionalResults);
+                    var results = additionalResults.Concat(exactResults);
                     dat = results
                         .DistinctBy(s => s.CustomerId)
                         .Take(100)
