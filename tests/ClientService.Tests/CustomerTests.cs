@@ -84,6 +84,9 @@ namespace ClientService.Tests
 
             var found = await service.Search(new CustomerSearchModel { CustomerName = "احمد" }, 1, "u1");
             Assert.Equal(1, found.Total);
+            // pages run from the highest code down
+            Assert.Contains("Mona", System.Text.Json.JsonSerializer.Serialize((await service.Search(new CustomerSearchModel { Take = 1 }, 1, "u1")).Data));
+            Assert.Equal("Mona", Assert.Single((List<CustomerStatistics>)(await statistics.Search(new CustomerSearchModel { RecordPerPage = 1 }, 1, "u1")).Data).CustomerName);
             var byTerm = System.Text.Json.JsonSerializer.Serialize(await service.SearchByTrem("إحمد", "", 1, "u1"));
             Assert.Contains("Retail", byTerm);
             Assert.DoesNotContain("Mona", byTerm);

@@ -65,7 +65,7 @@ namespace ClientService.CustomerSection
                 SearchResponseViewModel response = new SearchResponseViewModel();
 
                 response.Total = await qu.CountAsync();
-                response.Data = await qu.Skip(model.Skip).Take(model.Take).ToListAsync();
+                response.Data = await qu.OrderByDescending(s => s.Code).Skip(model.Skip).Take(model.Take).ToListAsync();
                 return response;
             }
             catch (Exception ex)

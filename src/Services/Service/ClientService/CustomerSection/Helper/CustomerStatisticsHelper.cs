@@ -93,27 +93,27 @@ namespace ClientService.CustomerSection.Helper
 
                 if (!string.IsNullOrEmpty(model.CustomerName))
                 {
-                    filters.Add(filterBuilder.Regex("customerName",
+                    filters.Add(filterBuilder.Regex("customer.name",
                          new BsonRegularExpression(new Regex(Regex.Escape(model.CustomerName), RegexOptions.IgnoreCase))));
                 }
                 if (model.GenderId != null)
                 {
-                    filters.Add(filterBuilder.Eq("genderId", model.GenderId));
+                    filters.Add(filterBuilder.Eq("customer.genderId", model.GenderId));
                 }
                 if (model.Code != null)
                 {
-                    filters.Add(filterBuilder.Eq("code", model.Code));
+                    filters.Add(filterBuilder.Eq("customer.code", model.Code));
                 }
 
                 if (!string.IsNullOrEmpty(model.Mobile))
                 {
-                    filters.Add(filterBuilder.Regex("mobile",
+                    filters.Add(filterBuilder.Regex("customer.mobile",
                          new BsonRegularExpression(new Regex(Regex.Escape(model.Mobile), RegexOptions.IgnoreCase))));
                 }
 
                 if (!string.IsNullOrEmpty(model.Email))
                 {
-                    filters.Add(filterBuilder.Regex("email",
+                    filters.Add(filterBuilder.Regex("customer.email",
                          new BsonRegularExpression(new Regex(Regex.Escape(model.Email), RegexOptions.IgnoreCase))));
                 }
 
@@ -125,6 +125,7 @@ namespace ClientService.CustomerSection.Helper
                 {
                     Total = (int)await customerStatistics.CountDocumentsAsync(combinedFilter),
                     Data = await customerStatistics.Find(combinedFilter)
+                                   .SortByDescending(s => s.Customer.Code)
                                    .Skip((model.Page - 1) * model.RecordPerPage)
                                    .Limit(model.RecordPerPage)
                                    .ToListAsync()
@@ -175,7 +176,7 @@ namespace ClientService.CustomerSection.Helper
         public async Task<CustomerStatistics> GetById(int customerId, int clientId)
         {
             var filter = Builders<CustomerStatistics>.Filter.And(Builders<CustomerStatistics>.Filter.Eq("clientId", clientId),
-                                                             Builders<CustomerStatistics>.Filter.Eq("customerId", customerId));
+                                                             Builders<CustomerStatistics>.Filter.Eq("customer.customerId", customerId));
             var result = await customerStatistics.Find(filter).FirstOrDefaultAsync();
             return result;
         }
