@@ -170,6 +170,22 @@ namespace ClientService.Tests
         }
 
         [Fact]
+        public async Task Payment_OfTheBillsExactRemainders_PaysThemInFull_ThoughFloatSumsRound()
+        {
+            using var host = new TestHost();
+            var (pay, _, _) = Services(host);
+            var customer = AddCustomer(host, "Omar");
+            AddBill(host, customer.CustomerId, 10.1f, 0, new DateTime(2026, 1, 1));
+            AddBill(host, customer.CustomerId, 20.2f, 0, new DateTime(2026, 1, 5));
+            var single = AddBill(host, customer.CustomerId, 15.4f, 0, new DateTime(2026, 1, 9));
+
+            Assert.True(await pay.Insert(Payment(customer.CustomerId, 10.1f, 5.3f, single.SalesBillId), 1, "u1"));
+            Assert.True(await pay.Insert(Payment(customer.CustomerId, 30.3f, 0), 1, "u1"));
+            host.Db.ChangeTracker.Clear();
+            Assert.All(host.Db.SalesBills, s => Assert.True(s.IsPaid));
+        }
+
+        [Fact]
         public async Task Payment_Refused_WithoutLocker_WithNothingPaid_OrNotTheBillsRemainder()
         {
             using var host = new TestHost();

@@ -54,7 +54,7 @@ namespace ClientService.CustomerSection.Helper
             if (model.SalesBillId != null)
             {
                 SalesBill sales = await db.SalesBills.Include(s => s.SalesBillPayment).FirstOrDefaultAsync(s => s.SalesBillId == model.SalesBillId && s.ClientId == clientId);
-                if (sales == null || sales.SalesBillPayment.Count > 0 || sales.IsPaid || (sales.Total - sales.Discount) != model.PayVisa + model.PayCash)
+                if (sales == null || sales.SalesBillPayment.Count > 0 || sales.IsPaid || Math.Abs(sales.Total - sales.Discount - (model.PayVisa + model.PayCash)) >= 0.005)
                 {
                     return null;
 
@@ -115,14 +115,14 @@ namespace ClientService.CustomerSection.Helper
 
                     payment = await Set4C(payment, clientId, clientUserId);
 
-                    if (remaining == TotalPaid || remaining > TotalPaid)
+                    if (Math.Abs(remaining - TotalPaid) < 0.005 || remaining > TotalPaid)
                     {
                         payment.Paid = TotalPaid;
                         if ( payment.Paid > 0)
                         {
                             await db.SalesBillPayments.AddAsync(payment);
                         }
-                        if (remaining == TotalPaid)
+                        if (Math.Abs(remaining - TotalPaid) < 0.005)
                         {
                             _billsWithoutAny[i].IsPaid = true;
                         }
