@@ -67,6 +67,17 @@ namespace ClientService.Tests
         static CustomerBankCheckViewModel Cheque(int customerId, float value) =>
             new() { CustomerId = customerId, BankCheckNo = "B-1", Value = value, ReleaseDate = new DateTime(2026, 2, 1), DueDate = new DateTime(2026, 4, 1), ClientBranchId = 1, ClientLockerId = 1 };
 
+        // A statistics store that is down: every call throws.
+        class ThrowingStatistics : ICustomerStatisticsHelper
+        {
+            public Task<Core.Model.SearchResponseViewModel> Search(CustomerSearchModel model, int clientId, string clientUserId) => throw new Exception("statistics down");
+            public Task<bool?> Update(int clientId, string clientUserId) => throw new Exception("statistics down");
+            public Task<object> Update(int customerId, int clientId, string clientUserId) => throw new Exception("statistics down");
+            public Task<object> GetById(int customerId, int clientId, string clientUserId) => throw new Exception("statistics down");
+            public Task<CustomerStatistics> GetById(int customerId, int clientId) => throw new Exception("statistics down");
+            public Task<string> CustomerBalance(string customerIds, int clientId, string clientUserId) => throw new Exception("statistics down");
+        }
+
         [Fact]
         public async Task Customer_InsertSearchEditDelete_SearchesIgnoreArabicLetterForms()
         {
@@ -183,6 +194,31 @@ namespace ClientService.Tests
             Assert.True(await pay.Insert(Payment(customer.CustomerId, 30.3f, 0), 1, "u1"));
             host.Db.ChangeTracker.Clear();
             Assert.All(host.Db.SalesBills, s => Assert.True(s.IsPaid));
+        }
+
+        [Fact]
+        public async Task CustomerPaymentAndCheque_WhenTheStatisticsFailAfterSaving_KeepTheDataAndReturnFailure()
+        {
+            using var host = new TestHost();
+            Services(host);
+            var ledger = host.Service<ClientMoneyTransactionService>();
+            var log = host.Service<CustomerTransactionLogHelper>();
+            var pay = host.Service<CustomerMoneyTransactionService>(host.Service<CustomerMoneyTransactionInsertHelper>(ledger, host.Service<ClientUserService>()), log, new ThrowingStatistics(), ledger);
+            var checks = host.Service<CustomerBankCheckService>(ledger, null!, new ThrowingStatistics(), host.Service<SuppliersStatisticsHelper>(), log);
+            var customer = AddCustomer(host, "Omar");
+
+            Assert.False(await pay.Insert(Payment(customer.CustomerId, 30, 0), 1, "u1"));
+            var payment = Assert.Single(host.Db.CustomerMoneyTransactions.AsNoTracking());
+            Assert.False(await pay.Delete(payment.CustomerMoneyTransactionId, 1, "u1"));
+            Assert.Empty(host.Db.CustomerMoneyTransactions.AsNoTracking());
+
+            Assert.Null(await checks.Insert(Cheque(customer.CustomerId, 15), 1, "u1"));
+            var cheque = Assert.Single(host.Db.CustomerBankChecks.AsNoTracking());
+            Assert.False(await checks.Delete(cheque.CustomerBankCheckId, 1, "u1"));
+            Assert.Empty(host.Db.CustomerBankChecks.AsNoTracking());
+
+            Assert.Null(await host.Service<CustomerService>(new ThrowingStatistics()).Insert(new CustomerViewModel { Name = "Mona" }, 1, "u1"));
+            Assert.Equal(["Omar", "Mona"], host.Db.Customers.AsNoTracking().OrderBy(s => s.CustomerId).Select(s => s.Name));
         }
 
         [Fact]

@@ -146,7 +146,7 @@ namespace ClientService.CustomerSection
             }
             catch (Exception ex)
             {
-                await transaction.RollbackAsync();
+                if (db.Database.CurrentTransaction != null) await transaction.RollbackAsync();
                 await transaction.DisposeAsync();
                 await LogError(ex, GetType().Name + "/Insert", clientId, clientUserId, model);
                 return null;
@@ -203,7 +203,7 @@ namespace ClientService.CustomerSection
             }
             catch (Exception ex)
             {
-                await transaction.RollbackAsync();
+                if (db.Database.CurrentTransaction != null) await transaction.RollbackAsync();
                 await transaction.DisposeAsync();
                 await LogError(ex, GetType().Name + "/Edit", clientId, clientUserId, model);
                 return null;
@@ -236,7 +236,7 @@ namespace ClientService.CustomerSection
             }
             catch (Exception ex)
             {
-                await transaction.RollbackAsync();
+                if (db.Database.CurrentTransaction != null) await transaction.RollbackAsync();
                 await transaction.DisposeAsync();
                 await LogError(ex, GetType().Name + "/Delete", clientId, clientUserId, id);
                 return false;
@@ -282,7 +282,7 @@ namespace ClientService.CustomerSection
             }
             catch (Exception ex)
             {
-                await transaction.RollbackAsync();
+                if (db.Database.CurrentTransaction != null) await transaction.RollbackAsync();
                 await transaction.DisposeAsync();
                 await LogError(ex, GetType().Name + "/TransferMoneyToSupplier", clientId, clientUserId, model);
                 return null;
@@ -317,7 +317,7 @@ namespace ClientService.CustomerSection
             }
             catch (Exception ex)
             {
-                await transaction.RollbackAsync();
+                if (db.Database.CurrentTransaction != null) await transaction.RollbackAsync();
                 await transaction.DisposeAsync();
                 await LogError(ex, GetType().Name + "/CancellTransferMoneyToSupplier", clientId, clientUserId, customerBankCheckId);
                 return null;

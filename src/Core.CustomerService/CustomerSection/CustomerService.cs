@@ -160,7 +160,7 @@ namespace ClientService.CustomerSection
             }
             catch (Exception ex)
             {
-                await transaction.RollbackAsync();
+                if (db.Database.CurrentTransaction != null) await transaction.RollbackAsync();
                 await LogError(ex, this.GetType().Name + "/Insert", clientId, clientUserId, model);
                 return null;
             }
@@ -183,7 +183,7 @@ namespace ClientService.CustomerSection
             }
             catch (Exception ex)
             {
-                await transaction.RollbackAsync();
+                if (db.Database.CurrentTransaction != null) await transaction.RollbackAsync();
                 await LogError(ex, this.GetType().Name + "/Edit", clientId, clientUserId, model);
                 return null;
             }

@@ -118,7 +118,7 @@ namespace ClientService.CustomerSection
             }
             catch (Exception e)
             {
-                await transaction.RollbackAsync();
+                if (db.Database.CurrentTransaction != null) await transaction.RollbackAsync();
                 await transaction.DisposeAsync();
                 await LogError(e, GetType().Name + "/Insert", clientId, clientUserId, model);
                 return false;
@@ -143,7 +143,7 @@ namespace ClientService.CustomerSection
             }
             catch (Exception e)
             {
-                await transaction.RollbackAsync();
+                if (db.Database.CurrentTransaction != null) await transaction.RollbackAsync();
                 await transaction.DisposeAsync();
                 await LogError(e, GetType().Name + "/Delete", clientId, clientUserId, id); return false;
             }
