@@ -67,6 +67,17 @@ namespace ClientService.Tests
         static CustomerBankCheckViewModel Cheque(int customerId, float value) =>
             new() { CustomerId = customerId, BankCheckNo = "B-1", Value = value, ReleaseDate = new DateTime(2026, 2, 1), DueDate = new DateTime(2026, 4, 1), ClientBranchId = 1, ClientLockerId = 1 };
 
+        // A statistics store that is down: every call throws.
+        class ThrowingStatistics : ICustomerStatisticsHelper
+        {
+            public Task<Core.Model.SearchResponseViewModel> Search(CustomerSearchModel model, int clientId, string clientUserId) => throw new Exception("statistics down");
+            public Task<bool?> Update(int clientId, string clientUserId) => throw new Exception("statistics down");
+            public Task<object> Update(int customerId, int clientId, string clientUserId) => throw new Exception("statistics down");
+            public Task<object> GetById(int customerId, int clientId, string clientUserId) => throw new Exception("statistics down");
+            public Task<CustomerStatistics> GetById(int customerId, int clientId) => throw new Exception("statistics down");
+            public Task<string> CustomerBalance(string customerIds, int clientId, string clientUserId) => throw new Exception("statistics down");
+        }
+
         [Fact]
         public async Task Customer_InsertSearchEditDelete_SearchesIgnoreArabicLetterForms()
         {
@@ -84,6 +95,9 @@ namespace ClientService.Tests
 
             var found = await service.Search(new CustomerSearchModel { CustomerName = "احمد" }, 1, "u1");
             Assert.Equal(1, found.Total);
+            // pages run from the highest code down
+            Assert.Contains("Mona", System.Text.Json.JsonSerializer.Serialize((await service.Search(new CustomerSearchModel { Take = 1 }, 1, "u1")).Data));
+            Assert.Equal("Mona", Assert.Single((List<CustomerStatistics>)(await statistics.Search(new CustomerSearchModel { RecordPerPage = 1 }, 1, "u1")).Data).CustomerName);
             var byTerm = System.Text.Json.JsonSerializer.Serialize(await service.SearchByTrem("إحمد", "", 1, "u1"));
             Assert.Contains("Retail", byTerm);
             Assert.DoesNotContain("Mona", byTerm);
@@ -94,6 +108,12 @@ namespace ClientService.Tests
             Assert.True(await service.Delete(ahmed.CustomerId.Value, 1, "u1"));
             Assert.Null(await service.GetById(ahmed.CustomerId.Value, 1, "u1"));
             Assert.False(await service.Delete(ahmed.CustomerId.Value, 1, "u1"));
+
+            // a customer asked for by id is listed though a hundred others match the term
+            host.Db.Customers.AddRange(Enumerable.Range(1, 100).Select(i => new Customer { ClientId = 1, Code = 10 + i, Name = "Sami " + i, Mobile = "0" }));
+            host.Db.SaveChanges();
+            var mona = host.Db.Customers.Single(s => s.Name == "Mona");
+            Assert.Contains("Mona", System.Text.Json.JsonSerializer.Serialize(await service.SearchByTrem("Sami", mona.CustomerId.ToString(), 1, "u1")));
         }
 
         [Fact]
@@ -119,6 +139,15 @@ namespace ClientService.Tests
             Assert.True(File.Exists(await log.PrintAccountStatement(new CustomerAccountStatementViewModel { CustomerId = customer.CustomerId }, 1, "u1")));
             Assert.True(await log.Delete(check.CustomerBankCheckId, CustomerTransactionLogTypeEnum.CustomerBankCheck, 1, "u1"));
             Assert.Equal([-90f], Balances());
+
+            host.Db.Products.Single().ProductCategory = new ProductCategory { ClientId = 1, Name = "Chairs" };
+            var returned = new ReturnedSalesBill { ClientId = 1, Code = 1, SalesBillId = bill.SalesBillId, ReleaseDate = new DateTime(2026, 1, 3), Total = 20,
+                ReturnedSalesBillItem = { new ReturnedSalesBillItem { ClientId = 1, SalesBillItemId = bill.SalesBillItem.Single().SalesBillItemId, Count = 1, ItemPrice = 20 } } };
+            host.Db.ReturnedSalesBills.Add(returned);
+            host.Db.SaveChanges();
+            host.Db.ChangeTracker.Clear();
+            Assert.True(await log.LogReturnSalesBill(returned.ReturnedSalesBillId, 1, "u1"));
+            Assert.Equal("Chairs", host.MongoDocuments<CustomerTransactionLog>("CustomerTransactionLog").Single(s => s.Type == CustomerTransactionLogTypeEnum.ReturnedSalesBill).Products.Single().ProductCategoryName);
         }
 
         [Fact]
@@ -149,6 +178,47 @@ namespace ClientService.Tests
             Assert.False(host.Db.SalesBills.Single(s => s.SalesBillId == old.SalesBillId).IsPaid);
             Assert.Equal(2, host.Db.ClientMoneyTransactions.Count());
             Assert.Equal(2, host.MongoDocuments<CustomerTransactionLog>("CustomerTransactionLog").Count);
+        }
+
+        [Fact]
+        public async Task Payment_OfTheBillsExactRemainders_PaysThemInFull_ThoughFloatSumsRound()
+        {
+            using var host = new TestHost();
+            var (pay, _, _) = Services(host);
+            var customer = AddCustomer(host, "Omar");
+            AddBill(host, customer.CustomerId, 10.1f, 0, new DateTime(2026, 1, 1));
+            AddBill(host, customer.CustomerId, 20.2f, 0, new DateTime(2026, 1, 5));
+            var single = AddBill(host, customer.CustomerId, 15.4f, 0, new DateTime(2026, 1, 9));
+
+            Assert.True(await pay.Insert(Payment(customer.CustomerId, 10.1f, 5.3f, single.SalesBillId), 1, "u1"));
+            Assert.True(await pay.Insert(Payment(customer.CustomerId, 30.3f, 0), 1, "u1"));
+            host.Db.ChangeTracker.Clear();
+            Assert.All(host.Db.SalesBills, s => Assert.True(s.IsPaid));
+        }
+
+        [Fact]
+        public async Task CustomerPaymentAndCheque_WhenTheStatisticsFailAfterSaving_KeepTheDataAndReturnFailure()
+        {
+            using var host = new TestHost();
+            Services(host);
+            var ledger = host.Service<ClientMoneyTransactionService>();
+            var log = host.Service<CustomerTransactionLogHelper>();
+            var pay = host.Service<CustomerMoneyTransactionService>(host.Service<CustomerMoneyTransactionInsertHelper>(ledger, host.Service<ClientUserService>()), log, new ThrowingStatistics(), ledger);
+            var checks = host.Service<CustomerBankCheckService>(ledger, null!, new ThrowingStatistics(), host.Service<SuppliersStatisticsHelper>(), log);
+            var customer = AddCustomer(host, "Omar");
+
+            Assert.False(await pay.Insert(Payment(customer.CustomerId, 30, 0), 1, "u1"));
+            var payment = Assert.Single(host.Db.CustomerMoneyTransactions.AsNoTracking());
+            Assert.False(await pay.Delete(payment.CustomerMoneyTransactionId, 1, "u1"));
+            Assert.Empty(host.Db.CustomerMoneyTransactions.AsNoTracking());
+
+            Assert.Null(await checks.Insert(Cheque(customer.CustomerId, 15), 1, "u1"));
+            var cheque = Assert.Single(host.Db.CustomerBankChecks.AsNoTracking());
+            Assert.False(await checks.Delete(cheque.CustomerBankCheckId, 1, "u1"));
+            Assert.Empty(host.Db.CustomerBankChecks.AsNoTracking());
+
+            Assert.Null(await host.Service<CustomerService>(new ThrowingStatistics()).Insert(new CustomerViewModel { Name = "Mona" }, 1, "u1"));
+            Assert.Equal(["Omar", "Mona"], host.Db.Customers.AsNoTracking().OrderBy(s => s.CustomerId).Select(s => s.Name));
         }
 
         [Fact]
@@ -192,17 +262,24 @@ namespace ClientService.Tests
             var (_, checks, stats) = Services(host);
             var customer = AddCustomer(host, "Omar");
             var supplier = new Supplier { ClientId = 1, Code = 1, Name = "Hassan" };
-            host.Db.Suppliers.Add(supplier);
+            var otherClients = new Supplier { ClientId = 2, Code = 1, Name = "Other" };
+            host.Db.Suppliers.AddRange(supplier, otherClients);
             host.Db.SaveChanges();
 
             var cheque = await checks.Insert(Cheque(customer.CustomerId, 15), 1, "u1");
-            cheque.Value = 25;
+            host.Db.ClientBranches.Add(new ClientBranch { ClientBranchId = 2, ClientId = 1, Code = 2, Name = "Second" });
+            host.Db.ClientUserClientBranches.Add(new ClientUserClientBranch { ClientUserId = TestHost.UserId, ClientBranchId = 2 });
+            host.Db.SaveChanges();
+            (cheque.Value, cheque.ClientBranchId, cheque.ClientLockerId) = (25, 2, 2);
             Assert.Equal(25f, (await checks.Edit(cheque, 1, "u1")).Value);
-            Assert.Equal(25f, host.Db.ClientMoneyTransactions.AsNoTracking().Single().In);
+            var moved = host.Db.ClientMoneyTransactions.AsNoTracking().Single();
+            Assert.Equal((25f, 2, 2), (moved.In, moved.ClientBranchId, moved.ClientLockerId));
             Assert.Equal(1, (await checks.Search(new CustomerBankCheckSearchModel { BankCheckNo = "B-" }, 1, "u1")).Total);
             Assert.True(File.Exists(await checks.BankCollection(1, "u1")));
 
-            var transfer = new TransferMoneyToSupplierViewModel { CustomerBankCheckId = cheque.CustomerBankCheckId!.Value, SupplierId = supplier.SupplierId, ClientBranchId = 1, TransferDate = new DateTime(2026, 3, 1) };
+            var transfer = new TransferMoneyToSupplierViewModel { CustomerBankCheckId = cheque.CustomerBankCheckId!.Value, SupplierId = otherClients.SupplierId, ClientBranchId = 1, TransferDate = new DateTime(2026, 3, 1) };
+            Assert.Null(await checks.TransferBankCheckToSupplier(transfer, 1, "u1"));
+            transfer.SupplierId = supplier.SupplierId;
             Assert.True(await checks.TransferBankCheckToSupplier(transfer, 1, "u1"));
             Assert.Equal(25f, host.Db.SupplierMoneyTransactions.Single().Out);
             Assert.Null(await checks.Edit(cheque, 1, "u1"));
@@ -210,8 +287,10 @@ namespace ClientService.Tests
             Assert.Empty(host.Db.SupplierMoneyTransactions);
 
             var collection = new CustomerBankCheckCollectionViewModel { CustomerBankCheckId = cheque.CustomerBankCheckId.Value, ClientBranchId = 1, ClientLockerId = 2, TransferDate = new DateTime(2026, 4, 1) };
+            Assert.Null(await checks.CustomerBankCheckCollection(collection, 2, "u2"));
             Assert.True(await checks.CustomerBankCheckCollection(collection, 1, "u1"));
             Assert.Equal(3, host.Db.ClientMoneyTransactions.Count());
+            Assert.Null(await checks.CancelCustomerBankCheckCollection(cheque.CustomerBankCheckId.Value, 2, "u2"));
             Assert.True(await checks.CancelCustomerBankCheckCollection(cheque.CustomerBankCheckId.Value, 1, "u1"));
             Assert.Null(await checks.CancelCustomerBankCheckCollection(cheque.CustomerBankCheckId.Value, 1, "u1"));
 

@@ -146,7 +146,7 @@ namespace ClientService.CustomerSection
             }
             catch (Exception ex)
             {
-                await transaction.RollbackAsync();
+                if (db.Database.CurrentTransaction != null) await transaction.RollbackAsync();
                 await transaction.DisposeAsync();
                 await LogError(ex, GetType().Name + "/Insert", clientId, clientUserId, model);
                 return null;
@@ -171,12 +171,14 @@ namespace ClientService.CustomerSection
 
                 await CheckClientUserClientLocker(model.ClientLockerId, clientUserId);
 
-                var clientMoneyTransactioninDb = await db.ClientMoneyTransactions.FirstOrDefaultAsync(a => a.ClientId == clientId && a.ClientBranchId == model.ClientBranchId && a.ClientMoneyTransactionId == model.ClientMoneyTransactionId && a.TransactionTypeId == Core.Enum.Table.ClientMoneyTransactionTypeEnum.CustomerBankCheckIn);
+                var clientMoneyTransactioninDb = await db.ClientMoneyTransactions.FirstOrDefaultAsync(a => a.ClientId == clientId && a.ClientMoneyTransactionId == model.ClientMoneyTransactionId && a.TransactionTypeId == Core.Enum.Table.ClientMoneyTransactionTypeEnum.CustomerBankCheckIn);
                 if (clientMoneyTransactioninDb != null)
                 {
                     clientMoneyTransactioninDb.TransactionDate = model.ReleaseDate;
                     clientMoneyTransactioninDb.In = (float)model.Value;
                     clientMoneyTransactioninDb.Out = 0;
+                    clientMoneyTransactioninDb.ClientBranchId = model.ClientBranchId;
+                    clientMoneyTransactioninDb.ClientLockerId = model.ClientLockerId;
                     clientMoneyTransactioninDb.ModifiedId = clientUserId;
                     clientMoneyTransactioninDb.ModifiedDate = DateTime.UtcNow;
                     await db.SaveChangesAsync();
@@ -201,7 +203,7 @@ namespace ClientService.CustomerSection
             }
             catch (Exception ex)
             {
-                await transaction.RollbackAsync();
+                if (db.Database.CurrentTransaction != null) await transaction.RollbackAsync();
                 await transaction.DisposeAsync();
                 await LogError(ex, GetType().Name + "/Edit", clientId, clientUserId, model);
                 return null;
@@ -234,7 +236,7 @@ namespace ClientService.CustomerSection
             }
             catch (Exception ex)
             {
-                await transaction.RollbackAsync();
+                if (db.Database.CurrentTransaction != null) await transaction.RollbackAsync();
                 await transaction.DisposeAsync();
                 await LogError(ex, GetType().Name + "/Delete", clientId, clientUserId, id);
                 return false;
@@ -244,8 +246,8 @@ namespace ClientService.CustomerSection
 
         public async Task<bool?> TransferBankCheckToSupplier(TransferMoneyToSupplierViewModel model, int clientId, string clientUserId)
         {
-            var supplier = await db.Suppliers.FirstOrDefaultAsync(s => s.SupplierId == model.SupplierId);
-            var customerBank = await db.CustomerBankChecks.FirstOrDefaultAsync(s => s.CustomerBankCheckId == model.CustomerBankCheckId);
+            var supplier = await db.Suppliers.FirstOrDefaultAsync(s => s.ClientId == clientId && s.SupplierId == model.SupplierId);
+            var customerBank = await db.CustomerBankChecks.FirstOrDefaultAsync(s => s.ClientId == clientId && s.CustomerBankCheckId == model.CustomerBankCheckId);
 
             if (supplier == null || customerBank == null)
             {
@@ -280,7 +282,7 @@ namespace ClientService.CustomerSection
             }
             catch (Exception ex)
             {
-                await transaction.RollbackAsync();
+                if (db.Database.CurrentTransaction != null) await transaction.RollbackAsync();
                 await transaction.DisposeAsync();
                 await LogError(ex, GetType().Name + "/TransferMoneyToSupplier", clientId, clientUserId, model);
                 return null;
@@ -290,7 +292,7 @@ namespace ClientService.CustomerSection
 
         public async Task<bool?> CancelTransferBankCheckToSupplier(int customerBankCheckId, int clientId, string clientUserId)
         {
-            var customerBank = await db.CustomerBankChecks.FirstOrDefaultAsync(s => s.CustomerBankCheckId == customerBankCheckId);
+            var customerBank = await db.CustomerBankChecks.FirstOrDefaultAsync(s => s.ClientId == clientId && s.CustomerBankCheckId == customerBankCheckId);
 
             if (customerBank == null || customerBank.SupplierId == null || customerBank.SupplierMoneyTransactionId == null)
             {
@@ -315,7 +317,7 @@ namespace ClientService.CustomerSection
             }
             catch (Exception ex)
             {
-                await transaction.RollbackAsync();
+                if (db.Database.CurrentTransaction != null) await transaction.RollbackAsync();
                 await transaction.DisposeAsync();
                 await LogError(ex, GetType().Name + "/CancellTransferMoneyToSupplier", clientId, clientUserId, customerBankCheckId);
                 return null;
@@ -326,7 +328,7 @@ namespace ClientService.CustomerSection
         {
             var customerBank = await db.CustomerBankChecks
                 .Include(s => s.ClientMoneyTransaction)
-                .FirstOrDefaultAsync(s => s.CustomerBankCheckId == model.CustomerBankCheckId);
+                .FirstOrDefaultAsync(s => s.ClientId == clientId && s.CustomerBankCheckId == model.CustomerBankCheckId);
             if (customerBank == null)
             {
                 return null;
@@ -382,7 +384,7 @@ namespace ClientService.CustomerSection
 
         public async Task<bool?> CancelCustomerBankCheckCollection(int customerBankCheckId, int clientId, string clientUserId)
         {
-            var customerBank = await db.CustomerBankChecks.FirstOrDefaultAsync(s => s.CustomerBankCheckId == customerBankCheckId);
+            var customerBank = await db.CustomerBankChecks.FirstOrDefaultAsync(s => s.ClientId == clientId && s.CustomerBankCheckId == customerBankCheckId);
             if (customerBank == null || customerBank.CollectionClientMoneyTransactionId == null)
             {
                 return null;

@@ -65,7 +65,7 @@ namespace ClientService.CustomerSection
                 SearchResponseViewModel response = new SearchResponseViewModel();
 
                 response.Total = await qu.CountAsync();
-                response.Data = await qu.Skip(model.Skip).Take(model.Take).ToListAsync();
+                response.Data = await qu.OrderByDescending(s => s.Code).Skip(model.Skip).Take(model.Take).ToListAsync();
                 return response;
             }
             catch (Exception ex)
@@ -104,7 +104,7 @@ namespace ClientService.CustomerSection
                         .Select(s => new { s.CustomerId, s.Code, s.GenderId, s.Name, s.Mobile, s.Email, s.Notes })
                         .AsNoTracking()
                         .ToListAsync();
-                    var results = exactResults.Concat(additionalResults);
+                    var results = additionalResults.Concat(exactResults);
                     dat = results
                         .DistinctBy(s => s.CustomerId)
                         .Take(100)
@@ -160,7 +160,7 @@ namespace ClientService.CustomerSection
             }
             catch (Exception ex)
             {
-                await transaction.RollbackAsync();
+                if (db.Database.CurrentTransaction != null) await transaction.RollbackAsync();
                 await LogError(ex, this.GetType().Name + "/Insert", clientId, clientUserId, model);
                 return null;
             }
@@ -183,7 +183,7 @@ namespace ClientService.CustomerSection
             }
             catch (Exception ex)
             {
-                await transaction.RollbackAsync();
+                if (db.Database.CurrentTransaction != null) await transaction.RollbackAsync();
                 await LogError(ex, this.GetType().Name + "/Edit", clientId, clientUserId, model);
                 return null;
             }
