@@ -1,4 +1,6 @@
 using Core.Interface;
+using Microsoft.EntityFrameworkCore;
+using Microsoft.EntityFrameworkCore.Metadata.Builders;
 using Model.ClientSection;
 using Model.ProductSection;
 using Model.SupplierSection;
@@ -61,5 +63,15 @@ namespace Model.StockTransactionSection.Invoice
         public float Count { get; set; }
         public float ItemPrice { get; set; }
         public string? Notes { get; set; }
+    }
+
+    // A returned item is also reached from the purchase invoice through the item it returns; the database cascades
+    // that way only (a second cascade path is refused), and its returned invoice deletes it through the context.
+    public class ReturnedPurchaseInvoiceItemConfiguration : IEntityTypeConfiguration<ReturnedPurchaseInvoiceItem>
+    {
+        public void Configure(EntityTypeBuilder<ReturnedPurchaseInvoiceItem> builder)
+        {
+            builder.HasOne(s => s.ReturnedPurchaseInvoice).WithMany(s => s.ReturnedPurchaseInvoiceItem).OnDelete(DeleteBehavior.ClientCascade);
+        }
     }
 }

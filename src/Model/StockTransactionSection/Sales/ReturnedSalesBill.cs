@@ -1,3 +1,6 @@
+using Microsoft.EntityFrameworkCore;
+using Microsoft.EntityFrameworkCore.Metadata.Builders;
+
 namespace Model.StockTransactionSection.Sales
 {
     public class ReturnedSalesBill : BaseClientEntity
@@ -21,5 +24,15 @@ namespace Model.StockTransactionSection.Sales
         public float Count { get; set; }
         public float ItemPrice { get; set; }
         public string? Notes { get; set; }
+    }
+
+    // A returned item is also reached from the sales bill through the item it returns; the database cascades
+    // that way only (a second cascade path is refused), and its returned bill deletes it through the context.
+    public class ReturnedSalesBillItemConfiguration : IEntityTypeConfiguration<ReturnedSalesBillItem>
+    {
+        public void Configure(EntityTypeBuilder<ReturnedSalesBillItem> builder)
+        {
+            builder.HasOne(s => s.ReturnedSalesBill).WithMany(s => s.ReturnedSalesBillItem).OnDelete(DeleteBehavior.ClientCascade);
+        }
     }
 }
