@@ -393,7 +393,7 @@ public class ReturnedPurchaseInvoiceService
                 .FirstOrDefaultAsync() ?? throw new Exception("PurchaseInvoice Not Found");
 
             var r = await db.ReturnedPurchaseInvoices.Include(s => s.PurchaseInvoice)
-                .Where(s => s.PurchaseInvoice!.Code == purchaseInvoiceCode && s.ClientId == clientId)
+                .Where(s => s.PurchaseInvoiceId == returned.PurchaseInvoiceId && s.ClientId == clientId)
                 .Select(s => new
                 {
                     s.ReturnedPurchaseInvoiceId,

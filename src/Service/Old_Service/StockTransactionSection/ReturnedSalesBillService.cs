@@ -51,7 +51,7 @@ namespace ClientService.StockTransactionSection
                 if (DateTime.UtcNow > salesBill.ReleaseDate.AddDays(productConfig.DaysAllowedReturns))
                     throw new Exception("Number of days allowed for returns is finished");
 
-                var returnedSalesBills = db.ReturnedSalesBills.Include(s => s.SalesBill).Where(s => s.SalesBill.Code == salesBillCode && s.ClientId == clientId).Select(s => new
+                var returnedSalesBills = db.ReturnedSalesBills.Include(s => s.SalesBill).Where(s => s.SalesBillId == salesBill.SalesBillId && s.ClientId == clientId).Select(s => new
                 {
                     s.ReturnedSalesBillId,
                     s.Code,
