@@ -49,7 +49,7 @@ public class ReturnedPurchaseInvoiceService
         IDbContextTransaction transaction = db.Database.BeginTransaction();
         try
         {
-            await ReturnedPurchaseInvoiceValidation(model);
+            await ReturnedPurchaseInvoiceValidation(model, clientId);
 
             var bill = Mapper.Map<ReturnedPurchaseInvoice>(model);
             bill = await Set4C<ReturnedPurchaseInvoice>(bill, clientId, clientUserId);
@@ -60,7 +60,7 @@ public class ReturnedPurchaseInvoiceService
 
             foreach (var item in model.ReturnedPurchaseInvoiceItem)
             {
-                await ReturnedPurchaseInvoiceItemValidation(item.Count, item.PurchaseInvoiceItemId);
+                await ReturnedPurchaseInvoiceItemValidation(item.Count, item.PurchaseInvoiceItemId, model.PurchaseInvoiceId, bill.ReturnedPurchaseInvoiceId);
                 var r = Mapper.Map<ReturnedPurchaseInvoiceItem>(item);
 
                 r.ClientId = clientId;
@@ -120,7 +120,7 @@ public class ReturnedPurchaseInvoiceService
         IDbContextTransaction transaction = db.Database.BeginTransaction();
         try
         {
-            await ReturnedPurchaseInvoiceValidation(model);
+            await ReturnedPurchaseInvoiceValidation(model, clientId);
 
             var list = await GenerateStockItemList(data.ReturnedPurchaseInvoiceId, clientId);
             await stockTransactionStatisticsHelper.UpdateStatistics(list, inOutType * -1, data.PurchaseInvoice!.ClientStockId, clientId, clientUserId);
@@ -133,7 +133,7 @@ public class ReturnedPurchaseInvoiceService
 
             foreach (var item in model.ReturnedPurchaseInvoiceItem)
             {
-                await ReturnedPurchaseInvoiceItemValidation(item.Count, item.PurchaseInvoiceItemId);
+                await ReturnedPurchaseInvoiceItemValidation(item.Count, item.PurchaseInvoiceItemId, model.PurchaseInvoiceId, data.ReturnedPurchaseInvoiceId);
 
                 var r = await db.ReturnedPurchaseInvoiceItems.Where(s => s.ClientId == clientId
                     && s.ReturnedPurchaseInvoiceId == data.ReturnedPurchaseInvoiceId && s.ReturnedPurchaseInvoiceItemId == item.ReturnedPurchaseInvoiceItemId)
@@ -492,7 +492,7 @@ public class ReturnedPurchaseInvoiceService
     #region Helper
     async Task<int> SupplierMoneyTransaction(ReturnedPurchaseInvoice model)
     {
-        var data = await db.PurchaseInvoices.Where(s => s.PurchaseInvoiceId == model.PurchaseInvoiceId).FirstOrDefaultAsync()
+        var data = await db.PurchaseInvoices.Where(s => s.PurchaseInvoiceId == model.PurchaseInvoiceId && s.ClientId == model.ClientId).FirstOrDefaultAsync()
             ?? throw new Exception("It is not possible ... purchase invoice not found");
 
         var av = new global::Model.SupplierSection.SupplierMoneyTransaction
@@ -515,9 +515,9 @@ public class ReturnedPurchaseInvoiceService
         return await db.SaveChangesAsync();
     }
 
-    async Task ReturnedPurchaseInvoiceValidation(ReturnedPurchaseInvoiceViewModel model)
+    async Task ReturnedPurchaseInvoiceValidation(ReturnedPurchaseInvoiceViewModel model, int clientId)
     {
-        var purchase = await db.PurchaseInvoices.Where(s => s.PurchaseInvoiceId == model.PurchaseInvoiceId).FirstOrDefaultAsync()
+        var purchase = await db.PurchaseInvoices.Where(s => s.PurchaseInvoiceId == model.PurchaseInvoiceId && s.ClientId == clientId).FirstOrDefaultAsync()
              ?? throw new Exception("It is not possible ... purchase invoice not found");
 
         if (purchase.ReleaseDate > model.ReleaseDate)
@@ -525,10 +525,11 @@ public class ReturnedPurchaseInvoiceService
             throw new Exception("Date of Returned Cannot be Smaller Than purchase invoice");
         }
     }
-    async Task ReturnedPurchaseInvoiceItemValidation(float count, int PurchaseInvoiceItemId)
+    async Task ReturnedPurchaseInvoiceItemValidation(float count, int PurchaseInvoiceItemId, int purchaseInvoiceId, int returnedPurchaseInvoiceId)
     {
-        var purchase = await db.PurchaseInvoiceItems.Where(s => s.PurchaseInvoiceItemId == PurchaseInvoiceItemId).ToListAsync();
-        if (purchase == null || purchase.Count == 0 || count > purchase.Sum(s => s.Count))
+        var purchase = await db.PurchaseInvoiceItems.Where(s => s.PurchaseInvoiceItemId == PurchaseInvoiceItemId && s.PurchaseInvoiceId == purchaseInvoiceId).ToListAsync();
+        var returned = await db.ReturnedPurchaseInvoiceItems.Where(s => s.PurchaseInvoiceItemId == PurchaseInvoiceItemId && s.ReturnedPurchaseInvoiceId != returnedPurchaseInvoiceId).SumAsync(s => s.Count);
+        if (purchase == null || purchase.Count == 0 || count > purchase.Sum(s => s.Count) - returned)
             throw new Exception("It is not possible to return an item that is not on the purchase invoice");
     }
 
