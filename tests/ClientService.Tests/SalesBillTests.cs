@@ -1,3 +1,4 @@
+using System.Reflection;
 using System.Text.Json;
 using ClientModel.StockTransactionSection.Invoice;
 using ClientModel.StockTransactionSection.Sales;
@@ -17,6 +18,7 @@ using Model.SellerSection;
 using Model.SupplierSection;
 using Mongo.Precalculated.Customer;
 using Mongo.Precalculated.StockTransaction;
+using Microsoft.EntityFrameworkCore;
 using MongoDB.Driver;
 
 namespace ClientService.Tests
@@ -61,6 +63,13 @@ namespace ClientService.Tests
         static ReturnedSalesBillService Returns(TestHost host) => host.Service<ReturnedSalesBillService>(CustomerStatistics(host), Log(host), Statistics(host), CustomerLog(host));
         static PurchaseInvoiceService Purchases(TestHost host) => host.Service<PurchaseInvoiceService>(SupplierStatistics(host), Log(host), Statistics(host));
         static ReturnedPurchaseInvoiceService PurchaseReturns(TestHost host) => host.Service<ReturnedPurchaseInvoiceService>(Log(host), SupplierStatistics(host), Statistics(host));
+
+        // A helper whose every call fails, as a statistics or log store that is down.
+        class FailingHelper : DispatchProxy
+        {
+            protected override object? Invoke(MethodInfo? targetMethod, object?[]? args) => throw new InvalidOperationException("store down");
+        }
+        static T Failing<T>() => DispatchProxy.Create<T, FailingHelper>();
 
         static JsonElement Json(object? value) => JsonSerializer.SerializeToElement(value);
         static double Quantity(TestHost host) => host.MongoDocuments<StockTransactionStatistics>("StockTransactionStatistics").Where(s => s.ClientStockId == 1).Sum(s => s.Quantity);
@@ -176,6 +185,16 @@ namespace ClientService.Tests
             Assert.Equal(-1, Quantity(host));
             Assert.Equal(-14f, Customer(host).Balance);
             Assert.Contains("Milk", File.ReadAllText((await service.ExportReport(edited.ReturnedSalesBillId!.Value, 1, "u1"))!));
+            edited.ReleaseDate = Today.AddDays(-1);
+            Assert.Null(await service.Edit(edited, 1, "u1"));
+            Assert.Equal(-1, Quantity(host));
+
+            // Another branch's bill of the same code and its return are not this bill's returns.
+            host.Db.ClientBranches.Add(new ClientBranch { ClientBranchId = 2, ClientId = 1, Code = 2, Name = "East" });
+            host.Db.SalesBills.Add(new Model.StockTransactionSection.Sales.SalesBill { ClientId = 1, Code = 1, ClientBranchId = 2, ClientStockId = 1, CustomerId = 1, SellerId = 1, ProductPriceTypeId = 1, ReleaseDate = Today,
+                ReturnedSalesBill = [new Model.StockTransactionSection.Sales.ReturnedSalesBill { ClientId = 1, Code = 2, ReleaseDate = Today }] });
+            host.Db.SaveChanges();
+            Assert.Single(Json(await service.CheckReturnedSalesBill(1, 1, (int?)1)).GetProperty("returnedSalesBill").EnumerateArray());
 
             await host.Mongo.GetDatabase("test").GetCollection<StockTransactionLog>("StockTransactionLog").DeleteManyAsync(l => l.Type == StockTransactionLogTypeEnum.ReturnedSalesBill);
             await service.RebuildLog(1, "u1");
@@ -191,6 +210,12 @@ namespace ClientService.Tests
         {
             ClientStockId = 1, ClientBranchId = 1, SupplierId = 1, ReleaseDate = Today, Notes = "weekly load", Discount = 5,
             PurchaseInvoiceItem = [new PurchaseInvoiceItemViewModel { ProductId = 1, ProductUnitId = 1, Count = count, ItemPrice = 6, ItemDiscount = 1 }]
+        };
+
+        static ReturnedPurchaseInvoiceViewModel PurchaseReturn(Model.StockTransactionSection.Invoice.PurchaseInvoiceItem item, float count) => new()
+        {
+            PurchaseInvoiceId = item.PurchaseInvoiceId, ReleaseDate = Today, Notes = "leaking",
+            ReturnedPurchaseInvoiceItem = [new ReturnedPurchaseInvoiceItemViewModel { PurchaseInvoiceItemId = item.PurchaseInvoiceItemId, Count = count, ItemPrice = 5 }]
         };
 
         static float SupplierBalance(TestHost host) => host.MongoDocuments<Mongo.Precalculated.SuppliersStatistics>("SuppliersStatistics").Single().Balance;
@@ -217,6 +242,9 @@ namespace ClientService.Tests
             Assert.Equal(60f, Json(await service.Edit(edit, 1, "u1")).GetProperty("Total").GetSingle());
             Assert.Equal(12, Quantity(host));
             Assert.Equal(55f, SupplierBalance(host));
+            edit.ClientStockId = 2;
+            Assert.Null(await service.Edit(edit, 1, "u1"));
+            Assert.Equal(12, Quantity(host));
 
             var text = File.ReadAllText((await service.ExportReport(id, 1, "u1"))!);
             Assert.Contains("Milk", text);
@@ -232,17 +260,13 @@ namespace ClientService.Tests
         }
 
         [Fact]
-        public async Task ReturnedPurchaseInvoice_InsertCheckSearchEditRebuildDelete_AndTheRefusedReturn()
+        public async Task ReturnedPurchaseInvoice_InsertCheckSearchEditRebuildDelete_AndTheRefusedReturns()
         {
             using var host = Seed();
             await Purchases(host).Insert(Invoice(), 1, "u1");
             var item = host.Db.PurchaseInvoiceItems.Single();
             var service = PurchaseReturns(host);
-            ReturnedPurchaseInvoiceViewModel Return(float count) => new()
-            {
-                PurchaseInvoiceId = item.PurchaseInvoiceId, ReleaseDate = Today, Notes = "leaking",
-                ReturnedPurchaseInvoiceItem = [new ReturnedPurchaseInvoiceItemViewModel { PurchaseInvoiceItemId = item.PurchaseInvoiceItemId, Count = count, ItemPrice = 5 }]
-            };
+            ReturnedPurchaseInvoiceViewModel Return(float count) => PurchaseReturn(item, count);
 
             Assert.Null(await service.Insert(Return(11), 1, "u1"));
             var returned = Json(await service.Insert(Return(2), 1, "u1")).GetProperty("returned");
@@ -262,6 +286,13 @@ namespace ClientService.Tests
             Assert.Equal(15f, Json(await service.Edit(edit, 1, "u1")).GetProperty("returned").GetProperty("Total").GetSingle());
             Assert.Equal(7, Quantity(host));
             Assert.Equal(30f, SupplierBalance(host));
+            Assert.Null(await service.Insert(Return(8), 1, "u1"));
+            edit.ReleaseDate = Today.AddDays(-1);
+            Assert.Null(await service.Edit(edit, 1, "u1"));
+            (edit.ReleaseDate, edit.ReturnedPurchaseInvoiceItem[0].Count) = (Today, 4);
+            edit.ReturnedPurchaseInvoiceItem.Add(Return(11).ReturnedPurchaseInvoiceItem[0]);
+            Assert.Null(await service.Edit(edit, 1, "u1"));
+            Assert.Equal(7, Quantity(host));
 
             await host.Mongo.GetDatabase("test").GetCollection<StockTransactionLog>("StockTransactionLog").DeleteManyAsync(FilterDefinition<StockTransactionLog>.Empty);
             await service.RebuildLog(1, "u1");
@@ -270,6 +301,72 @@ namespace ClientService.Tests
             Assert.True(await service.Delete(id, 1, "u1"));
             Assert.Equal(10, Quantity(host));
             Assert.Equal(45f, SupplierBalance(host));
+
+            // An item of another invoice, or another client's invoice, is not returned.
+            await Purchases(host).Insert(Invoice(), 1, "u1");
+            var foreign = Return(1);
+            foreign.ReturnedPurchaseInvoiceItem[0].PurchaseInvoiceItemId = host.Db.PurchaseInvoiceItems.Max(s => s.PurchaseInvoiceItemId);
+            Assert.Null(await service.Insert(foreign, 1, "u1"));
+            Assert.Null(await service.Insert(Return(1), 2, "u2"));
+            Assert.Empty(host.Db.ReturnedPurchaseInvoices);
+        }
+
+        [Fact]
+        public async Task SalesBillAndItsReturn_WhenTheCustomerLogFailsAfterTheSave_AreKeptAndReportedFailed_WithTheStockRight()
+        {
+            using var host = Seed();
+            var sales = new SalesBillService(host.Db, host.Mapper, CustomerStatistics(host), host.MongoSettings, host.Mongo,
+                host.Service<ClientUserService>(), Log(host), Statistics(host), Failing<ICustomerTransactionLogHelper>(), host.Service<SellerHelper>());
+            var returns = host.Service<ReturnedSalesBillService>(CustomerStatistics(host), Log(host), Statistics(host), Failing<ICustomerTransactionLogHelper>());
+
+            Assert.Null(await sales.Insert(Bill(), 1, "u1"));
+            var item = host.Db.SalesBillItems.AsNoTracking().Single();
+            var edit = Bill(count: 4);
+            (edit.SalesBillId, edit.SalesBillItem[0].SalesBillItemId) = (item.SalesBillId, item.SalesBillItemId);
+            Assert.Null(await sales.Edit(edit, 1, "u1"));
+            Assert.Equal((4f, -4), (host.Db.SalesBillItems.AsNoTracking().Single().Count, Quantity(host)));
+
+            Assert.Null(await returns.Insert(Return(item.SalesBillId, item.SalesBillItemId, 1, Today), 1, "u1"));
+            var returned = Assert.IsType<ReturnedSalesBillViewModel>(await returns.GetById(host.Db.ReturnedSalesBills.AsNoTracking().Single().ReturnedSalesBillId, 1, "u1"));
+            returned.ReturnedSalesBillItem[0].Count = 2;
+            Assert.Null(await returns.Edit(returned, 1, "u1"));
+            Assert.Equal((2f, -2), (host.Db.ReturnedSalesBillItems.AsNoTracking().Single().Count, Quantity(host)));
+            Assert.False(await returns.Delete(returned.ReturnedSalesBillId!.Value, 1, "u1"));
+            Assert.Equal(-4, Quantity(host));
+
+            Assert.False(await sales.Delete(item.SalesBillId, 1, "u1"));
+            Assert.Empty(host.Db.SalesBills.AsNoTracking());
+            Assert.Equal(0, Quantity(host));
+        }
+
+        [Fact]
+        public async Task PurchaseInvoiceAndItsReturn_WhenTheStockLogFailsAfterTheSave_AreKeptAndReportedFailed_WithTheStockRight()
+        {
+            using var host = Seed();
+            var id = Json(await Purchases(host).Insert(Invoice(), 1, "u1")).GetProperty("PurchaseInvoiceId").GetInt32();
+            var item = host.Db.PurchaseInvoiceItems.AsNoTracking().Single();
+            var returnId = Json(await PurchaseReturns(host).Insert(PurchaseReturn(item, 2), 1, "u1")).GetProperty("returned").GetProperty("ReturnedPurchaseInvoiceId").GetInt32();
+            var purchases = host.Service<PurchaseInvoiceService>(SupplierStatistics(host), Failing<IStockTransactionLogHelper>(), Statistics(host));
+            var returns = host.Service<ReturnedPurchaseInvoiceService>(Failing<IStockTransactionLogHelper>(), SupplierStatistics(host), Statistics(host));
+
+            var edit = PurchaseReturn(item, 3);
+            (edit.ReturnedPurchaseInvoiceId, edit.Code) = (returnId, 1);
+            edit.ReturnedPurchaseInvoiceItem[0].ReturnedPurchaseInvoiceItemId = host.Db.ReturnedPurchaseInvoiceItems.AsNoTracking().Single().ReturnedPurchaseInvoiceItemId;
+            Assert.Null(await returns.Edit(edit, 1, "u1"));
+            Assert.Equal((3f, 7), (host.Db.ReturnedPurchaseInvoiceItems.AsNoTracking().Single().Count, Quantity(host)));
+            Assert.False(await returns.Delete(returnId, 1, "u1"));
+            Assert.Equal(10, Quantity(host));
+
+            var invoice = Invoice(12);
+            (invoice.PurchaseInvoiceId, invoice.Code, invoice.PurchaseInvoiceItem[0].PurchaseInvoiceItemId) = (id, 1, item.PurchaseInvoiceItemId);
+            Assert.Null(await purchases.Edit(invoice, 1, "u1"));
+            Assert.Equal((12f, 12), (host.Db.PurchaseInvoiceItems.AsNoTracking().Single().Count, Quantity(host)));
+            Assert.False(await purchases.Delete(id, 1, "u1"));
+            Assert.Equal(0, Quantity(host));
+
+            Assert.Null(await purchases.Insert(Invoice(), 1, "u1"));
+            Assert.Null(await returns.Insert(PurchaseReturn(host.Db.PurchaseInvoiceItems.AsNoTracking().Single(), 1), 1, "u1"));
+            Assert.Equal((1, 1), (host.Db.PurchaseInvoices.Count(), host.Db.ReturnedPurchaseInvoices.Count()));
         }
     }
 }

@@ -97,7 +97,7 @@ public class ReturnedPurchaseInvoiceService
         }
         catch (Exception ex)
         {
-            await transaction.RollbackAsync();
+            if (db.Database.CurrentTransaction != null) await transaction.RollbackAsync();
             await transaction.DisposeAsync();
             await LogError(ex, GetType().Name + "/Insert", clientId, clientUserId, model);
             return null;
@@ -118,12 +118,14 @@ public class ReturnedPurchaseInvoiceService
             .FirstOrDefaultAsync() ?? throw new Exception("Returned Purchase Invoice Not Found");
 
         IDbContextTransaction transaction = db.Database.BeginTransaction();
+        var reversed = false;
         try
         {
             await ReturnedPurchaseInvoiceValidation(model, clientId);
 
             var list = await GenerateStockItemList(data.ReturnedPurchaseInvoiceId, clientId);
             await stockTransactionStatisticsHelper.UpdateStatistics(list, inOutType * -1, data.PurchaseInvoice!.ClientStockId, clientId, clientUserId);
+            reversed = true;
 
             skipedProperty.AddRange(new string[] { "ReturnedPurchaseInvoiceItem", "ReturnedPurchaseInvoiceItem_Delete" });
 
@@ -199,16 +201,20 @@ public class ReturnedPurchaseInvoiceService
             await suppliersStatisticsHelper.Update(data.PurchaseInvoice!.SupplierId, clientId, clientUserId);
             await stockTransactionLogHelper.Update(type, data.ReturnedPurchaseInvoiceId, data.PurchaseInvoice!.ClientStockId, bill.ReleaseDate, await GenerateStockItemList(data.ReturnedPurchaseInvoiceId, clientId), clientId, clientUserId);
             await stockTransactionStatisticsHelper.UpdateStatistics(list, inOutType, data.PurchaseInvoice!.ClientStockId, clientId, clientUserId);
+            reversed = false;
 
             return await GetById(data.ReturnedPurchaseInvoiceId, clientId, clientUserId);
         }
         catch (Exception ex)
         {
-            await transaction.RollbackAsync();
+            if (db.Database.CurrentTransaction != null) await transaction.RollbackAsync();
             await transaction.DisposeAsync();
 
-            var u = await GenerateStockItemList(data.ReturnedPurchaseInvoiceId, clientId);
-            await stockTransactionStatisticsHelper.UpdateStatistics(u, inOutType, data.PurchaseInvoice!.ClientStockId, clientId, clientUserId);
+            if (reversed)
+            {
+                var u = await GenerateStockItemList(data.ReturnedPurchaseInvoiceId, clientId);
+                await stockTransactionStatisticsHelper.UpdateStatistics(u, inOutType, data.PurchaseInvoice!.ClientStockId, clientId, clientUserId);
+            }
 
             await LogError(ex, GetType().Name + "/Edit", clientId, clientUserId, model);
             return null;
@@ -253,7 +259,7 @@ public class ReturnedPurchaseInvoiceService
         }
         catch (Exception ex)
         {
-            await transaction.RollbackAsync();
+            if (db.Database.CurrentTransaction != null) await transaction.RollbackAsync();
             await transaction.DisposeAsync();
             await LogError(ex, GetType().Name + "/Delete", clientId, clientUserId, id);
             return false;
@@ -535,7 +541,7 @@ public class ReturnedPurchaseInvoiceService
 
     async Task<List<Core.Model.StockItemModel>> GenerateStockItemList(int id, int clientId)
     {
-        var data = await db.ReturnedPurchaseInvoices.Include(s => s.ReturnedPurchaseInvoiceItem).ThenInclude(s => s.PurchaseInvoiceItem).Where(s => s.ReturnedPurchaseInvoiceId == id && s.ClientId == clientId)
+        var data = await db.ReturnedPurchaseInvoices.AsNoTracking().Include(s => s.ReturnedPurchaseInvoiceItem).ThenInclude(s => s.PurchaseInvoiceItem).Where(s => s.ReturnedPurchaseInvoiceId == id && s.ClientId == clientId)
             .FirstOrDefaultAsync();
 
         if (data is null)

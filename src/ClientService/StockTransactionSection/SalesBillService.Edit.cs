@@ -29,9 +29,11 @@ namespace ClientService.StockTransactionSection
             }
 
             var transaction = db.Database.BeginTransaction();
+            var reversed = false;
             try
             {
                 await blo.UpdateStatistics(data.SalesBillItem, inOutType * -1, data.ClientStockId, clientId, clientUserId);
+                reversed = true;
 
                 var check = await blm.CheckPermission(clientUserId, clientId, PartTypeEnum.SalesInvoices, PermissionTypeEnum.ChangeBillPricing);
                 if (!check)
@@ -135,14 +137,18 @@ namespace ClientService.StockTransactionSection
                 var newItemList = await db.SalesBillItems.Where(s => s.ClientId == clientId && s.SalesBillId == data.SalesBillId).ToListAsync();
                 await bln.Update(type, data.SalesBillId, bill.ClientStockId, bill.ReleaseDate, newItemList, clientId, clientUserId);
                 await blo.UpdateStatistics(newItemList, inOutType, bill.ClientStockId, clientId, clientUserId);
+                reversed = false;
                 await blp.LogSalesBill(data.SalesBillId, clientId, clientUserId);
                 return await GetById(data.SalesBillId, clientId, clientUserId);
             }
             catch (Exception ex)
             {
-                await transaction.RollbackAsync();
+                if (db.Database.CurrentTransaction != null) await transaction.RollbackAsync();
                 await transaction.DisposeAsync();
-                await blo.UpdateStatistics(data.SalesBillItem, inOutType, data.ClientStockId, clientId, clientUserId);
+                if (reversed)
+                {
+                    await blo.UpdateStatistics(data.SalesBillItem, inOutType, data.ClientStockId, clientId, clientUserId);
+                }
                 await LogError(ex, GetType().Name + "/Edit", clientId, clientUserId, model);
                 return null;
             }

@@ -290,7 +290,7 @@ namespace ClientService.StockTransactionSection
             }
             catch (Exception ex)
             {
-                await transaction.RollbackAsync();
+                if (db.Database.CurrentTransaction != null) await transaction.RollbackAsync();
                 await transaction.DisposeAsync();
                 await LogError(ex, GetType().Name + "/Insert", clientId, clientUserId, model);
                 return null;
@@ -326,7 +326,7 @@ namespace ClientService.StockTransactionSection
             }
             catch (Exception ex)
             {
-                await transaction.RollbackAsync();
+                if (db.Database.CurrentTransaction != null) await transaction.RollbackAsync();
                 await transaction.DisposeAsync();
                 await LogError(ex, GetType().Name + "/Delete", clientId, clientUserId, id);
                 return false;

@@ -173,7 +173,7 @@ namespace ClientService.StockTransactionSection
             catch (Exception ex)
             {
 #region Rollback
-                await transaction.RollbackAsync();
+                if (db.Database.CurrentTransaction != null) await transaction.RollbackAsync();
                 await transaction.DisposeAsync();
 #endregion
                 await LogError(ex, GetType().Name + "/" + "Insert", clientId, clientUserId, model);
@@ -193,11 +193,13 @@ namespace ClientService.StockTransactionSection
 
             //creating a database transaction makes you able to revert changes in case of failure
             var transaction = db.Database.BeginTransaction();
+            var reversed = false;
             try
             {
                 //no stock change allowed in edit request
                 await CheckClientUserClientStock(model.ClientStockId, clientUserId);
                 await stockTransactionStatisticsHelper.UpdateStatistics(data.PurchaseInvoiceItem, -1 * inOutType, data.ClientStockId, clientId, clientUserId);
+                reversed = true;
                 model.Total = 0;
 
                 //this property is not matched by file base.Edit so it has to be skipped
@@ -306,6 +308,7 @@ namespace ClientService.StockTransactionSection
                 await stockTransactionLogHelper.Update(type, data.PurchaseInvoiceId, bill.ClientStockId, bill.ReleaseDate, newItemList, clientId, clientUserId);
                 //add frequently updated (even when other branches sold products) such as ProductQuantity in ProductStockStatistics to Log list
                 await stockTransactionStatisticsHelper.UpdateStatistics(newItemList, inOutType, bill.ClientStockId, clientId, clientUserId);
+                reversed = false;
 
                 return await GetById(data.PurchaseInvoiceId, clientId, clientUserId);
 
@@ -313,9 +316,12 @@ namespace ClientService.StockTransactionSection
             catch (Exception ex)
             {
 #region Rollback
-                await transaction.RollbackAsync();
+                if (db.Database.CurrentTransaction != null) await transaction.RollbackAsync();
                 await transaction.DisposeAsync();
-                await stockTransactionStatisticsHelper.UpdateStatistics(data.PurchaseInvoiceItem, inOutType, data.ClientStockId, clientId, clientUserId);
+                if (reversed)
+                {
+                    await stockTransactionStatisticsHelper.UpdateStatistics(data.PurchaseInvoiceItem, inOutType, data.ClientStockId, clientId, clientUserId);
+                }
                 #endregion
                 await LogError(ex, GetType().Name + "/" + "Edit", clientId, clientUserId, model);
                 return null;
@@ -362,7 +368,7 @@ namespace ClientService.StockTransactionSection
             catch (Exception ex)
             {
 #region Rollback
-                await transaction.RollbackAsync();
+                if (db.Database.CurrentTransaction != null) await transaction.RollbackAsync();
                 await transaction.DisposeAsync();
 #endregion
                 await LogError(ex, GetType().Name + "/" + "Delete", clientId, clientUserId, id);

@@ -119,7 +119,7 @@ namespace ClientService.StockTransactionSection
             }
             catch (Exception ex)
             {
-                await transaction.RollbackAsync();
+                if (db.Database.CurrentTransaction != null) await transaction.RollbackAsync();
                 await transaction.DisposeAsync();
                 await LogError(ex, GetType().Name + "/Insert", clientId, clientUserId, model);
                 return null;
@@ -140,11 +140,13 @@ namespace ClientService.StockTransactionSection
             var data = r ?? throw new Exception("Returned Sales Bill Invoice Not Found");
 
             using var transaction = db.Database.BeginTransaction();
+            var reversed = false;
             try
             {
                 await ReturnedSalesBillValidation(model, clientId);
                 var list = await GenerateStockItemList(data.ReturnedSalesBillId, clientId);
                 await _stockTransactionStatisticsHelper.UpdateStatistics(list, -1 * inOutType, data.SalesBill.ClientStockId, clientId, clientUserId);
+                reversed = true;
 
                 skipedProperty.AddRange(["ReturnedSalesBillItem", "ReturnedSalesBillItem_Delete"]);
                 var bill = await base.Edit(model, clientId, clientUserId);
@@ -201,15 +203,19 @@ namespace ClientService.StockTransactionSection
                 await _stockTransactionLogHelper.Update(type, data.ReturnedSalesBillId, data.SalesBill.ClientStockId,
                     bill.ReleaseDate, list, clientId, clientUserId);
                 await _stockTransactionStatisticsHelper.UpdateStatistics(list, inOutType, data.SalesBill.ClientStockId, clientId, clientUserId);
+                reversed = false;
                 await _customerTransactionLogHelper.LogReturnSalesBill(data.ReturnedSalesBillId, clientId, clientUserId);
                 return await GetById(data.ReturnedSalesBillId, clientId, clientUserId);
             }
             catch (Exception ex)
             {
-                await transaction.RollbackAsync();
+                if (db.Database.CurrentTransaction != null) await transaction.RollbackAsync();
                 await transaction.DisposeAsync();
-                var list = await GenerateStockItemList(data.ReturnedSalesBillId, clientId);
-                await _stockTransactionStatisticsHelper.UpdateStatistics(list, inOutType, data.SalesBill.ClientStockId, clientId, clientUserId);
+                if (reversed)
+                {
+                    var list = await GenerateStockItemList(data.ReturnedSalesBillId, clientId);
+                    await _stockTransactionStatisticsHelper.UpdateStatistics(list, inOutType, data.SalesBill.ClientStockId, clientId, clientUserId);
+                }
                 await LogError(ex, GetType().Name + "/Edit", clientId, clientUserId, model);
                 return null;
             }
@@ -382,7 +388,7 @@ namespace ClientService.StockTransactionSection
             }
             catch (Exception ex)
             {
-                await transaction.RollbackAsync();
+                if (db.Database.CurrentTransaction != null) await transaction.RollbackAsync();
                 await transaction.DisposeAsync();
                 await LogError(ex, GetType().Name + "/Delete", clientId, clientUserId, id);
                 return false;
