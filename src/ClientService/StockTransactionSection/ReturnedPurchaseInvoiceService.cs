@@ -49,7 +49,7 @@ public class ReturnedPurchaseInvoiceService
         IDbContextTransaction transaction = db.Database.BeginTransaction();
         try
         {
-            await ReturnedPurchaseInvoiceValidation(model);
+            await ReturnedPurchaseInvoiceValidation(model, clientId);
 
             var bill = Mapper.Map<ReturnedPurchaseInvoice>(model);
             bill = await Set4C<ReturnedPurchaseInvoice>(bill, clientId, clientUserId);
@@ -60,7 +60,7 @@ public class ReturnedPurchaseInvoiceService
 
             foreach (var item in model.ReturnedPurchaseInvoiceItem)
             {
-                await ReturnedPurchaseInvoiceItemValidation(item.Count, item.PurchaseInvoiceItemId);
+                await ReturnedPurchaseInvoiceItemValidation(item.Count, item.PurchaseInvoiceItemId, model.PurchaseInvoiceId, bill.ReturnedPurchaseInvoiceId);
                 var r = Mapper.Map<ReturnedPurchaseInvoiceItem>(item);
 
                 r.ClientId = clientId;
@@ -97,7 +97,7 @@ public class ReturnedPurchaseInvoiceService
         }
         catch (Exception ex)
         {
-            await transaction.RollbackAsync();
+            if (db.Database.CurrentTransaction != null) await transaction.RollbackAsync();
             await transaction.DisposeAsync();
             await LogError(ex, GetType().Name + "/Insert", clientId, clientUserId, model);
             return null;
@@ -118,12 +118,14 @@ public class ReturnedPurchaseInvoiceService
             .FirstOrDefaultAsync() ?? throw new Exception("Returned Purchase Invoice Not Found");
 
         IDbContextTransaction transaction = db.Database.BeginTransaction();
+        var reversed = false;
         try
         {
-            await ReturnedPurchaseInvoiceValidation(model);
+            await ReturnedPurchaseInvoiceValidation(model, clientId);
 
             var list = await GenerateStockItemList(data.ReturnedPurchaseInvoiceId, clientId);
             await stockTransactionStatisticsHelper.UpdateStatistics(list, inOutType * -1, data.PurchaseInvoice!.ClientStockId, clientId, clientUserId);
+            reversed = true;
 
             skipedProperty.AddRange(new string[] { "ReturnedPurchaseInvoiceItem", "ReturnedPurchaseInvoiceItem_Delete" });
 
@@ -133,7 +135,7 @@ public class ReturnedPurchaseInvoiceService
 
             foreach (var item in model.ReturnedPurchaseInvoiceItem)
             {
-                await ReturnedPurchaseInvoiceItemValidation(item.Count, item.PurchaseInvoiceItemId);
+                await ReturnedPurchaseInvoiceItemValidation(item.Count, item.PurchaseInvoiceItemId, model.PurchaseInvoiceId, data.ReturnedPurchaseInvoiceId);
 
                 var r = await db.ReturnedPurchaseInvoiceItems.Where(s => s.ClientId == clientId
                     && s.ReturnedPurchaseInvoiceId == data.ReturnedPurchaseInvoiceId && s.ReturnedPurchaseInvoiceItemId == item.ReturnedPurchaseInvoiceItemId)
@@ -199,16 +201,20 @@ public class ReturnedPurchaseInvoiceService
             await suppliersStatisticsHelper.Update(data.PurchaseInvoice!.SupplierId, clientId, clientUserId);
             await stockTransactionLogHelper.Update(type, data.ReturnedPurchaseInvoiceId, data.PurchaseInvoice!.ClientStockId, bill.ReleaseDate, await GenerateStockItemList(data.ReturnedPurchaseInvoiceId, clientId), clientId, clientUserId);
             await stockTransactionStatisticsHelper.UpdateStatistics(list, inOutType, data.PurchaseInvoice!.ClientStockId, clientId, clientUserId);
+            reversed = false;
 
             return await GetById(data.ReturnedPurchaseInvoiceId, clientId, clientUserId);
         }
         catch (Exception ex)
         {
-            await transaction.RollbackAsync();
+            if (db.Database.CurrentTransaction != null) await transaction.RollbackAsync();
             await transaction.DisposeAsync();
 
-            var u = await GenerateStockItemList(data.ReturnedPurchaseInvoiceId, clientId);
-            await stockTransactionStatisticsHelper.UpdateStatistics(u, inOutType, data.PurchaseInvoice!.ClientStockId, clientId, clientUserId);
+            if (reversed)
+            {
+                var u = await GenerateStockItemList(data.ReturnedPurchaseInvoiceId, clientId);
+                await stockTransactionStatisticsHelper.UpdateStatistics(u, inOutType, data.PurchaseInvoice!.ClientStockId, clientId, clientUserId);
+            }
 
             await LogError(ex, GetType().Name + "/Edit", clientId, clientUserId, model);
             return null;
@@ -253,7 +259,7 @@ public class ReturnedPurchaseInvoiceService
         }
         catch (Exception ex)
         {
-            await transaction.RollbackAsync();
+            if (db.Database.CurrentTransaction != null) await transaction.RollbackAsync();
             await transaction.DisposeAsync();
             await LogError(ex, GetType().Name + "/Delete", clientId, clientUserId, id);
             return false;
@@ -393,7 +399,7 @@ public class ReturnedPurchaseInvoiceService
                 .FirstOrDefaultAsync() ?? throw new Exception("PurchaseInvoice Not Found");
 
             var r = await db.ReturnedPurchaseInvoices.Include(s => s.PurchaseInvoice)
-                .Where(s => s.PurchaseInvoice!.Code == purchaseInvoiceCode && s.ClientId == clientId)
+                .Where(s => s.PurchaseInvoiceId == returned.PurchaseInvoiceId && s.ClientId == clientId)
                 .Select(s => new
                 {
                     s.ReturnedPurchaseInvoiceId,
@@ -492,7 +498,7 @@ public class ReturnedPurchaseInvoiceService
     #region Helper
     async Task<int> SupplierMoneyTransaction(ReturnedPurchaseInvoice model)
     {
-        var data = await db.PurchaseInvoices.Where(s => s.PurchaseInvoiceId == model.PurchaseInvoiceId).FirstOrDefaultAsync()
+        var data = await db.PurchaseInvoices.Where(s => s.PurchaseInvoiceId == model.PurchaseInvoiceId && s.ClientId == model.ClientId).FirstOrDefaultAsync()
             ?? throw new Exception("It is not possible ... purchase invoice not found");
 
         var av = new global::Model.SupplierSection.SupplierMoneyTransaction
@@ -515,9 +521,9 @@ public class ReturnedPurchaseInvoiceService
         return await db.SaveChangesAsync();
     }
 
-    async Task ReturnedPurchaseInvoiceValidation(ReturnedPurchaseInvoiceViewModel model)
+    async Task ReturnedPurchaseInvoiceValidation(ReturnedPurchaseInvoiceViewModel model, int clientId)
     {
-        var purchase = await db.PurchaseInvoices.Where(s => s.PurchaseInvoiceId == model.PurchaseInvoiceId).FirstOrDefaultAsync()
+        var purchase = await db.PurchaseInvoices.Where(s => s.PurchaseInvoiceId == model.PurchaseInvoiceId && s.ClientId == clientId).FirstOrDefaultAsync()
              ?? throw new Exception("It is not possible ... purchase invoice not found");
 
         if (purchase.ReleaseDate > model.ReleaseDate)
@@ -525,16 +531,17 @@ public class ReturnedPurchaseInvoiceService
             throw new Exception("Date of Returned Cannot be Smaller Than purchase invoice");
         }
     }
-    async Task ReturnedPurchaseInvoiceItemValidation(float count, int PurchaseInvoiceItemId)
+    async Task ReturnedPurchaseInvoiceItemValidation(float count, int PurchaseInvoiceItemId, int purchaseInvoiceId, int returnedPurchaseInvoiceId)
     {
-        var purchase = await db.PurchaseInvoiceItems.Where(s => s.PurchaseInvoiceItemId == PurchaseInvoiceItemId).ToListAsync();
-        if (purchase == null || purchase.Count == 0 || count > purchase.Sum(s => s.Count))
+        var purchase = await db.PurchaseInvoiceItems.Where(s => s.PurchaseInvoiceItemId == PurchaseInvoiceItemId && s.PurchaseInvoiceId == purchaseInvoiceId).ToListAsync();
+        var returned = await db.ReturnedPurchaseInvoiceItems.Where(s => s.PurchaseInvoiceItemId == PurchaseInvoiceItemId && s.ReturnedPurchaseInvoiceId != returnedPurchaseInvoiceId).SumAsync(s => s.Count);
+        if (purchase == null || purchase.Count == 0 || count > purchase.Sum(s => s.Count) - returned)
             throw new Exception("It is not possible to return an item that is not on the purchase invoice");
     }
 
     async Task<List<Core.Model.StockItemModel>> GenerateStockItemList(int id, int clientId)
     {
-        var data = await db.ReturnedPurchaseInvoices.Include(s => s.ReturnedPurchaseInvoiceItem).ThenInclude(s => s.PurchaseInvoiceItem).Where(s => s.ReturnedPurchaseInvoiceId == id && s.ClientId == clientId)
+        var data = await db.ReturnedPurchaseInvoices.AsNoTracking().Include(s => s.ReturnedPurchaseInvoiceItem).ThenInclude(s => s.PurchaseInvoiceItem).Where(s => s.ReturnedPurchaseInvoiceId == id && s.ClientId == clientId)
             .FirstOrDefaultAsync();
 
         if (data is null)
