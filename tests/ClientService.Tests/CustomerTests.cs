@@ -97,14 +97,14 @@ namespace ClientService.Tests
             Assert.Equal(1, found.Total);
             // pages run from the highest code down
             Assert.Contains("Mona", System.Text.Json.JsonSerializer.Serialize((await service.Search(new CustomerSearchModel { Take = 1 }, 1, "u1")).Data));
-            Assert.Equal("Mona", Assert.Single((List<CustomerStatistics>)(await statistics.Search(new CustomerSearchModel { RecordPerPage = 1 }, 1, "u1")).Data).CustomerName);
+            Assert.Equal("Mona", Assert.Single((List<CustomerStatistics>)(await statistics.Search(new CustomerSearchModel { RecordPerPage = 1 }, 1, "u1")).Data).Customer.Name);
             var byTerm = System.Text.Json.JsonSerializer.Serialize(await service.SearchByTrem("إحمد", "", 1, "u1"));
             Assert.Contains("Retail", byTerm);
             Assert.DoesNotContain("Mona", byTerm);
 
             ahmed.Name = "Ahmed Ali";
             Assert.Equal("Ahmed Ali", (await service.Edit(ahmed, 1, "u1")).Name);
-            Assert.Equal("Ahmed Ali", (await statistics.GetById(ahmed.CustomerId!.Value, 1)).CustomerName);
+            Assert.Equal("Ahmed Ali", (await statistics.GetById(ahmed.CustomerId!.Value, 1)).Customer.Name);
             Assert.True(await service.Delete(ahmed.CustomerId.Value, 1, "u1"));
             Assert.Null(await service.GetById(ahmed.CustomerId.Value, 1, "u1"));
             Assert.False(await service.Delete(ahmed.CustomerId.Value, 1, "u1"));

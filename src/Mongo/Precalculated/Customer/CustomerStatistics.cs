@@ -20,8 +20,7 @@ namespace Mongo.Precalculated.Customer
         public int? GenderId { get; set; }
     }
 
-    // A customer's totals and balance. The customer's fields are also kept at the top level, the
-    // names the searches filter on.
+    // A customer's totals and balance.
     public class CustomerStatistics
     {
         [BsonId]
@@ -30,18 +29,6 @@ namespace Mongo.Precalculated.Customer
         public int ClientId { get; set; }
         [BsonElement("customer")]
         public CustomerMongo Customer { get; set; } = new();
-        [BsonElement("customerId")]
-        public int CustomerId { get => Customer.CustomerId; set { } }
-        [BsonElement("customerName")]
-        public string CustomerName { get => Customer.Name; set { } }
-        [BsonElement("code")]
-        public int Code { get => Customer.Code; set { } }
-        [BsonElement("mobile")]
-        public string? Mobile { get => Customer.Mobile; set { } }
-        [BsonElement("email")]
-        public string? Email { get => Customer.Email; set { } }
-        [BsonElement("genderId")]
-        public int? GenderId { get => Customer.GenderId; set { } }
         [BsonElement("previousDebt")]
         public float PreviousDebt { get; set; }
         [BsonElement("totalPayCash")]
