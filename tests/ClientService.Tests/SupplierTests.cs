@@ -139,5 +139,43 @@ namespace ClientService.Tests
             Assert.True(await service.Delete(cheque.SupplierBankCheckId!.Value, 1, "u1"));
             Assert.Empty(host.Db.ClientMoneyTransactions);
         }
+
+        // A statistics store that is down: every call throws.
+        class ThrowingStatistics : ISuppliersStatisticsHelper
+        {
+            public Task<Core.Model.SearchResponseViewModel> Search(SupplierSearchModel model, int clientId, string clientUserId) => throw new Exception("statistics down");
+            public Task<bool?> Update(int clientId, string clientUserId) => throw new Exception("statistics down");
+            public Task<object> Update(int supplierId, int clientId, string clientUserId) => throw new Exception("statistics down");
+            public Task<object> GetById(int supplierId, int clientId, string clientUserId) => throw new Exception("statistics down");
+            public Task<string> SupplierBalance(string supplierIds, int clientId, string clientUserId) => throw new Exception("statistics down");
+        }
+
+        [Fact]
+        public async Task SupplierMoneyAndCheque_WhenTheStatisticsFailAfterSaving_KeepTheDataAndReturnFailure()
+        {
+            using var host = new TestHost();
+            var ledger = host.Service<ClientMoneyTransactionService>();
+            var money = new SupplierMoneyTransactionService(host.Db, host.Mapper, ledger, new ThrowingStatistics(), host.MongoSettings, host.Mongo);
+            var cheques = host.Service<SupplierBankCheckService>(ledger, new ThrowingStatistics());
+            var supplier = new Supplier { ClientId = 1, Code = 1, Name = "Hassan" };
+            host.Db.Suppliers.Add(supplier);
+            host.Db.SaveChanges();
+
+            Assert.Null(await money.Insert(new() { SupplierId = supplier.SupplierId, Out = 40, ClientLockerId = 1, ClientBranchId = 1, TransactionDate = DateTime.UtcNow }, 1, "u1"));
+            var paid = host.Mapper.Map<SupplierMoneyTransactionViewModel>(host.Db.SupplierMoneyTransactions.AsNoTracking().Single());
+            paid.Out = 60;
+            Assert.Null(await money.Edit(paid, 1, "u1"));
+            Assert.Equal(60f, host.Db.ClientMoneyTransactions.AsNoTracking().Single().Out);
+            Assert.False(await money.Delete(paid.SupplierMoneyTransactionId!.Value, 1, "u1"));
+            Assert.Empty(host.Db.SupplierMoneyTransactions.AsNoTracking());
+
+            Assert.Null(await cheques.Insert(new SupplierBankCheckViewModel { SupplierId = supplier.SupplierId, BankCheckNo = "S-9", Value = 70, ReleaseDate = DateTime.UtcNow, DueDate = DateTime.UtcNow, ClientBranchId = 1, ClientLockerId = 1 }, 1, "u1"));
+            var cheque = host.Mapper.Map<SupplierBankCheckViewModel>(host.Db.SupplierBankChecks.AsNoTracking().Single());
+            cheque.Value = 90;
+            Assert.Null(await cheques.Edit(cheque, 1, "u1"));
+            Assert.Equal(90f, host.Db.ClientMoneyTransactions.AsNoTracking().Single().Out);
+            Assert.False(await cheques.Delete(cheque.SupplierBankCheckId!.Value, 1, "u1"));
+            Assert.Empty(host.Db.SupplierBankChecks.AsNoTracking());
+        }
     }
 }

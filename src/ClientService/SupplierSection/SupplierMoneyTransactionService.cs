@@ -79,7 +79,7 @@ namespace ClientService.SupplierSection
             }
             catch (Exception ex)
             {
-                await transaction.RollbackAsync();
+                if (db.Database.CurrentTransaction != null) await transaction.RollbackAsync();
                 await transaction.DisposeAsync();
                 await LogError(ex, $"{this.GetType().Name}/Insert", clientId, clientUserId, model);
 
@@ -160,7 +160,7 @@ namespace ClientService.SupplierSection
             }
             catch (Exception ex)
             {
-                await transaction.RollbackAsync();
+                if (db.Database.CurrentTransaction != null) await transaction.RollbackAsync();
                 await transaction.DisposeAsync();
                 await LogError(ex, $"{this.GetType().Name}/Edit", clientId, clientUserId, model);
 
@@ -220,7 +220,7 @@ namespace ClientService.SupplierSection
             }
             catch (Exception ex)
             {
-                await transaction.RollbackAsync();
+                if (db.Database.CurrentTransaction != null) await transaction.RollbackAsync();
                 await transaction.DisposeAsync();
                 await LogError(ex, $"{this.GetType().Name}/Delete", clientId, clientUserId, id);
 

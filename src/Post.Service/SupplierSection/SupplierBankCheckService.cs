@@ -124,7 +124,7 @@ namespace ClientService.SupplierSection
             }
             catch (Exception ex)
             {
-                await transaction.RollbackAsync();
+                if (db.Database.CurrentTransaction != null) await transaction.RollbackAsync();
                 await transaction.DisposeAsync();
                 await LogError(ex, GetType().Name + "/Insert", clientId, clientUserId, model);
                 return null;
@@ -176,7 +176,7 @@ namespace ClientService.SupplierSection
             }
             catch (Exception ex)
             {
-                await transaction.RollbackAsync();
+                if (db.Database.CurrentTransaction != null) await transaction.RollbackAsync();
                 await transaction.DisposeAsync();
                 await LogError(ex, GetType().Name + "/Edit", clientId, clientUserId, model);
                 return null;
@@ -208,7 +208,7 @@ namespace ClientService.SupplierSection
             }
             catch (Exception ex)
             {
-                await transaction.RollbackAsync();
+                if (db.Database.CurrentTransaction != null) await transaction.RollbackAsync();
                 await transaction.DisposeAsync();
                 await LogError(ex, GetType().Name + "/Delete", clientId, clientUserId, id);
                 return false;
