@@ -86,7 +86,7 @@ namespace ClientService.MovingFurnitureSection
             }
             catch (Exception EX)
             {
-                await Tran.RollbackAsync();
+                if (db.Database.CurrentTransaction != null) await Tran.RollbackAsync();
                 await LogError(EX, GetType().Name + "/Insert", clientId, clientUserId, model);
                 return null;
             }
