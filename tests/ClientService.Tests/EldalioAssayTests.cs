@@ -204,6 +204,10 @@ namespace ClientService.Tests
             Assert.Equal((600m, 100m, 700m, 10m), (s.SecuritAssayItem[0].UnitCost.Value, s.SecuritProductAssay[0].UnitCost.Value, s.TotalProductCost, s.ProfitRatio.Value));
             Assert.Equal(-2, Quantity());
             Assert.Equal((StockTransactionLogTypeEnum.SecuritAssay, 2d), host.MongoDocuments<StockTransactionLog>("StockTransactionLog").Select(l => (l.Type, l.Quantity)).Single());
+            s.Code = null;
+            Assert.Null(await securit.Edit(s, 1, "u1"));
+            Assert.Equal(-2, Quantity());
+            s.Code = 1;
             s.SecuritProductAssay[0].Count = 3;
             Assert.Equal(750, (await securit.Edit(s, 1, "u1")).TotalProductCost);
             Assert.Equal(-3, Quantity());
@@ -221,6 +225,10 @@ namespace ClientService.Tests
             h.HandlerAssayItem_Delete = [h.HandlerAssayItem[0].HandlerAssayItemId.Value];
             h.HandlerAssayItem = null;
             Assert.Equal(-2, Quantity());
+            h.Code = null;
+            Assert.Null(await handler.Edit(h, 1, "u1"));
+            Assert.Equal(-2, Quantity());
+            h.Code = 1;
             Assert.Equal(100, (await handler.Edit(h, 1, "u1")).TotalProductCost);
             Assert.Equal(-2, Quantity());
             Assert.Equal(1, (await handler.Search(new HandlerAssaySearchModel { Notes = "stairs", CustomerId = 1, Take = 5 }, 1, "u1")).Total);

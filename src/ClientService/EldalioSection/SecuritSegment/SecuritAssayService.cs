@@ -193,6 +193,8 @@ namespace ClientService.EldalioSection.SecuritSegment
                 {
                     await transaction.RollbackAsync();
                     await transaction.DisposeAsync();
+                    if (data.ClientStockId.HasValue)
+                        await stockTransactionStatisticsHelper.UpdateStatistics(data.SecuritProductAssay, inOutType, data.ClientStockId.Value, clientId, clientUserId);
                     return null;
                 }
 

@@ -243,6 +243,8 @@ namespace ClientService.EldalioSection.HandlerSegment
                 {
                     await transaction.RollbackAsync();
                     await transaction.DisposeAsync();
+                    if (data.ClientStockId.HasValue)
+                        await stockTransactionStatisticsHelper.UpdateStatistics(data.HandlerProductAssay, inOutType, data.ClientStockId.Value, clientId, clientUserId);
                     return null;
                 }
 
