@@ -187,6 +187,10 @@ namespace ClientService.Tests
             Assert.Contains("Milk", File.ReadAllText((await service.ExportReport(edited.ReturnedSalesBillId!.Value, 1, "u1"))!));
             edited.ReleaseDate = Today.AddDays(-1);
             Assert.Null(await service.Edit(edited, 1, "u1"));
+            Assert.Null(await service.Insert(Return(billId, itemId, 2, Today), 1, "u1"));
+            (edited.ReleaseDate, edited.ReturnedSalesBillItem[0].Count) = (Today, 1);
+            edited.ReturnedSalesBillItem.Add(Return(billId, itemId, 4, Today).ReturnedSalesBillItem[0]);
+            Assert.Null(await service.Edit(edited, 1, "u1"));
             Assert.Equal(-1, Quantity(host));
 
             // Another branch's bill of the same code and its return are not this bill's returns.
@@ -204,6 +208,11 @@ namespace ClientService.Tests
             Assert.Equal(-3, Quantity(host));
             Assert.Equal(-30f, Customer(host).Balance);
             Assert.Single(Statement(host));
+
+            // An item of another bill is not returned on this one.
+            await InsertBill(host);
+            Assert.Null(await service.Insert(Return(billId, host.Db.SalesBillItems.Max(s => s.SalesBillItemId), 1, Today), 1, "u1"));
+            Assert.Single(host.Db.ReturnedSalesBills);
         }
 
         static PurchaseInvoiceViewModel Invoice(float count = 10) => new()

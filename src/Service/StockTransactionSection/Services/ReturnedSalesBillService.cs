@@ -40,17 +40,18 @@ namespace ClientService.StockTransactionSection
             }
        }
 
-       private async Task ReturnedSalesBillItemValidation(float count, int salesBillItemId)
+       private async Task ReturnedSalesBillItemValidation(float count, int salesBillItemId, int salesBillId, int returnedSalesBillId)
        {
-           var s = await db.SalesBillItems.Where(s => s.SalesBillItemId == salesBillItemId).ToListAsync();
-           if (s == null || s.Count == 0 || count > s.Sum(s => s.Count))
+           var s = await db.SalesBillItems.Where(s => s.SalesBillItemId == salesBillItemId && s.SalesBillId == salesBillId).ToListAsync();
+           var returned = await db.ReturnedSalesBillItems.Where(s => s.SalesBillItemId == salesBillItemId && s.ReturnedSalesBillId != returnedSalesBillId).SumAsync(s => s.Count);
+           if (s == null || s.Count == 0 || count > s.Sum(s => s.Count) - returned)
            {
                throw new Exception("It is not possible to return an item that is not on the sales bill");
            }
        }
        private async Task<List<StockItemModel>> GenerateStockItemList(int id, int clientId)
        {
-            var result = await db.ReturnedSalesBills.Where(s => s.ReturnedSalesBillId == id && s.ClientId == clientId).Include(s => s.ReturnedSalesBillItem).ThenInclude(s => s.SalesBillItem).FirstOrDefaultAsync();
+            var result = await db.ReturnedSalesBills.AsNoTracking().Where(s => s.ReturnedSalesBillId == id && s.ClientId == clientId).Include(s => s.ReturnedSalesBillItem).ThenInclude(s => s.SalesBillItem).FirstOrDefaultAsync();
             if (result == null)
             {
                 throw new Exception("Returned Sales Bill Not Found");

@@ -88,7 +88,7 @@ namespace ClientService.StockTransactionSection
                 int nxt = await NextCode<ReturnedSalesBillItem>(clientId);
                 foreach (var item in model.ReturnedSalesBillItem)
                 {
-                    await ReturnedSalesBillItemValidation(item.Count, item.SalesBillItemId);
+                    await ReturnedSalesBillItemValidation(item.Count, item.SalesBillItemId, model.SalesBillId, bill.ReturnedSalesBillId);
                     ReturnedSalesBillItem r = Mapper.Map<ReturnedSalesBillItem>(item);
                     r.ClientId = clientId;
                     r.ReturnedSalesBillId = bill.ReturnedSalesBillId;
@@ -155,7 +155,7 @@ namespace ClientService.StockTransactionSection
 
                 foreach (var item in model.ReturnedSalesBillItem)
                 {
-                    await ReturnedSalesBillItemValidation(item.Count, item.SalesBillItemId);
+                    await ReturnedSalesBillItemValidation(item.Count, item.SalesBillItemId, model.SalesBillId, data.ReturnedSalesBillId);
                     var x = await db.ReturnedSalesBillItems
                         .Where(s => s.ClientId == clientId && s.ReturnedSalesBillId == data.ReturnedSalesBillId &&
                             s.ReturnedSalesBillItemId == item.ReturnedSalesBillItemId)
