@@ -200,11 +200,16 @@ namespace ClientService.Tests
         public async Task StockDocuments_WhenTheLogFailsAfterSaving_ReportTheFailureAndKeepWhatWasSaved()
         {
             using var host = Seed();
+            // The stock each stock holds, as the statistics say; a failed edit leaves it as it was.
+            List<(int, int, DateTime?, double)> Held() => host.MongoDocuments<StockTransactionStatistics>("StockTransactionStatistics").Where(q => q.Quantity != 0)
+                .Select(q => (q.ClientStockId, q.ProductId, q.ExpirationDate, q.Quantity)).Order().ToList();
             var incoming = host.Service<StockIncomingService>(new ThrowingLog(), Statistics(host));
             Assert.Null(await incoming.Insert(Incoming(1, (1, 2)), 1, "u1"));
             var i = await incoming.GetById(host.Db.StockIncomings.Single().StockIncomingId, 1, "u1");
             i.StockIncomingItem[0].Count = 3;
+            var before = Held();
             Assert.Null(await incoming.Edit(i, 1, "u1"));
+            Assert.Equal(before, Held());
             Assert.Equal(3f, (await incoming.GetById(i.StockIncomingId!.Value, 1, "u1")).StockIncomingItem[0].Count);
             Assert.False(await incoming.Delete(i.StockIncomingId.Value, 1, "u1"));
             Assert.Empty(host.Db.StockIncomings);
@@ -213,7 +218,9 @@ namespace ClientService.Tests
             Assert.Null(await outcoming.Insert(new StockOutcomingViewModel { ClientStockId = 1, StockOutcomingItem = [new() { ProductId = 1, ProductUnitId = 2, Count = 4 }] }, 1, "u1"));
             var o = await outcoming.GetById(host.Db.StockOutcomings.Single().StockOutcomingId, 1, "u1");
             o!.StockOutcomingItem[0].Count = 6;
+            before = Held();
             Assert.Null(await outcoming.Edit(o, 1, "u1"));
+            Assert.Equal(before, Held());
             Assert.Equal(6f, (await outcoming.GetById(o.StockOutcomingId!.Value, 1, "u1"))!.StockOutcomingItem[0].Count);
             Assert.False(await outcoming.Delete(o.StockOutcomingId.Value, 1, "u1"));
             Assert.Empty(host.Db.StockOutcomings);
@@ -222,7 +229,9 @@ namespace ClientService.Tests
             Assert.Null(await transfer.Insert(new StockTransferViewModel { FromClientStockId = 1, ToClientStockId = 2, StockTransferItem = [new() { ProductId = 1, ProductUnitId = 1, Count = 1 }] }, 1, "u1"));
             var t = await transfer.GetById(host.Db.StockTransfers.Single().StockTransferId, 1, "u1");
             t.StockTransferItem[0].Count = 2;
+            before = Held();
             Assert.Null(await transfer.Edit(t, 1, "u1"));
+            Assert.Equal(before, Held());
             Assert.Equal(2f, (await transfer.GetById(t.StockTransferId!.Value, 1, "u1")).StockTransferItem[0].Count);
             Assert.False(await transfer.Delete(t.StockTransferId.Value, 1, "u1"));
             Assert.Empty(host.Db.StockTransfers);

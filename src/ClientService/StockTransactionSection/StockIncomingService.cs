@@ -182,11 +182,11 @@ namespace ClientService.StockTransactionSection
                 }
                 await db.SaveChangesAsync();
                 await transaction.CommitAsync();
-                reversed = false;
                 await transaction.DisposeAsync();
                 List<StockIncomingItem> newItemList = await db.StockIncomingItems.Where(s => s.ClientId == clientId && s.StockIncomingId == data.StockIncomingId).ToListAsync();
                 await bls.Update(type, data.StockIncomingId, incoming.ClientStockId, incoming.IncomingDate, newItemList, clientId, clientUserId);
                 await blt.UpdateStatistics(newItemList, inOutType, incoming.ClientStockId, clientId, clientUserId);
+                reversed = false;
                 return await GetById(data.StockIncomingId, clientId, clientUserId);
             }
             catch (Exception ex)

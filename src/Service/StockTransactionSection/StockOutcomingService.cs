@@ -146,11 +146,11 @@ namespace ClientService.StockTransactionSection
                 }
                 await db.SaveChangesAsync();
                 await transaction.CommitAsync();
-                reversed = false;
                 // get updated item
                 var newItemList = await db.StockOutcomingItems.Where(s => s.ClientId == clientId && s.StockOutcomingId == existingStockOutcoming.StockOutcomingId).ToListAsync();
                 await _stockTransactionLogHelper.Update<StockOutcomingItem>(transactionType, existingStockOutcoming.StockOutcomingId, updatedStockOutcoming.ClientStockId, updatedStockOutcoming.OutcomingDate, newItemList, clientId, clientUserId);
                 await _stockTransactionStatisticsHelper.UpdateStatistics<StockOutcomingItem>(newItemList, transactionDirection, updatedStockOutcoming.ClientStockId, clientId, clientUserId);
+                reversed = false;
                 return await GetById(existingStockOutcoming.StockOutcomingId, clientId, clientUserId);
             }
             catch (Exception ex)

@@ -158,7 +158,6 @@ namespace ClientService.StockTransactionSection
                 }
                 await db.SaveChangesAsync();
                 await transaction.CommitAsync();
-                reversed = false;
                 await transaction.DisposeAsync();
 
                 var newItemList = await db.StockTransferItems.Where(s => s.ClientId == clientId && s.StockTransferId == data.StockTransferId).ToListAsync();
@@ -167,6 +166,7 @@ namespace ClientService.StockTransactionSection
 
                 await stockTransactionStatisticsHelper.UpdateStatistics(newItemList, -1, model.FromClientStockId, clientId, clientUserId);
                 await stockTransactionStatisticsHelper.UpdateStatistics(newItemList, 1, model.ToClientStockId, clientId, clientUserId);
+                reversed = false;
 
                 return await GetById(data.StockTransferId, clientId, clientUserId);
             }
