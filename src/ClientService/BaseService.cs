@@ -135,10 +135,10 @@ namespace ClientService
         }
         public async Task CheckClientUserClientLocker(List<int> clientLockerList, string clientUserId)
         {
-            var clientUserBranches = await GetClientUserLockers(clientUserId);
+            var clientUserLockers = await GetClientUserLockers(clientUserId);
 
             for (int i = 0; i < clientLockerList.Count; i++)
-                if (clientUserBranches.IndexOf(clientLockerList[i]) == -1)
+                if (clientUserLockers.IndexOf(clientLockerList[i]) == -1)
                     throw new Exception("Attempting to gain access to information from a locker over which he has no control");
         }
 
@@ -179,14 +179,14 @@ namespace ClientService
         // helper
         public async Task<T> ClientConfig<T>(int clientId, ClientConfigurationTypeEnum type) where T : class
         {
-            var OTP = JsonConvert.DeserializeObject<T>((
+            var config = JsonConvert.DeserializeObject<T>((
                 await db.ClientConfigurations.FirstOrDefaultAsync(s => s.ClientId == clientId && s.ClientConfigurationTypeId == (int)type)
                 ?? throw new Exception("Error in Client Config")).Json);
 
-            if (OTP == null)
+            if (config == null)
                 throw new Exception("Error in Client Config");
 
-            return OTP;
+            return config;
         }
         public async Task<T> Set4C<T>(T model, int clientId, string clientUserId) where T : class, IClientInterface, IUserOperationInterface
         {
