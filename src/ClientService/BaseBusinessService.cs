@@ -102,12 +102,11 @@ namespace ClientService
         {
             try
             {
-                var mapper = Mapper;
                 List<T2>? ret = null;
-                var s = await dbSet.Where(s => s.ClientId == clientId).OrderByDescending(s => s.CreatedDate).Take(300).AsNoTracking().ToListAsync();
-                if (s != null)
+                var entities = await dbSet.Where(s => s.ClientId == clientId).OrderByDescending(s => s.CreatedDate).Take(300).AsNoTracking().ToListAsync();
+                if (entities != null)
                 {
-                    ret = mapper.Map<List<T2>>(s);
+                    ret = Mapper.Map<List<T2>>(entities);
                 }
 
                 return ret;
@@ -201,8 +200,8 @@ namespace ClientService
             if (parentId != null)
             {
                 int id = GetPKValue(model);
-                var s = await db.SqlIntFunctionModel.FromSqlRaw($"SELECT {pk} AS Value FROM {dbFN}({id})").AsNoTracking().Select(s => s.Value).ToListAsync();
-                if (s != null && s.IndexOf(parentId.Value) > -1)
+                var childIds = await db.SqlIntFunctionModel.FromSqlRaw($"SELECT {pk} AS Value FROM {dbFN}({id})").AsNoTracking().Select(s => s.Value).ToListAsync();
+                if (childIds != null && childIds.IndexOf(parentId.Value) > -1)
                 {
                     return false;
                 }
