@@ -84,9 +84,8 @@ namespace ClientService.ClientUserSection
             credentials = new SigningCredentials(new SymmetricSecurityKey(Encoding.UTF8.GetBytes(_tokenManagement.Secret)), "HS256");
             var issuer = _tokenManagement.Issuer;
             var audience = _tokenManagement.Audience;
-            var audiences = claimsuser;
 
-            var jwtToken = new JwtSecurityToken(issuer: issuer, audience: audience, claims: audiences,
+            var jwtToken = new JwtSecurityToken(issuer: issuer, audience: audience, claims: claimsuser,
                 expires: DateTime.UtcNow.AddDays(_tokenManagement.AccessExpiration), signingCredentials: credentials);
 
             ClientUserRefreshToken refresh = BuildRefreshToken(user.UserId);
@@ -99,7 +98,7 @@ namespace ClientService.ClientUserSection
                                                  Token = new JwtSecurityTokenHandler().WriteToken(jwtToken),
                                                  Expiration = accessTokenExpiration,
                                                  Refresh = Mapper.Map<RefreshTokenDto>(refresh),
-                                                 Profile = (ClientUserViewModel) user.User,
+                                                 Profile = user.User,
                                                  Branches = branches,
                                                  Menu = menu,
                                                  UserPermissions = userPermissions,
@@ -133,9 +132,8 @@ namespace ClientService.ClientUserSection
             var credentials = new SigningCredentials(new SymmetricSecurityKey(Encoding.UTF8.GetBytes(_tokenManagement.Secret)), "HS256");
             var issuer = _tokenManagement.Issuer;
             var audience = _tokenManagement.Audience;
-            var audiences = claimsuser;
 
-            var jwtToken = new JwtSecurityToken(issuer: issuer, audience: audience, claims: audiences,
+            var jwtToken = new JwtSecurityToken(issuer: issuer, audience: audience, claims: claimsuser,
                 expires: DateTime.UtcNow.AddDays(_tokenManagement.AccessExpiration), signingCredentials: credentials);
 
 
