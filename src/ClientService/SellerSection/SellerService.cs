@@ -36,7 +36,7 @@ public class SellerService : BaseBusinessService<Seller, SellerViewModel>, ISell
     {
         try
         {
-            var tmp = db.Sellers.Where(s =>
+            var query = db.Sellers.Where(s =>
                 s.ClientId == clientId
                 && (string.IsNullOrEmpty(model.SellerName)
                         || Model.CustomDBFunction.ReplaceAndLower(s.Name).Contains(Model.CustomDBFunction.ReplaceAndLower(model.SellerName)))
@@ -49,7 +49,7 @@ public class SellerService : BaseBusinessService<Seller, SellerViewModel>, ISell
                     && (string.IsNullOrEmpty(model.Email)
                         || (s.Email != null && s.Email.ToLower().Contains(model.Email.ToLower()))));
 
-            var data = tmp.Select(s => new
+            var data = query.Select(s => new
             {
                 s.SellerId,
                 s.Code,
@@ -95,11 +95,11 @@ public class SellerService : BaseBusinessService<Seller, SellerViewModel>, ISell
                 .Take(20);
             if (ids != null)
             {
-                var data2 = db.Sellers.AsNoTracking().Where(s =>s.ClientId == clientId && ids.Contains(s.SellerId));
-                data = data.Concat(data2);
+                var includedSellers = db.Sellers.AsNoTracking().Where(s =>s.ClientId == clientId && ids.Contains(s.SellerId));
+                data = data.Concat(includedSellers);
             }
             
-            var data3 = data.Select(s => new
+            var sellers = data.Select(s => new
                 {
                     s.SellerId,
                     s.Code,
@@ -112,7 +112,7 @@ public class SellerService : BaseBusinessService<Seller, SellerViewModel>, ISell
                 .Distinct()
                 .ToListAsync();
             
-            return await data3;
+            return await sellers;
         }
         catch (Exception ex)
         {
@@ -125,9 +125,9 @@ public class SellerService : BaseBusinessService<Seller, SellerViewModel>, ISell
     {
         try
         {
-            var tmp = await GenerateSellingCommissionQurey(model, clientId, clientUserId);
+            var query = await GenerateSellingCommissionQurey(model, clientId, clientUserId);
 
-            var data = tmp.AsNoTracking()
+            var data = query.AsNoTracking()
                 .Select(s => new
                 {
                     s.SalesBill.SalesBillId,
@@ -183,7 +183,7 @@ public class SellerService : BaseBusinessService<Seller, SellerViewModel>, ISell
             {
                 throw new Exception("Client Not Found");
             }
-            var tmp = await SellingCommissionTotalCore(model, clientId, clientUserId);
+            var totals = await SellingCommissionTotalCore(model, clientId, clientUserId);
 
             ClientPdfReports.SellerSection.SellingCommissionReportHeader myHeader = new ClientPdfReports.SellerSection.SellingCommissionReportHeader();
             var date = DateTime.UtcNow;
@@ -194,7 +194,7 @@ public class SellerService : BaseBusinessService<Seller, SellerViewModel>, ISell
             myHeader.DateTo = model.DateTo?.ToString("MMMM dd, yyyy", new System.Globalization.CultureInfo("ar-EG"));
 
             List<ClientPdfReports.SellerSection.SellingCommissionRow> myData = new List<ClientPdfReports.SellerSection.SellingCommissionRow>();
-            foreach (dynamic item in (System.Collections.IEnumerable)tmp)
+            foreach (dynamic item in (System.Collections.IEnumerable)totals)
             {
                 myData.Add(new ClientPdfReports.SellerSection.SellingCommissionRow()
                 {
@@ -250,8 +250,8 @@ public class SellerService : BaseBusinessService<Seller, SellerViewModel>, ISell
 
     private async Task<object> SellingCommissionTotalCore(SellingCommissionSearchModel model, int clientId, string clientUserId)
     {
-        var tmp = await GenerateSellingCommissionQurey(model, clientId, clientUserId);
-        var data = tmp.AsNoTracking()
+        var query = await GenerateSellingCommissionQurey(model, clientId, clientUserId);
+        var data = query.AsNoTracking()
                 .GroupBy(s => new
                 {
                     s.SalesBill.SellerId,
@@ -282,7 +282,7 @@ public class SellerService : BaseBusinessService<Seller, SellerViewModel>, ISell
 
         model.DateFrom = Core.Helper.DateTimeHelper.ChangeTime(model.DateFrom, 0, 0, 0, 0);
         model.DateTo = Core.Helper.DateTimeHelper.ChangeTime(model.DateTo, 23, 59, 59, 0);
-        var tmp = db.SalesBillItems
+        var query = db.SalesBillItems
             .Include(s => s.SalesBill)
             .ThenInclude(s => s.Seller)
             .Include(s => s.SalesBill)
@@ -296,7 +296,7 @@ public class SellerService : BaseBusinessService<Seller, SellerViewModel>, ISell
                     && (model.ProductPriceTypeList == null || model.ProductPriceTypeList.Contains(s.SalesBill.ProductPriceTypeId))
                 );
 
-        return tmp;
+        return query;
     }
 
 }
