@@ -48,8 +48,8 @@ namespace ClientService.ExpenseSection
                     );
 
                 model.ClientMoneyTransactionId = clientMoneyTransaction.ClientMoneyTransactionId;
-                ExpenseViewModel r = await base.Insert(model, clientId, clientUserId);
-                if (r == null)
+                ExpenseViewModel result = await base.Insert(model, clientId, clientUserId);
+                if (result == null)
                 {
                     await transaction.RollbackAsync();
                     await transaction.DisposeAsync();
@@ -58,7 +58,7 @@ namespace ClientService.ExpenseSection
                 await transaction.CommitAsync();
                 await transaction.DisposeAsync();
 
-                return r;
+                return result;
             }
             catch (Exception error)
             {
