@@ -190,8 +190,7 @@ namespace ClientService.EldalioSection.HandlerSegment
                 #region Check Exist 
                 if (!model.HandlerAssayId.HasValue)
                     return null;
-                HandlerAssay? origHandlerAssay = await this.GetById(model.HandlerAssayId.Value, clientId);
-                var data = origHandlerAssay;
+                HandlerAssay? data = await this.GetById(model.HandlerAssayId.Value, clientId);
 
                 #endregion
 

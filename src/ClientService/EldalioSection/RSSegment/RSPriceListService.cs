@@ -201,9 +201,7 @@ namespace ClientService.EldalioSection.RSSegment
                 skipedProperty.AddRange(new List<string>() 
                 { "RSPriceListItem", "RSPriceListItem_Delete" });
 
-                var doc =  await base.Edit(model, clientId, clientUserId);
-
-                var supplierList = doc;
+                var supplierList = await base.Edit(model, clientId, clientUserId);
 
                 if (supplierList == null || !supplierList.RSPriceListId.HasValue)
                 {

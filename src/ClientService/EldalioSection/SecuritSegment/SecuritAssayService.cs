@@ -534,14 +534,13 @@ namespace ClientService.EldalioSection.SecuritSegment
             var accessoriesStairs = obj.AccessoriesStairsId != null
                 ? await db.AccessoriesStairss.AsNoTracking().FirstOrDefaultAsync(a => a.AccessoriesStairsId == obj.AccessoriesStairsId)
                 : null;
-            var accs = accessoriesStairs;
 
             var priceLabel = new List<string?>();
             if (unit != null) priceLabel.Add(unit.Name);
             if (unitType != null) priceLabel.Add(unitType.Name);
             if (color != null) priceLabel.Add(color.Name);
             if (glass != null) priceLabel.Add(glass.Name);
-            if (accs != null) priceLabel.Add(accs.Name);
+            if (accessoriesStairs != null) priceLabel.Add(accessoriesStairs.Name);
             var itemLabel = priceLabel.Count > 0 ? string.Join(" - ", priceLabel) : "سعر المتر";
             var itemType = isLinearStairs ? "متر طولي" : "متر مربع";
             obj.PriceBreakdown = $"سعر {itemType} {itemLabel}: {meterPrice.Price:N2} × {qty:N2} {unitLabel} = {obj.UnitCost:N2}";
