@@ -417,9 +417,9 @@ namespace ClientService.EldalioSection
             string? meterTotalLabel = null,
             string? meterMoneyLabel = null)
         {
-            decimal mainCommission = (decimal)header.DefaultProfitRatio * header.TotalProductCost / 100;
-            decimal profit = ((decimal)header.DefaultProfitRatio > header.ProfitRatio)
-                ? ((decimal)header.DefaultProfitRatio - header.ProfitRatio) * header.TotalProductCost / 100
+            decimal mainCommission = header.DefaultProfitRatio * header.TotalProductCost / 100;
+            decimal profit = (header.DefaultProfitRatio > header.ProfitRatio)
+                ? (header.DefaultProfitRatio - header.ProfitRatio) * header.TotalProductCost / 100
                 : decimal.Zero;
             decimal wordSub = mainCommission - profit + header.TotalProductCost + header.TotalExpenses + header.ShipmentPrice;
 

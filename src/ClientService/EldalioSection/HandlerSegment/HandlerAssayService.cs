@@ -114,7 +114,7 @@ namespace ClientService.EldalioSection.HandlerSegment
                         return null;
                     }
 
-                    model.ProfitRatio = (decimal)moneyConfig.HandlerAssayProfitRatio;
+                    model.ProfitRatio = moneyConfig.HandlerAssayProfitRatio;
                 }
 
                 #endregion
@@ -215,7 +215,7 @@ namespace ClientService.EldalioSection.HandlerSegment
                         return null;
                     }
 
-                    model.ProfitRatio = (decimal)moneyConfig.HandlerAssayProfitRatio;
+                    model.ProfitRatio = moneyConfig.HandlerAssayProfitRatio;
                 }
 
                 #endregion

@@ -353,7 +353,7 @@ namespace ClientService.EldalioSection.RSSegment
                 return false;
             }
 
-            model.ProfitRatio = (decimal)moneyConfig.RSAssayProfitRatio;
+            model.ProfitRatio = moneyConfig.RSAssayProfitRatio;
             return true;
         }
 
