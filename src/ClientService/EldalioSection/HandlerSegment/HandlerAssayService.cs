@@ -96,17 +96,17 @@ namespace ClientService.EldalioSection.HandlerSegment
                 #region Check Permission 
                 if (!await clientUserSer.CheckPermission(clientUserId, clientId, PartTypeEnum.HandlerAssay, PermissionTypeEnum.AllowBoth))
                 {
-                    var clientCongiguration = await this.db.ClientConfigurations.FirstOrDefaultAsync(s => s.ClientId == clientId
+                    var clientConfiguration = await this.db.ClientConfigurations.FirstOrDefaultAsync(s => s.ClientId == clientId
                                                                           && s.ClientConfigurationTypeId == (int)ClientConfigurationTypeEnum.Money);
 
-                    if (clientCongiguration == null)
+                    if (clientConfiguration == null)
                     {
                         await transaction.RollbackAsync();
                         await transaction.DisposeAsync();
                         return null;
                     }
 
-                    Core.Model.ClientSection.ClientConfiguration.MoneyConfig? moneyConfig = JsonConvert.DeserializeObject<Core.Model.ClientSection.ClientConfiguration.MoneyConfig>(clientCongiguration.Json);
+                    Core.Model.ClientSection.ClientConfiguration.MoneyConfig? moneyConfig = JsonConvert.DeserializeObject<Core.Model.ClientSection.ClientConfiguration.MoneyConfig>(clientConfiguration.Json);
                     if (moneyConfig == null)
                     {
                         await transaction.RollbackAsync();
@@ -197,17 +197,17 @@ namespace ClientService.EldalioSection.HandlerSegment
                 #region Check Permission 
                 if (!await clientUserSer.CheckPermission(clientUserId, clientId, PartTypeEnum.HandlerAssay, PermissionTypeEnum.AllowBoth))
                 {
-                    var clientCongiguration = await this.db.ClientConfigurations.FirstOrDefaultAsync(s => s.ClientId == clientId
+                    var clientConfiguration = await this.db.ClientConfigurations.FirstOrDefaultAsync(s => s.ClientId == clientId
                                                                           && s.ClientConfigurationTypeId == (int)ClientConfigurationTypeEnum.Money);
 
-                    if (clientCongiguration == null)
+                    if (clientConfiguration == null)
                     {
                         await transaction.RollbackAsync();
                         await transaction.DisposeAsync();
                         return null;
                     }
 
-                    Core.Model.ClientSection.ClientConfiguration.MoneyConfig? moneyConfig = JsonConvert.DeserializeObject<Core.Model.ClientSection.ClientConfiguration.MoneyConfig>(clientCongiguration.Json);
+                    Core.Model.ClientSection.ClientConfiguration.MoneyConfig? moneyConfig = JsonConvert.DeserializeObject<Core.Model.ClientSection.ClientConfiguration.MoneyConfig>(clientConfiguration.Json);
                     if (moneyConfig == null)
                     {
                         await transaction.RollbackAsync();
@@ -496,11 +496,11 @@ namespace ClientService.EldalioSection.HandlerSegment
 
             return wildcard;
         }
-        private async Task UpdateTotalProductCost(int asaayId, int clientId)
+        private async Task UpdateTotalProductCost(int assayId, int clientId)
         {
             var assay = await db.HandlerAssaies.Include(s => s.HandlerAssayItem)
                                           .Include(s => s.HandlerProductAssay)
-                                          .Where(s => s.HandlerAssayId == asaayId && s.ClientId == clientId)
+                                          .Where(s => s.HandlerAssayId == assayId && s.ClientId == clientId)
                                           .FirstOrDefaultAsync();
 
             if (assay == null || assay.HandlerAssayItem == null)
@@ -508,17 +508,17 @@ namespace ClientService.EldalioSection.HandlerSegment
                 throw new Exception("Error in Update Total ProductCost");
             }
 
-            var itemList = assay.HandlerAssayItem.Sum(s => s.UnitCost);
-            if (itemList.HasValue)
+            var itemsCost = assay.HandlerAssayItem.Sum(s => s.UnitCost);
+            if (itemsCost.HasValue)
             {
-                assay.TotalProductCost = itemList.Value;
+                assay.TotalProductCost = itemsCost.Value;
                 await db.SaveChangesAsync();
             }
 
-            var productAssayList = assay.HandlerProductAssay.Sum(s => s.UnitCost);
-            if (productAssayList.HasValue)
+            var productsCost = assay.HandlerProductAssay.Sum(s => s.UnitCost);
+            if (productsCost.HasValue)
             {
-                assay.TotalProductCost = assay.TotalProductCost + productAssayList.Value;
+                assay.TotalProductCost = assay.TotalProductCost + productsCost.Value;
                 await db.SaveChangesAsync();
             }
         }
