@@ -85,18 +85,18 @@ namespace ClientService.EldalioSection.SecuritSegment
 
             try
             {
-                int IntProfitRatio = await SecuritAssayProfitRatio(clientUserId, clientId);
+                int profitRatio = await SecuritAssayProfitRatio(clientUserId, clientId);
 
-                if ((IntProfitRatio == -1) || (model.SecuritAssayItem?.Count == 0))
+                if ((profitRatio == -1) || (model.SecuritAssayItem?.Count == 0))
                 {
                     await transaction.RollbackAsync();
                     await transaction.DisposeAsync();
                     return null;
                 }
 
-                if (IntProfitRatio > 0)
+                if (profitRatio > 0)
                 {
-                    model.ProfitRatio = IntProfitRatio;
+                    model.ProfitRatio = profitRatio;
                 }
 
                 SecuritAssay securitAssay = Mapper.Map<SecuritAssay>(model);
@@ -167,15 +167,15 @@ namespace ClientService.EldalioSection.SecuritSegment
 
                 var data = await GetById(model.SecuritAssayId.Value, clientId);
 
-                int IntProfitRatio = await SecuritAssayProfitRatio(clientUserId, clientId);
+                int profitRatio = await SecuritAssayProfitRatio(clientUserId, clientId);
 
-                if (data == null || IntProfitRatio == -1)
+                if (data == null || profitRatio == -1)
                 {
                     await transaction.RollbackAsync();
                     await transaction.DisposeAsync();
                     return null;
                 }
-                if (IntProfitRatio > 0)
+                if (profitRatio > 0)
                 {
                     model.ProfitRatio = data.ProfitRatio;
                 }
@@ -448,7 +448,7 @@ namespace ClientService.EldalioSection.SecuritSegment
         }
 
         /// <summary>
-        /// البحث عن سعر المتر بنظام التدرج: ActiveUnit+ActiveUnitType → ActiveUnit هو الوحدة فقط → عام
+        /// البحث عن سعر المتر بنظام التدرج: SecuritUnit+SecuritUnitType → SecuritUnit هو الوحدة فقط → عام
         /// </summary>
         private async Task<SecuritPriceListItem?> FindMeterPriceAsync(SecuritAssayItem obj, int clientId, int securitPriceListId)
         {
@@ -546,9 +546,9 @@ namespace ClientService.EldalioSection.SecuritSegment
             obj.PriceBreakdown = $"سعر {itemType} {itemLabel}: {meterPrice.Price:N2} × {qty:N2} {unitLabel} = {obj.UnitCost:N2}";
         }
 
-        private async Task UpdateTotalProductCost(int asaayId, int clientId)
+        private async Task UpdateTotalProductCost(int assayId, int clientId)
         {
-            var assay = await db.SecuritAssaies.Include(s => s.SecuritAssayItem).Include(s=>s.SecuritProductAssay).Where(s => s.SecuritAssayId == asaayId && s.ClientId == clientId).FirstOrDefaultAsync();
+            var assay = await db.SecuritAssaies.Include(s => s.SecuritAssayItem).Include(s=>s.SecuritProductAssay).Where(s => s.SecuritAssayId == assayId && s.ClientId == clientId).FirstOrDefaultAsync();
 
 
             if (assay == null || assay.SecuritAssayItem == null)
