@@ -41,12 +41,12 @@ namespace ClientService.EldalioSection.UPVCSegment
                 var map = Mapper.Map<UPVCPriceListViewModel>(q);
 
 
-                var Items = await db.UPVCPriceListItems
+                var items = await db.UPVCPriceListItems
                                                   .AsNoTracking()
                                                  .Where(s => s.UPVCPriceListId == id && s.ClientId == clientId)
                                                  .ToListAsync();
 
-                map.UPVCPriceListItem = Mapper.Map<List<UPVCPriceListItemViewModel>>(Items);
+                map.UPVCPriceListItem = Mapper.Map<List<UPVCPriceListItemViewModel>>(items);
                 return map;
 
             }
@@ -69,7 +69,7 @@ namespace ClientService.EldalioSection.UPVCSegment
                 var supplierList = Mapper.Map<UPVCPriceList>(model);
                 supplierList = await Set4C(supplierList, clientId, clientUserId);
                 supplierList.UPVCPriceListItem = new List<UPVCPriceListItem>();
-                int nexr = 0;
+                int i = 0;
                 var nextCode = await NextCode<UPVCPriceListItem>(clientId);
                 if (model.UPVCPriceListItem != null && model.UPVCPriceListItem.Count > 0)
                     foreach (var item in model.UPVCPriceListItem)
@@ -79,10 +79,10 @@ namespace ClientService.EldalioSection.UPVCSegment
                         newItem.UPVCPriceListId = supplierList.UPVCPriceListId;
                         newItem.CreatedDate = DateTime.UtcNow;
                         newItem.CreatedId = clientUserId;
-                        newItem.Code = nextCode + nexr;
+                        newItem.Code = nextCode + i;
                         newItem.UPVCPriceList = supplierList;
                         supplierList.UPVCPriceListItem.Add(newItem);
-                        nexr++;
+                        i++;
                     }
                 await db.UPVCPriceLists.AddAsync(supplierList);
 
@@ -172,13 +172,13 @@ namespace ClientService.EldalioSection.UPVCSegment
                 if (model.UPVCPriceListItem_Delete != null && model.UPVCPriceListItem_Delete.Count > 0)
                     foreach (var item in model.UPVCPriceListItem_Delete)
                     {
-                        var warhouseItem = await db.UPVCPriceListItems.FirstOrDefaultAsync(s =>
+                        var priceListItem = await db.UPVCPriceListItems.FirstOrDefaultAsync(s =>
                                                                                    s.ClientId == clientId
                                                                                    && s.UPVCPriceListId == supplierList.UPVCPriceListId
                                                                                    && s.UPVCPriceListItemId == item);
-                        if (warhouseItem != null)
+                        if (priceListItem != null)
                         {
-                            db.UPVCPriceListItems.Remove(warhouseItem);
+                            db.UPVCPriceListItems.Remove(priceListItem);
                         }
                     }
 
