@@ -87,16 +87,16 @@ namespace ClientService.EldalioSection
             }
 
             var notes = units.Where(x => !string.IsNullOrWhiteSpace(x.Notes)).Select(x => x.Notes).ToList();
-            string waitingStr = notes.Count > 0 ? "تفاصيل الحساب من قائمة الأسعار:\n" + string.Join("\n", notes) : "";
+            string calculationDetails = notes.Count > 0 ? "تفاصيل الحساب من قائمة الأسعار:\n" + string.Join("\n", notes) : "";
 
             double meterTotal = units.Where(x => x.Height > 0).Sum(s => (s.ActualHeight * s.Amount) / 100);
 
             string combinedNotes = data.HandlerPriceList?.Notes ?? "";
-            if (!string.IsNullOrWhiteSpace(waitingStr))
+            if (!string.IsNullOrWhiteSpace(calculationDetails))
             {
                 combinedNotes = string.IsNullOrWhiteSpace(combinedNotes)
-                    ? waitingStr
-                    : combinedNotes + "\n\n" + waitingStr;
+                    ? calculationDetails
+                    : combinedNotes + "\n\n" + calculationDetails;
             }
 
             return Export(
@@ -148,7 +148,7 @@ namespace ClientService.EldalioSection
 
             List<UPVCAssayItemReportModel> units = assayItems.Select(s =>
             {
-                bool isMetr = (s.SecuritUnit?.HasTypeAccessories ?? false)
+                bool isLinearStairs = (s.SecuritUnit?.HasTypeAccessories ?? false)
                     || s.AccessoriesStairsId != null;
                 return new UPVCAssayItemReportModel
                 {
@@ -163,8 +163,8 @@ namespace ClientService.EldalioSection
                     UPVCUnitImage = s.SecuritUnit != null ? s.SecuritUnit.AzurePath : null,
                     UPVCUnitColor = s.SecuritColor != null ? s.SecuritColor.Name : "",
                     Glass = s.SecuritGlassType != null ? s.SecuritGlassType.Name : "",
-                    GlassType = s.SecuritUnitType != null ? s.SecuritUnitType.Name : (isMetr ? "متر طولي" : "متر مربع"),
-                    SilkType = isMetr ? (s.AccessoriesStairs != null ? s.AccessoriesStairs.Name : "سلالم") : "",
+                    GlassType = s.SecuritUnitType != null ? s.SecuritUnitType.Name : (isLinearStairs ? "متر طولي" : "متر مربع"),
+                    SilkType = isLinearStairs ? (s.AccessoriesStairs != null ? s.AccessoriesStairs.Name : "سلالم") : "",
                     AsbisarType = "",
                     HasArch = false,
                     UnitCost = s.UnitCost ?? 0m
@@ -203,18 +203,18 @@ namespace ClientService.EldalioSection
             }
 
             var notes = units.Where(x => !string.IsNullOrWhiteSpace(x.Notes)).Select(x => x.Notes).ToList();
-            string waitingStr = notes.Count > 0 ? "تفاصيل الحساب من قائمة الأسعار:\n" + string.Join("\n", notes) : "";
+            string calculationDetails = notes.Count > 0 ? "تفاصيل الحساب من قائمة الأسعار:\n" + string.Join("\n", notes) : "";
 
             double meterTotal = units.Where(x => x.Width > 0 || x.Height > 0).Sum(s => string.IsNullOrWhiteSpace(s.SilkType)
                 ? (s.ActualWidth * s.ActualHeight * s.Amount) / 10000
                 : (s.ActualWidth * s.Amount) / 100);
 
             string securitNotes = data.SecuritPriceList?.Notes ?? "";
-            if (!string.IsNullOrWhiteSpace(waitingStr))
+            if (!string.IsNullOrWhiteSpace(calculationDetails))
             {
                 securitNotes = string.IsNullOrWhiteSpace(securitNotes)
-                    ? waitingStr
-                    : securitNotes + "\n\n" + waitingStr;
+                    ? calculationDetails
+                    : securitNotes + "\n\n" + calculationDetails;
             }
 
             return Export(
@@ -295,17 +295,17 @@ namespace ClientService.EldalioSection
                 .ToList();
 
             List<string> calcNotes = units.Where(x => !string.IsNullOrWhiteSpace(x.Notes)).Select(x => x.Notes!).ToList();
-            string waitingStr = calcNotes.Count > 0 ? "تفاصيل الحساب من قائمة الأسعار:\n" + string.Join("\n", calcNotes) : "";
+            string calculationDetails = calcNotes.Count > 0 ? "تفاصيل الحساب من قائمة الأسعار:\n" + string.Join("\n", calcNotes) : "";
 
             // إجمالي المساحة بالمتر المربع (م²)
-            double meterSql = units.Sum(s => (s.ActualWidth * s.ActualHeight * s.Amount) / 10000);
+            double meterTotal = units.Sum(s => (s.ActualWidth * s.ActualHeight * s.Amount) / 10000);
 
             string rsNotes = data.RSPriceList?.Notes ?? "";
-            if (!string.IsNullOrWhiteSpace(waitingStr))
+            if (!string.IsNullOrWhiteSpace(calculationDetails))
             {
                 rsNotes = string.IsNullOrWhiteSpace(rsNotes)
-                    ? waitingStr
-                    : rsNotes + "\n\n" + waitingStr;
+                    ? calculationDetails
+                    : rsNotes + "\n\n" + calculationDetails;
             }
 
             return Export(
@@ -324,7 +324,7 @@ namespace ClientService.EldalioSection
                     DefaultProfitRatio = moneyConfig.RSAssayProfitRatio,
                     ReleaseDate = data.ReleaseDate
                 },
-                meterSql,
+                meterTotal,
                 clientId,
                 clientUserId,
                 reportFilePrefix: "RSAssayReport",
