@@ -105,43 +105,43 @@ namespace ClientService.EldalioSection.UPVCSegment.Cutting
       var w = (decimal)openingWidth;
       var h = (decimal)openingHeight;
       var n = result.Amount;
-      var u = IsSystem70(haliqId);
+      var system70 = IsSystem70(haliqId);
       var unit = upvcUnitId ?? 0;
       var doubleGlass = glassTypeId is 2 or 3;
 
       if (IsHaliqOnly(unit) || unit == 0)
       {
-        result.SystemLabel = u ? "حلق — نظام 70" : "حلق — نظام 60";
+        result.SystemLabel = system70 ? "حلق — نظام 70" : "حلق — نظام 60";
         AddFrame(result.Lines, w + 11m, h + 11m, n);
         return result;
       }
 
       if (IsHingedWindow1(unit))
       {
-        var buckleer = u ? 6.8m : 6m;
-        result.SystemLabel = u ? "مفصلي 70 — 1 ضلفة شباك" : "مفصلي 60 — 1 ضلفة شباك";
+        var buckleer = system70 ? 6.8m : 6m;
+        result.SystemLabel = system70 ? "مفصلي 70 — 1 ضلفة شباك" : "مفصلي 60 — 1 ضلفة شباك";
         AddHingedWindowPremier(result.Lines, w, h, n, 1, buckleer, doorBeads: false, doubleGlass, hasSilk);
         return result;
       }
 
       if (IsHingedWindow2(unit))
       {
-        var buckleer = u ? 6.8m : 6m;
-        result.SystemLabel = u ? "مفصلي 70 — 2 ضلفة شباك" : "مفصلي 60 — 2 ضلفة شباك";
+        var buckleer = system70 ? 6.8m : 6m;
+        result.SystemLabel = system70 ? "مفصلي 70 — 2 ضلفة شباك" : "مفصلي 60 — 2 ضلفة شباك";
         AddHingedWindowPremier(result.Lines, w, h, n, 2, buckleer, doorBeads: false, doubleGlass, hasSilk);
         return result;
       }
 
       if (IsHingedDoor1(unit))
       {
-        result.SystemLabel = u ? "مفصلي 70 — 1 ضلفة باب" : "مفصلي 60 — 1 ضلفة باب";
+        result.SystemLabel = system70 ? "مفصلي 70 — 1 ضلفة باب" : "مفصلي 60 — 1 ضلفة باب";
         AddHingedWindowPremier(result.Lines, w, h, n, 1, 6m, doorBeads: true, doubleGlass, hasSilk);
         return result;
       }
 
       if (IsHingedDoor2(unit))
       {
-        result.SystemLabel = u ? "مفصلي 70 — 2 ضلفة باب" : "مفصلي 60 — 2 ضلفة باب";
+        result.SystemLabel = system70 ? "مفصلي 70 — 2 ضلفة باب" : "مفصلي 60 — 2 ضلفة باب";
         AddHingedWindowPremier(result.Lines, w, h, n, 2, 6m, doorBeads: true, doubleGlass, hasSilk);
         return result;
       }
@@ -398,20 +398,20 @@ namespace ClientService.EldalioSection.UPVCSegment.Cutting
       var leafLabel = doorBeads ? "ضلفة الباب" : "ضلفة الشباك";
       AddRectBars(lines, leafLabel, leafW, leafH, amount * leafCount, "ميتير / لحام ≈6مم");
 
-      var bucklee = doorBeads ? 17.9m : 12.2m;
-      var sidePerimeter = doorBeads ? 18.9m : 13.2m;
+      var glassDed = doorBeads ? 17.9m : 12.2m;
+      var panelDed = doorBeads ? 18.9m : 13.2m;
 
       var glassPacket = doubleGlass ? "باكيتة دبل 20" : "باكيتة سنجل 35";
       AddRectBars(lines,
         glassPacket,
-        R(leafW - bucklee),
-        R(leafH - bucklee),
+        R(leafW - glassDed),
+        R(leafH - glassDed),
         amount * leafCount,
         "");
       AddPanel(lines,
         "الزجاج",
-        R(leafW - sidePerimeter),
-        R(leafH - sidePerimeter),
+        R(leafW - panelDed),
+        R(leafH - panelDed),
         amount * leafCount,
         "");
 
