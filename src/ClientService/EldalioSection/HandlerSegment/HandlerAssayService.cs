@@ -96,17 +96,17 @@ namespace ClientService.EldalioSection.HandlerSegment
                 #region Check Permission 
                 if (!await clientUserSer.CheckPermission(clientUserId, clientId, PartTypeEnum.HandlerAssay, PermissionTypeEnum.AllowBoth))
                 {
-                    var clientCongiguration = await this.db.ClientConfigurations.FirstOrDefaultAsync(s => s.ClientId == clientId
+                    var clientConfiguration = await this.db.ClientConfigurations.FirstOrDefaultAsync(s => s.ClientId == clientId
                                                                           && s.ClientConfigurationTypeId == (int)ClientConfigurationTypeEnum.Money);
 
-                    if (clientCongiguration == null)
+                    if (clientConfiguration == null)
                     {
                         await transaction.RollbackAsync();
                         await transaction.DisposeAsync();
                         return null;
                     }
 
-                    Core.Model.ClientSection.ClientConfiguration.MoneyConfig? moneyConfig = JsonConvert.DeserializeObject<Core.Model.ClientSection.ClientConfiguration.MoneyConfig>(clientCongiguration.Json);
+                    Core.Model.ClientSection.ClientConfiguration.MoneyConfig? moneyConfig = JsonConvert.DeserializeObject<Core.Model.ClientSection.ClientConfiguration.MoneyConfig>(clientConfiguration.Json);
                     if (moneyConfig == null)
                     {
                         await transaction.RollbackAsync();
@@ -114,7 +114,7 @@ namespace ClientService.EldalioSection.HandlerSegment
                         return null;
                     }
 
-                    model.ProfitRatio = (decimal)moneyConfig.HandlerAssayProfitRatio;
+                    model.ProfitRatio = moneyConfig.HandlerAssayProfitRatio;
                 }
 
                 #endregion
@@ -190,25 +190,24 @@ namespace ClientService.EldalioSection.HandlerSegment
                 #region Check Exist 
                 if (!model.HandlerAssayId.HasValue)
                     return null;
-                HandlerAssay? origHandlerAssay = await this.GetById(model.HandlerAssayId.Value, clientId);
-                var data = origHandlerAssay;
+                HandlerAssay? data = await this.GetById(model.HandlerAssayId.Value, clientId);
 
                 #endregion
 
                 #region Check Permission 
                 if (!await clientUserSer.CheckPermission(clientUserId, clientId, PartTypeEnum.HandlerAssay, PermissionTypeEnum.AllowBoth))
                 {
-                    var clientCongiguration = await this.db.ClientConfigurations.FirstOrDefaultAsync(s => s.ClientId == clientId
+                    var clientConfiguration = await this.db.ClientConfigurations.FirstOrDefaultAsync(s => s.ClientId == clientId
                                                                           && s.ClientConfigurationTypeId == (int)ClientConfigurationTypeEnum.Money);
 
-                    if (clientCongiguration == null)
+                    if (clientConfiguration == null)
                     {
                         await transaction.RollbackAsync();
                         await transaction.DisposeAsync();
                         return null;
                     }
 
-                    Core.Model.ClientSection.ClientConfiguration.MoneyConfig? moneyConfig = JsonConvert.DeserializeObject<Core.Model.ClientSection.ClientConfiguration.MoneyConfig>(clientCongiguration.Json);
+                    Core.Model.ClientSection.ClientConfiguration.MoneyConfig? moneyConfig = JsonConvert.DeserializeObject<Core.Model.ClientSection.ClientConfiguration.MoneyConfig>(clientConfiguration.Json);
                     if (moneyConfig == null)
                     {
                         await transaction.RollbackAsync();
@@ -216,7 +215,7 @@ namespace ClientService.EldalioSection.HandlerSegment
                         return null;
                     }
 
-                    model.ProfitRatio = (decimal)moneyConfig.HandlerAssayProfitRatio;
+                    model.ProfitRatio = moneyConfig.HandlerAssayProfitRatio;
                 }
 
                 #endregion
@@ -497,11 +496,11 @@ namespace ClientService.EldalioSection.HandlerSegment
 
             return wildcard;
         }
-        private async Task UpdateTotalProductCost(int asaayId, int clientId)
+        private async Task UpdateTotalProductCost(int assayId, int clientId)
         {
             var assay = await db.HandlerAssaies.Include(s => s.HandlerAssayItem)
                                           .Include(s => s.HandlerProductAssay)
-                                          .Where(s => s.HandlerAssayId == asaayId && s.ClientId == clientId)
+                                          .Where(s => s.HandlerAssayId == assayId && s.ClientId == clientId)
                                           .FirstOrDefaultAsync();
 
             if (assay == null || assay.HandlerAssayItem == null)
@@ -509,17 +508,17 @@ namespace ClientService.EldalioSection.HandlerSegment
                 throw new Exception("Error in Update Total ProductCost");
             }
 
-            var itemList = assay.HandlerAssayItem.Sum(s => s.UnitCost);
-            if (itemList.HasValue)
+            var itemsCost = assay.HandlerAssayItem.Sum(s => s.UnitCost);
+            if (itemsCost.HasValue)
             {
-                assay.TotalProductCost = itemList.Value;
+                assay.TotalProductCost = itemsCost.Value;
                 await db.SaveChangesAsync();
             }
 
-            var productAssayList = assay.HandlerProductAssay.Sum(s => s.UnitCost);
-            if (productAssayList.HasValue)
+            var productsCost = assay.HandlerProductAssay.Sum(s => s.UnitCost);
+            if (productsCost.HasValue)
             {
-                assay.TotalProductCost = assay.TotalProductCost + productAssayList.Value;
+                assay.TotalProductCost = assay.TotalProductCost + productsCost.Value;
                 await db.SaveChangesAsync();
             }
         }
