@@ -55,7 +55,7 @@ namespace ClientService.MovingFurnitureSection
 
         public override async Task<MovingFurnitureViewModel> GetById(int id, int clientId, string clientUserId)
         {
-            var value = await GetPartWithBranch((DbSet<MovingFurniture>?)db.MovingFurnitures, clientId, clientUserId, s => s.MovingFurnitureId == id);
+            var value = await GetPartWithBranch(db.MovingFurnitures, clientId, clientUserId, s => s.MovingFurnitureId == id);
 
             var check = await _clientUserService.CheckPermission(clientUserId, clientId, PartTypeEnum.MovingFurniture, PermissionTypeEnum.View);
 
@@ -163,9 +163,9 @@ namespace ClientService.MovingFurnitureSection
                 }
             }
 
-            model = (MovingFurnitureViewModel)await _editHelper.WorkerList(model);
-            model = (MovingFurnitureViewModel)await _editHelper.MachineList(model);
-            model = (MovingFurnitureViewModel)await _editHelper.AdditionalCostList(model);
+            model = await _editHelper.WorkerList(model);
+            model = await _editHelper.MachineList(model);
+            model = await _editHelper.AdditionalCostList(model);
 
             int code = await NextCode<MovingFurniture>(clientId);
             model.Code = code;
@@ -280,9 +280,9 @@ namespace ClientService.MovingFurnitureSection
 
                 await _editHelper.WorkerList(model, data.MovingFurnitureId);
                 await _editHelper.MachineList(model, data.MovingFurnitureId);
-                model = (MovingFurnitureViewModel)await _editHelper.AdditionalCostList(model, data.MovingFurnitureId);
+                model = await _editHelper.AdditionalCostList(model, data.MovingFurnitureId);
                 model.AdditionalPrice = await db.AdditionalCosts.Where(s => model.AdditionalCostList.Contains(s.AdditionalCostId)).SumAsync(s => s.Cost);
-                model = (MovingFurnitureViewModel)await _editHelper.ShipmentCostList(model, data.MovingFurnitureId);
+                model = await _editHelper.ShipmentCostList(model, data.MovingFurnitureId);
                 model.ShipmentPrice = await db.ShipmentCosts.Where(s => model.ShipmentCostList.Contains(s.ShipmentCostId)).SumAsync(s => s.Cost);
 
                 skipedProperty.AddRange(new[] {
