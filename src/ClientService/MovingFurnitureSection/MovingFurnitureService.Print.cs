@@ -24,7 +24,7 @@ public partial class MovingFurnitureService : BaseBusinessService<MovingFurnitur
             {
                 s.Code,
                 s.FurnitureType.Name,
-                MovingType = (int)s.MovingType == 1 ? "طالع" : (int)s.MovingType == 2 ? "نازل" : (int)s.MovingType == 3 ? "طالع نازل" : "غير معروف",
+                MovingType = s.MovingType == MovingTypeEnum.Up ? "طالع" : s.MovingType == MovingTypeEnum.Down ? "نازل" : s.MovingType == MovingTypeEnum.UpDown ? "طالع نازل" : "غير معروف",
                 s.Floor,
                 s.FloorTo,
                 s.Notes,
