@@ -34,25 +34,25 @@ public partial class MovingFurnitureService : BaseBusinessService<Model.MovingFu
                 }
                 mobile = mobile.Replace("+", "");
 
-                var url = await Print(clientId, id, clientUserId);
+                var filePath = await Print(clientId, id, clientUserId);
                 CultureInfo cultureInfo = new CultureInfo("ar-EG");
                 var message = config.MovingFurnitureWorkerMessage.Replace("{1}", w.Name).Replace("{2}", data.RequestDate.ToString("dddd, dd MMMM yyyy", new CultureInfo("ar-EG"))).Replace("{5}", data.Customer.Name).Replace("{6}", data.Customer.Mobile);
                 message = data.ExecuteDate == null ? message.Replace("{3}", "") : message.Replace("{3}", ((DateTime)data.ExecuteDate).ToString("dddd, dd MMMM yyyy", new CultureInfo("ar-EG")));
                 message = string.IsNullOrEmpty(data.StartTime) ? message.Replace("{4}", "") : message.Replace("{4}", (DateTime.ParseExact(data.StartTime, "HH:mm", CultureInfo.InvariantCulture)).ToString("hh:mm tt", cultureInfo));
 
-                string? clientURL;
+                string? attachment;
                 HttpResponseMessage result;
                 string type;
                 switch (config.ConfirmMessageBy)
                 {
                     case PostTypeEnum.AllSys:
-                        clientURL = Convert.ToBase64String(File.ReadAllBytes(url));
-                        result = await AllSysInterceptor.SendMessage(config.AllSysApiKey!, mobile, message, url.Split('\\').Last(), clientURL);
+                        attachment = Convert.ToBase64String(File.ReadAllBytes(filePath));
+                        result = await AllSysInterceptor.SendMessage(config.AllSysApiKey!, mobile, message, filePath.Split('\\').Last(), attachment);
                         type = HttpClientRequestLogTypeEnum.AllSys;
                         break;
                     case PostTypeEnum.SMMControl:
-                        clientURL = GetFileUrl(url);
-                        result = await SMMControlInterceptor.SendMessage(mobile, message, clientURL, config.SMMControlInstanceId, config.SMMControlAccessToken);
+                        attachment = GetFileUrl(filePath);
+                        result = await SMMControlInterceptor.SendMessage(mobile, message, attachment, config.SMMControlInstanceId, config.SMMControlAccessToken);
                         type = HttpClientRequestLogTypeEnum.SMMControl;
                         break;
                     default:
