@@ -96,7 +96,6 @@ public partial class MovingFurnitureService : BaseBusinessService<Model.MovingFu
                 }
                 mobile = mobile.Replace("+", "");
 
-                CultureInfo cultureInfo = new CultureInfo("ar-EG");
                 var message = config.MovingFurnitureFeedBackClientMessage.Replace("{1}", data.Customer.Name);
 
                 HttpResponseMessage result;
