@@ -110,8 +110,8 @@ namespace ClientService.MovingFurnitureSection
             try
             {
                 skipedProperty.AddRange(new List<string> { "MovingFurniturePriceListItem", "MovingFurniturePriceListItem_Delete" });
-                var supplierList = await base.Edit(model, clientId, clientUserId);
-                if (supplierList is null || !supplierList.MovingFurniturePriceListId.HasValue)
+                var priceList = await base.Edit(model, clientId, clientUserId);
+                if (priceList is null || !priceList.MovingFurniturePriceListId.HasValue)
                 {
                     throw new Exception("Error in Base Edit of MovingFurniturePriceList");
                 }
@@ -121,12 +121,12 @@ namespace ClientService.MovingFurnitureSection
                 {
                     foreach (var item in model.MovingFurniturePriceListItem)
                     {
-                        var entity = await db.MovingFurniturePriceListItems.FirstOrDefaultAsync(s => s.ClientId == clientId && s.MovingFurniturePriceListId == supplierList.MovingFurniturePriceListId && s.MovingFurniturePriceListItemId == item.MovingFurniturePriceListItemId);
+                        var entity = await db.MovingFurniturePriceListItems.FirstOrDefaultAsync(s => s.ClientId == clientId && s.MovingFurniturePriceListId == priceList.MovingFurniturePriceListId && s.MovingFurniturePriceListItemId == item.MovingFurniturePriceListItemId);
                         if (entity is null)
                         {
                             entity = Mapper.Map<MovingFurniturePriceListItem>(item);
                             entity.ClientId = clientId;
-                            entity.MovingFurniturePriceListId = (int)supplierList.MovingFurniturePriceListId;
+                            entity.MovingFurniturePriceListId = (int)priceList.MovingFurniturePriceListId;
                             entity.Code = await NextCode<MovingFurniturePriceListItem>(clientId);
                             entity.CreatedId = clientUserId;
                             entity.CreatedDate = DateTime.UtcNow;
@@ -149,7 +149,7 @@ namespace ClientService.MovingFurnitureSection
                 {
                     foreach (var item in model.MovingFurniturePriceListItem_Delete)
                     {
-                        var entity = await db.MovingFurniturePriceListItems.FirstOrDefaultAsync(s => s.ClientId == clientId && s.MovingFurniturePriceListId == supplierList.MovingFurniturePriceListId && s.MovingFurniturePriceListItemId == item);
+                        var entity = await db.MovingFurniturePriceListItems.FirstOrDefaultAsync(s => s.ClientId == clientId && s.MovingFurniturePriceListId == priceList.MovingFurniturePriceListId && s.MovingFurniturePriceListItemId == item);
                         if (entity is not null)
                         {
                             db.MovingFurniturePriceListItems.Remove(entity);
@@ -160,7 +160,7 @@ namespace ClientService.MovingFurnitureSection
 
                 await db.SaveChangesAsync();
                 await transaction.CommitAsync();
-                return await GetById(supplierList.MovingFurniturePriceListId.Value, clientId, clientUserId);
+                return await GetById(priceList.MovingFurniturePriceListId.Value, clientId, clientUserId);
             }
             catch (Exception e)
             {
