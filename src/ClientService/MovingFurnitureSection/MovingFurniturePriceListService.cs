@@ -67,15 +67,15 @@ namespace ClientService.MovingFurnitureSection
                     foreach (var item in model.MovingFurniturePriceListItem)
                     {
 
-                        var mappedPriceList = Mapper.Map<MovingFurniturePriceListItem>(item);
-                        mappedPriceList.ClientId = clientId;
-                        mappedPriceList.MovingFurniturePriceListId = priceList.MovingFurniturePriceListId;
-                        mappedPriceList.CreatedDate = DateTime.UtcNow;
-                        mappedPriceList.CreatedId = clientUserId;
-                        mappedPriceList.Code = nextItemCode + localCounter;
-                        mappedPriceList.MovingFurniturePriceList = priceList;
+                        var priceListItem = Mapper.Map<MovingFurniturePriceListItem>(item);
+                        priceListItem.ClientId = clientId;
+                        priceListItem.MovingFurniturePriceListId = priceList.MovingFurniturePriceListId;
+                        priceListItem.CreatedDate = DateTime.UtcNow;
+                        priceListItem.CreatedId = clientUserId;
+                        priceListItem.Code = nextItemCode + localCounter;
+                        priceListItem.MovingFurniturePriceList = priceList;
 
-                        priceList.MovingFurniturePriceListItem.Add(mappedPriceList);
+                        priceList.MovingFurniturePriceListItem.Add(priceListItem);
                         localCounter++;
 
 
