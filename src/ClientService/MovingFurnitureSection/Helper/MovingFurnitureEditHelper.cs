@@ -32,7 +32,7 @@ namespace ClientService.MovingFurnitureSection.Helper
         }
 
         /// <summary>
-        /// MovingFurniture ile Machine arasÄ±nda iliÅŸki kuranlar
+        /// MovingFurniture ile Machine arasında ilişki kuranlar
         /// </summary>
         public async Task MachineList(MovingFurnitureViewModel model, int movingFurnitureId)
         {
