@@ -67,14 +67,14 @@ namespace ClientService.MovingFurnitureSection
                         }
                         else
                             result.Total += CalculateItemTotal(item);
-                        MovingFurnitureItem myfi = Mapper.Map<MovingFurnitureItem>(item);
-                        myfi.ClientId = clientId;
-                        myfi.MovingFurnitureId = result.MovingFurnitureId;
-                        myfi.CreatedDate = DateTime.UtcNow;
-                        myfi.CreatedId = clientUserId;
-                        myfi.Code = nextCode + sequence;
-                        myfi.MovingFurniture = result;
-                        result.MovingFurnitureItem.Add(myfi);
+                        MovingFurnitureItem movingFurnitureItem = Mapper.Map<MovingFurnitureItem>(item);
+                        movingFurnitureItem.ClientId = clientId;
+                        movingFurnitureItem.MovingFurnitureId = result.MovingFurnitureId;
+                        movingFurnitureItem.CreatedDate = DateTime.UtcNow;
+                        movingFurnitureItem.CreatedId = clientUserId;
+                        movingFurnitureItem.Code = nextCode + sequence;
+                        movingFurnitureItem.MovingFurniture = result;
+                        result.MovingFurnitureItem.Add(movingFurnitureItem);
                         sequence++;
                     }
                 }
