@@ -63,7 +63,7 @@ namespace ClientService.MovingFurnitureSection
                             item.ItemDiscount = 0;
                             item.ItemDiscountPercentage = 0;
                             item.IsPercentage = false;
-                            result.Total += item.Count * (float)item.ItemPrice;
+                            result.Total += item.Count * item.ItemPrice;
                         }
                         else
                             result.Total += CalculateItemTotal(item);
