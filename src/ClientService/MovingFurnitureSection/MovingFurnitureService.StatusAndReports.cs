@@ -196,7 +196,7 @@ namespace ClientService.MovingFurnitureSection
                         await db.SaveChangesAsync();
 
                         // ارسال درخواست اطلاع‌رسانی به موبایل ادمین
-                        var _response = await NotifyToAdmin(
+                        var response = await NotifyToAdmin(
                         title: GeneralMessage.NotificationMobileAppTitle,
                         description: string.Format(GeneralMessage.NotificationMobileAppDescription, obj.Code),
                         clientId: clientId,
@@ -219,9 +219,9 @@ namespace ClientService.MovingFurnitureSection
                     if ((int)SystemicStatus.Completed == movingFurnitureStatus!.MovingFurnitureStatusId)
                     {
 
-                        var IsPaid = await db.MovingFurniturePayment.Where(x => x.MovingFurnitureId == movingFurnitureId && x.ClientId == clientId)
+                        var hasPayment = await db.MovingFurniturePayment.Where(x => x.MovingFurnitureId == movingFurnitureId && x.ClientId == clientId)
                             .AnyAsync();
-                        if (!IsPaid)
+                        if (!hasPayment)
                         {
                             var movingFurniture = await db.MovingFurnitures.Where(x => x.MovingFurnitureId == movingFurnitureId && x.ClientId == clientId).SingleOrDefaultAsync();
                             movingFurniture!.IsPaid = true;
