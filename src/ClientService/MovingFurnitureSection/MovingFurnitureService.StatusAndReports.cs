@@ -228,7 +228,7 @@ namespace ClientService.MovingFurnitureSection
                         }
                         else
                         {
-                            await SetShipmentInvoiceBalance((int)movingFurnitureId!, clientId);
+                            await SetShipmentInvoiceBalance(movingFurnitureId, clientId);
                         }
 
                         var request = await db.MovingFurnitures.Where(s => s.MovingFurnitureId == movingFurnitureId && s.ClientId == clientId).FirstOrDefaultAsync();
