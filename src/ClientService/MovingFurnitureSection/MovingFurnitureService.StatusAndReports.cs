@@ -630,16 +630,16 @@ namespace ClientService.MovingFurnitureSection
                     report.XrTableCellMachine.TextAlignment = TextAlignment.TopRight;
                     report.XrTableCellMachine.WidthF = (report.XrTable15.WidthF - report.XrTableMachineCount.WidthF) - 10;
 
-                    var headear = "#"
+                    var header = "#"
                         + '|' + ReportMessage.Address
                         + '|' + ReportMessage.Machine;
 
-                    var fieldList = headear.Split('|').ToList();
-                    var ps = new PdfPageSize(420, (items.Count * 20) + 334);
+                    var fieldList = header.Split('|').ToList();
+                    var pageSize = new PdfPageSize(420, (items.Count * 20) + 334);
 
 
                     // get Data
-                    var response = await GenerateGridReport(items, fieldList, ps);
+                    var response = await GenerateGridReport(items, fieldList, pageSize);
 
                     return response;
                 }
