@@ -196,7 +196,7 @@ namespace ClientService.MovingFurnitureSection
                         await db.SaveChangesAsync();
 
                         // ارسال درخواست اطلاع‌رسانی به موبایل ادمین
-                        var _response = await NotifyToAdmin(
+                        var response = await NotifyToAdmin(
                         title: GeneralMessage.NotificationMobileAppTitle,
                         description: string.Format(GeneralMessage.NotificationMobileAppDescription, obj.Code),
                         clientId: clientId,
@@ -219,16 +219,16 @@ namespace ClientService.MovingFurnitureSection
                     if ((int)SystemicStatus.Completed == movingFurnitureStatus!.MovingFurnitureStatusId)
                     {
 
-                        var IsPaid = await db.MovingFurniturePayment.Where(x => x.MovingFurnitureId == movingFurnitureId && x.ClientId == clientId)
+                        var hasPayment = await db.MovingFurniturePayment.Where(x => x.MovingFurnitureId == movingFurnitureId && x.ClientId == clientId)
                             .AnyAsync();
-                        if (!IsPaid)
+                        if (!hasPayment)
                         {
                             var movingFurniture = await db.MovingFurnitures.Where(x => x.MovingFurnitureId == movingFurnitureId && x.ClientId == clientId).SingleOrDefaultAsync();
                             movingFurniture!.IsPaid = true;
                         }
                         else
                         {
-                            await SetShipmentInvoiceBalance((int)movingFurnitureId!, clientId);
+                            await SetShipmentInvoiceBalance(movingFurnitureId, clientId);
                         }
 
                         var request = await db.MovingFurnitures.Where(s => s.MovingFurnitureId == movingFurnitureId && s.ClientId == clientId).FirstOrDefaultAsync();
@@ -630,16 +630,16 @@ namespace ClientService.MovingFurnitureSection
                     report.XrTableCellMachine.TextAlignment = TextAlignment.TopRight;
                     report.XrTableCellMachine.WidthF = (report.XrTable15.WidthF - report.XrTableMachineCount.WidthF) - 10;
 
-                    var headear = "#"
+                    var header = "#"
                         + '|' + ReportMessage.Address
                         + '|' + ReportMessage.Machine;
 
-                    var fieldList = headear.Split('|').ToList();
-                    var ps = new PdfPageSize(420, (items.Count * 20) + 334);
+                    var fieldList = header.Split('|').ToList();
+                    var pageSize = new PdfPageSize(420, (items.Count * 20) + 334);
 
 
                     // get Data
-                    var response = await GenerateGridReport(items, fieldList, ps);
+                    var response = await GenerateGridReport(items, fieldList, pageSize);
 
                     return response;
                 }
