@@ -15,11 +15,11 @@ namespace ClientService
 {
     public static partial class BasePubs
     {
-        #region ¹«¹²·½·¨
+        #region 公共方法
         /// <summary>
-        /// ´ÓÍ¼Æ¬×Öµä±íÖÐ¹ýÂËÉ¾³ý ±¾µØÎÄ¼þ²»´æÔÚµÄÍ¼Æ¬Êý¾Ý
+        /// 从图片字典表中过滤删除 本地文件不存在的图片数据
         /// </summary>
-        /// <param name="imgFieldList">Êý¾Ý¼¯</param>
+        /// <param name="imgFieldList">数据集</param>
         /// <returns></returns>
         public static List<ImgField> GetExistHouseImagesList(List<ImgField> imgFieldList)
         {
@@ -60,7 +60,7 @@ namespace ClientService
         }
 
         /// <summary>
-        /// Êý¾ÝÏÂÔØ --Â¥ÅÌ
+        /// 数据下载 --楼盘
         /// </summary>
         /// <returns></returns>
         public static bool DownBuilding(Account acc)
@@ -69,7 +69,7 @@ namespace ClientService
             int PageIndex = 1;
             Int64 PageCount = 1;
 
-            #region ÅäÖÃ²éÑ¯Ìõ¼þ
+            #region 配置查询条件
 
             string topMinLastModifyTime = "1900-01-01 00:00:00";
             string strInfoLast = "select Max(LastModifyTime) from T_BZ_Building where RegionCode like '" + EscapeSql(Customer.City) + "%'";
@@ -93,7 +93,7 @@ namespace ClientService
             SearchCondition[] searchCondition = new SearchCondition[] { conditionBeforeTime };
             #endregion
 
-            #region Êý¾ÝÏÂÔØ
+            #region 数据下载
 
             try
             {
@@ -106,7 +106,7 @@ namespace ClientService
                     {
                         if (PageIndex == 1)
                         {
-                            //¼ÆËã×ÜÒ³Êý
+                            //计算总页数
                             PageCount = result.TotalRecordCount % _downDataNum == 0 ? result.TotalRecordCount / _downDataNum : result.TotalRecordCount / _downDataNum + 1;
                             if (PageCount == 1)
                             {
@@ -118,7 +118,7 @@ namespace ClientService
                             }
                         }
 
-                        int Temp = 0;//ÓÃÀ´¼ÇÂ¼¸Ã·ÖÒ³ÏÂ¹²ÓÐ¶àÉÙÌõÊý¾Ý½øÐÐÁË´æ´¢
+                        int Temp = 0;//用来记录该分页下共有多少条数据进行了存储
                         foreach (ServerModel.T_BZ_Building TempItem in result.Items)
                         {
                             ClientModel.T_BZ_Building localItem = new ClientModel.T_BZ_Building();
@@ -144,7 +144,7 @@ namespace ClientService
                             {
                                 C_T_BZ_Building.Add(localItem);
                             }
-                            ++Temp;//´æ´¢ÊýÁ¿
+                            ++Temp;//存储数量
                         }
                         isSuccess = true;
                         PageIndex++;
@@ -161,7 +161,7 @@ namespace ClientService
             #endregion
         }
         /// <summary>
-        /// Êý¾ÝÏÂÔØ--×Öµä±í
+        /// 数据下载--字典表
         /// </summary>
         /// <returns></returns>
         public static bool DownGeneral(Account acc)
@@ -171,7 +171,7 @@ namespace ClientService
             Int64 PageCount = 1;
             try
             {
-                #region ÅäÖÃ²éÑ¯Ìõ¼þ ¼°»ñÈ¡±¾µØ×Öµä±íÖÐÏÂÔØ×îÇ°ÐÞ¸ÄÊ±¼ä
+                #region 配置查询条件 及获取本地字典表中下载最前修改时间
 
 
                 string topMinLastModifyTime = "1900-01-01 00:00:00";
@@ -196,7 +196,7 @@ namespace ClientService
                 SearchCondition[] searchCondition = new SearchCondition[] { conditionBeforeTime };
                 #endregion
 
-                #region Êý¾ÝÏÂÔØ
+                #region 数据下载
                 SearchResult<ServerModel.T_Dic_General> result = null;
                 while (PageCount-- > 0)
                 {
@@ -205,7 +205,7 @@ namespace ClientService
                     {
                         if (PageIndex == 1)
                         {
-                            //¼ÆËã×ÜÒ³Êý
+                            //计算总页数
                             PageCount = result.TotalRecordCount % _downDataNum == 0 ? result.TotalRecordCount / _downDataNum : result.TotalRecordCount / _downDataNum + 1;
                             if (PageCount == 1)
                             {
@@ -217,7 +217,7 @@ namespace ClientService
                             }
                         }
 
-                        int Temp = 0;//ÓÃÀ´¼ÇÂ¼¸Ã·ÖÒ³ÏÂ¹²ÓÐ¶àÉÙÌõÊý¾Ý½øÐÐÁË´æ´¢
+                        int Temp = 0;//用来记录该分页下共有多少条数据进行了存储
                         foreach (ServerModel.T_Dic_General TempItem in result.Items)
                         {
                             ClientModel.T_Dic_General localItem = new ClientModel.T_Dic_General();
@@ -233,7 +233,7 @@ namespace ClientService
                             ClientDAL.T_Dic_General C_T_Dic_General = new ClientDAL.T_Dic_General();
                             C_T_Dic_General.Delete(localItem.DicId);
                             C_T_Dic_General.Add(localItem);
-                            ++Temp;//´æ´¢ÊýÁ¿
+                            ++Temp;//存储数量
                         }
                         ++PageIndex;
                         isSuccess = true;
@@ -249,7 +249,7 @@ namespace ClientService
             }
         }
         /// <summary>
-        /// Êý¾ÝÏÂÔØ--Çø»®
+        /// 数据下载--区划
         /// </summary>
         /// <returns></returns>
         public static bool DownRegion(Account acc)
@@ -258,7 +258,7 @@ namespace ClientService
             int PageIndex = 1;
             Int64 PageCount = 1;
 
-            #region ÅäÖÃ²éÑ¯Ìõ¼þ
+            #region 配置查询条件
 
             string topMinLastModifyTime = "1900-01-01 00:00:00";
             string strInfoLast = "select Max(LastModifyTime) from T_Sys_Region";
@@ -282,7 +282,7 @@ namespace ClientService
             SearchCondition[] searchCondition = new SearchCondition[] { conditionBeforeTime };
             #endregion
 
-            #region Êý¾ÝÏÂÔØ
+            #region 数据下载
 
             try
             {
@@ -296,7 +296,7 @@ namespace ClientService
                     {
                         if (PageIndex == 1)
                         {
-                            //¼ÆËã×ÜÒ³Êý
+                            //计算总页数
                             PageCount = result.TotalRecordCount % _downDataNum == 0 ? result.TotalRecordCount / _downDataNum : result.TotalRecordCount / _downDataNum + 1;
                             if (PageCount == 1)
                             {
@@ -308,7 +308,7 @@ namespace ClientService
                             }
                         }
 
-                        int Temp = 0;//ÓÃÀ´¼ÇÂ¼¸Ã·ÖÒ³ÏÂ¹²ÓÐ¶àÉÙÌõÊý¾Ý½øÐÐÁË´æ´¢
+                        int Temp = 0;//用来记录该分页下共有多少条数据进行了存储
                         foreach (ServerModel.T_Sys_Region TempItem in result.Items)
                         {
                             ClientModel.T_Sys_Region localItem = new ClientModel.T_Sys_Region();
@@ -328,7 +328,7 @@ namespace ClientService
                             ClientDAL.T_Sys_Region C_T_Sys_Region = new ClientDAL.T_Sys_Region();
                             C_T_Sys_Region.Delete(Convert.ToInt64(localItem.RegionId));
                             C_T_Sys_Region.Add(localItem);
-                            ++Temp;//´æ´¢ÊýÁ¿
+                            ++Temp;//存储数量
                         }
                         ++PageIndex;
                         isSuccess = true;
@@ -351,7 +351,7 @@ namespace ClientService
             int PageIndex = 1;
             Int64 PageCount = 1;
 
-            #region ÅäÖÃ²éÑ¯Ìõ¼þ
+            #region 配置查询条件
 
             string topMinLastModifyTime = "1900-01-01 00:00:00";
             string strInfoLast = "select Max(LastModify) from T_BZ_Sites where City='" + EscapeSql(Customer.City) + "'";
@@ -375,11 +375,11 @@ namespace ClientService
             SearchCondition[] searchCondition = new SearchCondition[] { conditionBeforeTime };
             #endregion
 
-            #region Êý¾ÝÏÂÔØ
+            #region 数据下载
 
             try
             {
-                //´ÓÊý¾Ý¿âÏÂÔØÊý¾Ý
+                //从数据库下载数据
                 SearchResult<ServerModel.T_BZ_Sites> result = null;
                 while (PageCount-- > 0)
                 {
@@ -389,7 +389,7 @@ namespace ClientService
                     {
                         if (PageIndex == 1)
                         {
-                            //¼ÆËã×ÜÒ³Êý
+                            //计算总页数
                             PageCount = result.TotalRecordCount % _downDataNum == 0 ? result.TotalRecordCount / _downDataNum : result.TotalRecordCount / _downDataNum + 1;
                             if (PageCount == 1)
                             {
@@ -401,7 +401,7 @@ namespace ClientService
                             }
                         }
 
-                        int Temp = 0;//ÓÃÀ´¼ÇÂ¼¸Ã·ÖÒ³ÏÂ¹²ÓÐ¶àÉÙÌõÊý¾Ý½øÐÐÁË´æ´¢
+                        int Temp = 0;//用来记录该分页下共有多少条数据进行了存储
                         foreach (ServerModel.T_BZ_Sites TempItem in result.Items)
                         {
                             ClientModel.T_BZ_Sites localItem = new ClientModel.T_BZ_Sites();
@@ -425,7 +425,7 @@ namespace ClientService
                             ClientDAL.T_BZ_Sites T_BZ_Sitesdal = new ClientDAL.T_BZ_Sites();
                             T_BZ_Sitesdal.Delete(localItem.SiteId);
                             T_BZ_Sitesdal.Add(localItem);
-                            ++Temp;//´æ´¢ÊýÁ¿
+                            ++Temp;//存储数量
                         }
                         ++PageIndex;
                         isSuccess = true;
@@ -442,7 +442,7 @@ namespace ClientService
             #endregion
         }
         /// <summary>
-        /// »ñÈ¡ÍøÕ¾ÐÅÏ¢
+        /// 获取网站信息
         /// </summary>
         /// <returns></returns>
         public static bool DownCustomerSites(Account acc)
@@ -451,7 +451,7 @@ namespace ClientService
             int PageIndex = 1;
             Int64 PageCount = 1;
 
-            #region ÅäÖÃ²éÑ¯Ìõ¼þ
+            #region 配置查询条件
 
             string topMinLastModifyTime = "1900-01-01 00:00:00";
             string strInfoLast = "select Max(LastModify) from T_BZ_CustomerSite where CustId=" + Customer.CustId;
@@ -475,10 +475,10 @@ namespace ClientService
             SearchCondition[] searchCondition = new SearchCondition[] { conditionBeforeTime };
             #endregion
 
-            #region Êý¾ÝÏÂÔØ
+            #region 数据下载
             try
             {
-                //´ÓÊý¾Ý¿âÏÂÔØÊý¾Ý
+                //从数据库下载数据
                 SearchResult<ServerModel.T_BZ_CustomerSite> result = null;
                 while (PageCount-- > 0)
                 {
@@ -488,7 +488,7 @@ namespace ClientService
                     {
                         if (PageIndex == 1)
                         {
-                            //¼ÆËã×ÜÒ³Êý
+                            //计算总页数
                             PageCount = result.TotalRecordCount % _downDataNum == 0 ? result.TotalRecordCount / _downDataNum : result.TotalRecordCount / _downDataNum + 1;
                             if (PageCount == 1)
                             {
@@ -500,7 +500,7 @@ namespace ClientService
                             }
                         }
 
-                        int Temp = 0;//ÓÃÀ´¼ÇÂ¼¸Ã·ÖÒ³ÏÂ¹²ÓÐ¶àÉÙÌõÊý¾Ý½øÐÐÁË´æ´¢
+                        int Temp = 0;//用来记录该分页下共有多少条数据进行了存储
                         foreach (ServerModel.T_BZ_CustomerSite TempItem in result.Items)
                         {
                             ClientModel.T_BZ_CustomerSite localItem = new ClientModel.T_BZ_CustomerSite();
@@ -523,7 +523,7 @@ namespace ClientService
                             ClientDAL.T_BZ_CustomerSite C_T_BZ_CustomerSite = new ClientDAL.T_BZ_CustomerSite();
                             C_T_BZ_CustomerSite.Delete(localItem.CustId, localItem.SiteId);
                             C_T_BZ_CustomerSite.Add(localItem);
-                            ++Temp;//´æ´¢ÊýÁ¿
+                            ++Temp;//存储数量
                         }
                         ++PageIndex;
                         isSuccess = true;
@@ -539,7 +539,7 @@ namespace ClientService
             #endregion
         }
         /// <summary>
-        /// »ñÈ¡¿Í»§ÐÅÏ¢
+        /// 获取客户信息
         /// </summary>
         /// <returns></returns>
         public static bool GetCustomerInfo(Account acc)
@@ -566,7 +566,7 @@ namespace ClientService
         }
 
         /// <summary>
-        /// ÔöÒ»Ìõ¼ÇÂ¼
+        /// 增一条记录
         /// </summary>
         /// <param name="acc"></param>
         /// <returns></returns>
@@ -583,7 +583,7 @@ namespace ClientService
         }
 
         /// <summary>
-        /// ¸üÐÂµÇÂ¼µÄÊ±¼ä
+        /// 更新登录的时间
         /// </summary>
         /// <param name="logtype"></param>
         /// <returns></returns>
@@ -616,7 +616,7 @@ namespace ClientService
 
 
         /// <summary>
-        /// ÏÂÔØ×îÐÂµÄ×éºÏÖ¤ÅäÖÃ
+        /// 下载最新的组合证配置
         /// </summary>
         /// <returns></returns>
         public static bool DownConfigCard(Account acc)
@@ -624,9 +624,9 @@ namespace ClientService
             bool result = false;
             try
             {
-                //µÚÒ»²½£¬±È½Ï
+                //第一步，比较
                 List<VerItem> cardList = _releaseVerCompare("ConfigCard", true, ConfigPath);
-                //µÚ¶þ²½£¬ÏÂÔØ
+                //第二步，下载
                 if (cardList != null && cardList.Count > 0)
                 {
                     List<string> _lstNeedDown = new List<string>();
@@ -655,8 +655,8 @@ namespace ClientService
         }
 
         /// <summary>
-        /// ÏÂÔØÖ¸¶¨µÄ×éºÏÖ¤ÅäÖÃ
-        /// ÏÂÔØºóµÄÎÄ¼þÇ°×ºÎªpath
+        /// 下载指定的组合证配置
+        /// 下载后的文件前缀为path
         /// </summary>
         /// <param name="cardNames"></param>
         /// <returns></returns>
@@ -668,7 +668,7 @@ namespace ClientService
                 if (cardNames == null || cardNames.Length == 0)
                     return result;
 
-                #region ÏÂÔØ
+                #region 下载
                 Ver _newVer = _relaseVer;
                 string _configPath = ConfigPath;
 
@@ -691,7 +691,7 @@ namespace ClientService
 
                         if (_verItem != null && !string.IsNullOrEmpty(_verItem.ResUrl))
                         {
-                            _downLoadErrCount = 3;//ÏÂÔØ³öÏÖ²»ÁËÎÊÌâÖØ¸´ÏÂÔØ
+                            _downLoadErrCount = 3;//下载出现不了问题重复下载
                             while (_downLoadErrCount-- > 0)
                             {
                                 try
@@ -728,7 +728,7 @@ namespace ClientService
         }
 
         /// <summary>
-        /// »ñÈ¡×îºóÒ»´ÎÏÂÔØ»§ÐÍÊý¾ÝÊ±¼ä
+        /// 获取最后一次下载户型数据时间
         /// </summary>
         /// <param name="topMinLastModifyTime"></param>
         /// <returns></returns>
@@ -755,7 +755,7 @@ namespace ClientService
         }
 
         /// <summary>
-        /// »ñÈ¡×îºóÒ»´ÎÏÂÔØ×âÐÍÊý¾ÝÊ±¼ä
+        /// 获取最后一次下载租型数据时间
         /// </summary>
         /// <param name="topMinLastModifyTime"></param>
         /// <returns></returns>
@@ -783,7 +783,7 @@ namespace ClientService
         }
 
         /// <summary>
-        /// »ñÈ¡ÏÂÔØµÄ»§ÐÍTraIDÁÐ±í
+        /// 获取下载的户型TraID列表
         /// </summary>
         /// <returns></returns>
         private static List<string> getHouseTradeTraIdList()
@@ -815,7 +815,7 @@ namespace ClientService
             }
         }
         /// <summary>
-        /// »ñÈ¡ÏÂÔØµÄ×âÐÍleaIDÁÐ±í
+        /// 获取下载的租型leaID列表
         /// </summary>
         /// <returns></returns>
         private static List<string> getHouseLeaseLeaIdList()
@@ -847,23 +847,23 @@ namespace ClientService
             }
         }
         /// <summary>
-        /// ÏÂÔØ»§ÐÍ
+        /// 下载户型
         /// </summary>
         /// <returns></returns>
         public static bool DownHouseTrade(Account acc)
         {
             bool result = false;
-            string _topLastModifyTime = ""; //×öÎªÖ´ÐÐÏÂÔØµÄÊ±¼äÐÞ¸Ä²î£¬¸Ã×Ö¶ÎÊÇ¼´½«ÏÂÔØµÄÊý¾ÝÖÐ×îÐÂµÄ¼ÇÂ¼Ê±¼ä
+            string _topLastModifyTime = ""; //做为执行下载的时间修改差，该字段是即将下载的数据中最新的记录时间
 
             string _modifyTime = "";
             try
             {
-                #region ²éËÑÌõ¼þ
+                #region 查搜条件
 
-                //»ñÈ¡Éè¶¨µÄÏÂÔØÊý¾Ý¿ªÊ¼Ê±¼äµãÉèÖÃ
+                //获取设定的下载数据开始时间点设置
                 _modifyTime = GetGlobolString(Customer.UserName + "HouseTradeTime", "1900-01-01 00:00:00");
 
-                //»ñÈ¡ÏÂÔØÊý¾Ý½ØÖ¹Ê±¼äµãÉèÖÃ
+                //获取下载数据截止时间点设置
                 _topLastModifyTime = getHouseTradeLastModify(_modifyTime);
 
 
@@ -891,7 +891,7 @@ namespace ClientService
 
                         #endregion
 
-                        #region Êý¾ÝÏÂÔØ
+                        #region 数据下载
 
 
                         SearchResult<ServerModel.T_BZ_HouseTrade> searchResult = null;
@@ -906,7 +906,7 @@ namespace ClientService
                             {
                                 if (pageIndex == 1)
                                 {
-                                    //¼ÆËã×ÜÒ³Êý
+                                    //计算总页数
                                     pageCount = searchResult.TotalRecordCount % _downDataNum == 0 ? searchResult.TotalRecordCount / _downDataNum : searchResult.TotalRecordCount / _downDataNum + 1;
                                     if (pageCount == 1)
                                     {
@@ -918,12 +918,12 @@ namespace ClientService
                                     }
                                 }
 
-                                int Temp = 0;//ÓÃÀ´¼ÇÂ¼¸Ã·ÖÒ³ÏÂ¹²ÓÐ¶àÉÙÌõÊý¾Ý½øÐÐÁË´æ´¢
+                                int Temp = 0;//用来记录该分页下共有多少条数据进行了存储
                                 foreach (ServerModel.T_BZ_HouseTrade houseTrade in searchResult.Items)
                                 {
                                     _doDownHouseTrade(houseTrade);
 
-                                    ++Temp;//´æ´¢ÊýÁ¿
+                                    ++Temp;//存储数量
                                 }
                                 ++pageIndex;
                                 result = true;
@@ -945,23 +945,23 @@ namespace ClientService
 
         }
         /// <summary>
-        /// ÏÂÔØ×âÐÍ
+        /// 下载租型
         /// </summary>
         /// <returns></returns>
         public static bool DownHouseLease(Account acc)
         {
             bool result = false;
 
-            string _topLastModifyTime = ""; //×öÎªÖ´ÐÐÏÂÔØµÄÊ±¼äÐÞ¸Ä²î£¬¸Ã×Ö¶ÎÊÇ¼´½«ÏÂÔØµÄÊý¾ÝÖÐ×îÐÂµÄ¼ÇÂ¼Ê±¼ä
+            string _topLastModifyTime = ""; //做为执行下载的时间修改差，该字段是即将下载的数据中最新的记录时间
 
             string _modifyTime = "";
             try
             {
-                #region ²éËÑÌõ¼þ
-                //»ñÈ¡Éè¶¨µÄÏÂÔØÊý¾Ý¿ªÊ¼Ê±¼äµãÉèÖÃ
+                #region 查搜条件
+                //获取设定的下载数据开始时间点设置
                 _modifyTime = GetGlobolString(Customer.UserName + "HouseLeaseTime", "1900-01-01 00:00:00");
 
-                //»ñÈ¡ÏÂÔØÊý¾Ý½ØÖ¹Ê±¼äµãÉèÖÃ
+                //获取下载数据截止时间点设置
                 _topLastModifyTime = getHouseLeaseLastModify(_modifyTime);
 
 
@@ -986,9 +986,9 @@ namespace ClientService
                         #endregion
                         SearchCondition[] searchCondition = new SearchCondition[] { conditionBeforeTime, conditionAfterTime };
 
-                        #region Êý¾ÝÏÂÔØ
+                        #region 数据下载
 
-                        //·µ»Ø×Ö¶ÎÏÂÔØÖ¸Ê¾
+                        //返回字段下载指示
                         int downIndex = 1;
 
                         Int64 pageCount = 1;
@@ -1003,7 +1003,7 @@ namespace ClientService
                             {
                                 if (downIndex == 1)
                                 {
-                                    //¼ÆËã×ÜÒ³Êý
+                                    //计算总页数
                                     pageCount = searchResult.TotalRecordCount % _downDataNum == 0 ? searchResult.TotalRecordCount / _downDataNum : searchResult.TotalRecordCount / _downDataNum + 1;
                                     if (pageCount == 1)
                                     {
@@ -1015,11 +1015,11 @@ namespace ClientService
                                     }
                                 }
 
-                                int Temp = 0;//ÓÃÀ´¼ÇÂ¼¸Ã·ÖÒ³ÏÂ¹²ÓÐ¶àÉÙÌõÊý¾Ý½øÐÐÁË´æ´¢
+                                int Temp = 0;//用来记录该分页下共有多少条数据进行了存储
                                 foreach (ServerModel.T_BZ_HouseLease houseTrade in searchResult.Items)
                                 {
                                     _doDownHouseLease(houseTrade);
-                                    ++Temp;//´æ´¢ÊýÁ¿
+                                    ++Temp;//存储数量
                                 }
                                 ++downIndex;
                                 result = true;
@@ -1040,9 +1040,9 @@ namespace ClientService
         }
 
         /// <summary>
-        /// ´¦Àí½øÒ»°æÏÂÔØ»§ÐÍº¯Êý
+        /// 处理进一版下载户型函数
         /// </summary>
-        /// <param name="houseTrade">Ò»´ÎÊýÁ¿µÄ×é¼þÀàÐÍ</param>
+        /// <param name="houseTrade">一次数量的组件类型</param>
         private static void _doDownHouseTrade(ServerModel.T_BZ_HouseTrade houseTrade)
         {
             try
@@ -1117,9 +1117,9 @@ namespace ClientService
         }
 
         /// <summary>
-        /// ´¦Àí½øÒ»°æÏÂÔØ×âÐÍº¯Êý
+        /// 处理进一版下载租型函数
         /// </summary>
-        /// <param name="houseLease">Ò»´ÎÊýÁ¿µÄ×é¼þÀàÐÍ</param>
+        /// <param name="houseLease">一次数量的组件类型</param>
         private static void _doDownHouseLease(ServerModel.T_BZ_HouseLease houseLease)
         {
             try
