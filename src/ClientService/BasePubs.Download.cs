@@ -1016,9 +1016,9 @@ namespace ClientService
                                 }
 
                                 int Temp = 0;//用来记录该分页下共有多少条数据进行了存储
-                                foreach (ServerModel.T_BZ_HouseLease houseTrade in searchResult.Items)
+                                foreach (ServerModel.T_BZ_HouseLease houseLease in searchResult.Items)
                                 {
-                                    _doDownHouseLease(houseTrade);
+                                    _doDownHouseLease(houseLease);
                                     ++Temp;//存储数量
                                 }
                                 ++downIndex;
@@ -1079,8 +1079,6 @@ namespace ClientService
                     localItem.CooperationContent = houseTrade.CooperationContent;
                 }
 
-                int _cooperationType;
-                _cooperationType = houseTrade.CooperationType;
                 localItem.CooperationType = houseTrade.CooperationType;
                 if (houseTrade.HouseFixings == null)
                 {
@@ -1167,8 +1165,6 @@ namespace ClientService
                     localItem.CooperationContent = houseLease.CooperationContent;
                 }
 
-                int _cooperationType;
-                _cooperationType = houseLease.CooperationType;
                 localItem.CooperationType = houseLease.CooperationType;
                 if (houseLease.HouseFeatures == null)
                 {
