@@ -425,13 +425,13 @@ namespace ClientService
                     VerItem localVersion = _nativeRelaseVer.Item.Find(c => { return c.Name == verName && c.Value == verValue; });
                     if (localVersion != null)
                     {
-                        float _siteVerFloat = 0;
-                        float _localSiteVerFloat = 0;
-                        float.TryParse(localVersion.Version, out _siteVerFloat);
-                        float.TryParse(msVersion.Version, out _localSiteVerFloat);
-                        _siteVerFloat *= 100;
-                        _localSiteVerFloat *= 100;
-                        if (_siteVerFloat < _localSiteVerFloat)
+                        float _localVerFloat = 0;
+                        float _serverVerFloat = 0;
+                        float.TryParse(localVersion.Version, out _localVerFloat);
+                        float.TryParse(msVersion.Version, out _serverVerFloat);
+                        _localVerFloat *= 100;
+                        _serverVerFloat *= 100;
+                        if (_localVerFloat < _serverVerFloat)
                         {
                             rwResult.Add(msVersion);
                             continue;
