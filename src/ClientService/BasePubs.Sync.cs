@@ -816,17 +816,17 @@ namespace ClientService
                             if (!string.IsNullOrEmpty(compareRst.Obj) && !string.IsNullOrEmpty(compareRst.Obj))
                             {
                                 string ids = _safeIdList(compareRst.Obj);
-                                string deleteTradeImgPubSql = "delete from T_BZ_HouseTradePublishLog where CustId=" + CustId + " and TraId in (" + ids + ")";
+                                string deleteTradePubLogSql = "delete from T_BZ_HouseTradePublishLog where CustId=" + CustId + " and TraId in (" + ids + ")";
                                 string deleteTradePubSql = "delete from T_BZ_HouseTradePublish    where  CustId=" + CustId + " and TraId in (" + ids + ")";
-                                string deleteTradeImgSql = "delete from T_BZ_HouseTradeImgPublishLog where CustId=" + CustId + " and TraId in (" + ids + ")";
-                                string deleteTradeImgPubLogSql = "delete from T_BZ_HouseTradeImgPublish where CustId=" + CustId + " and TraId in (" + ids + ")";
+                                string deleteTradeImgPubLogSql = "delete from T_BZ_HouseTradeImgPublishLog where CustId=" + CustId + " and TraId in (" + ids + ")";
+                                string deleteTradeImgPubSql = "delete from T_BZ_HouseTradeImgPublish where CustId=" + CustId + " and TraId in (" + ids + ")";
                                 string deleteImgSql = "delete from T_BZ_HouseTradeImages where CustId=" + CustId + " and TraId in (" + ids + ")";
                                 string deleteHouseTrade = "delete from T_BZ_HouseTrade where CustId=" + CustId + " and TraId in (" + ids + ")";
 
-                                DbHelperOleDb.ExecuteSql(deleteTradeImgPubSql);
+                                DbHelperOleDb.ExecuteSql(deleteTradePubLogSql);
                                 DbHelperOleDb.ExecuteSql(deleteTradePubSql);
-                                DbHelperOleDb.ExecuteSql(deleteTradeImgSql);
                                 DbHelperOleDb.ExecuteSql(deleteTradeImgPubLogSql);
+                                DbHelperOleDb.ExecuteSql(deleteTradeImgPubSql);
                                 DbHelperOleDb.ExecuteSql(deleteImgSql);
                                 DbHelperOleDb.ExecuteSql(deleteHouseTrade);
 
@@ -903,17 +903,17 @@ namespace ClientService
                                 }
 
                                 string ids = _safeIdList(compareRst.Obj);
-                                string deleteLeasePubSql = "delete from T_BZ_HouseLeasePublishLog where CustId=" + CustId + " and LeaId in (" + ids + ")";
-                                string deleteLeaseImgPubSql = "delete from T_BZ_HouseLeasePublish    where  CustId=" + CustId + " and LeaId in (" + ids + ")";
-                                string deleteLeaseImgSql = "delete from T_BZ_HouseLeaseImgPublishLog where CustId=" + CustId + " and LeaId in (" + ids + ")";
-                                string deleteLeaseImgPubLogSql = "delete from T_BZ_HouseLeaseImgPublish where CustId=" + CustId + " and LeaId in (" + ids + ")";
+                                string deleteLeasePubLogSql = "delete from T_BZ_HouseLeasePublishLog where CustId=" + CustId + " and LeaId in (" + ids + ")";
+                                string deleteLeasePubSql = "delete from T_BZ_HouseLeasePublish    where  CustId=" + CustId + " and LeaId in (" + ids + ")";
+                                string deleteLeaseImgPubLogSql = "delete from T_BZ_HouseLeaseImgPublishLog where CustId=" + CustId + " and LeaId in (" + ids + ")";
+                                string deleteLeaseImgPubSql = "delete from T_BZ_HouseLeaseImgPublish where CustId=" + CustId + " and LeaId in (" + ids + ")";
                                 string deleteImgSql = "delete from T_BZ_HouseLeaseImages where CustId=" + CustId + " and LeaId in (" + ids + ")";
                                 string deleteHouseLease = "delete from T_BZ_HouseLease where CustId=" + CustId + " and LeaId in (" + ids + ")";
 
+                                DbHelperOleDb.ExecuteSql(deleteLeasePubLogSql);
                                 DbHelperOleDb.ExecuteSql(deleteLeasePubSql);
-                                DbHelperOleDb.ExecuteSql(deleteLeaseImgPubSql);
-                                DbHelperOleDb.ExecuteSql(deleteLeaseImgSql);
                                 DbHelperOleDb.ExecuteSql(deleteLeaseImgPubLogSql);
+                                DbHelperOleDb.ExecuteSql(deleteLeaseImgPubSql);
                                 DbHelperOleDb.ExecuteSql(deleteImgSql);
                                 DbHelperOleDb.ExecuteSql(deleteHouseLease);
                             }
@@ -941,8 +941,8 @@ namespace ClientService
             try
             {
                 List<string> ress = new List<string>();
-                string sqlSelectTraId = "select TraPubId from T_BZ_HouseTradePublish where CustId=" + CustId;
-                using (OleDbDataReader dr = DbHelperOleDb.ExecuteReader(sqlSelectTraId))
+                string sqlSelectTraPubId = "select TraPubId from T_BZ_HouseTradePublish where CustId=" + CustId;
+                using (OleDbDataReader dr = DbHelperOleDb.ExecuteReader(sqlSelectTraPubId))
                 {
                     if (dr != null)
                     {
@@ -984,12 +984,12 @@ namespace ClientService
                             if (!string.IsNullOrEmpty(compareRst.Obj) && !string.IsNullOrEmpty(compareRst.Obj))
                             {
                                 string ids = _safeIdList(compareRst.Obj);
-                                string deleteTradeImgPubSql = "delete from T_BZ_HouseTradePublishLog where CustId=" + CustId + " and TraPubId in (" + ids + ")";
-                                string deleteTradeImgSql = "delete from T_BZ_HouseTradePublish    where  CustId=" + CustId + " and TraPubId in (" + ids + ")";
+                                string deleteTradePubLogSql = "delete from T_BZ_HouseTradePublishLog where CustId=" + CustId + " and TraPubId in (" + ids + ")";
+                                string deleteTradePubSql = "delete from T_BZ_HouseTradePublish    where  CustId=" + CustId + " and TraPubId in (" + ids + ")";
 
 
-                                DbHelperOleDb.ExecuteSql(deleteTradeImgPubSql);
-                                DbHelperOleDb.ExecuteSql(deleteTradeImgSql);
+                                DbHelperOleDb.ExecuteSql(deleteTradePubLogSql);
+                                DbHelperOleDb.ExecuteSql(deleteTradePubSql);
                             }
                         }
 
@@ -1014,8 +1014,8 @@ namespace ClientService
             try
             {
                 List<string> ress = new List<string>();
-                string sqlSelectTraId = "select LeaPubId from T_BZ_HouseLeasePublish where CustId=" + CustId;
-                using (OleDbDataReader dr = DbHelperOleDb.ExecuteReader(sqlSelectTraId))
+                string sqlSelectLeaPubId = "select LeaPubId from T_BZ_HouseLeasePublish where CustId=" + CustId;
+                using (OleDbDataReader dr = DbHelperOleDb.ExecuteReader(sqlSelectLeaPubId))
                 {
                     if (dr != null)
                     {
@@ -1057,12 +1057,12 @@ namespace ClientService
                             if (!string.IsNullOrEmpty(compareRst.Obj) && !string.IsNullOrEmpty(compareRst.Obj))
                             {
                                 string ids = _safeIdList(compareRst.Obj);
-                                string deleteTradeImgPubSql = "delete from T_BZ_HouseLeasePublish where CustId=" + CustId + " and LeaPubId in (" + ids + ")";
-                                string deleteTradeImgSql = "delete from T_BZ_HouseLeasePublishLog    where  CustId=" + CustId + " and LeaPubId in (" + ids + ")";
+                                string deleteLeasePubSql = "delete from T_BZ_HouseLeasePublish where CustId=" + CustId + " and LeaPubId in (" + ids + ")";
+                                string deleteLeasePubLogSql = "delete from T_BZ_HouseLeasePublishLog    where  CustId=" + CustId + " and LeaPubId in (" + ids + ")";
 
 
-                                DbHelperOleDb.ExecuteSql(deleteTradeImgPubSql);
-                                DbHelperOleDb.ExecuteSql(deleteTradeImgSql);
+                                DbHelperOleDb.ExecuteSql(deleteLeasePubSql);
+                                DbHelperOleDb.ExecuteSql(deleteLeasePubLogSql);
                             }
                         }
 
