@@ -254,7 +254,7 @@ namespace ClientService
 			bool result = false;
 			try
 			{
-				string text2 = "1900-01-01 00:00:00";
+				string maxPubTime = "1900-01-01 00:00:00";
 				int num = 1;
 				long num2 = 1L;
 				string text4 = BasePubs.getTopTradeIds();
@@ -273,7 +273,7 @@ namespace ClientService
 					string text3 = dataTable.Rows[0][0].ToString();
 					if (!string.IsNullOrEmpty(text3))
 					{
-						text2 = text3;
+						maxPubTime = text3;
 					}
 				}
 				List<SearchCondition> conditions = new List<SearchCondition>
@@ -282,7 +282,7 @@ namespace ClientService
 					{
 						Operator = ConditionOperatorType.GreaterThan,
 						PropertyField = "LastPubTime",
-						PropertyValue = text2
+						PropertyValue = maxPubTime
 					}
 				};
 				if (!string.IsNullOrEmpty(text4))
@@ -341,7 +341,7 @@ namespace ClientService
 		public static bool DownHouseLeasePublish(Account acc)
 		{
 			bool result = false;
-			string empty = "1900-01-01 00:00:00";
+			string maxPubTime = "1900-01-01 00:00:00";
 			try
 			{
 				int num = 1;
@@ -362,7 +362,7 @@ namespace ClientService
 					string text3 = dataTable.Rows[0][0].ToString();
 					if (!string.IsNullOrEmpty(text3))
 					{
-						empty = text3;
+						maxPubTime = text3;
 					}
 				}
 				List<SearchCondition> conditions = new List<SearchCondition>
@@ -371,7 +371,7 @@ namespace ClientService
 					{
 						Operator = ConditionOperatorType.GreaterThan,
 						PropertyField = "LastPubTime",
-						PropertyValue = empty
+						PropertyValue = maxPubTime
 					}
 				};
 				if (!string.IsNullOrEmpty(text2))
@@ -490,7 +490,7 @@ namespace ClientService
 			bool result = false;
 			int num = 1;
 			long num2 = 1L;
-			string globolKey = "1900-01-01 00:00:00";
+			string maxPubTime = "1900-01-01 00:00:00";
 			string text = BasePubs.getTopTradeIds();
 			string text2 = string.Empty;
 			if (!string.IsNullOrEmpty(text))
@@ -507,7 +507,7 @@ namespace ClientService
 				string text3 = dataTable.Rows[0][0].ToString();
 				if (!string.IsNullOrEmpty(text3))
 				{
-					globolKey = text3;
+					maxPubTime = text3;
 				}
 			}
 			List<SearchCondition> list = new List<SearchCondition>();
@@ -515,7 +515,7 @@ namespace ClientService
 			{
 				Operator = ConditionOperatorType.GreaterThan,
 				PropertyField = "LastPubTime",
-				PropertyValue = globolKey
+				PropertyValue = maxPubTime
 			};
 			list.Add(item);
 			if (!string.IsNullOrEmpty(text))
@@ -578,7 +578,7 @@ namespace ClientService
 			bool result = false;
 			int num = 1;
 			long num2 = 1L;
-			string globolKey = "1900-01-01 00:00:00";
+			string maxPubTime = "1900-01-01 00:00:00";
 			string text = string.Empty;
 			string text2 = BasePubs.getTopLeaseIds();
 			if (!string.IsNullOrEmpty(text2))
@@ -595,7 +595,7 @@ namespace ClientService
 				string text3 = dataTable.Rows[0][0].ToString();
 				if (!string.IsNullOrEmpty(text3))
 				{
-					globolKey = text3;
+					maxPubTime = text3;
 				}
 			}
 			List<SearchCondition> list = new List<SearchCondition>();
@@ -603,7 +603,7 @@ namespace ClientService
 			{
 				Operator = ConditionOperatorType.GreaterThan,
 				PropertyField = "LastPubTime",
-				PropertyValue = globolKey
+				PropertyValue = maxPubTime
 			};
 			list.Add(item);
 			if (!string.IsNullOrEmpty(text2))
@@ -664,7 +664,7 @@ namespace ClientService
 		public static bool DownHouseTradeImgInfo(Account acc)
 		{
 			bool result = false;
-			string globolKey = "1900-01-01 00:00:00";
+			string maxCreateTime = "1900-01-01 00:00:00";
 			try
 			{
 				string text = BasePubs.getTopTradeIds();
@@ -683,10 +683,10 @@ namespace ClientService
 					string text3 = dataTable.Rows[0][0].ToString();
 					if (!string.IsNullOrEmpty(text3))
 					{
-						globolKey = text3;
+						maxCreateTime = text3;
 					}
 				}
-				int area = 1;
+				int pageIndex = 1;
 				long num = 1L;
 				List<SearchCondition> conditions = new List<SearchCondition>
 				{
@@ -694,7 +694,7 @@ namespace ClientService
 					{
 						Operator = ConditionOperatorType.GreaterThan,
 						PropertyField = "CreateTime",
-						PropertyValue = globolKey
+						PropertyValue = maxCreateTime
 					}
 				};
 				if (!string.IsNullOrEmpty(text))
@@ -709,10 +709,10 @@ namespace ClientService
 				SearchResult<ServerModel.T_BZ_HouseTradeImages> searchResult = null;
 				while (num-- > 0L)
 				{
-					searchResult = Service.HouseService.SelectHouseTradeImgInfo(acc, area, conditions.ToArray());
+					searchResult = Service.HouseService.SelectHouseTradeImgInfo(acc, pageIndex, conditions.ToArray());
 					if (searchResult.OperResult == OperResultEnum.Sucess)
 					{
-						if (area == 1)
+						if (pageIndex == 1)
 						{
 							num = ((searchResult.TotalRecordCount % (long)BasePubs._downDataNum == 0L) ? (searchResult.TotalRecordCount / (long)BasePubs._downDataNum) : (searchResult.TotalRecordCount / (long)BasePubs._downDataNum + 1L));
 							if (num == 1L)
@@ -742,7 +742,7 @@ namespace ClientService
 							t_BZ_HouseTradeImages3.Delete((long)Convert.ToInt32(t_BZ_HouseTradeImages2.TraImgId));
 							t_BZ_HouseTradeImages3.Add(t_BZ_HouseTradeImages2);
 						}
-						area++;
+						pageIndex++;
 						result = true;
 					}
 				}
@@ -758,7 +758,7 @@ namespace ClientService
 		public static bool DownHouseLeaseImgInfo(Account acc)
 		{
 			bool result = false;
-			string globolKey = "1900-01-01 00:00:00";
+			string maxCreateTime = "1900-01-01 00:00:00";
 			try
 			{
 				string text = BasePubs.getTopLeaseIds();
@@ -777,10 +777,10 @@ namespace ClientService
 					string text3 = dataTable.Rows[0][0].ToString();
 					if (!string.IsNullOrEmpty(text3))
 					{
-						globolKey = text3;
+						maxCreateTime = text3;
 					}
 				}
-				int area = 1;
+				int pageIndex = 1;
 				long num = 1L;
 				List<SearchCondition> conditions = new List<SearchCondition>
 				{
@@ -788,7 +788,7 @@ namespace ClientService
 					{
 						Operator = ConditionOperatorType.GreaterThan,
 						PropertyField = "CreateTime",
-						PropertyValue = globolKey
+						PropertyValue = maxCreateTime
 					}
 				};
 				if (!string.IsNullOrEmpty(text))
@@ -803,10 +803,10 @@ namespace ClientService
 				SearchResult<ServerModel.T_BZ_HouseLeaseImages> searchResult = null;
 				while (num-- > 0L)
 				{
-					searchResult = Service.HouseService.SelectHouseLeaseImgInfo(acc, area, conditions.ToArray());
+					searchResult = Service.HouseService.SelectHouseLeaseImgInfo(acc, pageIndex, conditions.ToArray());
 					if (searchResult.OperResult == OperResultEnum.Sucess)
 					{
-						if (area == 1)
+						if (pageIndex == 1)
 						{
 							num = ((searchResult.TotalRecordCount % (long)BasePubs._downDataNum == 0L) ? (searchResult.TotalRecordCount / (long)BasePubs._downDataNum) : (searchResult.TotalRecordCount / (long)BasePubs._downDataNum + 1L));
 							if (num == 1L)
@@ -836,7 +836,7 @@ namespace ClientService
 							t_BZ_HouseLeaseImages3.Delete((long)Convert.ToInt32(t_BZ_HouseLeaseImages2.LeaImgId));
 							t_BZ_HouseLeaseImages3.Add(t_BZ_HouseLeaseImages2);
 						}
-						area++;
+						pageIndex++;
 						result = true;
 					}
 				}
