@@ -302,7 +302,7 @@ namespace ClientService
 					{
 						if (num == 1)
 						{
-							num2 = ((searchResult.TotalRecordCount % (long)BasePubs._downDataNum == 0L) ? (searchResult.TotalRecordCount / (long)BasePubs._downDataNum) : (searchResult.TotalRecordCount / (long)BasePubs._downDataNum + 1L));
+							num2 = ((searchResult.TotalRecordCount % BasePubs._downDataNum == 0L) ? (searchResult.TotalRecordCount / BasePubs._downDataNum) : (searchResult.TotalRecordCount / BasePubs._downDataNum + 1L));
 							if (num2 == 1L)
 							{
 								num2 = 0L;
@@ -395,7 +395,7 @@ namespace ClientService
 						}
 						if (num == 1)
 						{
-							num2 = ((searchResult.TotalRecordCount % (long)BasePubs._downDataNum == 0L) ? (searchResult.TotalRecordCount / (long)BasePubs._downDataNum) : (searchResult.TotalRecordCount / (long)BasePubs._downDataNum + 1L));
+							num2 = ((searchResult.TotalRecordCount % BasePubs._downDataNum == 0L) ? (searchResult.TotalRecordCount / BasePubs._downDataNum) : (searchResult.TotalRecordCount / BasePubs._downDataNum + 1L));
 							if (num2 == 1L)
 							{
 								num2 = 0L;
@@ -537,7 +537,7 @@ namespace ClientService
 					{
 						if (num == 1)
 						{
-							num2 = ((searchResult.TotalRecordCount % (long)BasePubs._downDataNum == 0L) ? (searchResult.TotalRecordCount / (long)BasePubs._downDataNum) : (searchResult.TotalRecordCount / (long)BasePubs._downDataNum + 1L));
+							num2 = ((searchResult.TotalRecordCount % BasePubs._downDataNum == 0L) ? (searchResult.TotalRecordCount / BasePubs._downDataNum) : (searchResult.TotalRecordCount / BasePubs._downDataNum + 1L));
 							if (num2 == 1L)
 							{
 								num2 = 0L;
@@ -625,7 +625,7 @@ namespace ClientService
 					{
 						if (num == 1)
 						{
-							num2 = ((searchResult.TotalRecordCount % (long)BasePubs._downDataNum == 0L) ? (searchResult.TotalRecordCount / (long)BasePubs._downDataNum) : (searchResult.TotalRecordCount / (long)BasePubs._downDataNum + 1L));
+							num2 = ((searchResult.TotalRecordCount % BasePubs._downDataNum == 0L) ? (searchResult.TotalRecordCount / BasePubs._downDataNum) : (searchResult.TotalRecordCount / BasePubs._downDataNum + 1L));
 							if (num2 == 1L)
 							{
 								num2 = 0L;
@@ -714,7 +714,7 @@ namespace ClientService
 					{
 						if (pageIndex == 1)
 						{
-							num = ((searchResult.TotalRecordCount % (long)BasePubs._downDataNum == 0L) ? (searchResult.TotalRecordCount / (long)BasePubs._downDataNum) : (searchResult.TotalRecordCount / (long)BasePubs._downDataNum + 1L));
+							num = ((searchResult.TotalRecordCount % BasePubs._downDataNum == 0L) ? (searchResult.TotalRecordCount / BasePubs._downDataNum) : (searchResult.TotalRecordCount / BasePubs._downDataNum + 1L));
 							if (num == 1L)
 							{
 								num = 0L;
@@ -733,13 +733,13 @@ namespace ClientService
 							t_BZ_HouseTradeImages2.FileName = t_BZ_HouseTradeImages.FileName;
 							t_BZ_HouseTradeImages2.IP = t_BZ_HouseTradeImages.IP;
 							t_BZ_HouseTradeImages2.Path = t_BZ_HouseTradeImages.Path;
-							t_BZ_HouseTradeImages2.RecordStatus = (long)((int)t_BZ_HouseTradeImages.RecordStatus);
+							t_BZ_HouseTradeImages2.RecordStatus = (long)t_BZ_HouseTradeImages.RecordStatus;
 							t_BZ_HouseTradeImages2.Size = t_BZ_HouseTradeImages.Size;
 							t_BZ_HouseTradeImages2.Title = t_BZ_HouseTradeImages.Title;
 							t_BZ_HouseTradeImages2.TraId = t_BZ_HouseTradeImages.TraId;
 							t_BZ_HouseTradeImages2.TraImgId = t_BZ_HouseTradeImages.TraImgId;
 							ClientDAL.T_BZ_HouseTradeImages t_BZ_HouseTradeImages3 = new ClientDAL.T_BZ_HouseTradeImages();
-							t_BZ_HouseTradeImages3.Delete((long)Convert.ToInt32(t_BZ_HouseTradeImages2.TraImgId));
+							t_BZ_HouseTradeImages3.Delete(Convert.ToInt32(t_BZ_HouseTradeImages2.TraImgId));
 							t_BZ_HouseTradeImages3.Add(t_BZ_HouseTradeImages2);
 						}
 						pageIndex++;
@@ -808,7 +808,7 @@ namespace ClientService
 					{
 						if (pageIndex == 1)
 						{
-							num = ((searchResult.TotalRecordCount % (long)BasePubs._downDataNum == 0L) ? (searchResult.TotalRecordCount / (long)BasePubs._downDataNum) : (searchResult.TotalRecordCount / (long)BasePubs._downDataNum + 1L));
+							num = ((searchResult.TotalRecordCount % BasePubs._downDataNum == 0L) ? (searchResult.TotalRecordCount / BasePubs._downDataNum) : (searchResult.TotalRecordCount / BasePubs._downDataNum + 1L));
 							if (num == 1L)
 							{
 								num = 0L;
@@ -827,13 +827,13 @@ namespace ClientService
 							t_BZ_HouseLeaseImages2.FileName = t_BZ_HouseLeaseImages.FileName;
 							t_BZ_HouseLeaseImages2.IP = t_BZ_HouseLeaseImages.IP;
 							t_BZ_HouseLeaseImages2.Path = t_BZ_HouseLeaseImages.Path;
-							t_BZ_HouseLeaseImages2.RecordStatus = (long)((int)t_BZ_HouseLeaseImages.RecordStatus);
+							t_BZ_HouseLeaseImages2.RecordStatus = (long)t_BZ_HouseLeaseImages.RecordStatus;
 							t_BZ_HouseLeaseImages2.Size = t_BZ_HouseLeaseImages.Size;
 							t_BZ_HouseLeaseImages2.Title = t_BZ_HouseLeaseImages.Title;
 							t_BZ_HouseLeaseImages2.LeaId = t_BZ_HouseLeaseImages.LeaId;
 							t_BZ_HouseLeaseImages2.LeaImgId = t_BZ_HouseLeaseImages.LeaImgId;
 							ClientDAL.T_BZ_HouseLeaseImages t_BZ_HouseLeaseImages3 = new ClientDAL.T_BZ_HouseLeaseImages();
-							t_BZ_HouseLeaseImages3.Delete((long)Convert.ToInt32(t_BZ_HouseLeaseImages2.LeaImgId));
+							t_BZ_HouseLeaseImages3.Delete(Convert.ToInt32(t_BZ_HouseLeaseImages2.LeaImgId));
 							t_BZ_HouseLeaseImages3.Add(t_BZ_HouseLeaseImages2);
 						}
 						pageIndex++;
