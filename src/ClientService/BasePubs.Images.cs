@@ -58,12 +58,12 @@ namespace ClientService
 
             if (!string.IsNullOrEmpty(topTraIdList))
             {
-                var traNotInSearch = new SearchCondition();
-                traNotInSearch.Operator = ConditionOperatorType.In;
-                traNotInSearch.PropertyField = "TraId";
-                traNotInSearch.PropertyValue = topTraIdList;
+                var traInSearch = new SearchCondition();
+                traInSearch.Operator = ConditionOperatorType.In;
+                traInSearch.PropertyField = "TraId";
+                traInSearch.PropertyValue = topTraIdList;
 
-                searchCon.Add(traNotInSearch);
+                searchCon.Add(traInSearch);
             }
 
             try
@@ -135,12 +135,12 @@ namespace ClientService
 
             var maxUpdateTime = "1900-01-01 00:00:00";
 
-            var leaId = getTopLeaseIds();
+            var topLeaIdList = getTopLeaseIds();
             string strSql2 = string.Empty;
-            if (!string.IsNullOrEmpty(leaId))
+            if (!string.IsNullOrEmpty(topLeaIdList))
             {
                 strSql2 =
-                    "select Max(CreateTime) from T_BZ_HouseLeaseImages where CustId=" + Customer.CustId + " and LeaId in (" + leaId +
+                    "select Max(CreateTime) from T_BZ_HouseLeaseImages where CustId=" + Customer.CustId + " and LeaId in (" + topLeaIdList +
                     ")";
             }
             else
@@ -168,14 +168,14 @@ namespace ClientService
 
             searchCon.Add(timeSearchCon);
 
-            if (!string.IsNullOrEmpty(leaId))
+            if (!string.IsNullOrEmpty(topLeaIdList))
             {
-                var traNotInSearch = new SearchCondition();
-                traNotInSearch.Operator = ConditionOperatorType.In;
-                traNotInSearch.PropertyField = "LeaId";
-                traNotInSearch.PropertyValue = leaId;
+                var leaInSearch = new SearchCondition();
+                leaInSearch.Operator = ConditionOperatorType.In;
+                leaInSearch.PropertyField = "LeaId";
+                leaInSearch.PropertyValue = topLeaIdList;
 
-                searchCon.Add(traNotInSearch);
+                searchCon.Add(leaInSearch);
             }
 
             try
