@@ -724,7 +724,7 @@ namespace ClientService
                 long maxCount = response.ContentLength;
                 long nowCount = 0;
                 byte[] bArr = new byte[1024];
-                int size = responseStream.Read(bArr, 0, (int)bArr.Length);
+                int size = responseStream.Read(bArr, 0, bArr.Length);
                 while (size > 0)
                 {
                     nowCount = size + nowCount;
@@ -742,7 +742,7 @@ namespace ClientService
                     }
 
                     stream.Write(bArr, 0, size);
-                    size = responseStream.Read(bArr, 0, (int)bArr.Length);
+                    size = responseStream.Read(bArr, 0, bArr.Length);
                 }
                 stream.Close();
                 responseStream.Close();
