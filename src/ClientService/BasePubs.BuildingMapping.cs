@@ -391,7 +391,7 @@ namespace ClientService
         {
             outModel = new ClientModel.T_BZ_CustBuildingMapping_SnatchBuilding();
             bool hava = false;
-            bool server = false;
+            bool isExpired = false;
             string strSql = @"select top 1 Id,CustId,SiteId,RegionCode,BuildingId,SiteBuildingId,SiteBuildingName,SiteBuildingAddress,Source,InsertTime,LastModify,RecordStates,Remark,SupplyTime from T_BZ_BuildingMapping where BuildingId=" + clientModel.BuildingId + " and SiteId=" + clientModel.SiteId;
             try
             {
@@ -400,7 +400,7 @@ namespace ClientService
                 outModel.SiteId = clientModel.SiteId;
                 if (resSet != null && resSet.Rows.Count > 0)
                 {
-                    int itt = 0;
+                    int recordStates = 0;
 
                     if (resSet.Rows[0]["Source"].ToString() != "")
                     {
@@ -412,14 +412,14 @@ namespace ClientService
                     }
                     if (resSet.Rows[0]["RecordStates"].ToString() != "")
                     {
-                        itt = int.Parse(resSet.Rows[0]["RecordStates"].ToString());
+                        recordStates = int.Parse(resSet.Rows[0]["RecordStates"].ToString());
                     }
 
-                    server = ComparaCurrentServerTime(outModel.SupplyTime);
-                    if (!server)
+                    isExpired = ComparaCurrentServerTime(outModel.SupplyTime);
+                    if (!isExpired)
                     {
                         //1表示有效数据
-                        if (itt == 1)
+                        if (recordStates == 1)
                         {
                             hava = true;
                         }
