@@ -78,16 +78,16 @@ namespace ClientService
                     sll.Add(sc2);
                 }
 
-                SearchResult<ServerModel.T_BZ_HouseLeaseImgPublish> dTradeImgs = null;
+                SearchResult<ServerModel.T_BZ_HouseLeaseImgPublish> dLeaseImgs = null;
                 while (times-- > 0)
                 {
-                    dTradeImgs = ClientService.Service.HouseService.SelectHouseLeaseImgPublish(acc, itemStart, sll.ToArray());
+                    dLeaseImgs = ClientService.Service.HouseService.SelectHouseLeaseImgPublish(acc, itemStart, sll.ToArray());
                     //服务器查询成功
-                    if (dTradeImgs.OperResult == OperResultEnum.Success)
+                    if (dLeaseImgs.OperResult == OperResultEnum.Success)
                     {
                         if (itemStart == 1)
                         {
-                            times = (dTradeImgs.TotalRecordCount % _downDataNum == 0) ? dTradeImgs.TotalRecordCount / _downDataNum : dTradeImgs.TotalRecordCount / _downDataNum + 1;
+                            times = (dLeaseImgs.TotalRecordCount % _downDataNum == 0) ? dLeaseImgs.TotalRecordCount / _downDataNum : dLeaseImgs.TotalRecordCount / _downDataNum + 1;
                             if (times == 1)
                             {
                                 times = 0;
@@ -98,7 +98,7 @@ namespace ClientService
                             }
                         }
                         int saveCount = 0;
-                        foreach (var item in dTradeImgs.Items)
+                        foreach (var item in dLeaseImgs.Items)
                         {
                             ClientModel.T_BZ_HouseLeaseImgPublish m = new ClientModel.T_BZ_HouseLeaseImgPublish();
 
@@ -274,18 +274,18 @@ namespace ClientService
                 cod2.PropertyValue = topleaids;
                 lst.Add(cod2);
             }
-            SearchResult<ServerModel.T_BZ_HouseLeaseImgPublish> dTradeImgs = null;
+            SearchResult<ServerModel.T_BZ_HouseLeaseImgPublish> dLeaseImgs = null;
             try
             {
                 while (times-- > 0)
                 {
-                    dTradeImgs = ClientService.Service.HouseService.SelectTopHouseLeaseImgPublish(acc, itemStart, lst.ToArray());
+                    dLeaseImgs = ClientService.Service.HouseService.SelectTopHouseLeaseImgPublish(acc, itemStart, lst.ToArray());
                     //服务器查询成功
-                    if (dTradeImgs.OperResult == OperResultEnum.Success)
+                    if (dLeaseImgs.OperResult == OperResultEnum.Success)
                     {
                         if (itemStart == 1)
                         {
-                            times = (dTradeImgs.TotalRecordCount % _downDataNum == 0) ? dTradeImgs.TotalRecordCount / _downDataNum : dTradeImgs.TotalRecordCount / _downDataNum + 1;
+                            times = (dLeaseImgs.TotalRecordCount % _downDataNum == 0) ? dLeaseImgs.TotalRecordCount / _downDataNum : dLeaseImgs.TotalRecordCount / _downDataNum + 1;
                             if (times == 1)
                             {
                                 times = 0;
@@ -296,7 +296,7 @@ namespace ClientService
                             }
                         }
                         int saveCount = 0;
-                        foreach (ServerModel.T_BZ_HouseLeaseImgPublish item in dTradeImgs.Items)
+                        foreach (ServerModel.T_BZ_HouseLeaseImgPublish item in dLeaseImgs.Items)
                         {
                             ClientModel.T_BZ_HouseLeaseImgPublish info = new ClientModel.T_BZ_HouseLeaseImgPublish();
                             info.CustId = item.CustId;
