@@ -13,23 +13,23 @@ namespace ClientService
 		{
 			bool result = false;
 			int num = 1;
-			string text = "1900-01-01 00:00:00";
-			string text2 = "select Max(LastModify) from T_BZ_HouseTrade where  CustId=" + BasePubs.Customer.CustId;
-			DataTable dataTable = DbHelperOleDb.GetDataTable(text2);
-			string text3 = "";
+			string maxLastModify = "1900-01-01 00:00:00";
+			string maxSql = "select Max(LastModify) from T_BZ_HouseTrade where  CustId=" + BasePubs.Customer.CustId;
+			DataTable dataTable = DbHelperOleDb.GetDataTable(maxSql);
+			string minLastModify = "";
 			if (dataTable != null && dataTable.Rows.Count > 0)
 			{
-				string text4 = dataTable.Rows[0][0].ToString();
-				if (!string.IsNullOrEmpty(text4))
+				string val = dataTable.Rows[0][0].ToString();
+				if (!string.IsNullOrEmpty(val))
 				{
-					text = text4;
+					maxLastModify = val;
 				}
 			}
 			SearchCondition item = new SearchCondition
 			{
 				Operator = ConditionOperatorType.GreaterThan,
 				PropertyField = "LastModify",
-				PropertyValue = text
+				PropertyValue = maxLastModify
 			};
 			try
 			{
@@ -66,13 +66,13 @@ namespace ClientService
 						t_BZ_HouseTrade2.Remark = t_BZ_HouseTrade.Remark;
 						t_BZ_HouseTrade2.RoomCount = t_BZ_HouseTrade.RoomCount;
 						t_BZ_HouseTrade2.Terrace = t_BZ_HouseTrade.Terrace;
-						if ((text3 ?? "") == "")
+						if ((minLastModify ?? "") == "")
 						{
-							text3 = t_BZ_HouseTrade2.LastModify;
+							minLastModify = t_BZ_HouseTrade2.LastModify;
 						}
-						else if (DateTime.Parse(text3) > DateTime.Parse(t_BZ_HouseTrade2.LastModify))
+						else if (DateTime.Parse(minLastModify) > DateTime.Parse(t_BZ_HouseTrade2.LastModify))
 						{
-							text3 = t_BZ_HouseTrade2.LastModify;
+							minLastModify = t_BZ_HouseTrade2.LastModify;
 						}
 						if (t_BZ_HouseTrade.CooperationContent == null)
 						{
@@ -112,10 +112,10 @@ namespace ClientService
 						t_BZ_HouseTrade3.Add(t_BZ_HouseTrade2);
 					}
 					result = true;
-					if (!string.IsNullOrEmpty(text3))
+					if (!string.IsNullOrEmpty(minLastModify))
 					{
 						string globolKey = BasePubs.Customer.UserName + "HouseTradeTime";
-						BasePubs.SetGlobol(globolKey, text3);
+						BasePubs.SetGlobol(globolKey, minLastModify);
 					}
 				}
 				return result;
@@ -131,23 +131,23 @@ namespace ClientService
 		{
 			bool result = false;
 			int num = 1;
-			string text = "1900-01-01 00:00:00";
-			string text2 = "select Max(LastModify) from T_BZ_HouseLease where  CustId=" + BasePubs.Customer.CustId;
-			string text3 = "";
-			DataTable dataTable = DbHelperOleDb.GetDataTable(text2);
+			string maxLastModify = "1900-01-01 00:00:00";
+			string maxSql = "select Max(LastModify) from T_BZ_HouseLease where  CustId=" + BasePubs.Customer.CustId;
+			string minLastModify = "";
+			DataTable dataTable = DbHelperOleDb.GetDataTable(maxSql);
 			if (dataTable != null && dataTable.Rows.Count > 0)
 			{
-				string text4 = dataTable.Rows[0][0].ToString();
-				if (!string.IsNullOrEmpty(text4))
+				string val = dataTable.Rows[0][0].ToString();
+				if (!string.IsNullOrEmpty(val))
 				{
-					text = text4;
+					maxLastModify = val;
 				}
 			}
 			SearchCondition item = new SearchCondition
 			{
 				Operator = ConditionOperatorType.GreaterThan,
 				PropertyField = "LastModify",
-				PropertyValue = text
+				PropertyValue = maxLastModify
 			};
 			try
 			{
@@ -195,13 +195,13 @@ namespace ClientService
 						t_BZ_HouseLease2.Remark = t_BZ_HouseLease.Remark;
 						t_BZ_HouseLease2.RoomCount = t_BZ_HouseLease.RoomCount;
 						t_BZ_HouseLease2.Terrace = t_BZ_HouseLease.Terrace;
-						if ((text3 ?? "") == "")
+						if ((minLastModify ?? "") == "")
 						{
-							text3 = t_BZ_HouseLease2.LastModify;
+							minLastModify = t_BZ_HouseLease2.LastModify;
 						}
-						else if (DateTime.Parse(text3) > DateTime.Parse(t_BZ_HouseLease2.LastModify))
+						else if (DateTime.Parse(minLastModify) > DateTime.Parse(t_BZ_HouseLease2.LastModify))
 						{
-							text3 = t_BZ_HouseLease2.LastModify;
+							minLastModify = t_BZ_HouseLease2.LastModify;
 						}
 						if (t_BZ_HouseLease.CooperationContent == null)
 						{
@@ -234,10 +234,10 @@ namespace ClientService
 						t_BZ_HouseLease3.Add(t_BZ_HouseLease2);
 					}
 					result = true;
-					if (!string.IsNullOrEmpty(text3))
+					if (!string.IsNullOrEmpty(minLastModify))
 					{
 						string globolKey = BasePubs.Customer.UserName + "HouseLeaseTime";
-						BasePubs.SetGlobol(globolKey, text3);
+						BasePubs.SetGlobol(globolKey, minLastModify);
 					}
 				}
 				return result;
