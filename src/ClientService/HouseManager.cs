@@ -1689,7 +1689,6 @@ namespace ClientService
         }
         public static void HouseLeasePublishLogAdd2(Account account, ServerModel.T_BZ_HouseLeasePublishLog[] houseLeasePublish)
         {
-            OperatorResult<bool> _OperatorResult = new OperatorResult<bool>();
             try
             {
                 foreach (ServerModel.T_BZ_HouseLeasePublishLog log in houseLeasePublish)
@@ -1713,7 +1712,6 @@ namespace ClientService
         #region 房屋买卖发布记录日志
         public static void HouseTradePublishLogAdd2(Account account, ServerModel.T_BZ_HouseTradePublishLog[] houseTradePublish)
         {
-            OperatorResult<bool> _OperatorResult = new OperatorResult<bool>();
             try
             {
                 foreach (ServerModel.T_BZ_HouseTradePublishLog log in houseTradePublish)
@@ -1777,7 +1775,7 @@ namespace ClientService
                         m.DataSize = plog.DataSize;
                         m.LeaId = HouseId;
                         m.LeaImgId = plog.LeaImgId;
-                        m.LeaPubId = rr.Obj; ;
+                        m.LeaPubId = rr.Obj;
                         m.Message = plog.Message;
                         m.PubTime = plog.PubTime;
                         m.PubType = plog.PubType;
@@ -2273,8 +2271,7 @@ namespace ClientService
                 {
                     Service.GetServiceAddressFromMaster(account);
                 }
-                var ret = ClientService.Service.HouseService.DownTradeImages(account, pageIndex, search);
-                _result = ret;
+                _result = ClientService.Service.HouseService.DownTradeImages(account, pageIndex, search);
             }
             catch (Exception e)
             {
@@ -2293,8 +2290,7 @@ namespace ClientService
                 {
                     Service.GetServiceAddressFromMaster(account);
                 }
-                var ret = ClientService.Service.BaseService.GetAccountInfo(account);
-                _result = ret;
+                _result = ClientService.Service.BaseService.GetAccountInfo(account);
             }
             catch (Exception e)
             {
