@@ -1811,15 +1811,15 @@ namespace ClientService
         }
         #endregion
         #region 插入楼盘匹配
-        public static void InsertBuildingMatchingLogAdd(Account asscunt, ServerModel.T_BZ_BuildingMatchingLog[] BuildingMatchingLog)
+        public static void InsertBuildingMatchingLogAdd(Account account, ServerModel.T_BZ_BuildingMatchingLog[] BuildingMatchingLog)
         {
             try
             {
                 if (Service.HouseService == null)
                 {
-                    Service.GetServiceAddressFromMaster(asscunt);
+                    Service.GetServiceAddressFromMaster(account);
                 }
-                var oor = Service.HouseService.InsertbuildingMatchingLog(asscunt, BuildingMatchingLog);
+                var oor = Service.HouseService.InsertbuildingMatchingLog(account, BuildingMatchingLog);
                 if (oor != null)
                 {
                     string errMsg = "";
@@ -2185,14 +2185,14 @@ namespace ClientService
         }
         public static bool SelectThereHouseStat(Account account, long HouseId)
         {
-            bool succee = false;
+            bool result = false;
             try
             {
                 if (ClientService.Service.HouseService == null)
                 {
                     Service.GetServiceAddressFromMaster(account);
                 }
-                succee = ClientService.Service.HouseService.SelectThereHouseStat(account, HouseId);
+                result = ClientService.Service.HouseService.SelectThereHouseStat(account, HouseId);
 
             }
             catch (Exception e)
@@ -2200,19 +2200,19 @@ namespace ClientService
                 Functions.WriteErrorLog(e.ToString());
 
             }
-            return succee;
+            return result;
         }
 
         public static int SeleteDownHouseStat(Account account)
         {
-            int succee = 0;
+            int result = 0;
             try
             {
                 if (ClientService.Service.HouseService == null)
                 {
                     Service.GetServiceAddressFromMaster(account);
                 }
-                succee = ClientService.Service.HouseService.SeleteDownHouseStat(account);
+                result = ClientService.Service.HouseService.SeleteDownHouseStat(account);
 
             }
             catch (Exception e)
@@ -2220,7 +2220,7 @@ namespace ClientService
                 Functions.WriteErrorLog(e.ToString());
 
             }
-            return succee;
+            return result;
         }
         #endregion
         #region 房源特色统计
