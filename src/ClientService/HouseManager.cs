@@ -791,17 +791,17 @@ namespace ClientService
                 foreach (RowResult<long> rr in r.Items)
                 {
                     bool t = false;
-                    ServerModel.T_BZ_HouseLeasePublish img = houseLeasePublish[count];
+                    ServerModel.T_BZ_HouseLeasePublish pub = houseLeasePublish[count];
                     if (rr.OperResult == OperResultEnum.Success)
                     {
                         t = true;
                         ClientModel.T_BZ_HouseLeasePublish m = new ClientModel.T_BZ_HouseLeasePublish();
-                        m.CustId = img.CustId;
-                        m.LeaId = img.LeaId;
+                        m.CustId = pub.CustId;
+                        m.LeaId = pub.LeaId;
                         m.LeaPubId = rr.Obj;
-                        m.SiteId = img.SiteId;
-                        m.TargetId = img.TargetId;
-                        m.LastPubTime = img.LastPubTime.ToString("yyyy-MM-dd HH:mm:ss.fff");
+                        m.SiteId = pub.SiteId;
+                        m.TargetId = pub.TargetId;
+                        m.LastPubTime = pub.LastPubTime.ToString("yyyy-MM-dd HH:mm:ss.fff");
                         ClientDAL.T_BZ_HouseLeasePublish Da = new ClientDAL.T_BZ_HouseLeasePublish();
                         Da.Add(m);
                         count++;
@@ -846,18 +846,18 @@ namespace ClientService
                 _OperatorResult.Items = new List<RowResult<bool>>();
                 foreach (RowResult<long> rr in r.Items)
                 {
-                    ServerModel.T_BZ_HouseTradePublish img = houseTradePublish[count];
+                    ServerModel.T_BZ_HouseTradePublish pub = houseTradePublish[count];
                     bool t = false;
                     if (rr.OperResult == OperResultEnum.Success)
                     {
                         t = true;
                         ClientModel.T_BZ_HouseTradePublish m = new ClientModel.T_BZ_HouseTradePublish();
-                        m.CustId = img.CustId;
-                        m.TraId = img.TraId;
+                        m.CustId = pub.CustId;
+                        m.TraId = pub.TraId;
                         m.TraPubId = rr.Obj;
-                        m.SiteId = img.SiteId;
-                        m.TargetId = img.TargetId;
-                        m.LastPubTime = img.LastPubTime.ToString("yyyy-MM-dd HH:mm:ss.fff");
+                        m.SiteId = pub.SiteId;
+                        m.TargetId = pub.TargetId;
+                        m.LastPubTime = pub.LastPubTime.ToString("yyyy-MM-dd HH:mm:ss.fff");
                         ClientDAL.T_BZ_HouseTradePublish Da = new ClientDAL.T_BZ_HouseTradePublish();
                         Da.Add(m);
                         count++;
@@ -1025,13 +1025,13 @@ namespace ClientService
                 string sql;
                 foreach (RowResult<bool> rr in _OperatorResult.Items)
                 {
-                    long t = leasePubIds[i];
+                    long leasePubId = leasePubIds[i];
                     if (rr.OperResult == OperResultEnum.Success)
                     {
                         ClientDAL.T_BZ_HouseLeasePublish HouseLeasePublishBll = new ClientDAL.T_BZ_HouseLeasePublish();
 
 
-                        ClientModel.T_BZ_HouseLeasePublish hlp = HouseLeasePublishBll.GetModel((int)t);
+                        ClientModel.T_BZ_HouseLeasePublish hlp = HouseLeasePublishBll.GetModel((int)leasePubId);
 
                         if (null != hlp)
                         {
@@ -1118,12 +1118,12 @@ namespace ClientService
                 string sql;
                 foreach (RowResult<bool> rr in _OperatorResult.Items)
                 {
-                    long t = tradePubIds[i];
+                    long tradePubId = tradePubIds[i];
                     if (rr.OperResult == OperResultEnum.Success)
                     {
                         ClientDAL.T_BZ_HouseTradePublish HouseTradePublishBll = new ClientDAL.T_BZ_HouseTradePublish();
 
-                        ClientModel.T_BZ_HouseTradePublish hmp = HouseTradePublishBll.GetModel((int)t);
+                        ClientModel.T_BZ_HouseTradePublish hmp = HouseTradePublishBll.GetModel((int)tradePubId);
 
                         if (null != hmp)
                         {
@@ -1205,11 +1205,11 @@ namespace ClientService
                 int i = 0;
                 foreach (RowResult<bool> rr in _OperatorResult.Items)
                 {
-                    long t = leaseImgsPubIds[i];
+                    long leaseImgPubId = leaseImgsPubIds[i];
                     if (rr.OperResult == OperResultEnum.Success)
                     {
                         ClientDAL.T_BZ_HouseLeaseImgPublish HouseLeaseImgPublishBll = new ClientDAL.T_BZ_HouseLeaseImgPublish();
-                        HouseLeaseImgPublishBll.Delete((int)t);
+                        HouseLeaseImgPublishBll.Delete((int)leaseImgPubId);
                     }
                     i++;
                 }
@@ -1244,10 +1244,10 @@ namespace ClientService
                 string sqlDeleteLeaseImgPub = "";
                 foreach (RowResult<bool> rr in _OperatorResult.Items)
                 {
-                    HouseImgPub t = leaseImgPubs[i];
+                    HouseImgPub imgPub = leaseImgPubs[i];
                     if (rr.OperResult == OperResultEnum.Success)
                     {
-                        sqlDeleteLeaseImgPub = string.Format(" delete from T_BZ_HouseLeaseImgPublish where LeaImgId={0} and SiteId={1} ", t.ImgId, t.SiteId);
+                        sqlDeleteLeaseImgPub = string.Format(" delete from T_BZ_HouseLeaseImgPublish where LeaImgId={0} and SiteId={1} ", imgPub.ImgId, imgPub.SiteId);
                         DbHelperOleDb.ExecuteSql(sqlDeleteLeaseImgPub);
                     }
                     i++;
@@ -1279,11 +1279,11 @@ namespace ClientService
                 int i = 0;
                 foreach (RowResult<bool> rr in _OperatorResult.Items)
                 {
-                    long t = tradeImgsPubIds[i];
+                    long tradeImgPubId = tradeImgsPubIds[i];
                     if (rr.OperResult == OperResultEnum.Success)
                     {
                         ClientDAL.T_BZ_HouseTradeImgPublish HouseTradeImgPublishBll = new ClientDAL.T_BZ_HouseTradeImgPublish();
-                        HouseTradeImgPublishBll.Delete((int)t);
+                        HouseTradeImgPublishBll.Delete((int)tradeImgPubId);
                     }
                     i++;
                 }
@@ -1318,10 +1318,10 @@ namespace ClientService
                 string sqlDeleteTradeImgPub = "";
                 foreach (RowResult<bool> rr in _OperatorResult.Items)
                 {
-                    HouseImgPub t = tradeImgPubs[i];
+                    HouseImgPub imgPub = tradeImgPubs[i];
                     if (rr.OperResult == OperResultEnum.Success)
                     {
-                        sqlDeleteTradeImgPub = string.Format(" delete from T_BZ_HouseTradeImgPublish where TraImgId={0} and SiteId={1} ", t.ImgId, t.SiteId);
+                        sqlDeleteTradeImgPub = string.Format(" delete from T_BZ_HouseTradeImgPublish where TraImgId={0} and SiteId={1} ", imgPub.ImgId, imgPub.SiteId);
                         DbHelperOleDb.ExecuteSql(sqlDeleteTradeImgPub);
                     }
                     i++;
@@ -1353,10 +1353,10 @@ namespace ClientService
                 int i = 0;
                 foreach (RowResult<bool> rr in _OperatorResult.Items)
                 {
-                    long t = leasePubIds[i];
+                    long leasePubId = leasePubIds[i];
                     if (rr.OperResult == OperResultEnum.Success)
                     {
-                        string sql = @"Update T_BZ_HouseLeaseImgPublish set LastPubTime='" + DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss.fff") + "' where LeaPubId=" + t;
+                        string sql = @"Update T_BZ_HouseLeaseImgPublish set LastPubTime='" + DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss.fff") + "' where LeaPubId=" + leasePubId;
                         DbHelperOleDb.ExecuteSql(sql);
                     }
                     i++;
@@ -1426,10 +1426,10 @@ namespace ClientService
                 int i = 0;
                 foreach (RowResult<bool> rr in _OperatorResult.Items)
                 {
-                    long t = tradePubIds[i];
+                    long tradePubId = tradePubIds[i];
                     if (rr.OperResult == OperResultEnum.Success)
                     {
-                        string sql = @" Update T_BZ_HouseTradeImgPublish set LastPubTime='" + DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss.fff") + "' where TraPubId=" + t;
+                        string sql = @" Update T_BZ_HouseTradeImgPublish set LastPubTime='" + DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss.fff") + "' where TraPubId=" + tradePubId;
                         DbHelperOleDb.ExecuteSql(sql);
                     }
                     i++;
