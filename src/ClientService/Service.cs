@@ -127,9 +127,7 @@ namespace ClientService
                 IpAddress = "www.talnelio.example";
             }
             string url = string.Format("net.tcp://{0}:8001/MasterService", IpAddress);
-            var proxy = ClientProxyFactory.CreateForDefault<IServerService.IMasterService>(url, bindType);
-
-            return proxy;
+            return ClientProxyFactory.CreateForDefault<IServerService.IMasterService>(url, bindType);
         }
 
         [Obsolete("此方法已禁用")]
@@ -140,9 +138,7 @@ namespace ClientService
             {
                 url = "net.tcp://203.0.113.10:8008/MasterService";
             }
-            var proxy = ClientProxyFactory.CreateForDefault<IServerService.IMasterService>(url, bindType);
-
-            return proxy;
+            return ClientProxyFactory.CreateForDefault<IServerService.IMasterService>(url, bindType);
         }
 
         /// <summary>
@@ -151,8 +147,7 @@ namespace ClientService
         /// <returns></returns>
         public static IServerService.IBaseService CreateBaseService(string url)
         {
-            var service = ClientProxyFactory.CreateForDefault<IServerService.IBaseService>(url, bindType);
-            return service;
+            return ClientProxyFactory.CreateForDefault<IServerService.IBaseService>(url, bindType);
         }
 
         /// <summary>
@@ -161,8 +156,7 @@ namespace ClientService
         /// <returns></returns>
         public static IServerService.IHouseService CreateHouseService(string url)
         {
-            var service = ClientProxyFactory.CreateForDefault<IServerService.IHouseService>(url, bindType);
-            return service;
+            return ClientProxyFactory.CreateForDefault<IServerService.IHouseService>(url, bindType);
         }
 
         /// <summary>
@@ -171,8 +165,7 @@ namespace ClientService
         /// <returns></returns>
         public static ISiteService CreateSiteService(string url)
         {
-            var service = ClientProxyFactory.CreateForDefault<IServerService.ISiteService>(url, bindType);
-            return service;
+            return ClientProxyFactory.CreateForDefault<IServerService.ISiteService>(url, bindType);
         }
 
         /// <summary>
