@@ -242,14 +242,14 @@ namespace ClientService
                                     //保存到本地
                                     if (img[i].ArrayOfHouseLeaseImgs[j].Imgs.Length > 0)
                                     {
-                                        string d1 = Path.Combine(img[i].ArrayOfHouseLeaseImgs[j].HouseLeaseImgs.Path, img[i].ArrayOfHouseLeaseImgs[j].HouseLeaseImgs.FileName);
-                                        string d2 = Path.Combine(Application.StartupPath, d1);
-                                        string dir = Path.GetDirectoryName(d2);
+                                        string relativePath = Path.Combine(img[i].ArrayOfHouseLeaseImgs[j].HouseLeaseImgs.Path, img[i].ArrayOfHouseLeaseImgs[j].HouseLeaseImgs.FileName);
+                                        string fullPath = Path.Combine(Application.StartupPath, relativePath);
+                                        string dir = Path.GetDirectoryName(fullPath);
                                         if (!Directory.Exists(dir))
                                         {
                                             Directory.CreateDirectory(dir);
                                         }
-                                        using (FileStream fs = new FileStream(d2, FileMode.OpenOrCreate, FileAccess.ReadWrite))
+                                        using (FileStream fs = new FileStream(fullPath, FileMode.OpenOrCreate, FileAccess.ReadWrite))
                                         {
                                             using (BinaryWriter bw = new BinaryWriter(fs))
                                             {
@@ -364,14 +364,14 @@ namespace ClientService
                                     //保存到本地
                                     if (img[i].ArrayOfHouseTradeImgs[j].Imgs.Length > 0)
                                     {
-                                        string d1 = Path.Combine(img[i].ArrayOfHouseTradeImgs[j].HouseTradeImgs.Path, img[i].ArrayOfHouseTradeImgs[j].HouseTradeImgs.FileName);
-                                        string d2 = Path.Combine(Application.StartupPath, d1);
-                                        string dir = Path.GetDirectoryName(d2);
+                                        string relativePath = Path.Combine(img[i].ArrayOfHouseTradeImgs[j].HouseTradeImgs.Path, img[i].ArrayOfHouseTradeImgs[j].HouseTradeImgs.FileName);
+                                        string fullPath = Path.Combine(Application.StartupPath, relativePath);
+                                        string dir = Path.GetDirectoryName(fullPath);
                                         if (!Directory.Exists(dir))
                                         {
                                             Directory.CreateDirectory(dir);
                                         }
-                                        using (FileStream fs = new FileStream(d2, FileMode.OpenOrCreate, FileAccess.ReadWrite))
+                                        using (FileStream fs = new FileStream(fullPath, FileMode.OpenOrCreate, FileAccess.ReadWrite))
                                         {
                                             using (BinaryWriter bw = new BinaryWriter(fs))
                                             {
@@ -605,16 +605,16 @@ namespace ClientService
                         Da.Add(m);
                         if (img.Imgs.Length > 0)
                         {
-                            string d1 = Path.Combine(img.HouseLeaseImgs.Path, img.HouseLeaseImgs.FileName);
-                            string d2 = Path.Combine(Application.StartupPath, d1);
-                            string dir = Path.GetDirectoryName(d2);
+                            string relativePath = Path.Combine(img.HouseLeaseImgs.Path, img.HouseLeaseImgs.FileName);
+                            string fullPath = Path.Combine(Application.StartupPath, relativePath);
+                            string dir = Path.GetDirectoryName(fullPath);
                             if (!Directory.Exists(dir))
                             {
                                 Directory.CreateDirectory(dir);
                             }
                             MemoryStream ms = new MemoryStream(img.Imgs);
                             Image imgPhoto = Image.FromStream(ms);
-                            imgPhoto.Save(d2, ImageFormat.Jpeg);
+                            imgPhoto.Save(fullPath, ImageFormat.Jpeg);
                             ms.Close();
                         }
                         count++;
@@ -686,16 +686,16 @@ namespace ClientService
                         Da.Add(m);
                         if (img.Imgs.Length > 0)
                         {
-                            string d1 = Path.Combine(img.HouseTradeImgs.Path, img.HouseTradeImgs.FileName);
-                            string d2 = Path.Combine(Application.StartupPath, d1);
-                            string dir = Path.GetDirectoryName(d2);
+                            string relativePath = Path.Combine(img.HouseTradeImgs.Path, img.HouseTradeImgs.FileName);
+                            string fullPath = Path.Combine(Application.StartupPath, relativePath);
+                            string dir = Path.GetDirectoryName(fullPath);
                             if (!Directory.Exists(dir))
                             {
                                 Directory.CreateDirectory(dir);
                             }
                             MemoryStream ms = new MemoryStream(img.Imgs);
                             Image imgPhoto = Image.FromStream(ms);
-                            imgPhoto.Save(d2, ImageFormat.Jpeg);
+                            imgPhoto.Save(fullPath, ImageFormat.Jpeg);
                             ms.Close();
                         }
                         count++;
