@@ -1,1082 +1,1031 @@
 using System;
-using System.Data;
-using System.Data.OleDb;
+using System.Text;
 using System.Collections.Generic;
 
-using System.Xml;
-using System.IO;
-
-
-using ClientModel;
-using System.Net;
-using ClientDAL;
-
-using PubFunction;
 using System.Windows.Forms;
-using ClientService.Service;
-using IServerService;
+using System.Net.Sockets;
+
+using System.Reflection.Emit;
+
+using System.Data;
+using System.Drawing.Imaging;
+using System.IO;
+using System.Security.Cryptography;
+using System.Threading;
 using ServerModel;
+using ClientModel;
+using System.Runtime.InteropServices;
+using ClientDAL;
+using PubFunction;
+using IServerService;
 namespace ClientService
 {
     public static partial class BasePubs
     {
+        #region 下载
 
-        #region 同步楼盘图片
+        private static int _downDataNum = 200;
+
+
+		private static int _downImgDataNum = 20;
+
+        #endregion
+
+		[DllImport("Iphlpapi.dll", EntryPoint = "SendARP")]
+		static extern int SendARP(Int32 dest, Int32 host, ref Int32 mac, ref Int32 length);
+
+		[DllImport("Ws2_32.dll", EntryPoint = "inet_addr")]
+		static extern int inet_addr(string ip);
+
+		  
+
+
+        // 调用后台wininet.dll打开控制
+        [System.Runtime.InteropServices.DllImport("wininet.dll",
+         SetLastError = true, CharSet = CharSet.Auto)]
+        public static extern bool InternetGetCookie(
+        string lpszUrlName, string lpszCookieName,
+        StringBuilder lpszCookieData, ref int lpdwSize);
+
+
+
+
+        [System.Runtime.InteropServices.DllImport("wininet.dll",
+        SetLastError = true, CharSet = CharSet.Auto)]
+        public static extern bool InternetSetCookie(
+        string lpszUrlName, string lbszCookieName, string lpszCookieData);
+
+
+
+
+        private static string _clientIpAddr = "";
+
+        public static string cook = "";
+
+        public static string Version = "1.04";
+
+        public static string HelpUrl = "";
+        //
+
+        public static bool IsDownLease = false;
+        public static bool IsDownTrade = false;
+
+        public static bool IsSyb = false;
+        public static string sitename = "";
+
+        public static int Pageindex = 0;
+
+        public static bool MsgStatus = false;
+        #region 对象
+        #region 版本对象
+        private static Ver _ver = null;
+        /// <summary>
+        /// 发布系统版本
+        /// </summary>
+        public static Ver Ver
+        {
+            get
+            {
+                if (_ver == null)
+                {
+                    _ver = GetVer();
+                }
+                return _ver;
+            }
+        }
+
+        private static Ver _relaseVer = null;
+
+        private static Ver _nativeRelaseVer = null;
 
         /// <summary>
-        /// 同步最近租房图片成功信息
+        /// 发布器依赖文件的版本
         /// </summary>
-        /// <param name="acc"></param>
-        /// <returns></returns>
-        public static bool DownHouseLeaseImgPublish(Account acc)
+        public static Ver RelaseVer
         {
-            bool result = false;
-            string maxPublishTime = "1900-01-01 00:00:00";
-            try
+            get
             {
-                string topLeaIds = getTopLeaseIds();
-                string maxPublishTimeSql = string.Empty;
-
-                if (!string.IsNullOrEmpty(topLeaIds))
+                if (_relaseVer == null)
                 {
-                    maxPublishTimeSql = "select Max(PubTime) from T_BZ_HouseLeaseImgPublish where CustId=" + CustId + " and LeaId not in (" + topLeaIds + ")";
+                    _relaseVer = GetReleaseVer();
                 }
-                else
-                {
-                    maxPublishTimeSql = "select Max(PubTime) from T_BZ_HouseLeaseImgPublish where CustId=" + CustId;
-                }
-
-                DataTable lastDt = DbHelperOleDb.GetDataTable(maxPublishTimeSql ?? "");
-
-                if (lastDt != null && lastDt.Rows.Count > 0)
-                {
-                    //查询最后一条的发布时间
-                    string lastPubishTime = lastDt.Rows[0][0].ToString();
-                    if (!string.IsNullOrEmpty(lastPubishTime))
-                    {
-                        maxPublishTime = lastPubishTime;
-                    }
-                }
-
-                int itemStart = 1;
-                long times = 1;
-
-                List<SearchCondition> sll = new List<SearchCondition>();
-                SearchCondition sc = new SearchCondition();
-                sc.Operator = ConditionOperatorType.小于;
-                sc.PropertyField = "PubTime";
-                sc.PropertyValue = maxPublishTime;
-                sll.Add(sc);
-
-                //是否是默认库
-                if (!string.IsNullOrEmpty(topLeaIds))
-                {
-                    SearchCondition sc2 = new SearchCondition();
-                    sc2.Operator = ConditionOperatorType.不包含于;
-                    sc2.PropertyField = "LeaId";
-                    sc2.PropertyValue = topLeaIds;
-                    sll.Add(sc2);
-                }
-
-                SearchResult<ServerModel.T_BZ_HouseLeaseImgPublish> dTradeImgs = null;
-                while (times-- > 0)
-                {
-                    dTradeImgs = ClientService.Service.HouseService.SelectHouseLeaseImgPublish(acc, itemStart, sll.ToArray());
-                    //服务器查询成功
-                    if (dTradeImgs.OperResult == OperResultEnum.Success)
-                    {
-                        if (itemStart == 1)
-                        {
-                            times = (dTradeImgs.TotalRecordCount % _downDataNum == 0) ? dTradeImgs.TotalRecordCount / _downDataNum : dTradeImgs.TotalRecordCount / _downDataNum + 1;
-                            if (times == 1)
-                            {
-                                times = 0;
-                            }
-                            else
-                            {
-                                times--;
-                            }
-                        }
-                        int saveCount = 0;
-                        foreach (var item in dTradeImgs.Items)
-                        {
-                            ClientModel.T_BZ_HouseLeaseImgPublish m = new ClientModel.T_BZ_HouseLeaseImgPublish();
-
-                            m.CustId = item.CustId;
-                            m.PubTime = item.PubTime;
-                            m.SiteId = item.SiteId;
-                            m.TargetImgUrl = item.TargetImgUrl;
-                            m.LeaId = item.LeaId;
-                            m.LeaImgId = item.LeaImgId;
-                            m.LeaPubId = item.LeaPubId;
-
-                            ClientDAL.T_BZ_HouseLeaseImgPublish bz = new ClientDAL.T_BZ_HouseLeaseImgPublish();
-                            bz.Delete(Convert.ToInt32(m.LeaPubId));
-                            bz.Add(m);
-
-                            if (bz != null)
-                            {
-                                saveCount++;
-                            }
-                        }
-                        itemStart++;
-                        result = true;
-                    }
-                    else
-                    {
-                        continue;
-                    }
-                }
-
+                return _relaseVer;
             }
-            catch (Exception ex)
-            {
-                Functions.WriteErrorLog(ex.ToString());
-            }
-            return result;
-
         }
 
+        #endregion
 
-        public static bool DownHouseTradeImgPublish2(Account acc)
+        #region 客户对象
+        private static T_BZ_Customer _customer = null;
+        /// <summary>
+        /// 客户
+        /// </summary>
+        public static T_BZ_Customer Customer
         {
-            bool result = false;
-            int itemStart = 1;
-            long times = 1;
-            
-            string maxPublishTime = "1900-01-01 00:00:00";
-            string topTraIds = getTopTradeIds();
-            string maxPublishTimeSql = string.Empty;
-
-            if (!string.IsNullOrEmpty(topTraIds))
+            get
             {
-                maxPublishTimeSql = "select Max(PubTime) from T_BZ_HouseTradeImgPublish where CustId=" + Customer.CustId+" and TraId in ("+topTraIds+")";
+                return _customer;
             }
-            else
-            {
-                maxPublishTimeSql = "select Max(PubTime) from T_BZ_HouseTradeImgPublish where CustId=" + Customer.CustId;
-            }
-            
-            DataTable dt1 = DbHelperOleDb.GetDataTable(maxPublishTimeSql);
-            if (dt1 != null && dt1.Rows.Count > 0 && dt1.Rows[0][0] != DBNull.Value)
-            {
-                maxPublishTime = dt1.Rows[0][0] + "";
-            }
-            List<SearchCondition> lst = new List<SearchCondition>();
-            SearchCondition cod1 = new SearchCondition();
-            cod1.Operator = ConditionOperatorType.小于;
-            cod1.PropertyField = "PubTime";
-            cod1.PropertyValue=maxPublishTime;
-            lst.Add(cod1);
-            //是否是默认库
-            if (!string.IsNullOrEmpty(topTraIds))
-            {
-                SearchCondition cod2 = new SearchCondition();
-                cod2.Operator = ConditionOperatorType.包含于;
-                cod2.PropertyField = "TraId";
-                cod2.PropertyValue = topTraIds;
-                lst.Add(cod2);
-            }
-            SearchResult<ServerModel.T_BZ_HouseTradeImgPublish> dTradeImgs = null;
-            try
-            {
-                while (times-- > 0)
-                {
-                    dTradeImgs = ClientService.Service.HouseService.SelectTopHouseTradeImgPublish(acc, itemStart, lst.ToArray());
-                    //服务器查询成功
-                    if (dTradeImgs.OperResult == OperResultEnum.Success)
-                    {
-                        if (itemStart == 1)
-                        {
-                            times = (dTradeImgs.TotalRecordCount % _downDataNum == 0) ? dTradeImgs.TotalRecordCount / _downDataNum : dTradeImgs.TotalRecordCount / _downDataNum + 1;
-                            if (times == 1)
-                            {
-                                times = 0;
-                            }
-                            else
-                            {
-                                times--;
-                            }
-                        }
-                        int saveCount = 0;
-                        foreach (ServerModel.T_BZ_HouseTradeImgPublish item in dTradeImgs.Items)
-                        {
-                            ClientModel.T_BZ_HouseTradeImgPublish info = new ClientModel.T_BZ_HouseTradeImgPublish();
-                            info.CustId = item.CustId;
-                            info.PubTime = item.PubTime;
-                            info.SiteId = item.SiteId;
-                            info.TargetImgUrl = item.TargetImgUrl;
-                            info.TraId = item.TraId;
-                            info.TraImgId = item.TraImgId;
-                            info.TraPubImgId = item.TraPubImgId;
-
-                            ClientDAL.T_BZ_HouseTradeImgPublish bz = new ClientDAL.T_BZ_HouseTradeImgPublish();
-                            bz.Delete(Convert.ToInt32(info.TraPubImgId));
-                            bz.Add(info);
-                            if (bz != null)
-                            {
-                                saveCount++;
-                            }
-                        }
-                        itemStart++;
-                        result = true;
-                    }
-                    else
-                    {
-                       continue;
-                    }
-                }
-              
-            }
-            catch (Exception err)
-            {
-                Functions.WriteErrorLog(err.ToString());
-              
-            }
-            return result;
         }
 
-        public static bool DownHouseLeaseImgPublish2(Account acc) {
-                          bool result = false;
-            int itemStart = 1;
-            long times = 1;
-
-            string maxPublishTime = "1900-01-01 00:00:00";
-            string topleaids = getTopLeaseIds();
-            string maxPublishTimeSql = string.Empty;
-
-            if (!string.IsNullOrEmpty(topleaids))
+        /// <summary>
+        /// 客户编号
+        /// </summary>
+        public static long CustId
+        {
+            get
             {
-                maxPublishTimeSql = "select Max(PubTime) from T_BZ_HouseLeaseImgPublish where CustId=" + Customer.CustId + " and LeaId in (" + topleaids + ")";
-            }
-            else
-            {
-                maxPublishTimeSql = "select Max(PubTime) from T_BZ_HouseLeaseImgPublish where CustId=" + Customer.CustId;
-            }
-
-            DataTable dt1 = DbHelperOleDb.GetDataTable(maxPublishTimeSql);
-            if (dt1 != null && dt1.Rows.Count > 0 && dt1.Rows[0][0] != DBNull.Value)
-            {
-                maxPublishTime = dt1.Rows[0][0] + "";
-            }
-            List<SearchCondition> lst = new List<SearchCondition>();
-            SearchCondition cod1 = new SearchCondition();
-            cod1.Operator = ConditionOperatorType.小于;
-            cod1.PropertyField = "PubTime";
-            cod1.PropertyValue = maxPublishTime;
-            lst.Add(cod1);
-            //是否是默认库
-            if (!string.IsNullOrEmpty(topleaids))
-            {
-                SearchCondition cod2 = new SearchCondition();
-                cod2.Operator = ConditionOperatorType.包含于;
-                cod2.PropertyField = "LeaId";
-                cod2.PropertyValue = topleaids;
-                lst.Add(cod2);
-            }
-            SearchResult<ServerModel.T_BZ_HouseLeaseImgPublish> dTradeImgs = null;
-            try
-            {
-                while (times-- > 0)
+                if (_customer != null)
                 {
-                    dTradeImgs = ClientService.Service.HouseService.SelectTopHouseLeaseImgPublish(acc, itemStart, lst.ToArray());
-                    //服务器查询成功
-                    if (dTradeImgs.OperResult == OperResultEnum.Success)
-                    {
-                        if (itemStart == 1)
-                        {
-                            times = (dTradeImgs.TotalRecordCount % _downDataNum == 0) ? dTradeImgs.TotalRecordCount / _downDataNum : dTradeImgs.TotalRecordCount / _downDataNum + 1;
-                            if (times == 1)
-                            {
-                                times = 0;
-                            }
-                            else
-                            {
-                                times--;
-                            }
-                        }
-                        int saveCount = 0;
-                        foreach (ServerModel.T_BZ_HouseLeaseImgPublish item in dTradeImgs.Items)
-                        {
-                            ClientModel.T_BZ_HouseLeaseImgPublish info = new ClientModel.T_BZ_HouseLeaseImgPublish();
-                            info.CustId = item.CustId;
-                            info.PubTime = item.PubTime;
-                            info.SiteId = item.SiteId;
-                            info.TargetImgUrl = item.TargetImgUrl;
-                            info.LeaId = item.LeaId;
-                            info.LeaImgId = item.LeaImgId;
-                            info.LeaPubId = item.LeaPubId;
-
-                            ClientDAL.T_BZ_HouseLeaseImgPublish bz = new ClientDAL.T_BZ_HouseLeaseImgPublish();
-                            bz.Delete(Convert.ToInt32(info.LeaPubId));
-                            bz.Add(info);
-                            if (bz != null)
-                            {
-                                saveCount++;
-                            }
-                        }
-                        itemStart++;
-                        result = true;
-                    }
-                    else
-                    {
-                        continue;
-                    }
+                    return _customer.CustId;
                 }
-
+                return 0L;
             }
-            catch (Exception err)
-            {
-                Functions.WriteErrorLog(err.ToString());
-
-            }
-            return result;
-
         }
+
+        /// <summary>
+        /// 服务器时间
+        /// </summary>
+        public static DateTime ServerTime { get; set; }
+
+        #endregion
+
+        #region 站点对象
+
+        private static List<MySite> mySites = null;
+        /// <summary>
+        /// 站点
+        /// </summary>
+        public static List<MySite> MySites
+        {
+            get
+            {
+                mySites = GetMySites();
+                return mySites;
+            }
+        }
+
+        private static List<MySite> allSites = null;
+        /// <summary>
+        /// 站点
+        /// </summary>
+        public static List<MySite> AllSites
+        {
+            get
+            {
+                allSites = GetSites();
+                return allSites;
+            }
+        }
+
+
+
+        private static int openedSiteNumber = 0;
+        /// <summary>
+        /// 站点
+        /// </summary>
+        public static int OpenedSiteNumber
+        {
+            get
+            {
+                openedSiteNumber = GetOpenedSiteNumber();
+                return openedSiteNumber;
+            }
+        }
+
+        #endregion
+
+        #region 楼盘字典表
+
+        public static Dictionary<long, List<string>> managerSiteId = new Dictionary<long, List<string>>();
+
+        #endregion
+
+        #region 字典对象
+
+        #region 字典对象
+        private static List<DicGeneral> MyDirect = null;
+        /// <summary>
+        /// 字典对象 朝向
+        /// </summary>
+        public static List<DicGeneral> Direct
+        {
+            get
+            {
+                if (MyDirect == null || MyDirect.Count == 0)
+                {
+                    MyDirect = GetGeneral("Direct");
+                }
+                return MyDirect;
+            }
+        }
+
+
+        private static List<DicGeneral> MyDeck = null;
+        /// <summary>
+        /// 字典对象 房屋结构
+        /// </summary>
+        public static List<DicGeneral> Deck
+        {
+            get
+            {
+                if (MyDeck == null || MyDeck.Count == 0)
+                {
+                    MyDeck = GetGeneral("Deck");
+                }
+                return MyDeck;
+            }
+        }
+
+
+        private static List<DicGeneral> MyLeaseWay = null;
+        /// <summary>
+        /// 字典对象 租赁方式
+        /// </summary>
+        public static List<DicGeneral> LeaseWay
+        {
+            get
+            {
+                if (MyLeaseWay == null || MyLeaseWay.Count == 0)
+                {
+                    MyLeaseWay = GetGeneral("LeaseWay");
+                }
+                return MyLeaseWay;
+            }
+        }
+
+        private static List<DicGeneral> MyHouseFixing = null;
+        /// <summary>
+        /// 字典对象 装修程度
+        /// </summary>
+        public static List<DicGeneral> HouseFixing
+        {
+            get
+            {
+                if (MyHouseFixing == null || MyHouseFixing.Count == 0)
+                {
+                    MyHouseFixing = GetGeneral("HouseFixing");
+                }
+                return MyHouseFixing;
+            }
+        }
+
+        private static List<DicGeneral> MyHouseKinds = null;
+        /// <summary>
+        /// 字典对象 房源类别
+        /// </summary>
+        public static List<DicGeneral> HouseKinds
+        {
+            get
+            {
+                if (MyHouseKinds == null || MyHouseKinds.Count == 0)
+                {
+                    MyHouseKinds = GetGeneral("HouseKinds");
+                }
+                return MyHouseKinds;
+            }
+        }
+
+        private static List<DicGeneral> MyNT = null;
+        /// <summary>
+        /// 字典对象 房款币种
+        /// </summary>
+        public static List<DicGeneral> NT
+        {
+            get
+            {
+                if (MyNT == null || MyNT.Count == 0)
+                {
+                    MyNT = GetGeneral("NT");
+                }
+                return MyNT;
+            }
+        }
+
+        private static List<DicGeneral> MyRentPoint = null;
+        /// <summary>
+        ///  租金单位
+        /// </summary>
+        public static List<DicGeneral> RentPoint
+        {
+            get
+            {
+                if (MyRentPoint == null || MyRentPoint.Count == 0)
+                {
+                    MyRentPoint = GetGeneral("RentPoint");
+                }
+                return MyRentPoint;
+            }
+        }
+
+        private static List<DicGeneral> MySellPoint = null;
+        /// <summary>
+        /// 售价单位
+        /// </summary>
+        public static List<DicGeneral> SellPoint
+        {
+            get
+            {
+                if (MySellPoint == null || MySellPoint.Count == 0)
+                {
+                    MySellPoint = GetGeneral("SellPoint");
+                }
+                return MySellPoint;
+            }
+        }
+
         #endregion
 
 
+
+        #endregion
+
         /// <summary>
-        /// 下载楼盘xml文件
+        /// 发布限制提示
         /// </summary>
-        /// <param name="acc">当前登录用户</param>
-        /// <param name="buildingXmlName">楼盘xml文件集合，如果参数为null或者参数数量为0，则不下载</param>
-        /// <returns></returns>
-        public static bool DownSpecifiedBuildingXML(Account acc, String[] buildingXmlName)
-        {
-            bool result = false;
+        public static readonly string PubLimit = "发布次数达到了上限!";
 
-            if (buildingXmlName == null || buildingXmlName.Length == 0)
+        #region 是否功能配额式收费
+
+        private static bool BoolFeaturesStatus = false;
+
+        #endregion
+
+        private static int boolCustomerOper = 1;
+
+        #region 账户资料
+
+        private static ServerModel.AccountInfo accountInfo = null;
+
+
+
+        #endregion
+
+        #region 系统时间
+        private static DateTime serverCurrentTime = DateTime.Parse("1970-01-01");
+        #endregion
+        #endregion
+
+        private static List<String> arrAdIsShow = new List<string> { "hangzhou" ,"beijing","shanghai","jinan","chengdu","guangzhou","shenzhen",
+        "wuhan","nanjing","chongqing","zhengzhou"};
+
+
+        private static Dictionary<string, string> fangtanCityAdapter = null;
+
+        public static int tradeHouseTotal = 0;
+        public static int leaseHouseTotal = 0;
+        public static int tradePublishTotal = 0;
+        public static int leasePublishTotal = 0;
+
+        private static void _buildFangTanCity()
+        {
+            if (fangtanCityAdapter == null)
             {
-                return false;
+                fangtanCityAdapter = new Dictionary<string, string> { };
             }
-            Ver ver = _relaseVer;
-            if (ver != null)
+            fangtanCityAdapter.Add("hangzhou", "hz");
+            fangtanCityAdapter.Add("beijing", "bj");
+            fangtanCityAdapter.Add("shanghai", "sh");
+            fangtanCityAdapter.Add("wuhan", "wh");
+            fangtanCityAdapter.Add("jinan", "jn");
+            fangtanCityAdapter.Add("shenzhen", "sz");
+            fangtanCityAdapter.Add("guangzhou", "gz");
+            fangtanCityAdapter.Add("nanjing", "nj");
+            fangtanCityAdapter.Add("chengdu", "cd");
+            fangtanCityAdapter.Add("chongqing", "cq");
+            fangtanCityAdapter.Add("zhengzhou", "zz");
+            fangtanCityAdapter.Add("changsha", "cs");
+            fangtanCityAdapter.Add("qingdao", "qd");
+            fangtanCityAdapter.Add("fuzhou", "fz");
+
+        }
+
+
+        public static string GetFangtanCityDomain()
+        {
+            if (string.IsNullOrEmpty(CityDomain))
             {
-                WebClient client = new WebClient();
-                string indexFilePath = BuildingXMLPath;
-                if (!Directory.Exists(indexFilePath)) { Directory.CreateDirectory(indexFilePath); }
-                string _buildingXML;
-                for (int i = 0; i < buildingXmlName.Length; i++)
+                return "www";
+            }
+            else
+            {
+                if (fangtanCityAdapter == null)
                 {
-                    _buildingXML = buildingXmlName[i];
-                    VerItem verItem = ver.Item.Find(c => c.Value == _buildingXML);
-                    if (verItem != null && !string.IsNullOrEmpty(verItem.ResUrl))
-                    {
-                        int times = 3;
-                        while (times-- > 0)
-                        {
-                            try
-                            {
-                                string htmlFilePath = Path.Combine(indexFilePath, _buildingXML);
-                                byte[] htmlData = client.DownloadData(verItem.ResUrl);
-                                if (htmlData != null && htmlData.Length > 0)
-                                {
-                                    if (File.Exists(htmlFilePath))
-                                    {
-                                        File.Delete(htmlFilePath);
-                                    }
-                                    File.WriteAllBytes(htmlFilePath, htmlData);
-                                }
-                                break;
-                            }
-                            catch { continue; }
-                        }
-                    }
-                }
-
-            }
-            return result;
-        }
-
-
-
-        private static List<VerItem> _releaseVerCompare(string serverReleaseVerItem, bool isCheckFileExists, string fileDir)
-        {
-            List<VerItem> rwResult = new List<VerItem>();
-            List<VerItem> serverReleaseVer = GetServerRelaseVer(serverReleaseVerItem);
-
-            if (serverReleaseVer != null && serverReleaseVer.Count > 0)
-            {
-                foreach (VerItem msVersion in serverReleaseVer)
-                {
-                    if (msVersion == null) { continue; }
-                    string verName = msVersion.Name;
-                    string verValue = msVersion.Value;
-                    if (isCheckFileExists)
-                    {
-                        if (Directory.Exists(fileDir))
-                        {
-                            string verFile = Path.Combine(fileDir, verValue);
-                            if (!File.Exists(verFile))
-                            {
-                                rwResult.Add(msVersion);
-                                continue;
-                            }
-                        }
-                        else
-                        {
-                            Directory.CreateDirectory(fileDir);
-                            rwResult.Add(msVersion);
-                            continue;
-                        }
-                    }
-                    if (_nativeRelaseVer == null) { return rwResult; }
-                    VerItem localVersion = _nativeRelaseVer.Item.Find(c => { return c.Name == verName && c.Value == verValue; });
-                    if (localVersion != null)
-                    {
-                        float _siteVerFloat = 0;
-                        float _localSiteVerFloat = 0;
-                        float.TryParse(localVersion.Version, out _siteVerFloat);
-                        float.TryParse(msVersion.Version, out _localSiteVerFloat);
-                        _siteVerFloat *= 100;
-                        _localSiteVerFloat *= 100;
-                        if (_siteVerFloat < _localSiteVerFloat)
-                        {
-                            rwResult.Add(msVersion);
-                            continue;
-                        }
-                    }
-                    else
-                    {
-                        rwResult.Add(msVersion);
-                        continue;
-                    }
-
-                }
-            }
-            return rwResult;
-        }
-
-
-
-        public static bool LoadBuildingXMLToMem()
-        {
-            bool result = false;
-            try
-            {
-                return result;
-            }
-            catch (Exception err)
-            {
-                Functions.WriteErrorLog(err.ToString());
-                return result;
-            }
-        }
-        /// <summary>
-        /// 指定楼盘映射文件加载到缓存
-        /// </summary>
-        /// <param name="SiteId"></param>
-        /// <param name="BuildingXML"></param>
-        /// <returns></returns>
-        public static bool LoadBuildingXMLToMem(long SiteId, string BuildingXML)
-        {
-            if (SiteId == 0 || string.IsNullOrEmpty(BuildingXML)) { return false; }
-            if (SiteBuildingMappings.ContainsKey(SiteId)) { return true; }
-
-            string indexDir = BasePubs.BuildingXMLPath;
-            string buildingFilePath = Path.Combine(indexDir, BuildingXML);
-            if (!File.Exists(buildingFilePath))
-            {
-                DownSpecifiedBuildingXML(Account, new string[] { BuildingXML });
-            }
-            try
-            {
-                Dictionary<long, BuildingTran> bSys = _siteBuildingMapping(buildingFilePath);
-                if (bSys != null)
-                    SiteBuildingMappings[SiteId] = bSys;
-                return true;
-            }
-            catch (Exception ex)
-            {
-                Functions.WriteErrorLog(ex.ToString());
-                return false;
-            }
-        }
-
-        #region 下载采集器配置更新文件
-        /// <summary>
-        /// 下载采集器配置更新文件
-        /// </summary>
-        /// <returns></returns>
-        public static bool DownSynchConfigXML()
-        {
-            bool result = false;
-            try
-            {
-
-                if (isNewSynchXML) { return true; }
-
-                string synchConfigUrl = SynchConfigUrl;
-
-
-                string synchHouseXMLPath = SynchHouseXMLPath;
-                //获取SynchConfig的下载路径
-                string downloadSynchConfigUrl = "";
-                List<VerItem> serverReleaseVer = _releaseVerCompare("SynchConfig", true, AppDomain.CurrentDomain.BaseDirectory);
-                if (serverReleaseVer != null && serverReleaseVer.Count > 0)
-                {
-                    VerItem msVersion = serverReleaseVer[0];
-                    if (msVersion != null && !string.IsNullOrEmpty(msVersion.ResUrl))
-                    {
-                        downloadSynchConfigUrl = msVersion.ResUrl;
-                    }
+                    return "www";
                 }
                 else
                 {
-                    return true;
-                }
-
-
-
-
-
-                Random rd = new Random();
-                string synchXML = Functions.GetHtml(downloadSynchConfigUrl + "?" + rd.Next(), "GB2312");
-                if (!string.IsNullOrEmpty(synchXML))
-                {
-                    if (!File.Exists(synchHouseXMLPath))
+                    if (fangtanCityAdapter.ContainsKey(CityDomain))
                     {
-                        FileStream fs = File.Create(synchHouseXMLPath);
-                        if (fs != null) { fs.Close(); }
+                        return fangtanCityAdapter[CityDomain];
                     }
                     else
                     {
-                        File.Delete(synchHouseXMLPath);
+                        return "www";
                     }
-                    File.WriteAllText(synchHouseXMLPath, synchXML);
-                    result = true;
-                }
 
-                isNewSynchXML = true;
-                return result;
-            }
-            catch (Exception err)
-            {
-                Functions.WriteErrorLog(err.ToString());
-                return result;
+                }
             }
         }
-        #endregion
 
-        public static bool DownBuildingXMLAndLoadMem(Account acc)
+
+        /// <summary>
+        /// 广告的方法
+        /// </summary>
+        /// <param name="strCityDomin"></param>
+        /// <returns></returns>
+
+        public static bool isAdShow(string strCityDomin)
         {
+
             return true;
         }
 
 
-        public static string GetCityDomainFormServer()
+
+        /// <summary>
+        /// 获取服务器的时间
+        /// </summary>
+
+        public static void DoServerCurrentTime()
         {
-            string result = "";
-            RowResult<string> rw = ClientService.Service.BaseService.GetCityDomain(ClientService.BasePubs.Account);
-            if (rw.OperResult == OperResultEnum.Success)
+            DateTime tempDt = DateTime.Parse("2000-01-01");
+            if (tempDt > serverCurrentTime)
             {
-                result = rw.Obj;
+                BasePubs.GetCurrentServerTime(BasePubs._account);
             }
-            return result;
+        }
+        public static List<string> FtFilterList = new List<string> { "hangzhou", "chengdu", "jinan","shenzhen" };
+        public static bool IsFitlerImg
+        {
+            get
+            {
+                return BasePubs.FtFilterList.Contains(BasePubs.CityDomain);
+            }
+            
+        }
+
+        public static SynchronizationContext MainSynchron { get; set; }
+
+
+        #region 账户信息读取
+        public static void GetAccountInfos()
+        {
+            if (accountInfo == null)
+            {
+                accountInfo = GetAccountInfo();
+            }
+        }
+        public static void ReGetAccountInfos()
+        {
+            accountInfo = null;
+            GetAccountInfos();
+        }
+        private static ServerModel.AccountInfo AccountInfos()
+        {
+            lock (_lockObj)
+            {
+                return accountInfo;
+            }
+        }
+        #endregion
+
+        private static List<CustomerTask> taskModelList = null;
+
+
+
+
+
+        public static string SysBackUpDir = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "BackUp");
+
+        //版本信息文件名
+        //当绕地址需要更新的时候修改的地方
+        private static string nativeVerName = "PublisherAssitant.xml";
+
+        //版本信息文件路径 主文件
+        public static string MainVerName = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, nativeVerName);
+
+        private static string nativeReleaseName = "Release.xml";
+        //版本信息文件路径 依赖文件
+        public static string ConfigVerName = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, nativeReleaseName);
+
+        public static string ResUrl = "http://www.publisher-host.example/SysFile/";
+        public static string ReleaseUrl
+        {
+            get
+            {
+                return getRealseUrl();
+            }
+        
+        }
+
+        public static string getRealseUrl()
+        {
+
+            string CityDomain = BasePubs.CityDomain;
+
+                return ResUrl + CityDomain + "/Release.xml";
+
         }
 
 
+        public static string VerUrl = ResUrl + "PublisherAssitant.xml";
+
+        //中转站点的缓存文件地址
+
+        public static string TempImgDir = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, @"HouseImages\TempImg");
+
+        public static string ConfigPath = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, @"ConfigCard");
+
+        public static string BuildingXMLPath = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, @"BuildingXML");
+
+
         /// <summary>
-        /// 上传客户端日志
+        /// 站点对应的楼盘字典映射表 
+        /// 站点ID->(楼盘数据ID->楼盘数据内容)
         /// </summary>
-        /// <param name="acc"></param>
-        /// <param name="logs"></param>
-        /// <returns></returns>
-        public static bool UploadLog(Account acc, Byte[] logs)
+        public static Dictionary<long, Dictionary<long, BuildingTran>> SiteBuildingMappings = new Dictionary<long, Dictionary<long, BuildingTran>>();
+        private static object _lockObj = new object();
+        #region 发布器异步任务支持
+        /// <summary>
+        /// 异步任务容器
+        /// </summary>
+        private static Dictionary<AsyncTaskEnum, AsyncTaskStateEnum> AsyncTaskContainer = null;
+        #endregion
+
+
+        #region 一些重要变量
+
+        private static readonly object _lockWebObj = new object();//锁
+        private static object _lockAsyncObj = new object();
+        #endregion
+
+        #region 触发网站下载列表
+        private static string topLeaseIds = string.Empty;
+
+        private static string topTradeIds = string.Empty;
+        #endregion
+
+        #region 账户实体 加密
+        private static Account _account = null;
+        /// <summary>
+        /// 账户实体
+        /// </summary>
+        public static Account Account
         {
+            get
+            {
+                return _account;
+            }
+        }
+        /// <summary>
+        /// 账户加密
+        /// </summary>
+        /// <param name="userName">返回的账户名</param>
+        /// <param name="userPass">返回的账户密码</param>
+        /// <returns></returns>
+        public static Account GetEncryptionAccount(string userName, string userPass)
+        {
+            _account.Key = "";
+            _account.UserNo = userName;
+            _account.UserPass = userPass;
+            return _account;
+        }
+        #endregion
+        /// <summary>
+        /// 发布器客户端的IP地址
+        /// </summary>
+        public static string ClientIpAddr
+        {
+            get
+            {
+                if (_clientIpAddr == "")
+                {
+                    _clientIpAddr = Functions.GetIpAddress();
+                }
+                return _clientIpAddr;
+            }
+        }
+
+
+
+        /// <summary>
+        /// 城市域
+        /// </summary>
+        private static string _cityDomain = "";
+
+        /// <summary>
+        /// 城市域
+        /// </summary>
+        public static string CityDomain
+        {
+            get
+            {
+                if (string.IsNullOrEmpty(_cityDomain))
+                {
+
+                    _cityDomain = GetCityDomain();
+                }
+                return _cityDomain;
+            }
+        }
+
+        /// <summary>
+        /// 最新的同步数据配置文件更新方案是否已经处理开标记
+        /// </summary>
+        private static bool isNewSynchXML = false;
+
+        private static Dictionary<long, MySite> _myBuysite =
+            new Dictionary<long, MySite>();
+
+        private static EventHandler<DownEventArgs> _downChange = null;
+
+        public static EventHandler<DownEventArgs> DownChange
+        {
+            get
+            {
+                return _downChange;
+            }
+            set
+            {
+                if (value != null)
+                {
+                    bool bFlag = false;
+                    if (_downChange != null)
+                    {
+                        foreach (Delegate a in _downChange.GetInvocationList())
+                        {
+                            Delegate b = value;
+                            if (a == b)
+                            {
+                                bFlag = true;
+                                break;
+                            }
+                        }
+                    }
+                    if (!bFlag)
+                        _downChange += value;
+                }
+            }
+        }
+
+        static BasePubs()
+        {
+            _account = new Account();
+            string strVerXml = "";
+            if (File.Exists(ConfigVerName))
+            {
+                strVerXml = File.ReadAllText(ConfigVerName);
+            }
+            else
+            {
+                strVerXml = "<?xml version=\"1.0\" encoding=\"utf-8\"?><Ver></Ver>";
+            }
+            _nativeRelaseVer = _buildingVer(strVerXml);
+            if (!Directory.Exists(SysBackUpDir))
+            {
+                Directory.CreateDirectory(SysBackUpDir);
+            }
+            initAsyncTaskContainer();
+            _buildFangTanCity();
+        }
+
+
+        #region 地区指定站点的配置文件导入
+
+        private static void initAsyncTaskContainer()
+        {
+            AsyncTaskContainer = new Dictionary<AsyncTaskEnum, AsyncTaskStateEnum>();
+            AsyncTaskContainer.Add(AsyncTaskEnum.DownTopHouseTradePublish, AsyncTaskStateEnum.NoProcess);
+            AsyncTaskContainer.Add(AsyncTaskEnum.DownTopHouseLeasePublish, AsyncTaskStateEnum.NoProcess);
+            AsyncTaskContainer.Add(AsyncTaskEnum.DownTopHouseTradeImgInfo, AsyncTaskStateEnum.NoProcess);
+            AsyncTaskContainer.Add(AsyncTaskEnum.DownTopHouseLeaseImgInfo, AsyncTaskStateEnum.NoProcess);
+            AsyncTaskContainer.Add(AsyncTaskEnum.DownTopHouseTradeImgPublish, AsyncTaskStateEnum.NoProcess);
+            AsyncTaskContainer.Add(AsyncTaskEnum.DownTopHouseLeaseImgPublish, AsyncTaskStateEnum.NoProcess);
+            AsyncTaskContainer.Add(AsyncTaskEnum.CheckLeaseHouse, AsyncTaskStateEnum.NoProcess);
+            AsyncTaskContainer.Add(AsyncTaskEnum.CheckLeaseHousePublish, AsyncTaskStateEnum.NoProcess);
+            AsyncTaskContainer.Add(AsyncTaskEnum.CheckTradeHouse, AsyncTaskStateEnum.NoProcess);
+            AsyncTaskContainer.Add(AsyncTaskEnum.CheckTradeHousePublish, AsyncTaskStateEnum.NoProcess);
+            AsyncTaskContainer.Add(AsyncTaskEnum.DownBuilding, AsyncTaskStateEnum.NoProcess);
+            AsyncTaskContainer.Add(AsyncTaskEnum.DownConfigCard, AsyncTaskStateEnum.NoProcess);
+            AsyncTaskContainer.Add(AsyncTaskEnum.DownGeneral, AsyncTaskStateEnum.NoProcess);
+            AsyncTaskContainer.Add(AsyncTaskEnum.DownHouseLease, AsyncTaskStateEnum.NoProcess);
+            AsyncTaskContainer.Add(AsyncTaskEnum.DownHouseLeaseImgInfo, AsyncTaskStateEnum.NoProcess);
+            AsyncTaskContainer.Add(AsyncTaskEnum.DownHouseLeaseImgPublish, AsyncTaskStateEnum.NoProcess);
+            AsyncTaskContainer.Add(AsyncTaskEnum.DownHouseLeasePublish, AsyncTaskStateEnum.NoProcess);
+            AsyncTaskContainer.Add(AsyncTaskEnum.DownHouseTemplate, AsyncTaskStateEnum.NoProcess);
+            AsyncTaskContainer.Add(AsyncTaskEnum.DownHouseTrade, AsyncTaskStateEnum.NoProcess);
+            AsyncTaskContainer.Add(AsyncTaskEnum.DownHouseTradeImgInfo, AsyncTaskStateEnum.NoProcess);
+            AsyncTaskContainer.Add(AsyncTaskEnum.DownHouseTradeImgPublish, AsyncTaskStateEnum.NoProcess);
+            AsyncTaskContainer.Add(AsyncTaskEnum.DownHouseTradePublish, AsyncTaskStateEnum.NoProcess);
+            AsyncTaskContainer.Add(AsyncTaskEnum.DownRegion, AsyncTaskStateEnum.NoProcess);
+        }
+
+        public static void SetAsyncTaskState(AsyncTaskEnum _asyncTask, AsyncTaskStateEnum _asyncTaskState)
+        {
+            lock (_lockAsyncObj)
+            {
+                if (AsyncTaskContainer != null)
+                {
+                    if (AsyncTaskContainer.ContainsKey(_asyncTask))
+                    {
+                        AsyncTaskContainer[_asyncTask] = _asyncTaskState;
+                    }
+                }
+            }
+        }
+
+        public static AsyncTaskStateEnum GetAsyncTaskState(AsyncTaskEnum _asyncTask)
+        {
+            lock (_lockAsyncObj)
+            {
+                if (AsyncTaskContainer != null)
+                {
+                    if (AsyncTaskContainer.ContainsKey(_asyncTask))
+                    {
+                        return AsyncTaskContainer[_asyncTask];
+                    }
+                }
+                return AsyncTaskStateEnum.NoProcess;
+            }
+        }
+
+        public static bool _doAsyncTaskState(AsyncTaskEnum[] async)
+        {
+            bool boolFlag = false;
             try
             {
-                if (acc == null || logs == null || logs.Length == 0) { return false; }
-                RowResult<bool> rb = ClientService.Service.BaseService.UploadLog(acc, logs);
-                if (rb == null) { return false; }
-                if (rb.OperResult != OperResultEnum.Success)
+                if (async == null)
                 {
-                    Functions.WriteErrorLog(rb.Message);
-                    return false;
+                    return boolFlag;
                 }
-                return true;
+                else
+                {
+                    foreach (AsyncTaskEnum asyncTask in async)
+                    {
+                        AsyncTaskStateEnum _asyncTastState = GetAsyncTaskState(asyncTask);
+                        if (_asyncTastState != AsyncTaskStateEnum.Processed)
+                        {
+                            boolFlag = false;
+                            return boolFlag;
+                        }
+                    }
+                    boolFlag = true;
+                    return boolFlag;
+                }
             }
             catch (Exception ex)
             {
-                Functions.WriteErrorLog(ex.ToString());
-                return false;
+                return boolFlag;
+            }
+        }
+        #endregion
+
+		public static bool IsUpdate()
+		{
+			bool bFlag = false;
+			if (accountInfo != null)
+			{
+				bFlag = accountInfo.DisplayBool;
+			}
+			return bFlag;
+		}
+
+
+        public static string getSynchConfigUrl()
+        {
+
+
+            string CityDomain = BasePubs.CityDomain;
+            if (string.IsNullOrEmpty(CityDomain))
+            {
+                return "http://www.publisher-host.example/clientupdate/update/SynchConfig.xml";
+            }
+            else
+            {
+                return "http://www.publisher-host.example/clientupdate/update/" + CityDomain + "/" + CityDomain + "SynchConfig.xml";
             }
         }
 
-        /// <summary>
-        /// 获取服务器当前时间
-        /// </summary>
-        /// <param name="acc"></param>
-        public static void GetCurrentServerTime(Account acc)
+        public static string SynchConfigUrl
         {
-            try
+
+            get
             {
-                RowResult<DateTime> rw = ClientService.Service.BaseService.GetCurrentTime(acc);
-                if (rw.OperResult == OperResultEnum.Success)
-                {
-                    BasePubs.ServerTime = rw.Obj;
-                    serverCurrentTime = rw.Obj;
-                }
+
+                return getSynchConfigUrl();
+
             }
-            catch (Exception ex)
+
+        }
+
+        public static string SynchHouseXMLPath
+        {
+
+            get
             {
-                Functions.WriteErrorLog(ex.ToString());
+                return getSynchHouseXMLPath();
             }
         }
 
-
-        /// <summary>
-        /// 下载二手房图片
-        /// </summary>
-        /// <param name="acc"></param>
-        /// <param name="traId"></param>
-        /// <param name="traImgId"></param>
-        /// <returns></returns>
-        public static OperatorResult<ImgField> DownHouseTradeImgs(Account acc, long traId, long[] traImgId)
+        public static string getSynchHouseXMLPath()
         {
-            return HouseService.SelectHouseTradeImgs(acc, traId, traImgId);
-        }
 
-        public static OperatorResult<ImgField> DownHouseLeaseImgs(Account acc, long leaId, long[] leaImgId)
-        {
-            return HouseService.SelectHouseLeaseImgs(acc, leaId, leaImgId);
-        }
 
-        public static Ver GetVer()
-        {
-            Ver ver = null;
-            try
+            string CityDomain = BasePubs.CityDomain;
+
+
+            if (string.IsNullOrEmpty(CityDomain))
             {
-                Random rd = new Random();
-                string xmlVer = Functions.GetHtml(VerUrl + "?" + rd.Next(), "UTF-8");
-                if (!string.IsNullOrEmpty(xmlVer))
-                {
-                    ver = _buildingVer(xmlVer);
-                }
-                return ver;
+                return System.IO.Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "SynchConfig.xml");
             }
-            catch (Exception err)
+            else
             {
-                Functions.WriteErrorLog(err.ToString());
-                return ver;
+                string path = System.IO.Path.Combine(AppDomain.CurrentDomain.BaseDirectory, CityDomain + "SynchConfig.xml");
+
+                return path;
+
             }
-        }
 
-        /// <summary>
-        /// 获取服务器版本
-        /// </summary>
-        /// <returns></returns>
-        public static Ver GetReleaseVer()
-        {
-            Ver ver = null;
-            try
-            {
-                Random rd = new Random();
-                string xmlVer = Functions.GetHtml(ReleaseUrl + "?" + rd.Next(), "UTF-8");
-                if (!string.IsNullOrEmpty(xmlVer))
-                {
-                    ver = _buildingVer(xmlVer);
-                    File.WriteAllText(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, nativeReleaseName), xmlVer);
-                }
-                return ver;
-            }
-            catch (Exception err)
-            {
-                Functions.WriteErrorLog(err.ToString());
-                return ver;
-            }
-        }
-
-        public static Ver _buildingVer(string xmlFile)
-        {
-            try
-            {
-                XmlDocument xml = new XmlDocument();
-                xml.XmlResolver = null;
-                xml.LoadXml(xmlFile);
-                Ver ver = new Ver();
-
-                XmlNodeList itemlst = xml.SelectNodes("/Ver/Item");
-                List<VerItem> verLst = new List<VerItem>();
-                foreach (XmlNode item in itemlst)
-                {
-                    VerItem verItem = new VerItem();
-                    XmlElement xmlItem = item as XmlElement;
-                    if (xmlItem.HasAttribute("Name"))
-                    {
-                        verItem.Name = xmlItem.GetAttribute("Name");
-                        if (xmlItem.HasAttribute("Value"))
-                        {
-                            verItem.Value = xmlItem.GetAttribute("Value");
-                        }
-                        if (xmlItem.HasAttribute("Version"))
-                        {
-                            verItem.Version = xmlItem.GetAttribute("Version");
-                        }
-                        if (xmlItem.HasAttribute("LastModify"))
-                        {
-                            verItem.LastModify = xmlItem.GetAttribute("LastModify");
-                        }
-
-                        if (xmlItem.HasAttribute("ResUrl"))
-                        {
-                            verItem.ResUrl = xmlItem.GetAttribute("ResUrl");
-                        }
-
-                        if (xmlItem.HasAttribute("FileSize"))
-                        {
-                            verItem.FileSize = xmlItem.GetAttribute("FileSize");
-                        }
-
-                        verLst.Add(verItem);
-                    }
-                }
-                ver.Item = verLst;
-                return ver;
-            }
-            catch (Exception err)
-            {
-                Functions.WriteErrorLog(err.ToString());
-                return null;
-            }
-        }
-
-        /// <summary>
-        /// 只保留逗号分隔列表中的数字ID
-        /// </summary>
-        /// <param name="ids"></param>
-        /// <returns></returns>
-        private static string _safeIdList(string ids)
-        {
-            if (string.IsNullOrEmpty(ids)) { return ""; }
-            List<string> parts = new List<string>();
-            foreach (string part in ids.Split(','))
-            {
-                long id;
-                if (long.TryParse(part.Trim(), out id))
-                {
-                    parts.Add(id.ToString());
-                }
-            }
-            return string.Join(",", parts);
-        }
-
-
-        /// <summary>
-        /// 本地二手房房源对比服务器的房源，如果服务器不存在，则删除本地二手房房源信息
-        /// </summary>
-        /// <param name="acc"></param>
-        /// <returns></returns>
-        public static bool CheckTradeHouse(Account acc)
-        {
-            try
-            {
-                List<string> ress = new List<string>();
-                string sqlSelectTraId = "select TraId from T_BZ_HouseTrade where CustId=" + CustId;
-                using (OleDbDataReader dr = DbHelperOleDb.ExecuteReader(sqlSelectTraId))
-                {
-                    if (dr != null)
-                    {
-                        int tempint = 0;
-                        string tempwhere = "";
-                        while (dr.Read())
-                        {
-                            if (tempint == 400)
-                            {
-                                if (tempwhere.EndsWith(","))
-                                {
-                                    tempwhere = tempwhere.Substring(0, tempwhere.LastIndexOf(','));
-                                }
-                                ress.Add(tempwhere);
-                                tempwhere = "";
-                                tempint = 0;
-                            }
-                            string traId = dr["TraId"] + "";
-                            if (!string.IsNullOrEmpty(traId))
-                            {
-                                tempwhere += (traId + ",");
-                            }
-                            tempint++;
-                        }
-                        if (!string.IsNullOrEmpty(tempwhere))
-                        {
-                            tempwhere = tempwhere.Substring(0, tempwhere.LastIndexOf(','));
-                            ress.Add(tempwhere);
-                        }
-                    }
-                }
-                if (ress.Count > 0)
-                {
-                    RowResult<string> compareRst = ClientService.Service.HouseService.CompareHouseTrade(acc, ress.ToArray());
-                    if (compareRst != null)
-                    {
-                        if (compareRst.OperResult == OperResultEnum.Success)
-                        {
-                            if (!string.IsNullOrEmpty(compareRst.Obj) && !string.IsNullOrEmpty(compareRst.Obj))
-                            {
-                                string ids = _safeIdList(compareRst.Obj);
-                                string deleteTradeImgPubSql = "delete from T_BZ_HouseTradePublishLog where CustId=" + CustId + " and TraId in (" + ids + ")";
-                                string deleteTradePubSql = "delete from T_BZ_HouseTradePublish    where  CustId=" + CustId + " and TraId in (" + ids + ")";
-                                string deleteTradeImgSql = "delete from T_BZ_HouseTradeImgPublishLog where CustId=" + CustId + " and TraId in (" + ids + ")";
-                                string deleteTradeImgPubLogSql = "delete from T_BZ_HouseTradeImgPublish where CustId=" + CustId + " and TraId in (" + ids + ")";
-                                string deleteImgSql = "delete from T_BZ_HouseTradeImages where CustId=" + CustId + " and TraId in (" + ids + ")";
-                                string deleteHouseTrade = "delete from T_BZ_HouseTrade where CustId=" + CustId + " and TraId in (" + ids + ")";
-
-                                DbHelperOleDb.ExecuteSql(deleteTradeImgPubSql);
-                                DbHelperOleDb.ExecuteSql(deleteTradePubSql);
-                                DbHelperOleDb.ExecuteSql(deleteTradeImgSql);
-                                DbHelperOleDb.ExecuteSql(deleteTradeImgPubLogSql);
-                                DbHelperOleDb.ExecuteSql(deleteImgSql);
-                                DbHelperOleDb.ExecuteSql(deleteHouseTrade);
-
-
-                            }
-                        }
-
-                    }
-                }
-                return true;
-            }
-            catch (Exception ex)
-            {
-                Functions.WriteErrorLog(ex.ToString());
-                return false;
-            }
-        }
-
-        /// <summary>
-        ///  本地租房房源对比服务器的房源，如果服务器不存在，则删除本地出租房源信息
-        /// </summary>
-        /// <param name="acc"></param>
-        /// <returns></returns>
-        public static bool CheckLeaseHouse(Account acc)
-        {
-            try
-            {
-                List<string> ress = new List<string>();
-                string sqlSelectLeaId = "select LeaId from T_BZ_HouseLease where CustId=" + CustId;
-                using (OleDbDataReader dr = DbHelperOleDb.ExecuteReader(sqlSelectLeaId))
-                {
-                    if (dr != null)
-                    {
-                        int tempint = 0;
-                        string tempwhere = "";
-                        while (dr.Read())
-                        {
-                            if (tempint == 400)
-                            {
-                                if (tempwhere.EndsWith(","))
-                                {
-                                    tempwhere = tempwhere.Substring(0, tempwhere.LastIndexOf(','));
-                                }
-                                ress.Add(tempwhere);
-                                tempwhere = "";
-                                tempint = 0;
-                            }
-                            string leaId = dr["LeaId"] + "";
-                            if (!string.IsNullOrEmpty(leaId))
-                            {
-                                tempwhere += (leaId + ",");
-                            }
-                            tempint++;
-                        }
-                        if (!string.IsNullOrEmpty(tempwhere))
-                        {
-                            tempwhere = tempwhere.Substring(0, tempwhere.LastIndexOf(','));
-                            ress.Add(tempwhere);
-                        }
-                    }
-                }
-                if (ress.Count > 0)
-                {
-                    RowResult<string> compareRst = ClientService.Service.HouseService.CompareHouseLease(acc, ress.ToArray());
-                    if (compareRst != null)
-                    {
-                        if (compareRst.OperResult == OperResultEnum.Success)
-                        {
-                            if (!string.IsNullOrEmpty(compareRst.Obj))
-                            {
-                                if (compareRst.Obj.EndsWith(","))
-                                {
-                                    compareRst.Obj = compareRst.Obj.Substring(0, compareRst.Obj.LastIndexOf(','));
-                                }
-
-                                string ids = _safeIdList(compareRst.Obj);
-                                string deleteLeasePubSql = "delete from T_BZ_HouseLeasePublishLog where CustId=" + CustId + " and LeaId in (" + ids + ")";
-                                string deleteLeaseImgPubSql = "delete from T_BZ_HouseLeasePublish    where  CustId=" + CustId + " and LeaId in (" + ids + ")";
-                                string deleteLeaseImgSql = "delete from T_BZ_HouseLeaseImgPublishLog where CustId=" + CustId + " and LeaId in (" + ids + ")";
-                                string deleteLeaseImgPubLogSql = "delete from T_BZ_HouseLeaseImgPublish where CustId=" + CustId + " and LeaId in (" + ids + ")";
-                                string deleteImgSql = "delete from T_BZ_HouseLeaseImages where CustId=" + CustId + " and LeaId in (" + ids + ")";
-                                string deleteHouseLease = "delete from T_BZ_HouseLease where CustId=" + CustId + " and LeaId in (" + ids + ")";
-
-                                DbHelperOleDb.ExecuteSql(deleteLeasePubSql);
-                                DbHelperOleDb.ExecuteSql(deleteLeaseImgPubSql);
-                                DbHelperOleDb.ExecuteSql(deleteLeaseImgSql);
-                                DbHelperOleDb.ExecuteSql(deleteLeaseImgPubLogSql);
-                                DbHelperOleDb.ExecuteSql(deleteImgSql);
-                                DbHelperOleDb.ExecuteSql(deleteHouseLease);
-                            }
-                        }
-
-                    }
-                }
-                return true;
-            }
-            catch (Exception ex)
-            {
-                Functions.WriteErrorLog(ex.ToString());
-                return false;
-            }
 
         }
 
         /// <summary>
-        /// 本地二手房发布房源对比服务器的发布房源，如果服务器不存在，则删除本地二手房发布房源信息
+        /// 将文本值中的单引号转义后用于SQL语句
         /// </summary>
-        /// <param name="acc"></param>
-        /// <returns></returns>
-        public static bool CheckTradeHousePublish(Account acc)
+        private static string EscapeSqlValue(string value)
         {
-            try
-            {
-                List<string> ress = new List<string>();
-                string sqlSelectTraId = "select TraPubId from T_BZ_HouseTradePublish where CustId=" + CustId;
-                using (OleDbDataReader dr = DbHelperOleDb.ExecuteReader(sqlSelectTraId))
-                {
-                    if (dr != null)
-                    {
-                        int tempint = 0;
-                        string tempwhere = "";
-                        while (dr.Read())
-                        {
-                            if (tempint == 400)
-                            {
-                                if (tempwhere.EndsWith(","))
-                                {
-                                    tempwhere = tempwhere.Substring(0, tempwhere.LastIndexOf(','));
-                                }
-                                ress.Add(tempwhere);
-                                tempwhere = "";
-                                tempint = 0;
-                            }
-                            string traPubId = dr["TraPubId"] + "";
-                            if (!string.IsNullOrEmpty(traPubId))
-                            {
-                                tempwhere += (traPubId + ",");
-                            }
-                            tempint++;
-                        }
-                        if (!string.IsNullOrEmpty(tempwhere))
-                        {
-                            tempwhere = tempwhere.Substring(0, tempwhere.LastIndexOf(','));
-                            ress.Add(tempwhere);
-                        }
-                    }
-                }
-                if (ress.Count > 0)
-                {
-                    RowResult<string> compareRst = ClientService.Service.HouseService.CompareHouseTradePublish(acc, ress.ToArray());
-                    if (compareRst != null)
-                    {
-                        if (compareRst.OperResult == OperResultEnum.Success)
-                        {
-                            if (!string.IsNullOrEmpty(compareRst.Obj) && !string.IsNullOrEmpty(compareRst.Obj))
-                            {
-                                string ids = _safeIdList(compareRst.Obj);
-                                string deleteTradeImgPubSql = "delete from T_BZ_HouseTradePublishLog where CustId=" + CustId + " and TraPubId in (" + ids + ")";
-                                string deleteTradeImgSql = "delete from T_BZ_HouseTradePublish    where  CustId=" + CustId + " and TraPubId in (" + ids + ")";
-
-
-                                DbHelperOleDb.ExecuteSql(deleteTradeImgPubSql);
-                                DbHelperOleDb.ExecuteSql(deleteTradeImgSql);
-                            }
-                        }
-
-                    }
-                }
-                return true;
-            }
-            catch (Exception ex)
-            {
-                Functions.WriteErrorLog(ex.ToString());
-                return false;
-            }
+            return value == null ? "" : value.Replace("'", "''");
         }
 
         /// <summary>
-        /// 本地出租发布房源对比服务器的发布房源，如果服务器不存在，则删除本地出租发布房源信息
+        /// 读取字典表
         /// </summary>
-        /// <param name="acc"></param>
-        /// <returns></returns>
-        public static bool CheckLeaseHousePublish(Account acc)
+        private static List<DicGeneral> GetGeneral(string DicClass)
         {
-            try
+            List<DicGeneral> lstDic = new List<DicGeneral>();
+            string strSql = "select DicId,DicTitle from T_Dic_General where DicClass='" + EscapeSqlValue(DicClass) + "' order by ordercol ";
+            T_ObejctBaseFun objFun = new T_ObejctBaseFun();
+            DataSet ds = objFun.GetDataSet(strSql);
+            DataTable dt = ds.Tables[0];
+            if (dt != null)
             {
-                List<string> ress = new List<string>();
-                string sqlSelectTraId = "select LeaPubId from T_BZ_HouseLeasePublish where CustId=" + CustId;
-                using (OleDbDataReader dr = DbHelperOleDb.ExecuteReader(sqlSelectTraId))
+                foreach (DataRow dr in dt.Rows)
                 {
-                    if (dr != null)
-                    {
-                        int tempint = 0;
-                        string tempwhere = "";
-                        while (dr.Read())
-                        {
-                            if (tempint == 400)
-                            {
-                                if (tempwhere.EndsWith(","))
-                                {
-                                    tempwhere = tempwhere.Substring(0, tempwhere.LastIndexOf(','));
-                                }
-                                ress.Add(tempwhere);
-                                tempwhere = "";
-                                tempint = 0;
-                            }
-                            string leaPubId = dr["LeaPubId"] + "";
-                            if (!string.IsNullOrEmpty(leaPubId))
-                            {
-                                tempwhere += (leaPubId + ",");
-                            }
-                            tempint++;
-                        }
-                        if (!string.IsNullOrEmpty(tempwhere))
-                        {
-                            tempwhere = tempwhere.Substring(0, tempwhere.LastIndexOf(','));
-                            ress.Add(tempwhere);
-                        }
-                    }
+                    DicGeneral dic = new DicGeneral();
+                    dic.DicTitle = dr["DicTitle"] + "";
+                    dic.DicId = Convert.ToInt64(dr["DicId"]);
+                    lstDic.Add(dic);
                 }
-                if (ress.Count > 0)
-                {
-                    RowResult<string> compareRst = ClientService.Service.HouseService.CompareHouseLeasePublish(acc, ress.ToArray());
-                    if (compareRst != null)
-                    {
-                        if (compareRst.OperResult == OperResultEnum.Success)
-                        {
-                            if (!string.IsNullOrEmpty(compareRst.Obj) && !string.IsNullOrEmpty(compareRst.Obj))
-                            {
-                                string ids = _safeIdList(compareRst.Obj);
-                                string deleteTradeImgPubSql = "delete from T_BZ_HouseLeasePublish where CustId=" + CustId + " and LeaPubId in (" + ids + ")";
-                                string deleteTradeImgSql = "delete from T_BZ_HouseLeasePublishLog    where  CustId=" + CustId + " and LeaPubId in (" + ids + ")";
-
-
-                                DbHelperOleDb.ExecuteSql(deleteTradeImgPubSql);
-                                DbHelperOleDb.ExecuteSql(deleteTradeImgSql);
-                            }
-                        }
-
-                    }
-                }
-                return true;
             }
-            catch (Exception ex)
+            return lstDic;
+        }
+
+        /// <summary>
+        /// 已购买的站点
+        /// </summary>
+        public static Dictionary<long, MySite> Mybuysite
+        {
+            get
             {
-                Functions.WriteErrorLog(ex.ToString());
-                return false;
+                if (_myBuysite.Count == 0)
+                {
+                    GetMySites();
+                }
+                return _myBuysite;
             }
         }
 
+        private static List<MySite> GetMySites()
+        {
+            List<MySite> lstSite = new List<MySite>();
+            string strSql = "select distinct b.SiteId as SiteId ,b.SiteName as SiteName,a.SiteAccount,a.SitePassword ,b.ConfigCard,b.BuildingXML,b.Status from T_BZ_CustomerSite as a,T_BZ_Sites as b where a.SiteId=b.SiteId and a.CustId=" + Customer.CustId + " and b.City='" + EscapeSqlValue(Customer.City) + "' order by b.siteid desc ";
+            T_ObejctBaseFun objFun = new T_ObejctBaseFun();
+            DataSet ds = objFun.GetDataSet(strSql);
+            DataTable dt = ds.Tables[0];
+            if (dt != null)
+            {
+                foreach (DataRow dr in dt.Rows)
+                {
+                    MySite mySite = new MySite();
+                    mySite.SiteName = dr["SiteName"] + "";
+                    mySite.SiteId = Convert.ToInt64(dr["SiteId"]);
+                    mySite.SiteAccount = dr["SiteAccount"] + "";
+                    mySite.SitePassword = Functions.Decrypt(dr["SitePassword"].ToString(), "SITE_PASSWORD_KEY_PLACEHOLDER");
+                    mySite.ConfigCard = dr["ConfigCard"] + "";
+                    if (!lstSite.Exists(c => c.SiteId == mySite.SiteId))
+                    {
+                        lstSite.Add(mySite);
+                    }
+                    if (!_myBuysite.ContainsKey(mySite.SiteId))
+                    {
+                        _myBuysite.Add(mySite.SiteId, mySite);
+                    }
+                    else
+                    {
+                        _myBuysite[mySite.SiteId] = mySite;
+                    }
+                    mySite.Status = Convert.ToInt32(dr["Status"]);
+                }
+            }
+            return lstSite;
+        }
 
+        private static List<MySite> GetSites()
+        {
+            List<MySite> lstMySite = GetMySites();
+            List<MySite> lstSite = new List<MySite>();
+            foreach (MySite site in lstMySite)
+            {
+                lstSite.Add(site);
+            }
+            List<ClientModel.T_BZ_Sites> lstAllSite = GetAllSites();
+            foreach (ClientModel.T_BZ_Sites bzSite in lstAllSite)
+            {
+                if (!_myBuysite.ContainsKey(bzSite.SiteId))
+                {
+                    MySite mySite = new MySite();
+                    mySite.SiteId = bzSite.SiteId;
+                    mySite.SiteName = bzSite.SiteName;
+                    mySite.SitePassword = "";
+                    mySite.SiteAccount = "";
+                    mySite.Status = bzSite.Status;
+                    lstSite.Add(mySite);
+                }
+            }
+            return lstSite;
+        }
+
+        public static List<ClientModel.T_BZ_Sites> GetBuySites()
+        {
+            List<ClientModel.T_BZ_Sites> lstSite = new List<ClientModel.T_BZ_Sites>();
+            string strSql = "select a0.* from T_BZ_Sites as a0 ,T_BZ_CustomerSite as b0 where a0.SiteId=b0.SiteId and b0.Custid=" + Customer.CustId;
+            T_ObejctBaseFun objFun = new T_ObejctBaseFun();
+            DataSet ds = objFun.GetDataSet(strSql);
+            DataTable dt = ds.Tables[0];
+            if (dt != null)
+            {
+                foreach (DataRow dr in dt.Rows)
+                {
+                    ClientModel.T_BZ_Sites site = new ClientModel.T_BZ_Sites();
+                    site.BuildingXML = dr["BuildingXML"] + "";
+                    site.BuyMonths = Convert.ToInt64(dr["BuyMonths"] + "");
+                    site.BuyPersons = Convert.ToInt64(dr["BuyPersons"] + "");
+                    site.City = dr["City"] + "";
+                    site.ConfigCard = dr["ConfigCard"] + "";
+                    site.CreateTime = Convert.ToDateTime(dr["CreateTime"] + "");
+                    site.HomePage = dr["HomePage"] + "";
+                    site.Id = Convert.ToInt64(dr["Id"] + "");
+                    site.IP = dr["IP"] + "";
+                    site.LastModify = dr["LastModify"] + "";
+                    site.LoginPage = dr["LoginPage"] + "";
+                    site.Need = Convert.ToInt32(dr["Need"] + "");
+                    site.RegPage = dr["RegPage"] + "";
+                    site.Remark = dr["Remark"] + "";
+                    site.SiteId = Convert.ToInt64(dr["SiteId"] + "");
+                    site.SiteName = dr["SiteName"] + "";
+                    site.Status = Convert.ToInt32(dr["Status"] + "");
+                    site.UnitPrice = Convert.ToInt32(dr["UnitPrice"] + "");
+                    lstSite.Add(site);
+                }
+            }
+            return lstSite;
+        }
+
+        public static List<ClientModel.T_BZ_Sites> GetAllSites()
+        {
+            List<ClientModel.T_BZ_Sites> lstSite = new List<ClientModel.T_BZ_Sites>();
+            string strSql = "select SiteId,SiteName,City,Status from T_BZ_Sites where City='" + EscapeSqlValue(Customer.City) + "'";
+            T_ObejctBaseFun objFun = new T_ObejctBaseFun();
+            DataSet ds = objFun.GetDataSet(strSql);
+            DataTable dt = ds.Tables[0];
+            if (dt != null)
+            {
+                foreach (DataRow dr in dt.Rows)
+                {
+                    ClientModel.T_BZ_Sites site = new ClientModel.T_BZ_Sites();
+                    site.City = dr["City"] + "";
+                    site.SiteId = Convert.ToInt64(dr["SiteId"] + "");
+                    site.SiteName = dr["SiteName"] + "";
+                    site.Status = Convert.ToInt32(dr["Status"] + "");
+                    lstSite.Add(site);
+                }
+            }
+            return lstSite;
+        }
+
+        public static int GetOpenedSiteNumber()
+        {
+            int iCount = 0;
+            string strSql = "select SiteId from T_BZ_CustomerSite where Status=0 and CustId=" + Customer.CustId;
+            T_ObejctBaseFun objFun = new T_ObejctBaseFun();
+            DataSet ds = objFun.GetDataSet(strSql);
+            DataTable dt = ds.Tables[0];
+            if (dt != null)
+            {
+                iCount = dt.Rows.Count;
+            }
+            return iCount;
+        }
     }
 }

@@ -13,23 +13,23 @@ namespace ClientService
 		{
 			bool result = false;
 			int num = 1;
-			string text = "1900-01-01 00:00:00";
-			string text2 = "select Max(LastModify) from T_BZ_HouseTrade where  CustId=" + BasePubs.Customer.CustId;
-			DataTable dataTable = DbHelperOleDb.GetDataTable(text2);
-			string text3 = "";
+			string maxLastModify = "1900-01-01 00:00:00";
+			string maxSql = "select Max(LastModify) from T_BZ_HouseTrade where  CustId=" + BasePubs.Customer.CustId;
+			DataTable dataTable = DbHelperOleDb.GetDataTable(maxSql);
+			string minLastModify = "";
 			if (dataTable != null && dataTable.Rows.Count > 0)
 			{
-				string text4 = dataTable.Rows[0][0].ToString();
-				if (!string.IsNullOrEmpty(text4))
+				string val = dataTable.Rows[0][0].ToString();
+				if (!string.IsNullOrEmpty(val))
 				{
-					text = text4;
+					maxLastModify = val;
 				}
 			}
 			SearchCondition item = new SearchCondition
 			{
 				Operator = ConditionOperatorType.GreaterThan,
 				PropertyField = "LastModify",
-				PropertyValue = text
+				PropertyValue = maxLastModify
 			};
 			try
 			{
@@ -66,13 +66,13 @@ namespace ClientService
 						t_BZ_HouseTrade2.Remark = t_BZ_HouseTrade.Remark;
 						t_BZ_HouseTrade2.RoomCount = t_BZ_HouseTrade.RoomCount;
 						t_BZ_HouseTrade2.Terrace = t_BZ_HouseTrade.Terrace;
-						if ((text3 ?? "") == "")
+						if ((minLastModify ?? "") == "")
 						{
-							text3 = t_BZ_HouseTrade2.LastModify;
+							minLastModify = t_BZ_HouseTrade2.LastModify;
 						}
-						else if (DateTime.Parse(text3) > DateTime.Parse(t_BZ_HouseTrade2.LastModify))
+						else if (DateTime.Parse(minLastModify) > DateTime.Parse(t_BZ_HouseTrade2.LastModify))
 						{
-							text3 = t_BZ_HouseTrade2.LastModify;
+							minLastModify = t_BZ_HouseTrade2.LastModify;
 						}
 						if (t_BZ_HouseTrade.CooperationContent == null)
 						{
@@ -112,10 +112,10 @@ namespace ClientService
 						t_BZ_HouseTrade3.Add(t_BZ_HouseTrade2);
 					}
 					result = true;
-					if (!string.IsNullOrEmpty(text3))
+					if (!string.IsNullOrEmpty(minLastModify))
 					{
 						string globolKey = BasePubs.Customer.UserName + "HouseTradeTime";
-						BasePubs.SetGlobol(globolKey, text3);
+						BasePubs.SetGlobol(globolKey, minLastModify);
 					}
 				}
 				return result;
@@ -131,23 +131,23 @@ namespace ClientService
 		{
 			bool result = false;
 			int num = 1;
-			string text = "1900-01-01 00:00:00";
-			string text2 = "select Max(LastModify) from T_BZ_HouseLease where  CustId=" + BasePubs.Customer.CustId;
-			string text3 = "";
-			DataTable dataTable = DbHelperOleDb.GetDataTable(text2);
+			string maxLastModify = "1900-01-01 00:00:00";
+			string maxSql = "select Max(LastModify) from T_BZ_HouseLease where  CustId=" + BasePubs.Customer.CustId;
+			string minLastModify = "";
+			DataTable dataTable = DbHelperOleDb.GetDataTable(maxSql);
 			if (dataTable != null && dataTable.Rows.Count > 0)
 			{
-				string text4 = dataTable.Rows[0][0].ToString();
-				if (!string.IsNullOrEmpty(text4))
+				string val = dataTable.Rows[0][0].ToString();
+				if (!string.IsNullOrEmpty(val))
 				{
-					text = text4;
+					maxLastModify = val;
 				}
 			}
 			SearchCondition item = new SearchCondition
 			{
 				Operator = ConditionOperatorType.GreaterThan,
 				PropertyField = "LastModify",
-				PropertyValue = text
+				PropertyValue = maxLastModify
 			};
 			try
 			{
@@ -195,13 +195,13 @@ namespace ClientService
 						t_BZ_HouseLease2.Remark = t_BZ_HouseLease.Remark;
 						t_BZ_HouseLease2.RoomCount = t_BZ_HouseLease.RoomCount;
 						t_BZ_HouseLease2.Terrace = t_BZ_HouseLease.Terrace;
-						if ((text3 ?? "") == "")
+						if ((minLastModify ?? "") == "")
 						{
-							text3 = t_BZ_HouseLease2.LastModify;
+							minLastModify = t_BZ_HouseLease2.LastModify;
 						}
-						else if (DateTime.Parse(text3) > DateTime.Parse(t_BZ_HouseLease2.LastModify))
+						else if (DateTime.Parse(minLastModify) > DateTime.Parse(t_BZ_HouseLease2.LastModify))
 						{
-							text3 = t_BZ_HouseLease2.LastModify;
+							minLastModify = t_BZ_HouseLease2.LastModify;
 						}
 						if (t_BZ_HouseLease.CooperationContent == null)
 						{
@@ -234,10 +234,10 @@ namespace ClientService
 						t_BZ_HouseLease3.Add(t_BZ_HouseLease2);
 					}
 					result = true;
-					if (!string.IsNullOrEmpty(text3))
+					if (!string.IsNullOrEmpty(minLastModify))
 					{
 						string globolKey = BasePubs.Customer.UserName + "HouseLeaseTime";
-						BasePubs.SetGlobol(globolKey, text3);
+						BasePubs.SetGlobol(globolKey, minLastModify);
 					}
 				}
 				return result;
@@ -254,7 +254,7 @@ namespace ClientService
 			bool result = false;
 			try
 			{
-				string text2 = "1900-01-01 00:00:00";
+				string maxPubTime = "1900-01-01 00:00:00";
 				int num = 1;
 				long num2 = 1L;
 				string text4 = BasePubs.getTopTradeIds();
@@ -273,7 +273,7 @@ namespace ClientService
 					string text3 = dataTable.Rows[0][0].ToString();
 					if (!string.IsNullOrEmpty(text3))
 					{
-						text2 = text3;
+						maxPubTime = text3;
 					}
 				}
 				List<SearchCondition> conditions = new List<SearchCondition>
@@ -282,7 +282,7 @@ namespace ClientService
 					{
 						Operator = ConditionOperatorType.GreaterThan,
 						PropertyField = "LastPubTime",
-						PropertyValue = text2
+						PropertyValue = maxPubTime
 					}
 				};
 				if (!string.IsNullOrEmpty(text4))
@@ -302,7 +302,7 @@ namespace ClientService
 					{
 						if (num == 1)
 						{
-							num2 = ((searchResult.TotalRecordCount % (long)BasePubs._downDataNum == 0L) ? (searchResult.TotalRecordCount / (long)BasePubs._downDataNum) : (searchResult.TotalRecordCount / (long)BasePubs._downDataNum + 1L));
+							num2 = ((searchResult.TotalRecordCount % BasePubs._downDataNum == 0L) ? (searchResult.TotalRecordCount / BasePubs._downDataNum) : (searchResult.TotalRecordCount / BasePubs._downDataNum + 1L));
 							if (num2 == 1L)
 							{
 								num2 = 0L;
@@ -341,7 +341,7 @@ namespace ClientService
 		public static bool DownHouseLeasePublish(Account acc)
 		{
 			bool result = false;
-			string empty = "1900-01-01 00:00:00";
+			string maxPubTime = "1900-01-01 00:00:00";
 			try
 			{
 				int num = 1;
@@ -362,7 +362,7 @@ namespace ClientService
 					string text3 = dataTable.Rows[0][0].ToString();
 					if (!string.IsNullOrEmpty(text3))
 					{
-						empty = text3;
+						maxPubTime = text3;
 					}
 				}
 				List<SearchCondition> conditions = new List<SearchCondition>
@@ -371,7 +371,7 @@ namespace ClientService
 					{
 						Operator = ConditionOperatorType.GreaterThan,
 						PropertyField = "LastPubTime",
-						PropertyValue = empty
+						PropertyValue = maxPubTime
 					}
 				};
 				if (!string.IsNullOrEmpty(text2))
@@ -395,7 +395,7 @@ namespace ClientService
 						}
 						if (num == 1)
 						{
-							num2 = ((searchResult.TotalRecordCount % (long)BasePubs._downDataNum == 0L) ? (searchResult.TotalRecordCount / (long)BasePubs._downDataNum) : (searchResult.TotalRecordCount / (long)BasePubs._downDataNum + 1L));
+							num2 = ((searchResult.TotalRecordCount % BasePubs._downDataNum == 0L) ? (searchResult.TotalRecordCount / BasePubs._downDataNum) : (searchResult.TotalRecordCount / BasePubs._downDataNum + 1L));
 							if (num2 == 1L)
 							{
 								num2 = 0L;
@@ -490,7 +490,7 @@ namespace ClientService
 			bool result = false;
 			int num = 1;
 			long num2 = 1L;
-			string globolKey = "1900-01-01 00:00:00";
+			string maxPubTime = "1900-01-01 00:00:00";
 			string text = BasePubs.getTopTradeIds();
 			string text2 = string.Empty;
 			if (!string.IsNullOrEmpty(text))
@@ -507,7 +507,7 @@ namespace ClientService
 				string text3 = dataTable.Rows[0][0].ToString();
 				if (!string.IsNullOrEmpty(text3))
 				{
-					globolKey = text3;
+					maxPubTime = text3;
 				}
 			}
 			List<SearchCondition> list = new List<SearchCondition>();
@@ -515,7 +515,7 @@ namespace ClientService
 			{
 				Operator = ConditionOperatorType.GreaterThan,
 				PropertyField = "LastPubTime",
-				PropertyValue = globolKey
+				PropertyValue = maxPubTime
 			};
 			list.Add(item);
 			if (!string.IsNullOrEmpty(text))
@@ -537,7 +537,7 @@ namespace ClientService
 					{
 						if (num == 1)
 						{
-							num2 = ((searchResult.TotalRecordCount % (long)BasePubs._downDataNum == 0L) ? (searchResult.TotalRecordCount / (long)BasePubs._downDataNum) : (searchResult.TotalRecordCount / (long)BasePubs._downDataNum + 1L));
+							num2 = ((searchResult.TotalRecordCount % BasePubs._downDataNum == 0L) ? (searchResult.TotalRecordCount / BasePubs._downDataNum) : (searchResult.TotalRecordCount / BasePubs._downDataNum + 1L));
 							if (num2 == 1L)
 							{
 								num2 = 0L;
@@ -578,7 +578,7 @@ namespace ClientService
 			bool result = false;
 			int num = 1;
 			long num2 = 1L;
-			string globolKey = "1900-01-01 00:00:00";
+			string maxPubTime = "1900-01-01 00:00:00";
 			string text = string.Empty;
 			string text2 = BasePubs.getTopLeaseIds();
 			if (!string.IsNullOrEmpty(text2))
@@ -595,7 +595,7 @@ namespace ClientService
 				string text3 = dataTable.Rows[0][0].ToString();
 				if (!string.IsNullOrEmpty(text3))
 				{
-					globolKey = text3;
+					maxPubTime = text3;
 				}
 			}
 			List<SearchCondition> list = new List<SearchCondition>();
@@ -603,7 +603,7 @@ namespace ClientService
 			{
 				Operator = ConditionOperatorType.GreaterThan,
 				PropertyField = "LastPubTime",
-				PropertyValue = globolKey
+				PropertyValue = maxPubTime
 			};
 			list.Add(item);
 			if (!string.IsNullOrEmpty(text2))
@@ -625,7 +625,7 @@ namespace ClientService
 					{
 						if (num == 1)
 						{
-							num2 = ((searchResult.TotalRecordCount % (long)BasePubs._downDataNum == 0L) ? (searchResult.TotalRecordCount / (long)BasePubs._downDataNum) : (searchResult.TotalRecordCount / (long)BasePubs._downDataNum + 1L));
+							num2 = ((searchResult.TotalRecordCount % BasePubs._downDataNum == 0L) ? (searchResult.TotalRecordCount / BasePubs._downDataNum) : (searchResult.TotalRecordCount / BasePubs._downDataNum + 1L));
 							if (num2 == 1L)
 							{
 								num2 = 0L;
@@ -664,7 +664,7 @@ namespace ClientService
 		public static bool DownHouseTradeImgInfo(Account acc)
 		{
 			bool result = false;
-			string globolKey = "1900-01-01 00:00:00";
+			string maxCreateTime = "1900-01-01 00:00:00";
 			try
 			{
 				string text = BasePubs.getTopTradeIds();
@@ -683,10 +683,10 @@ namespace ClientService
 					string text3 = dataTable.Rows[0][0].ToString();
 					if (!string.IsNullOrEmpty(text3))
 					{
-						globolKey = text3;
+						maxCreateTime = text3;
 					}
 				}
-				int area = 1;
+				int pageIndex = 1;
 				long num = 1L;
 				List<SearchCondition> conditions = new List<SearchCondition>
 				{
@@ -694,7 +694,7 @@ namespace ClientService
 					{
 						Operator = ConditionOperatorType.GreaterThan,
 						PropertyField = "CreateTime",
-						PropertyValue = globolKey
+						PropertyValue = maxCreateTime
 					}
 				};
 				if (!string.IsNullOrEmpty(text))
@@ -709,12 +709,12 @@ namespace ClientService
 				SearchResult<ServerModel.T_BZ_HouseTradeImages> searchResult = null;
 				while (num-- > 0L)
 				{
-					searchResult = Service.HouseService.SelectHouseTradeImgInfo(acc, area, conditions.ToArray());
+					searchResult = Service.HouseService.SelectHouseTradeImgInfo(acc, pageIndex, conditions.ToArray());
 					if (searchResult.OperResult == OperResultEnum.Sucess)
 					{
-						if (area == 1)
+						if (pageIndex == 1)
 						{
-							num = ((searchResult.TotalRecordCount % (long)BasePubs._downDataNum == 0L) ? (searchResult.TotalRecordCount / (long)BasePubs._downDataNum) : (searchResult.TotalRecordCount / (long)BasePubs._downDataNum + 1L));
+							num = ((searchResult.TotalRecordCount % BasePubs._downDataNum == 0L) ? (searchResult.TotalRecordCount / BasePubs._downDataNum) : (searchResult.TotalRecordCount / BasePubs._downDataNum + 1L));
 							if (num == 1L)
 							{
 								num = 0L;
@@ -733,16 +733,16 @@ namespace ClientService
 							t_BZ_HouseTradeImages2.FileName = t_BZ_HouseTradeImages.FileName;
 							t_BZ_HouseTradeImages2.IP = t_BZ_HouseTradeImages.IP;
 							t_BZ_HouseTradeImages2.Path = t_BZ_HouseTradeImages.Path;
-							t_BZ_HouseTradeImages2.RecordStatus = (long)((int)t_BZ_HouseTradeImages.RecordStatus);
+							t_BZ_HouseTradeImages2.RecordStatus = (long)t_BZ_HouseTradeImages.RecordStatus;
 							t_BZ_HouseTradeImages2.Size = t_BZ_HouseTradeImages.Size;
 							t_BZ_HouseTradeImages2.Title = t_BZ_HouseTradeImages.Title;
 							t_BZ_HouseTradeImages2.TraId = t_BZ_HouseTradeImages.TraId;
 							t_BZ_HouseTradeImages2.TraImgId = t_BZ_HouseTradeImages.TraImgId;
 							ClientDAL.T_BZ_HouseTradeImages t_BZ_HouseTradeImages3 = new ClientDAL.T_BZ_HouseTradeImages();
-							t_BZ_HouseTradeImages3.Delete((long)Convert.ToInt32(t_BZ_HouseTradeImages2.TraImgId));
+							t_BZ_HouseTradeImages3.Delete(Convert.ToInt32(t_BZ_HouseTradeImages2.TraImgId));
 							t_BZ_HouseTradeImages3.Add(t_BZ_HouseTradeImages2);
 						}
-						area++;
+						pageIndex++;
 						result = true;
 					}
 				}
@@ -758,7 +758,7 @@ namespace ClientService
 		public static bool DownHouseLeaseImgInfo(Account acc)
 		{
 			bool result = false;
-			string globolKey = "1900-01-01 00:00:00";
+			string maxCreateTime = "1900-01-01 00:00:00";
 			try
 			{
 				string text = BasePubs.getTopLeaseIds();
@@ -777,10 +777,10 @@ namespace ClientService
 					string text3 = dataTable.Rows[0][0].ToString();
 					if (!string.IsNullOrEmpty(text3))
 					{
-						globolKey = text3;
+						maxCreateTime = text3;
 					}
 				}
-				int area = 1;
+				int pageIndex = 1;
 				long num = 1L;
 				List<SearchCondition> conditions = new List<SearchCondition>
 				{
@@ -788,7 +788,7 @@ namespace ClientService
 					{
 						Operator = ConditionOperatorType.GreaterThan,
 						PropertyField = "CreateTime",
-						PropertyValue = globolKey
+						PropertyValue = maxCreateTime
 					}
 				};
 				if (!string.IsNullOrEmpty(text))
@@ -803,12 +803,12 @@ namespace ClientService
 				SearchResult<ServerModel.T_BZ_HouseLeaseImages> searchResult = null;
 				while (num-- > 0L)
 				{
-					searchResult = Service.HouseService.SelectHouseLeaseImgInfo(acc, area, conditions.ToArray());
+					searchResult = Service.HouseService.SelectHouseLeaseImgInfo(acc, pageIndex, conditions.ToArray());
 					if (searchResult.OperResult == OperResultEnum.Sucess)
 					{
-						if (area == 1)
+						if (pageIndex == 1)
 						{
-							num = ((searchResult.TotalRecordCount % (long)BasePubs._downDataNum == 0L) ? (searchResult.TotalRecordCount / (long)BasePubs._downDataNum) : (searchResult.TotalRecordCount / (long)BasePubs._downDataNum + 1L));
+							num = ((searchResult.TotalRecordCount % BasePubs._downDataNum == 0L) ? (searchResult.TotalRecordCount / BasePubs._downDataNum) : (searchResult.TotalRecordCount / BasePubs._downDataNum + 1L));
 							if (num == 1L)
 							{
 								num = 0L;
@@ -827,16 +827,16 @@ namespace ClientService
 							t_BZ_HouseLeaseImages2.FileName = t_BZ_HouseLeaseImages.FileName;
 							t_BZ_HouseLeaseImages2.IP = t_BZ_HouseLeaseImages.IP;
 							t_BZ_HouseLeaseImages2.Path = t_BZ_HouseLeaseImages.Path;
-							t_BZ_HouseLeaseImages2.RecordStatus = (long)((int)t_BZ_HouseLeaseImages.RecordStatus);
+							t_BZ_HouseLeaseImages2.RecordStatus = (long)t_BZ_HouseLeaseImages.RecordStatus;
 							t_BZ_HouseLeaseImages2.Size = t_BZ_HouseLeaseImages.Size;
 							t_BZ_HouseLeaseImages2.Title = t_BZ_HouseLeaseImages.Title;
 							t_BZ_HouseLeaseImages2.LeaId = t_BZ_HouseLeaseImages.LeaId;
 							t_BZ_HouseLeaseImages2.LeaImgId = t_BZ_HouseLeaseImages.LeaImgId;
 							ClientDAL.T_BZ_HouseLeaseImages t_BZ_HouseLeaseImages3 = new ClientDAL.T_BZ_HouseLeaseImages();
-							t_BZ_HouseLeaseImages3.Delete((long)Convert.ToInt32(t_BZ_HouseLeaseImages2.LeaImgId));
+							t_BZ_HouseLeaseImages3.Delete(Convert.ToInt32(t_BZ_HouseLeaseImages2.LeaImgId));
 							t_BZ_HouseLeaseImages3.Add(t_BZ_HouseLeaseImages2);
 						}
-						area++;
+						pageIndex++;
 						result = true;
 					}
 				}

@@ -242,14 +242,14 @@ namespace ClientService
                                     //保存到本地
                                     if (img[i].ArrayOfHouseLeaseImgs[j].Imgs.Length > 0)
                                     {
-                                        string d1 = Path.Combine(img[i].ArrayOfHouseLeaseImgs[j].HouseLeaseImgs.Path, img[i].ArrayOfHouseLeaseImgs[j].HouseLeaseImgs.FileName);
-                                        string d2 = Path.Combine(Application.StartupPath, d1);
-                                        string dir = Path.GetDirectoryName(d2);
+                                        string relativePath = Path.Combine(img[i].ArrayOfHouseLeaseImgs[j].HouseLeaseImgs.Path, img[i].ArrayOfHouseLeaseImgs[j].HouseLeaseImgs.FileName);
+                                        string fullPath = Path.Combine(Application.StartupPath, relativePath);
+                                        string dir = Path.GetDirectoryName(fullPath);
                                         if (!Directory.Exists(dir))
                                         {
                                             Directory.CreateDirectory(dir);
                                         }
-                                        using (FileStream fs = new FileStream(d2, FileMode.OpenOrCreate, FileAccess.ReadWrite))
+                                        using (FileStream fs = new FileStream(fullPath, FileMode.OpenOrCreate, FileAccess.ReadWrite))
                                         {
                                             using (BinaryWriter bw = new BinaryWriter(fs))
                                             {
@@ -364,14 +364,14 @@ namespace ClientService
                                     //保存到本地
                                     if (img[i].ArrayOfHouseTradeImgs[j].Imgs.Length > 0)
                                     {
-                                        string d1 = Path.Combine(img[i].ArrayOfHouseTradeImgs[j].HouseTradeImgs.Path, img[i].ArrayOfHouseTradeImgs[j].HouseTradeImgs.FileName);
-                                        string d2 = Path.Combine(Application.StartupPath, d1);
-                                        string dir = Path.GetDirectoryName(d2);
+                                        string relativePath = Path.Combine(img[i].ArrayOfHouseTradeImgs[j].HouseTradeImgs.Path, img[i].ArrayOfHouseTradeImgs[j].HouseTradeImgs.FileName);
+                                        string fullPath = Path.Combine(Application.StartupPath, relativePath);
+                                        string dir = Path.GetDirectoryName(fullPath);
                                         if (!Directory.Exists(dir))
                                         {
                                             Directory.CreateDirectory(dir);
                                         }
-                                        using (FileStream fs = new FileStream(d2, FileMode.OpenOrCreate, FileAccess.ReadWrite))
+                                        using (FileStream fs = new FileStream(fullPath, FileMode.OpenOrCreate, FileAccess.ReadWrite))
                                         {
                                             using (BinaryWriter bw = new BinaryWriter(fs))
                                             {
@@ -605,16 +605,16 @@ namespace ClientService
                         Da.Add(m);
                         if (img.Imgs.Length > 0)
                         {
-                            string d1 = Path.Combine(img.HouseLeaseImgs.Path, img.HouseLeaseImgs.FileName);
-                            string d2 = Path.Combine(Application.StartupPath, d1);
-                            string dir = Path.GetDirectoryName(d2);
+                            string relativePath = Path.Combine(img.HouseLeaseImgs.Path, img.HouseLeaseImgs.FileName);
+                            string fullPath = Path.Combine(Application.StartupPath, relativePath);
+                            string dir = Path.GetDirectoryName(fullPath);
                             if (!Directory.Exists(dir))
                             {
                                 Directory.CreateDirectory(dir);
                             }
                             MemoryStream ms = new MemoryStream(img.Imgs);
                             Image imgPhoto = Image.FromStream(ms);
-                            imgPhoto.Save(d2, ImageFormat.Jpeg);
+                            imgPhoto.Save(fullPath, ImageFormat.Jpeg);
                             ms.Close();
                         }
                         count++;
@@ -686,16 +686,16 @@ namespace ClientService
                         Da.Add(m);
                         if (img.Imgs.Length > 0)
                         {
-                            string d1 = Path.Combine(img.HouseTradeImgs.Path, img.HouseTradeImgs.FileName);
-                            string d2 = Path.Combine(Application.StartupPath, d1);
-                            string dir = Path.GetDirectoryName(d2);
+                            string relativePath = Path.Combine(img.HouseTradeImgs.Path, img.HouseTradeImgs.FileName);
+                            string fullPath = Path.Combine(Application.StartupPath, relativePath);
+                            string dir = Path.GetDirectoryName(fullPath);
                             if (!Directory.Exists(dir))
                             {
                                 Directory.CreateDirectory(dir);
                             }
                             MemoryStream ms = new MemoryStream(img.Imgs);
                             Image imgPhoto = Image.FromStream(ms);
-                            imgPhoto.Save(d2, ImageFormat.Jpeg);
+                            imgPhoto.Save(fullPath, ImageFormat.Jpeg);
                             ms.Close();
                         }
                         count++;
@@ -791,17 +791,17 @@ namespace ClientService
                 foreach (RowResult<long> rr in r.Items)
                 {
                     bool t = false;
-                    ServerModel.T_BZ_HouseLeasePublish img = houseLeasePublish[count];
+                    ServerModel.T_BZ_HouseLeasePublish pub = houseLeasePublish[count];
                     if (rr.OperResult == OperResultEnum.Success)
                     {
                         t = true;
                         ClientModel.T_BZ_HouseLeasePublish m = new ClientModel.T_BZ_HouseLeasePublish();
-                        m.CustId = img.CustId;
-                        m.LeaId = img.LeaId;
+                        m.CustId = pub.CustId;
+                        m.LeaId = pub.LeaId;
                         m.LeaPubId = rr.Obj;
-                        m.SiteId = img.SiteId;
-                        m.TargetId = img.TargetId;
-                        m.LastPubTime = img.LastPubTime.ToString("yyyy-MM-dd HH:mm:ss.fff");
+                        m.SiteId = pub.SiteId;
+                        m.TargetId = pub.TargetId;
+                        m.LastPubTime = pub.LastPubTime.ToString("yyyy-MM-dd HH:mm:ss.fff");
                         ClientDAL.T_BZ_HouseLeasePublish Da = new ClientDAL.T_BZ_HouseLeasePublish();
                         Da.Add(m);
                         count++;
@@ -846,18 +846,18 @@ namespace ClientService
                 _OperatorResult.Items = new List<RowResult<bool>>();
                 foreach (RowResult<long> rr in r.Items)
                 {
-                    ServerModel.T_BZ_HouseTradePublish img = houseTradePublish[count];
+                    ServerModel.T_BZ_HouseTradePublish pub = houseTradePublish[count];
                     bool t = false;
                     if (rr.OperResult == OperResultEnum.Success)
                     {
                         t = true;
                         ClientModel.T_BZ_HouseTradePublish m = new ClientModel.T_BZ_HouseTradePublish();
-                        m.CustId = img.CustId;
-                        m.TraId = img.TraId;
+                        m.CustId = pub.CustId;
+                        m.TraId = pub.TraId;
                         m.TraPubId = rr.Obj;
-                        m.SiteId = img.SiteId;
-                        m.TargetId = img.TargetId;
-                        m.LastPubTime = img.LastPubTime.ToString("yyyy-MM-dd HH:mm:ss.fff");
+                        m.SiteId = pub.SiteId;
+                        m.TargetId = pub.TargetId;
+                        m.LastPubTime = pub.LastPubTime.ToString("yyyy-MM-dd HH:mm:ss.fff");
                         ClientDAL.T_BZ_HouseTradePublish Da = new ClientDAL.T_BZ_HouseTradePublish();
                         Da.Add(m);
                         count++;
@@ -1025,13 +1025,13 @@ namespace ClientService
                 string sql;
                 foreach (RowResult<bool> rr in _OperatorResult.Items)
                 {
-                    long t = leasePubIds[i];
+                    long leasePubId = leasePubIds[i];
                     if (rr.OperResult == OperResultEnum.Success)
                     {
                         ClientDAL.T_BZ_HouseLeasePublish HouseLeasePublishBll = new ClientDAL.T_BZ_HouseLeasePublish();
 
 
-                        ClientModel.T_BZ_HouseLeasePublish hlp = HouseLeasePublishBll.GetModel((int)t);
+                        ClientModel.T_BZ_HouseLeasePublish hlp = HouseLeasePublishBll.GetModel((int)leasePubId);
 
                         if (null != hlp)
                         {
@@ -1118,12 +1118,12 @@ namespace ClientService
                 string sql;
                 foreach (RowResult<bool> rr in _OperatorResult.Items)
                 {
-                    long t = tradePubIds[i];
+                    long tradePubId = tradePubIds[i];
                     if (rr.OperResult == OperResultEnum.Success)
                     {
                         ClientDAL.T_BZ_HouseTradePublish HouseTradePublishBll = new ClientDAL.T_BZ_HouseTradePublish();
 
-                        ClientModel.T_BZ_HouseTradePublish hmp = HouseTradePublishBll.GetModel((int)t);
+                        ClientModel.T_BZ_HouseTradePublish hmp = HouseTradePublishBll.GetModel((int)tradePubId);
 
                         if (null != hmp)
                         {
@@ -1205,11 +1205,11 @@ namespace ClientService
                 int i = 0;
                 foreach (RowResult<bool> rr in _OperatorResult.Items)
                 {
-                    long t = leaseImgsPubIds[i];
+                    long leaseImgPubId = leaseImgsPubIds[i];
                     if (rr.OperResult == OperResultEnum.Success)
                     {
                         ClientDAL.T_BZ_HouseLeaseImgPublish HouseLeaseImgPublishBll = new ClientDAL.T_BZ_HouseLeaseImgPublish();
-                        HouseLeaseImgPublishBll.Delete((int)t);
+                        HouseLeaseImgPublishBll.Delete((int)leaseImgPubId);
                     }
                     i++;
                 }
@@ -1244,10 +1244,10 @@ namespace ClientService
                 string sqlDeleteLeaseImgPub = "";
                 foreach (RowResult<bool> rr in _OperatorResult.Items)
                 {
-                    HouseImgPub t = leaseImgPubs[i];
+                    HouseImgPub imgPub = leaseImgPubs[i];
                     if (rr.OperResult == OperResultEnum.Success)
                     {
-                        sqlDeleteLeaseImgPub = string.Format(" delete from T_BZ_HouseLeaseImgPublish where LeaImgId={0} and SiteId={1} ", t.ImgId, t.SiteId);
+                        sqlDeleteLeaseImgPub = string.Format(" delete from T_BZ_HouseLeaseImgPublish where LeaImgId={0} and SiteId={1} ", imgPub.ImgId, imgPub.SiteId);
                         DbHelperOleDb.ExecuteSql(sqlDeleteLeaseImgPub);
                     }
                     i++;
@@ -1279,11 +1279,11 @@ namespace ClientService
                 int i = 0;
                 foreach (RowResult<bool> rr in _OperatorResult.Items)
                 {
-                    long t = tradeImgsPubIds[i];
+                    long tradeImgPubId = tradeImgsPubIds[i];
                     if (rr.OperResult == OperResultEnum.Success)
                     {
                         ClientDAL.T_BZ_HouseTradeImgPublish HouseTradeImgPublishBll = new ClientDAL.T_BZ_HouseTradeImgPublish();
-                        HouseTradeImgPublishBll.Delete((int)t);
+                        HouseTradeImgPublishBll.Delete((int)tradeImgPubId);
                     }
                     i++;
                 }
@@ -1318,10 +1318,10 @@ namespace ClientService
                 string sqlDeleteTradeImgPub = "";
                 foreach (RowResult<bool> rr in _OperatorResult.Items)
                 {
-                    HouseImgPub t = tradeImgPubs[i];
+                    HouseImgPub imgPub = tradeImgPubs[i];
                     if (rr.OperResult == OperResultEnum.Success)
                     {
-                        sqlDeleteTradeImgPub = string.Format(" delete from T_BZ_HouseTradeImgPublish where TraImgId={0} and SiteId={1} ", t.ImgId, t.SiteId);
+                        sqlDeleteTradeImgPub = string.Format(" delete from T_BZ_HouseTradeImgPublish where TraImgId={0} and SiteId={1} ", imgPub.ImgId, imgPub.SiteId);
                         DbHelperOleDb.ExecuteSql(sqlDeleteTradeImgPub);
                     }
                     i++;
@@ -1353,10 +1353,10 @@ namespace ClientService
                 int i = 0;
                 foreach (RowResult<bool> rr in _OperatorResult.Items)
                 {
-                    long t = leasePubIds[i];
+                    long leasePubId = leasePubIds[i];
                     if (rr.OperResult == OperResultEnum.Success)
                     {
-                        string sql = @"Update T_BZ_HouseLeaseImgPublish set LastPubTime='" + DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss.fff") + "' where LeaPubId=" + t;
+                        string sql = @"Update T_BZ_HouseLeaseImgPublish set LastPubTime='" + DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss.fff") + "' where LeaPubId=" + leasePubId;
                         DbHelperOleDb.ExecuteSql(sql);
                     }
                     i++;
@@ -1426,10 +1426,10 @@ namespace ClientService
                 int i = 0;
                 foreach (RowResult<bool> rr in _OperatorResult.Items)
                 {
-                    long t = tradePubIds[i];
+                    long tradePubId = tradePubIds[i];
                     if (rr.OperResult == OperResultEnum.Success)
                     {
-                        string sql = @" Update T_BZ_HouseTradeImgPublish set LastPubTime='" + DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss.fff") + "' where TraPubId=" + t;
+                        string sql = @" Update T_BZ_HouseTradeImgPublish set LastPubTime='" + DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss.fff") + "' where TraPubId=" + tradePubId;
                         DbHelperOleDb.ExecuteSql(sql);
                     }
                     i++;
@@ -1689,7 +1689,6 @@ namespace ClientService
         }
         public static void HouseLeasePublishLogAdd2(Account account, ServerModel.T_BZ_HouseLeasePublishLog[] houseLeasePublish)
         {
-            OperatorResult<bool> _OperatorResult = new OperatorResult<bool>();
             try
             {
                 foreach (ServerModel.T_BZ_HouseLeasePublishLog log in houseLeasePublish)
@@ -1713,7 +1712,6 @@ namespace ClientService
         #region 房屋买卖发布记录日志
         public static void HouseTradePublishLogAdd2(Account account, ServerModel.T_BZ_HouseTradePublishLog[] houseTradePublish)
         {
-            OperatorResult<bool> _OperatorResult = new OperatorResult<bool>();
             try
             {
                 foreach (ServerModel.T_BZ_HouseTradePublishLog log in houseTradePublish)
@@ -1777,7 +1775,7 @@ namespace ClientService
                         m.DataSize = plog.DataSize;
                         m.LeaId = HouseId;
                         m.LeaImgId = plog.LeaImgId;
-                        m.LeaPubId = rr.Obj; ;
+                        m.LeaPubId = rr.Obj;
                         m.Message = plog.Message;
                         m.PubTime = plog.PubTime;
                         m.PubType = plog.PubType;
@@ -1813,15 +1811,15 @@ namespace ClientService
         }
         #endregion
         #region 插入楼盘匹配
-        public static void InsertBuildingMatchingLogAdd(Account asscunt, ServerModel.T_BZ_BuildingMatchingLog[] BuildingMatchingLog)
+        public static void InsertBuildingMatchingLogAdd(Account account, ServerModel.T_BZ_BuildingMatchingLog[] BuildingMatchingLog)
         {
             try
             {
                 if (Service.HouseService == null)
                 {
-                    Service.GetServiceAddressFromMaster(asscunt);
+                    Service.GetServiceAddressFromMaster(account);
                 }
-                var oor = Service.HouseService.InsertbuildingMatchingLog(asscunt, BuildingMatchingLog);
+                var oor = Service.HouseService.InsertbuildingMatchingLog(account, BuildingMatchingLog);
                 if (oor != null)
                 {
                     string errMsg = "";
@@ -2187,14 +2185,14 @@ namespace ClientService
         }
         public static bool SelectThereHouseStat(Account account, long HouseId)
         {
-            bool succee = false;
+            bool result = false;
             try
             {
                 if (ClientService.Service.HouseService == null)
                 {
                     Service.GetServiceAddressFromMaster(account);
                 }
-                succee = ClientService.Service.HouseService.SelectThereHouseStat(account, HouseId);
+                result = ClientService.Service.HouseService.SelectThereHouseStat(account, HouseId);
 
             }
             catch (Exception e)
@@ -2202,19 +2200,19 @@ namespace ClientService
                 Functions.WriteErrorLog(e.ToString());
 
             }
-            return succee;
+            return result;
         }
 
         public static int SeleteDownHouseStat(Account account)
         {
-            int succee = 0;
+            int result = 0;
             try
             {
                 if (ClientService.Service.HouseService == null)
                 {
                     Service.GetServiceAddressFromMaster(account);
                 }
-                succee = ClientService.Service.HouseService.SeleteDownHouseStat(account);
+                result = ClientService.Service.HouseService.SeleteDownHouseStat(account);
 
             }
             catch (Exception e)
@@ -2222,7 +2220,7 @@ namespace ClientService
                 Functions.WriteErrorLog(e.ToString());
 
             }
-            return succee;
+            return result;
         }
         #endregion
         #region 房源特色统计
@@ -2273,8 +2271,7 @@ namespace ClientService
                 {
                     Service.GetServiceAddressFromMaster(account);
                 }
-                var ret = ClientService.Service.HouseService.DownTradeImages(account, pageIndex, search);
-                _result = ret;
+                _result = ClientService.Service.HouseService.DownTradeImages(account, pageIndex, search);
             }
             catch (Exception e)
             {
@@ -2293,8 +2290,7 @@ namespace ClientService
                 {
                     Service.GetServiceAddressFromMaster(account);
                 }
-                var ret = ClientService.Service.BaseService.GetAccountInfo(account);
-                _result = ret;
+                _result = ClientService.Service.BaseService.GetAccountInfo(account);
             }
             catch (Exception e)
             {
