@@ -29,9 +29,9 @@ namespace ClientService.ProductSection.Helper
         {
             try
             {
-                List<Product> listO = await db.Products.Where(s => s.ClientId == clientId).ToListAsync();
+                List<Product> products = await db.Products.Where(s => s.ClientId == clientId).ToListAsync();
                 List<ProductStatistics> list=new List<ProductStatistics>();
-                foreach (Product item in listO)
+                foreach (Product item in products)
                 {
                       ProductStatistics res= await Calculate(item.ProductId, item.ClientId);
                     list.Add(res);
@@ -123,22 +123,22 @@ namespace ClientService.ProductSection.Helper
             {
 
                 FilterDefinitionBuilder<ProductStatistics> filterBuilder = Builders<ProductStatistics>.Filter;
-                List<FilterDefinition<ProductStatistics>> priceFilter = new();
+                List<FilterDefinition<ProductStatistics>> filters = new();
 
                 if (!String.IsNullOrEmpty(model.ProductName))
                 {
-                    priceFilter.Add(filterBuilder.Regex("name", new BsonRegularExpression(new Regex(Regex.Escape(model.ProductName), RegexOptions.IgnoreCase))));
+                    filters.Add(filterBuilder.Regex("name", new BsonRegularExpression(new Regex(Regex.Escape(model.ProductName), RegexOptions.IgnoreCase))));
                 }
                 if (model.Code.HasValue)
                 {
-                    priceFilter.Add(filterBuilder.Eq("code", model.Code));
+                    filters.Add(filterBuilder.Eq("code", model.Code));
                 }
                 if (!String.IsNullOrEmpty(model.BarCode))
                 {
-                    priceFilter.Add(filterBuilder.Regex("barCode", new BsonRegularExpression(new Regex(Regex.Escape(model.BarCode), RegexOptions.IgnoreCase))));
+                    filters.Add(filterBuilder.Regex("barCode", new BsonRegularExpression(new Regex(Regex.Escape(model.BarCode), RegexOptions.IgnoreCase))));
                 }
-                priceFilter.Add(filterBuilder.Eq("clientId", clientId));
-                FilterDefinition<ProductStatistics> combinedFilter = filterBuilder.And(priceFilter);
+                filters.Add(filterBuilder.Eq("clientId", clientId));
+                FilterDefinition<ProductStatistics> combinedFilter = filterBuilder.And(filters);
                 SearchResponseViewModel res = new SearchResponseViewModel() { Total = (int)await productStatistics.CountDocumentsAsync(combinedFilter) };
                 res.Data = await productStatistics.Find(combinedFilter).Skip((model.Page - 1) * model.RecordPerPage).Limit(model.RecordPerPage).ToListAsync();
                 return res;
