@@ -105,7 +105,7 @@ namespace ClientService.ProductSection
                     var p = await db.ProductPrices.FirstOrDefaultAsync(s => s.ProductPriceId == pp.ProductPriceId && s.ClientId == clientId);
                     if (p == null)
                     {
-                        var pk = new ProductPrice()
+                        var newPrice = new ProductPrice()
                         {
                              
                             ProductId = product.ProductId,
@@ -116,8 +116,8 @@ namespace ClientService.ProductSection
                             Color = pp.Color
 
                         };
-                        pk = await Set4C(pk, clientId, clientUserId);
-                        await db.ProductPrices.AddAsync(pk);
+                        newPrice = await Set4C(newPrice, clientId, clientUserId);
+                        await db.ProductPrices.AddAsync(newPrice);
                         await db.SaveChangesAsync();
                     }
                     else
@@ -194,13 +194,13 @@ namespace ClientService.ProductSection
                     await SaveCore(item, clientId, clientUserId);
 
 
-                    var i = await GetById(item.ProductId, clientId, clientUserId);
-                    if (i == null)
+                    var product = await GetById(item.ProductId, clientId, clientUserId);
+                    if (product == null)
                     {
                         throw new Exception("Product Not Found");
 
                     }
-                    result.Add(i);
+                    result.Add(product);
 
 
                 }
@@ -241,7 +241,7 @@ namespace ClientService.ProductSection
                      .Where(s => s.ClientId == clientId && s.ProductUnit.Count > 0
 
                      && (string.IsNullOrEmpty(model.ProductName) || s.Name.Contains(model.ProductName))
-                     && (model.Code == null || ((int?)s.Code == model.Code))
+                     && (model.Code == null || (s.Code == model.Code))
                      && (model.BarCode == null || (s.BarCode != null && s.BarCode.Contains(model.BarCode)))
                      && (model.ProductCategoryId == null || (s.ProductCategoryId == model.ProductCategoryId))
 
