@@ -318,15 +318,15 @@ namespace ClientService.ProductSection
         {
             try
             {
-                List<int> tempClientStockIds = [];
+                List<int> clientStockIds = [];
                 if (!clientStockId.HasValue)
                 {
-                    tempClientStockIds = await GetClientUserStocks(clientUserId);
+                    clientStockIds = await GetClientUserStocks(clientUserId);
                 }
                 else
                 {
                     await CheckClientUserClientStock(clientStockId.Value, clientUserId);
-                    tempClientStockIds.Add(clientStockId.Value);
+                    clientStockIds.Add(clientStockId.Value);
                 }
 
                 int[] ids = null;
@@ -348,12 +348,9 @@ namespace ClientService.ProductSection
                     result = result.Concat(idResult);
                 }
 
-                var mapper = Mapper;
-                var tempResult = result.Distinct();
-                var r = await tempResult.ToListAsync();
-                var viewModel = mapper.Map<List<ProductSimpleModel>>(r);
+                var products = await result.Distinct().ToListAsync();
+                var viewModel = Mapper.Map<List<ProductSimpleModel>>(products);
 
-                mapper = null;
                 foreach (var item in viewModel)
                 {
                     item.Units = await Units(clientId, item.ProductId);
