@@ -62,7 +62,7 @@ namespace ClientService.ManufacturingSection
 
                 manufacturing.ManufacturingInput = new List<Model.ManufacturingSection.ManufacturingInput>();
                 manufacturing.ManufacturingOutput = new List<Model.ManufacturingSection.ManufacturingOutput>();
-                int x = 0;
+                int index = 0;
 
                 int nextCode = await NextCode<Model.ManufacturingSection.ManufacturingInput>(clientId);
                 if (model.ManufacturingInput != null && model.ManufacturingInput.Count > 0)
@@ -75,13 +75,13 @@ namespace ClientService.ManufacturingSection
                         manufacturingInput.ManufacturingId = manufacturing.ManufacturingId;
                         manufacturingInput.CreatedDate = DateTime.UtcNow;
                         manufacturingInput.CreatedId = clientUserId;
-                        manufacturingInput.Code = nextCode + x;
+                        manufacturingInput.Code = nextCode + index;
                         manufacturing.ManufacturingInput.Add(manufacturingInput);
-                        x++;
+                        index++;
                     }
                 }
 
-                x = 0;
+                index = 0;
                 nextCode = await NextCode<Model.ManufacturingSection.ManufacturingOutput>(clientId);
                 if (model.ManufacturingOutput != null && model.ManufacturingOutput.Count > 0)
                 {
@@ -93,9 +93,9 @@ namespace ClientService.ManufacturingSection
                         manufacturingOutput.ManufacturingId = manufacturing.ManufacturingId;
                         manufacturingOutput.CreatedDate = DateTime.UtcNow;
                         manufacturingOutput.CreatedId = clientUserId;
-                        manufacturingOutput.Code = nextCode + x;
+                        manufacturingOutput.Code = nextCode + index;
                         manufacturing.ManufacturingOutput.Add(manufacturingOutput);
-                        x++;
+                        index++;
                     }
                 }
 
@@ -131,10 +131,10 @@ namespace ClientService.ManufacturingSection
             {
 
                 //checking for privileges on the object
-                var module = await db.Manufacturings
+                var manufacturing = await db.Manufacturings
                     .Where(s => s.ManufacturingId == model.ManufacturingId && s.ClientId == clientId)
                     .FirstOrDefaultAsync();
-                if (module == null)
+                if (manufacturing == null)
                 {
                     return null;
                 }
@@ -164,7 +164,7 @@ namespace ClientService.ManufacturingSection
                         {
                             obj = Mapper.Map<Model.ManufacturingSection.ManufacturingInput>(item);
                             obj.ClientId = clientId;
-                            obj.ManufacturingId = module.ManufacturingId;
+                            obj.ManufacturingId = manufacturing.ManufacturingId;
                             obj.CreatedDate = DateTime.UtcNow;
                             obj.CreatedId = clientUserId;
                             obj.Code = await NextCode<Model.ManufacturingSection.ManufacturingInput>(clientId);
@@ -214,7 +214,7 @@ namespace ClientService.ManufacturingSection
                         {
                             obj = Mapper.Map<Model.ManufacturingSection.ManufacturingOutput>(item);
                             obj.ClientId = clientId;
-                            obj.ManufacturingId = module.ManufacturingId;
+                            obj.ManufacturingId = manufacturing.ManufacturingId;
                             obj.CreatedDate = DateTime.UtcNow;
                             obj.CreatedId = clientUserId;
                             obj.Code = await NextCode<Model.ManufacturingSection.ManufacturingOutput>(clientId);
@@ -255,7 +255,7 @@ namespace ClientService.ManufacturingSection
 
 
                 //return the result
-                return await GetById(module.ManufacturingId, clientId, clientUserId);
+                return await GetById(manufacturing.ManufacturingId, clientId, clientUserId);
 
 
 
@@ -326,7 +326,7 @@ namespace ClientService.ManufacturingSection
             try
             {
 
-                var qurey = db.Manufacturings
+                var query = db.Manufacturings
                     .AsNoTracking()
                     .Where(s => s.ClientId == clientId
                         && (
@@ -336,8 +336,8 @@ namespace ClientService.ManufacturingSection
                     .OrderByDescending(s => s.Name);
 
                 var res = new SearchResponseViewModel();
-                res.Total = await qurey.CountAsync();
-                res.Data = Mapper.Map<List<ManufacturingViewModel>>(await qurey.Skip(model.Skip).Take(model.Take)
+                res.Total = await query.CountAsync();
+                res.Data = Mapper.Map<List<ManufacturingViewModel>>(await query.Skip(model.Skip).Take(model.Take)
                     .AsNoTracking().ToListAsync());
                 return res;
 
