@@ -18,12 +18,12 @@ namespace ClientService.RecipeSection
 
         }
 
-        public override async Task<RecipeCategoryViewModel> Edit(RecipeCategoryViewModel model,int clinicId,string clinicUserId)
+        public override async Task<RecipeCategoryViewModel> Edit(RecipeCategoryViewModel model,int clientId,string clientUserId)
         {
             try
             {
 
-                var found = await FoundValidation(model,clinicId);
+                var found = await FoundValidation(model,clientId);
                 if (found == null)
                     return null;
                 if (model.ParentId != null)
@@ -32,28 +32,28 @@ namespace ClientService.RecipeSection
                     if (model.ParentId == found.RecipeCategoryId || children.Contains(model.ParentId.Value))
                         throw new Exception("A father cannot be one of the children.");
                 }
-                return await base.Edit(model,clinicId, clinicUserId);
+                return await base.Edit(model,clientId, clientUserId);
             }
             catch (Exception ex)
             {
-                await LogError(ex, GetType().Name + "/Edit",clinicId, clinicUserId, model);
+                await LogError(ex, GetType().Name + "/Edit",clientId, clientUserId, model);
                 return null;
             }
         }
         private async Task<List<int>> GetAllChildren(int id)
         {
-            List<int> childerns = new List<int>();
+            List<int> children = new List<int>();
 
             RecipeCategory? category = await db.RecipeCategories.Include(s => s.Children).FirstOrDefaultAsync(dc => dc.RecipeCategoryId == id) ?? throw new Exception("object not found");
 
-            childerns.AddRange(category.Children.Select(s => s.RecipeCategoryId).ToList());
+            children.AddRange(category.Children.Select(s => s.RecipeCategoryId).ToList());
 
-            foreach (int child in childerns.ToList())
+            foreach (int child in children.ToList())
             {
-                childerns.AddRange(await GetAllChildren(child));
+                children.AddRange(await GetAllChildren(child));
             }
 
-            return childerns;
+            return children;
         }
     }
 }
