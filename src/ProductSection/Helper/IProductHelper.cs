@@ -4,5 +4,5 @@ namespace ClientService.ProductSection.Helper;
 
 public interface IProductHelper
 {
-    Task<double> ConvertToSmallUnit(int clientId, int productId, int productUnitId, int? productUnitFinihId = null);
+    Task<double> ConvertToSmallUnit(int clientId, int productId, int productUnitId, int? productUnitFinishId = null);
 }

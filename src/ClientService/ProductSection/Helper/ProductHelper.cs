@@ -12,9 +12,9 @@ namespace ClientService.ProductSection.Helper
         {
         }
 
-        // How many of the product's smallest unit (or of productUnitFinihId's unit) one productUnitId holds:
+        // How many of the product's smallest unit (or of productUnitFinishId's unit) one productUnitId holds:
         // a unit holds the product of the conversion factors of itself and of every unit ordered after it.
-        public async Task<double> ConvertToSmallUnit(int clientId, int productId, int productUnitId, int? productUnitFinihId = null)
+        public async Task<double> ConvertToSmallUnit(int clientId, int productId, int productUnitId, int? productUnitFinishId = null)
         {
             var units = await db.ProductUnits.AsNoTracking().Where(s => s.ClientId == clientId && s.ProductId == productId).ToListAsync();
 
@@ -30,7 +30,7 @@ namespace ClientService.ProductSection.Helper
                 return factor;
             }
 
-            return productUnitFinihId.HasValue ? SmallUnits(productUnitId) / SmallUnits(productUnitFinihId.Value) : SmallUnits(productUnitId);
+            return productUnitFinishId.HasValue ? SmallUnits(productUnitId) / SmallUnits(productUnitFinishId.Value) : SmallUnits(productUnitId);
         }
     }
 }
