@@ -274,8 +274,8 @@ namespace ClientService.RecipeSection
                     .Take(20);
                 if (ids != null)
                 {
-                    var data2 = db.Recipes.AsNoTracking().Where(s => s.ClientId == clientId && ids.Contains(s.RecipeId));
-                    data = data.Concat(data2);
+                    var idData = db.Recipes.AsNoTracking().Where(s => s.ClientId == clientId && ids.Contains(s.RecipeId));
+                    data = data.Concat(idData);
                 }
 
                 return await data.Select(s => new
