@@ -32,10 +32,10 @@ namespace ClientService.StockTransactionSection
             var reversed = false;
             try
             {
-                await blo.UpdateStatistics(data.SalesBillItem, inOutType * -1, data.ClientStockId, clientId, clientUserId);
+                await stockTransactionStatisticsHelper.UpdateStatistics(data.SalesBillItem, inOutType * -1, data.ClientStockId, clientId, clientUserId);
                 reversed = true;
 
-                var check = await blm.CheckPermission(clientUserId, clientId, PartTypeEnum.SalesInvoices, PermissionTypeEnum.ChangeBillPricing);
+                var check = await clientUserService.CheckPermission(clientUserId, clientId, PartTypeEnum.SalesInvoices, PermissionTypeEnum.ChangeBillPricing);
                 if (!check)
                 {
                     model.Discount = 0;
@@ -73,7 +73,7 @@ namespace ClientService.StockTransactionSection
                         if (obj == null)
                         {
                             obj = Mapper.Map<SalesBillItem>(item);
-                            obj.SellingCommission = await blq.GetSellingCommission(model.ProductPriceTypeId,item.ProductUnitId);
+                            obj.SellingCommission = await sellerHelper.GetSellingCommission(model.ProductPriceTypeId,item.ProductUnitId);
                             obj.ClientId = clientId;
                             obj.SalesBillId = data.SalesBillId;
                             obj.Code = await NextCode<SalesBillItem>(clientId);
@@ -93,7 +93,7 @@ namespace ClientService.StockTransactionSection
                             obj.ItemDiscount = item.ItemDiscount;
                             obj.ItemVat = item.ItemVat;
                             obj.ExpirationDate = item.ExpirationDate;
-                            obj.SellingCommission = await blq.GetSellingCommission(model.ProductPriceTypeId, item.ProductUnitId);
+                            obj.SellingCommission = await sellerHelper.GetSellingCommission(model.ProductPriceTypeId, item.ProductUnitId);
                             obj = Set2M(obj, clientUserId);
                             await db.SaveChangesAsync();
                         }
@@ -132,13 +132,13 @@ namespace ClientService.StockTransactionSection
                 await transaction.CommitAsync();
                 await transaction.DisposeAsync();
 
-                await bll.Update(model.CustomerId, clientId, clientUserId);
+                await customerStatisticsHelper.Update(model.CustomerId, clientId, clientUserId);
 
                 var newItemList = await db.SalesBillItems.Where(s => s.ClientId == clientId && s.SalesBillId == data.SalesBillId).ToListAsync();
-                await bln.Update(type, data.SalesBillId, bill.ClientStockId, bill.ReleaseDate, newItemList, clientId, clientUserId);
-                await blo.UpdateStatistics(newItemList, inOutType, bill.ClientStockId, clientId, clientUserId);
+                await stockTransactionLogHelper.Update(type, data.SalesBillId, bill.ClientStockId, bill.ReleaseDate, newItemList, clientId, clientUserId);
+                await stockTransactionStatisticsHelper.UpdateStatistics(newItemList, inOutType, bill.ClientStockId, clientId, clientUserId);
                 reversed = false;
-                await blp.LogSalesBill(data.SalesBillId, clientId, clientUserId);
+                await customerTransactionLogHelper.LogSalesBill(data.SalesBillId, clientId, clientUserId);
                 return await GetById(data.SalesBillId, clientId, clientUserId);
             }
             catch (Exception ex)
@@ -147,7 +147,7 @@ namespace ClientService.StockTransactionSection
                 await transaction.DisposeAsync();
                 if (reversed)
                 {
-                    await blo.UpdateStatistics(data.SalesBillItem, inOutType, data.ClientStockId, clientId, clientUserId);
+                    await stockTransactionStatisticsHelper.UpdateStatistics(data.SalesBillItem, inOutType, data.ClientStockId, clientId, clientUserId);
                 }
                 await LogError(ex, GetType().Name + "/Edit", clientId, clientUserId, model);
                 return null;

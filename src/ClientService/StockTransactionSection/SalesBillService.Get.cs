@@ -24,7 +24,7 @@ namespace ClientService.StockTransactionSection
                 var list = await db.SalesBills.Where(s => s.ClientId == clientId).Include(s => s.SalesBillItem).ToListAsync();
                 foreach (var bill in list)
                 {
-                    await bln.Update(type, bill.SalesBillId, bill.ClientStockId, bill.ReleaseDate, bill.SalesBillItem, clientId, clientUserId);
+                    await stockTransactionLogHelper.Update(type, bill.SalesBillId, bill.ClientStockId, bill.ReleaseDate, bill.SalesBillItem, clientId, clientUserId);
                 }
             }
             catch (Exception ex)
@@ -228,7 +228,7 @@ namespace ClientService.StockTransactionSection
             var transaction = db.Database.BeginTransaction();
             try
             {
-                var check = await blm.CheckPermission(clientUserId, clientId, PartTypeEnum.SalesInvoices, PermissionTypeEnum.ChangeBillPricing);
+                var check = await clientUserService.CheckPermission(clientUserId, clientId, PartTypeEnum.SalesInvoices, PermissionTypeEnum.ChangeBillPricing);
                 if (!check)
                 {
                     model.Discount = 0;
@@ -261,7 +261,7 @@ namespace ClientService.StockTransactionSection
                             bill.Total += CalculateItemTotal(item);
                         }
                         var obi = Mapper.Map<SalesBillItem>(item);
-                        obi.SellingCommission = await blq.GetSellingCommission(model.ProductPriceTypeId, item.ProductUnitId);
+                        obi.SellingCommission = await sellerHelper.GetSellingCommission(model.ProductPriceTypeId, item.ProductUnitId);
                         obi.ClientId = clientId;
                         obi.SalesBillId = bill.SalesBillId;
                         obi.CreatedDate = DateTime.UtcNow;
@@ -282,10 +282,10 @@ namespace ClientService.StockTransactionSection
                 await db.SaveChangesAsync();
                 await transaction.CommitAsync();
                 await transaction.DisposeAsync();
-                await bll.Update(model.CustomerId, clientId, clientUserId);
-                await bln.Insert(type, bill.SalesBillId, bill.ClientStockId, bill.ReleaseDate, bill.SalesBillItem, clientId, clientUserId);
-                await blo.UpdateStatistics(bill.SalesBillItem, inOutType, bill.ClientStockId, clientId, clientUserId);
-                await blp.LogSalesBill(bill.SalesBillId, clientId, clientUserId);
+                await customerStatisticsHelper.Update(model.CustomerId, clientId, clientUserId);
+                await stockTransactionLogHelper.Insert(type, bill.SalesBillId, bill.ClientStockId, bill.ReleaseDate, bill.SalesBillItem, clientId, clientUserId);
+                await stockTransactionStatisticsHelper.UpdateStatistics(bill.SalesBillItem, inOutType, bill.ClientStockId, clientId, clientUserId);
+                await customerTransactionLogHelper.LogSalesBill(bill.SalesBillId, clientId, clientUserId);
                 return await GetById(bill.SalesBillId, clientId, clientUserId);
             }
             catch (Exception ex)
@@ -318,10 +318,10 @@ namespace ClientService.StockTransactionSection
                 await db.SaveChangesAsync();
                 await transaction.CommitAsync();
                 await transaction.DisposeAsync();
-                await bll.Update(data.CustomerId, clientId, clientUserId);
-                await blo.UpdateStatistics(data.SalesBillItem, inOutType * -1, data.ClientStockId, clientId, clientUserId);
-                await bln.Delete(type, id, clientId, clientUserId);
-                await blp.Delete(data.SalesBillId, CustomerTransactionLogTypeEnum.SalesBill, clientId, clientUserId);
+                await customerStatisticsHelper.Update(data.CustomerId, clientId, clientUserId);
+                await stockTransactionStatisticsHelper.UpdateStatistics(data.SalesBillItem, inOutType * -1, data.ClientStockId, clientId, clientUserId);
+                await stockTransactionLogHelper.Delete(type, id, clientId, clientUserId);
+                await customerTransactionLogHelper.Delete(data.SalesBillId, CustomerTransactionLogTypeEnum.SalesBill, clientId, clientUserId);
                 return true;
             }
             catch (Exception ex)

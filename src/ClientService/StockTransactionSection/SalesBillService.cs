@@ -20,23 +20,23 @@ namespace ClientService.StockTransactionSection
 {
     public partial class SalesBillService : BaseBusinessService<SalesBill, SalesBillViewModel>, ISalesBillService
     {
-        ICustomerStatisticsHelper bll;
-        IClientUserService blm;
-        IStockTransactionLogHelper bln;
-        IStockTransactionStatisticsHelper blo;
-        ICustomerTransactionLogHelper blp;
-        ISellerHelper blq;
+        ICustomerStatisticsHelper customerStatisticsHelper;
+        IClientUserService clientUserService;
+        IStockTransactionLogHelper stockTransactionLogHelper;
+        IStockTransactionStatisticsHelper stockTransactionStatisticsHelper;
+        ICustomerTransactionLogHelper customerTransactionLogHelper;
+        ISellerHelper sellerHelper;
 
         readonly string type;
         readonly int inOutType;
         public SalesBillService(SqlContext db, IMapper mapper, ICustomerStatisticsHelper customerStatisticsHelper, IMongoDatabaseSettings mongoDBSettings, IMongoClient mongoClient, IClientUserService clientUserService, IStockTransactionLogHelper stockTransactionLogHelper, IStockTransactionStatisticsHelper stockTransactionStatisticsHelper, ICustomerTransactionLogHelper customerTransactionLogHelper,ISellerHelper sellerHelper) : base(db, mapper, mongoDBSettings, mongoClient)
         {
-            bll = customerStatisticsHelper;
-            blm = clientUserService;
-            bln = stockTransactionLogHelper;
-            blo = stockTransactionStatisticsHelper;
-            blp = customerTransactionLogHelper;
-            blq = sellerHelper;
+            this.customerStatisticsHelper = customerStatisticsHelper;
+            this.clientUserService = clientUserService;
+            this.stockTransactionLogHelper = stockTransactionLogHelper;
+            this.stockTransactionStatisticsHelper = stockTransactionStatisticsHelper;
+            this.customerTransactionLogHelper = customerTransactionLogHelper;
+            this.sellerHelper = sellerHelper;
 
             this.type = StockTransactionLogTypeEnum.SalesBill;
             this.inOutType = -1;
