@@ -23,8 +23,8 @@ namespace ClientService.StockTransactionSection
     public class StockIncomingService : BaseBusinessService<StockIncoming, StockIncomingViewModel>, IStockIncomingService
     {
         #region Props
-        private readonly IStockTransactionLogHelper bls;
-        private readonly IStockTransactionStatisticsHelper blt;
+        private readonly IStockTransactionLogHelper stockTransactionLogHelper;
+        private readonly IStockTransactionStatisticsHelper stockTransactionStatisticsHelper;
         private readonly string type;
         private readonly int inOutType;
         #endregion
@@ -39,8 +39,8 @@ namespace ClientService.StockTransactionSection
             IStockTransactionStatisticsHelper stockTransactionStatisticsHelper)
             : base(db, mapper, mongoDBSettings, mongoClient)
         {
-            bls = stockTransactionLogHelper;
-            blt = stockTransactionStatisticsHelper;
+            this.stockTransactionLogHelper = stockTransactionLogHelper;
+            this.stockTransactionStatisticsHelper = stockTransactionStatisticsHelper;
             type = StockTransactionLogTypeEnum.StockIncoming;
             inOutType = 1;
 
@@ -103,8 +103,8 @@ namespace ClientService.StockTransactionSection
                 await db.SaveChangesAsync();
                 await transaction.CommitAsync();
                 await transaction.DisposeAsync();
-                await bls.Insert(type, incoming.StockIncomingId, incoming.ClientStockId, incoming.IncomingDate, incoming.StockIncomingItem, clientId, clientUserId);
-                await blt.UpdateStatistics(incoming.StockIncomingItem, inOutType, incoming.ClientStockId, clientId, clientUserId);
+                await stockTransactionLogHelper.Insert(type, incoming.StockIncomingId, incoming.ClientStockId, incoming.IncomingDate, incoming.StockIncomingItem, clientId, clientUserId);
+                await stockTransactionStatisticsHelper.UpdateStatistics(incoming.StockIncomingItem, inOutType, incoming.ClientStockId, clientId, clientUserId);
                 return await GetById(incoming.StockIncomingId, clientId, clientUserId);
             }
             catch (Exception ex)
@@ -133,7 +133,7 @@ namespace ClientService.StockTransactionSection
             try
             {
                 await CheckClientUserClientStock(model.ClientStockId, clientUserId);
-                await blt.UpdateStatistics(data.StockIncomingItem, -1 * inOutType, data.ClientStockId, clientId, clientUserId);
+                await stockTransactionStatisticsHelper.UpdateStatistics(data.StockIncomingItem, -1 * inOutType, data.ClientStockId, clientId, clientUserId);
                 reversed = true;
                 skipedProperty.AddRange(["StockIncomingItem", "StockIncomingItem_Delete"]);
                 StockIncomingViewModel? incoming = await base.Edit(model, clientId, clientUserId);
@@ -184,8 +184,8 @@ namespace ClientService.StockTransactionSection
                 await transaction.CommitAsync();
                 await transaction.DisposeAsync();
                 List<StockIncomingItem> newItemList = await db.StockIncomingItems.Where(s => s.ClientId == clientId && s.StockIncomingId == data.StockIncomingId).ToListAsync();
-                await bls.Update(type, data.StockIncomingId, incoming.ClientStockId, incoming.IncomingDate, newItemList, clientId, clientUserId);
-                await blt.UpdateStatistics(newItemList, inOutType, incoming.ClientStockId, clientId, clientUserId);
+                await stockTransactionLogHelper.Update(type, data.StockIncomingId, incoming.ClientStockId, incoming.IncomingDate, newItemList, clientId, clientUserId);
+                await stockTransactionStatisticsHelper.UpdateStatistics(newItemList, inOutType, incoming.ClientStockId, clientId, clientUserId);
                 reversed = false;
                 return await GetById(data.StockIncomingId, clientId, clientUserId);
             }
@@ -195,7 +195,7 @@ namespace ClientService.StockTransactionSection
                     await transaction.RollbackAsync();
                 await transaction.DisposeAsync();
                 if (reversed)
-                    await blt.UpdateStatistics(data.StockIncomingItem, inOutType, data.ClientStockId, clientId, clientUserId);
+                    await stockTransactionStatisticsHelper.UpdateStatistics(data.StockIncomingItem, inOutType, data.ClientStockId, clientId, clientUserId);
                 await LogError(ex, GetType().Name + "/Edit", clientId, clientUserId, model);
                 return null;
             }
@@ -218,8 +218,8 @@ namespace ClientService.StockTransactionSection
                 await db.SaveChangesAsync();
                 await transaction.CommitAsync();
                 await transaction.DisposeAsync();
-                await blt.UpdateStatistics(data.StockIncomingItem, -1 * inOutType, data.ClientStockId, clientId, clientUserId);
-                await bls.Delete(type, id, clientId, clientUserId);
+                await stockTransactionStatisticsHelper.UpdateStatistics(data.StockIncomingItem, -1 * inOutType, data.ClientStockId, clientId, clientUserId);
+                await stockTransactionLogHelper.Delete(type, id, clientId, clientUserId);
                 return true;
 
             }
@@ -248,7 +248,7 @@ namespace ClientService.StockTransactionSection
             {
                 List<StockIncoming> l = await db.StockIncomings.Where(s => s.ClientId == clientId).Include(s => s.StockIncomingItem).ToListAsync();
                 foreach (var o in l)
-                    await bls.Update(type, o.StockIncomingId, o.ClientStockId, o.IncomingDate, o.StockIncomingItem, clientId, clientUserId);
+                    await stockTransactionLogHelper.Update(type, o.StockIncomingId, o.ClientStockId, o.IncomingDate, o.StockIncomingItem, clientId, clientUserId);
                 return;
 
             }
