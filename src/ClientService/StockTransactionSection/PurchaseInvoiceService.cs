@@ -273,7 +273,7 @@ namespace ClientService.StockTransactionSection
                 data = await db.PurchaseInvoices.FirstOrDefaultAsync(s => s.PurchaseInvoiceId == model.PurchaseInvoiceId) ?? throw new Exception("Purchase Invoice Not Found");
 
                 //database total has to be updated based on model total before making money transaction
-                data.Total = (float)model.Total;
+                data.Total = model.Total;
                 db.PurchaseInvoices.Update(data);
                 await db.SaveChangesAsync();
                 

@@ -277,8 +277,8 @@ namespace ClientService.StockTransactionSection
                         (model.ClientStockList == null || model.ClientStockList.Contains(s.ClientStockId)) &&
                         (model.Code == null || s.Code == model.Code) &&
                         (model.StockDocumentClassificationList == null || s.StockDocumentClassificationId != null && model.StockDocumentClassificationList.Contains((int)s.StockDocumentClassificationId)) &&
-                        ((DateTime?)model.IncomingDateFrom == null || s.IncomingDate >= model.IncomingDateFrom) &&
-                        ((DateTime?)model.IncomingDateTo == null || s.IncomingDate <= model.IncomingDateTo)).AsNoTracking().OrderByDescending(s => s.IncomingDate);
+                        (model.IncomingDateFrom == null || s.IncomingDate >= model.IncomingDateFrom) &&
+                        (model.IncomingDateTo == null || s.IncomingDate <= model.IncomingDateTo)).AsNoTracking().OrderByDescending(s => s.IncomingDate);
                 var res = new SearchResponseViewModel();
                 res.Total = await q.CountAsync();
                 var data = await q.Select(s => new
