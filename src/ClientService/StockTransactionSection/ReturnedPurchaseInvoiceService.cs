@@ -180,17 +180,17 @@ public class ReturnedPurchaseInvoiceService
             await db.SaveChangesAsync();
 
 
-            var u = await db.SupplierMoneyTransactions.Where(a => a.ClientId == clientId && a.ReturnedPurchaseInvoiceId == model.ReturnedPurchaseInvoiceId).FirstOrDefaultAsync();
-            if (u == null)
+            var moneyTransaction = await db.SupplierMoneyTransactions.Where(a => a.ClientId == clientId && a.ReturnedPurchaseInvoiceId == model.ReturnedPurchaseInvoiceId).FirstOrDefaultAsync();
+            if (moneyTransaction == null)
             {
                 await SupplierMoneyTransaction(data);
             }
             else
             {
-                u.Out = bill.Total;
-                u.ModifiedDate = DateTime.UtcNow;
-                u.ModifiedId = clientUserId;
-                u.TransactionDate = bill.ReleaseDate;
+                moneyTransaction.Out = bill.Total;
+                moneyTransaction.ModifiedDate = DateTime.UtcNow;
+                moneyTransaction.ModifiedId = clientUserId;
+                moneyTransaction.TransactionDate = bill.ReleaseDate;
             }
             await db.SaveChangesAsync();
 
@@ -212,8 +212,8 @@ public class ReturnedPurchaseInvoiceService
 
             if (reversed)
             {
-                var u = await GenerateStockItemList(data.ReturnedPurchaseInvoiceId, clientId);
-                await stockTransactionStatisticsHelper.UpdateStatistics(u, inOutType, data.PurchaseInvoice!.ClientStockId, clientId, clientUserId);
+                var list = await GenerateStockItemList(data.ReturnedPurchaseInvoiceId, clientId);
+                await stockTransactionStatisticsHelper.UpdateStatistics(list, inOutType, data.PurchaseInvoice!.ClientStockId, clientId, clientUserId);
             }
 
             await LogError(ex, GetType().Name + "/Edit", clientId, clientUserId, model);
@@ -337,7 +337,7 @@ public class ReturnedPurchaseInvoiceService
             if (returned is null)
                 return null;
 
-            var ma = await db.ReturnedPurchaseInvoices.Include(s => s.PurchaseInvoice)
+            var otherReturns = await db.ReturnedPurchaseInvoices.Include(s => s.PurchaseInvoice)
                 .Where(s => s.PurchaseInvoice!.PurchaseInvoiceId == returned.PurchaseInvoiceId && s.ClientId == clientId && s.ReturnedPurchaseInvoiceId != id)
                 .Select(s => new
                 {
@@ -352,7 +352,7 @@ public class ReturnedPurchaseInvoiceService
             var result = new
             {
                 returned,
-                returnedPurchaseInvoice = ma
+                returnedPurchaseInvoice = otherReturns
             };
             return result;
         }
@@ -370,7 +370,7 @@ public class ReturnedPurchaseInvoiceService
     {
         try
         {
-            var returned = await db.PurchaseInvoices.Include(s => s.PurchaseInvoiceItem).ThenInclude(s => s.ReturnedPurchaseInvoiceItem).Include(s => s.Supplier).Include(s => s.PurchaseInvoiceItem).ThenInclude(s => s.Product).ThenInclude(s => s.ProductUnit).ThenInclude(s => s.Unit).Include(s => s.PurchaseInvoiceItem).ThenInclude(s => s.ProductUnit).ThenInclude(s => s.Unit)
+            var purchaseInvoice = await db.PurchaseInvoices.Include(s => s.PurchaseInvoiceItem).ThenInclude(s => s.ReturnedPurchaseInvoiceItem).Include(s => s.Supplier).Include(s => s.PurchaseInvoiceItem).ThenInclude(s => s.Product).ThenInclude(s => s.ProductUnit).ThenInclude(s => s.Unit).Include(s => s.PurchaseInvoiceItem).ThenInclude(s => s.ProductUnit).ThenInclude(s => s.Unit)
                     .Where(s => s.Code == purchaseInvoiceCode && s.ClientId == clientId && s.ClientBranchId == clientBranchId)
                     .Select(s => new
                     {
@@ -398,8 +398,8 @@ public class ReturnedPurchaseInvoiceService
                     })
                 .FirstOrDefaultAsync() ?? throw new Exception("PurchaseInvoice Not Found");
 
-            var r = await db.ReturnedPurchaseInvoices.Include(s => s.PurchaseInvoice)
-                .Where(s => s.PurchaseInvoiceId == returned.PurchaseInvoiceId && s.ClientId == clientId)
+            var returned = await db.ReturnedPurchaseInvoices.Include(s => s.PurchaseInvoice)
+                .Where(s => s.PurchaseInvoiceId == purchaseInvoice.PurchaseInvoiceId && s.ClientId == clientId)
                 .Select(s => new
                 {
                     s.ReturnedPurchaseInvoiceId,
@@ -414,8 +414,8 @@ public class ReturnedPurchaseInvoiceService
 
             var result = new
             {
-                returned = r,
-                purchaseInvoice = returned
+                returned,
+                purchaseInvoice
             };
 
             return result;
@@ -433,7 +433,7 @@ public class ReturnedPurchaseInvoiceService
             model.DateFrom = DateTimeHelper.ChangeTime(model.DateFrom, 0, 0, 0, 0);
             model.DateTo = DateTimeHelper.ChangeTime(model.DateTo, 23, 59, 59, 0);
 
-            var db1 = db.ReturnedPurchaseInvoices.Include(s => s.PurchaseInvoice).ThenInclude(s => s.Supplier).AsNoTracking().Where(s => s.ClientId == clientId
+            var query = db.ReturnedPurchaseInvoices.Include(s => s.PurchaseInvoice).ThenInclude(s => s.Supplier).AsNoTracking().Where(s => s.ClientId == clientId
                 && (string.IsNullOrEmpty(model.Notes) || CustomDBFunction.ReplaceAndLower(s.Notes) == CustomDBFunction.ReplaceAndLower(model.Notes))
                 && (model.SupplierId == null || s.PurchaseInvoice!.SupplierId == model.SupplierId)
                 && (model.Code == null || s.Code == model.Code)
@@ -441,12 +441,12 @@ public class ReturnedPurchaseInvoiceService
                 && (model.DateTo == null || s.ReleaseDate <= model.DateTo)
             );
 
-            var db2 = db1.OrderByDescending(s => s.Code);
+            var orderedQuery = query.OrderByDescending(s => s.Code);
 
             var res = new SearchResponseViewModel();
-            res.Total = await db2.CountAsync();
+            res.Total = await orderedQuery.CountAsync();
 
-            var r = await db2.Select(s => new
+            var r = await orderedQuery.Select(s => new
             {
                 s.ReturnedPurchaseInvoiceId,
                 s.Notes,
@@ -501,7 +501,7 @@ public class ReturnedPurchaseInvoiceService
         var data = await db.PurchaseInvoices.Where(s => s.PurchaseInvoiceId == model.PurchaseInvoiceId && s.ClientId == model.ClientId).FirstOrDefaultAsync()
             ?? throw new Exception("It is not possible ... purchase invoice not found");
 
-        var av = new global::Model.SupplierSection.SupplierMoneyTransaction
+        var moneyTransaction = new global::Model.SupplierSection.SupplierMoneyTransaction
         {
             SupplierId = data.SupplierId,
             In = 0,
@@ -517,7 +517,7 @@ public class ReturnedPurchaseInvoiceService
             ReturnedPurchaseInvoice = model,
             ReturnedPurchaseInvoiceId = model.ReturnedPurchaseInvoiceId,
         };
-        await db.SupplierMoneyTransactions.AddAsync(av);
+        await db.SupplierMoneyTransactions.AddAsync(moneyTransaction);
         return await db.SaveChangesAsync();
     }
 
@@ -531,10 +531,10 @@ public class ReturnedPurchaseInvoiceService
             throw new Exception("Date of Returned Cannot be Smaller Than purchase invoice");
         }
     }
-    async Task ReturnedPurchaseInvoiceItemValidation(float count, int PurchaseInvoiceItemId, int purchaseInvoiceId, int returnedPurchaseInvoiceId)
+    async Task ReturnedPurchaseInvoiceItemValidation(float count, int purchaseInvoiceItemId, int purchaseInvoiceId, int returnedPurchaseInvoiceId)
     {
-        var purchase = await db.PurchaseInvoiceItems.Where(s => s.PurchaseInvoiceItemId == PurchaseInvoiceItemId && s.PurchaseInvoiceId == purchaseInvoiceId).ToListAsync();
-        var returned = await db.ReturnedPurchaseInvoiceItems.Where(s => s.PurchaseInvoiceItemId == PurchaseInvoiceItemId && s.ReturnedPurchaseInvoiceId != returnedPurchaseInvoiceId).SumAsync(s => s.Count);
+        var purchase = await db.PurchaseInvoiceItems.Where(s => s.PurchaseInvoiceItemId == purchaseInvoiceItemId && s.PurchaseInvoiceId == purchaseInvoiceId).ToListAsync();
+        var returned = await db.ReturnedPurchaseInvoiceItems.Where(s => s.PurchaseInvoiceItemId == purchaseInvoiceItemId && s.ReturnedPurchaseInvoiceId != returnedPurchaseInvoiceId).SumAsync(s => s.Count);
         if (purchase == null || purchase.Count == 0 || count > purchase.Sum(s => s.Count) - returned)
             throw new Exception("It is not possible to return an item that is not on the purchase invoice");
     }
