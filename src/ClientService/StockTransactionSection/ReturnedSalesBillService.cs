@@ -102,10 +102,9 @@ namespace ClientService.StockTransactionSection
                 bill.Total = model.ReturnedSalesBillItem.Select(item => item.Count * item.ItemPrice).Sum();
                 await db.ReturnedSalesBills.AddAsync(bill);
                 await db.SaveChangesAsync();
-                var w = await db.SalesBills
+                SalesBill salesBill = await db.SalesBills
                     .FirstOrDefaultAsync(s => s.SalesBillId == model.SalesBillId)
                     ?? throw new Exception("Salesbill Not Found");
-                SalesBill salesBill = w;
                 await transaction.CommitAsync();
                 await transaction.DisposeAsync();
 
@@ -131,13 +130,12 @@ namespace ClientService.StockTransactionSection
             if (model.ReturnedSalesBillId == null || model.ReturnedSalesBillItem == null || model.ReturnedSalesBillItem.Count == 0)
                 return null;
 
-            var r = await db.ReturnedSalesBills
+            var data = await db.ReturnedSalesBills
                 .Where(s => s.ClientId == clientId && s.ReturnedSalesBillId == model.ReturnedSalesBillId)
                 .Include(s => s.SalesBill)
                 .Include(s => s.ReturnedSalesBillItem)
                     .ThenInclude(s => s.SalesBillItem)
-                .FirstOrDefaultAsync();
-            var data = r ?? throw new Exception("Returned Sales Bill Invoice Not Found");
+                .FirstOrDefaultAsync() ?? throw new Exception("Returned Sales Bill Invoice Not Found");
 
             using var transaction = db.Database.BeginTransaction();
             var reversed = false;
@@ -366,13 +364,12 @@ namespace ClientService.StockTransactionSection
             using var transaction = db.Database.BeginTransaction();
             try
             {
-                var r = await db.ReturnedSalesBills
+                var data = await db.ReturnedSalesBills
                     .Where(s => s.ClientId == clientId && s.ReturnedSalesBillId == id)
                     .Include(s => s.SalesBill)
                     .Include(s => s.ReturnedSalesBillItem)
                     .ThenInclude(s => s.SalesBillItem)
-                    .FirstOrDefaultAsync();
-                var data = r ?? throw new Exception("Returned Sales Bill Invoice Not Found");
+                    .FirstOrDefaultAsync() ?? throw new Exception("Returned Sales Bill Invoice Not Found");
                 var list = await GenerateStockItemList(id, clientId);
                 db.ReturnedSalesBillItems.RemoveRange(data.ReturnedSalesBillItem);
                 db.ReturnedSalesBills.Remove(data);
