@@ -18,8 +18,8 @@ namespace ClientService.StockTransactionSection
         {
             try
             {
-                var r = await db.ReturnedSalesBills.Where(s => s.ClientId == clientId).Include(s => s.ReturnedSalesBillItem).Include(s => s.SalesBill).ToListAsync();
-                foreach (var item in r)
+                var list = await db.ReturnedSalesBills.Where(s => s.ClientId == clientId).Include(s => s.ReturnedSalesBillItem).Include(s => s.SalesBill).ToListAsync();
+                foreach (var item in list)
                 {
                     await _stockTransactionLogHelper.Update(type, item.ReturnedSalesBillId, item.SalesBill.ClientStockId, item.ReleaseDate, await GenerateStockItemList(item.ReturnedSalesBillId, clientId), clientId, clientUserId);
                 }
@@ -32,9 +32,9 @@ namespace ClientService.StockTransactionSection
         private async Task ReturnedSalesBillValidation(ClientModel.StockTransactionSection.Sales.ReturnedSalesBillViewModel model, int clientId)
         {
             var salesBill = await db.SalesBills.FirstOrDefaultAsync(s => s.SalesBillId == model.SalesBillId && s.ClientId == clientId) ?? throw new Exception("It is not possible ... sales bill not found");
-            var SaleConfig = await ClientConfig<ProductConfig>(clientId, ClientConfigurationTypeEnum.Product);
-            var AllowedDate = salesBill.ReleaseDate.AddDays(SaleConfig.DaysAllowedReturns);
-            if (salesBill.ReleaseDate > model.ReleaseDate || DateTime.UtcNow > AllowedDate)
+            var saleConfig = await ClientConfig<ProductConfig>(clientId, ClientConfigurationTypeEnum.Product);
+            var allowedDate = salesBill.ReleaseDate.AddDays(saleConfig.DaysAllowedReturns);
+            if (salesBill.ReleaseDate > model.ReleaseDate || DateTime.UtcNow > allowedDate)
             {
                 throw new Exception("Date of Returned Cannot be Smaller Than Sales || Number of days allowed for returns is finished");
             }
@@ -42,9 +42,9 @@ namespace ClientService.StockTransactionSection
 
        private async Task ReturnedSalesBillItemValidation(float count, int salesBillItemId, int salesBillId, int returnedSalesBillId)
        {
-           var s = await db.SalesBillItems.Where(s => s.SalesBillItemId == salesBillItemId && s.SalesBillId == salesBillId).ToListAsync();
+           var salesBillItems = await db.SalesBillItems.Where(s => s.SalesBillItemId == salesBillItemId && s.SalesBillId == salesBillId).ToListAsync();
            var returned = await db.ReturnedSalesBillItems.Where(s => s.SalesBillItemId == salesBillItemId && s.ReturnedSalesBillId != returnedSalesBillId).SumAsync(s => s.Count);
-           if (s == null || s.Count == 0 || count > s.Sum(s => s.Count) - returned)
+           if (salesBillItems == null || salesBillItems.Count == 0 || count > salesBillItems.Sum(s => s.Count) - returned)
            {
                throw new Exception("It is not possible to return an item that is not on the sales bill");
            }

@@ -179,13 +179,13 @@ namespace ClientService.StockTransactionSection
                 {
                     foreach (var item in model.ReturnedSalesBillItem_Delete)
                     {
-                        var oo = await db.ReturnedSalesBillItems
+                        var returnedItem = await db.ReturnedSalesBillItems
                             .Where(s => s.ClientId == clientId && s.ReturnedSalesBillId == data.ReturnedSalesBillId &&
                                 s.ReturnedSalesBillItemId == item)
                             .FirstOrDefaultAsync();
-                        if (oo != null)
+                        if (returnedItem != null)
                         {
-                            db.ReturnedSalesBillItems.Remove(oo);
+                            db.ReturnedSalesBillItems.Remove(returnedItem);
                         }
                     }
                 }
