@@ -212,7 +212,7 @@ namespace ClientService.StockTransactionSection
                 model.ReleaseDateFrom = DateTimeHelper.ChangeTime(model.ReleaseDateFrom, 0, 0, 0, 0);
                 model.ReleaseDateTo = DateTimeHelper.ChangeTime(model.ReleaseDateTo, 23, 59, 59, 0);
 
-                var qurey = db.OrderRequests.AsNoTracking().Where(s =>
+                var query = db.OrderRequests.AsNoTracking().Where(s =>
                 s.ClientId == clientId &&
                 (string.IsNullOrEmpty(model.Notes) || (!string.IsNullOrEmpty(s.Notes) && s.Notes.Contains(model.Notes))) &&
                 (model.Code == null || s.Code == model.Code) &&
@@ -220,9 +220,9 @@ namespace ClientService.StockTransactionSection
                 (model.ReleaseDateTo == null || s.ReleaseDate <= model.ReleaseDateTo)).OrderByDescending(s => s.ReleaseDate);
 
                 var result = new SearchResponseViewModel();
-                result.Total = await qurey.CountAsync();
+                result.Total = await query.CountAsync();
 
-                result.Data = Mapper.Map<List<OrderRequestViewModel>>(await qurey.Skip(model.Skip).Take(model.Take).AsNoTracking().ToListAsync());
+                result.Data = Mapper.Map<List<OrderRequestViewModel>>(await query.Skip(model.Skip).Take(model.Take).AsNoTracking().ToListAsync());
                 return result;
             }
             catch (Exception ex)
