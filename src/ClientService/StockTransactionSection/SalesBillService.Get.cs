@@ -260,15 +260,15 @@ namespace ClientService.StockTransactionSection
                         {
                             bill.Total += CalculateItemTotal(item);
                         }
-                        var obi = Mapper.Map<SalesBillItem>(item);
-                        obi.SellingCommission = await sellerHelper.GetSellingCommission(model.ProductPriceTypeId, item.ProductUnitId);
-                        obi.ClientId = clientId;
-                        obi.SalesBillId = bill.SalesBillId;
-                        obi.CreatedDate = DateTime.UtcNow;
-                        obi.CreatedId = clientUserId;
-                        obi.Code = nxt + i;
-                        obi.SalesBill = bill;
-                        bill.SalesBillItem.Add(obi);
+                        var billItem = Mapper.Map<SalesBillItem>(item);
+                        billItem.SellingCommission = await sellerHelper.GetSellingCommission(model.ProductPriceTypeId, item.ProductUnitId);
+                        billItem.ClientId = clientId;
+                        billItem.SalesBillId = bill.SalesBillId;
+                        billItem.CreatedDate = DateTime.UtcNow;
+                        billItem.CreatedId = clientUserId;
+                        billItem.Code = nxt + i;
+                        billItem.SalesBill = bill;
+                        bill.SalesBillItem.Add(billItem);
                         Model.ProductSection.Product? product = await db.Products.Where(s => s.ProductId == item.ProductId).FirstOrDefaultAsync();
                         if (product != null)
                         {
