@@ -68,7 +68,7 @@ namespace ClientService.StockTransactionSection.Helper
                     filter &= builder.Regex(log => log.ProductName, regexFilter);
                 }
 
-                var List = await stockTransactionLog.Find(filter).SortByDescending(log => log.Date)
+                var list = await stockTransactionLog.Find(filter).SortByDescending(log => log.Date)
                     .Skip((model.Page - 1) * model.RecordPerPage)
                     .Limit(model.RecordPerPage)
                     .ToListAsync();
@@ -76,7 +76,7 @@ namespace ClientService.StockTransactionSection.Helper
                 return new SearchResponseViewModel
                 {
                     Total = (int)await stockTransactionLog.CountDocumentsAsync(filter),
-                    Data = List.Select(s => new
+                    Data = list.Select(s => new
                     {
                         s.Type,
                         s.Id,
