@@ -341,16 +341,16 @@ namespace ClientService.StockTransactionSection
             {
                 PurchaseInvoice? data = await db.PurchaseInvoices.Include(s => s.PurchaseInvoiceItem).Where(s => s.ClientId == clientId && s.PurchaseInvoiceId == id).FirstOrDefaultAsync() ?? throw new Exception("Purchase Invoice Not Found");
 
-                SupplierMoneyTransaction? sp = await db.SupplierMoneyTransactions.FirstOrDefaultAsync(s => s.ClientId == clientId && s.PurchaseInvoiceId == id && s.SupplierId == data.SupplierId);
+                SupplierMoneyTransaction? supplierMoneyTransaction = await db.SupplierMoneyTransactions.FirstOrDefaultAsync(s => s.ClientId == clientId && s.PurchaseInvoiceId == id && s.SupplierId == data.SupplierId);
 
                 //here you delete the purchase invoice items list using database item list
                 db.PurchaseInvoiceItems.RemoveRange(data.PurchaseInvoiceItem);
                 //then you delete the purchase invoice itself
                 db.PurchaseInvoices.Remove(data);
 
-                if (sp != null)
+                if (supplierMoneyTransaction != null)
                 {
-                    db.SupplierMoneyTransactions.Remove(sp);
+                    db.SupplierMoneyTransactions.Remove(supplierMoneyTransaction);
                 }
 
                 await db.SaveChangesAsync();
