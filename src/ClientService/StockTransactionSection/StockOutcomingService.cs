@@ -63,16 +63,16 @@ namespace ClientService.StockTransactionSection
                 item.StockOutcomingItem = new List<StockOutcomingItem>();
                 var codeIndex = 0;
                 var nextCode = await NextCode<StockOutcomingItem>(clientId);
-                foreach (var _item in model.StockOutcomingItem)
+                foreach (var itemModel in model.StockOutcomingItem)
                 {
-                    var _itemToAdd = Mapper.Map<StockOutcomingItem>(_item);
-                    _itemToAdd.ClientId = clientId;
-                    _itemToAdd.StockOutcomingId = item.StockOutcomingId;
-                    _itemToAdd.CreatedDate = DateTime.UtcNow;
-                    _itemToAdd.CreatedId = clientUserId;
-                    _itemToAdd.Code = nextCode + codeIndex;
-                    _itemToAdd.StockOutcoming = item;
-                    item.StockOutcomingItem.Add(_itemToAdd);
+                    var itemToAdd = Mapper.Map<StockOutcomingItem>(itemModel);
+                    itemToAdd.ClientId = clientId;
+                    itemToAdd.StockOutcomingId = item.StockOutcomingId;
+                    itemToAdd.CreatedDate = DateTime.UtcNow;
+                    itemToAdd.CreatedId = clientUserId;
+                    itemToAdd.Code = nextCode + codeIndex;
+                    itemToAdd.StockOutcoming = item;
+                    item.StockOutcomingItem.Add(itemToAdd);
                     codeIndex++;
                 }
                 await db.StockOutcomings.AddAsync(item);
