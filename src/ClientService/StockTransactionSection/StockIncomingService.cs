@@ -54,12 +54,12 @@ namespace ClientService.StockTransactionSection
         {
             try
             {
-                StockIncoming i = await db.StockIncomings.FirstOrDefaultAsync(s => s.ClientId == clientId && s.StockIncomingId == id);
-                StockIncomingViewModel incoming = Mapper.Map<StockIncomingViewModel>(i);
+                StockIncoming stockIncoming = await db.StockIncomings.FirstOrDefaultAsync(s => s.ClientId == clientId && s.StockIncomingId == id);
+                StockIncomingViewModel incoming = Mapper.Map<StockIncomingViewModel>(stockIncoming);
                 if (incoming is null)
                     return null;
-                List<StockIncomingItem> l = await db.StockIncomingItems.Where(s => s.StockIncomingId == id && s.ClientId == clientId).AsNoTracking().ToListAsync();
-                incoming.StockIncomingItem = Mapper.Map<List<ClientModel.StockTransactionSection.StockIncomingItemViewModel>>(l);
+                List<StockIncomingItem> items = await db.StockIncomingItems.Where(s => s.StockIncomingId == id && s.ClientId == clientId).AsNoTracking().ToListAsync();
+                incoming.StockIncomingItem = Mapper.Map<List<ClientModel.StockTransactionSection.StockIncomingItemViewModel>>(items);
                 return incoming;
             }
             catch (Exception ex)
@@ -82,19 +82,19 @@ namespace ClientService.StockTransactionSection
                 incoming = await Set4C(incoming, clientId, clientUserId);
                 incoming.StockIncomingItem = new List<StockIncomingItem>();
                 int i = 0;
-                int c = await NextCode<StockIncomingItem>(clientId);
+                int nextCode = await NextCode<StockIncomingItem>(clientId);
                 if (model.StockIncomingItem != null && model.StockIncomingItem.Count > 0)
                 {
                     foreach (var s in model.StockIncomingItem)
                     {
-                        StockIncomingItem u = Mapper.Map<StockIncomingItem>(s);
-                        u.ClientId = clientId;
-                        u.StockIncomingId = incoming.StockIncomingId;
-                        u.CreatedDate = DateTime.UtcNow;
-                        u.CreatedId = clientUserId;
-                        u.Code = c + i;
-                        u.StockIncoming = incoming;
-                        incoming.StockIncomingItem.Add(u);
+                        StockIncomingItem incomingItem = Mapper.Map<StockIncomingItem>(s);
+                        incomingItem.ClientId = clientId;
+                        incomingItem.StockIncomingId = incoming.StockIncomingId;
+                        incomingItem.CreatedDate = DateTime.UtcNow;
+                        incomingItem.CreatedId = clientUserId;
+                        incomingItem.Code = nextCode + i;
+                        incomingItem.StockIncoming = incoming;
+                        incoming.StockIncomingItem.Add(incomingItem);
                         i++;
                     }
 
@@ -246,9 +246,9 @@ namespace ClientService.StockTransactionSection
         {
             try
             {
-                List<StockIncoming> l = await db.StockIncomings.Where(s => s.ClientId == clientId).Include(s => s.StockIncomingItem).ToListAsync();
-                foreach (var o in l)
-                    await stockTransactionLogHelper.Update(type, o.StockIncomingId, o.ClientStockId, o.IncomingDate, o.StockIncomingItem, clientId, clientUserId);
+                List<StockIncoming> list = await db.StockIncomings.Where(s => s.ClientId == clientId).Include(s => s.StockIncomingItem).ToListAsync();
+                foreach (var incoming in list)
+                    await stockTransactionLogHelper.Update(type, incoming.StockIncomingId, incoming.ClientStockId, incoming.IncomingDate, incoming.StockIncomingItem, clientId, clientUserId);
                 return;
 
             }
