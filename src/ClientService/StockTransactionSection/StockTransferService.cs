@@ -60,14 +60,14 @@ namespace ClientService.StockTransactionSection
                 {
                     foreach (var item in model.StockTransferItem)
                     {
-                        var i = Mapper.Map<Model.StockTransactionSection.StockTransferItem>(item);
-                        i.ClientId = clientId;
-                        i.StockTransferId = data.StockTransferId;
-                        i.CreatedDate = DateTime.UtcNow;
-                        i.CreatedId = clientUserId;
-                        i.Code = nextCode + incCode;
-                        i.StockTransfer = data;
-                        data.StockTransferItem.Add(i);
+                        var transferItem = Mapper.Map<Model.StockTransactionSection.StockTransferItem>(item);
+                        transferItem.ClientId = clientId;
+                        transferItem.StockTransferId = data.StockTransferId;
+                        transferItem.CreatedDate = DateTime.UtcNow;
+                        transferItem.CreatedId = clientUserId;
+                        transferItem.Code = nextCode + incCode;
+                        transferItem.StockTransfer = data;
+                        data.StockTransferItem.Add(transferItem);
                         incCode++;
                     }
                 }
@@ -123,26 +123,26 @@ namespace ClientService.StockTransactionSection
                 {
                     foreach (var item in model.StockTransferItem)
                     {
-                        var up = await db.StockTransferItems.FirstOrDefaultAsync(s => s.ClientId == clientId && s.StockTransferId == model.StockTransferId && s.StockTransferItemId == item.StockTransferItemId);
-                        if (up == null)
+                        var transferItem = await db.StockTransferItems.FirstOrDefaultAsync(s => s.ClientId == clientId && s.StockTransferId == model.StockTransferId && s.StockTransferItemId == item.StockTransferItemId);
+                        if (transferItem == null)
                         {
-                            up = Mapper.Map<Model.StockTransactionSection.StockTransferItem>(item);
-                            up.ClientId = clientId;
-                            up.StockTransferId = (int)model.StockTransferId;
-                            up.Code = await NextCode<Model.StockTransactionSection.StockTransferItem>(clientId);
-                            up.CreatedId = clientUserId;
-                            up.CreatedDate = DateTime.UtcNow;
-                            db.StockTransferItems.Add(up);
+                            transferItem = Mapper.Map<Model.StockTransactionSection.StockTransferItem>(item);
+                            transferItem.ClientId = clientId;
+                            transferItem.StockTransferId = (int)model.StockTransferId;
+                            transferItem.Code = await NextCode<Model.StockTransactionSection.StockTransferItem>(clientId);
+                            transferItem.CreatedId = clientUserId;
+                            transferItem.CreatedDate = DateTime.UtcNow;
+                            db.StockTransferItems.Add(transferItem);
                             await db.SaveChangesAsync();
                         }
                         else
                         {
-                            up.ProductId = item.ProductId;
-                            up.ProductUnitId = item.ProductUnitId;
-                            up.Count = item.Count;
-                            up.Notes = item.Notes;
-                            up.ExpirationDate = item.ExpirationDate;
-                            up = Set2M(up, clientUserId);
+                            transferItem.ProductId = item.ProductId;
+                            transferItem.ProductUnitId = item.ProductUnitId;
+                            transferItem.Count = item.Count;
+                            transferItem.Notes = item.Notes;
+                            transferItem.ExpirationDate = item.ExpirationDate;
+                            transferItem = Set2M(transferItem, clientUserId);
                         }
                     }
                 }
@@ -151,9 +151,9 @@ namespace ClientService.StockTransactionSection
                 {
                     foreach (var item in model.StockTransferItem_Delete)
                     {
-                        var up = await db.StockTransferItems.FirstOrDefaultAsync(s => s.ClientId == clientId && s.StockTransferItemId == item);
-                        if (up != null)
-                            db.StockTransferItems.Remove(up);
+                        var transferItem = await db.StockTransferItems.FirstOrDefaultAsync(s => s.ClientId == clientId && s.StockTransferItemId == item);
+                        if (transferItem != null)
+                            db.StockTransferItems.Remove(transferItem);
                     }
                 }
                 await db.SaveChangesAsync();
