@@ -154,24 +154,24 @@ namespace ClientService.StockTransactionSection
                 foreach (var item in model.ReturnedSalesBillItem)
                 {
                     await ReturnedSalesBillItemValidation(item.Count, item.SalesBillItemId, model.SalesBillId, data.ReturnedSalesBillId);
-                    var x = await db.ReturnedSalesBillItems
+                    var returnedItem = await db.ReturnedSalesBillItems
                         .Where(s => s.ClientId == clientId && s.ReturnedSalesBillId == data.ReturnedSalesBillId &&
                             s.ReturnedSalesBillItemId == item.ReturnedSalesBillItemId)
                         .FirstOrDefaultAsync();
-                    if (x == null)
+                    if (returnedItem == null)
                     {
-                        x = Mapper.Map<ReturnedSalesBillItem>(item);
-                        x.ReturnedSalesBillId = data.ReturnedSalesBillId;
-                        x = await Set4C(x, clientId, clientUserId);
-                        await db.ReturnedSalesBillItems.AddAsync(x);
+                        returnedItem = Mapper.Map<ReturnedSalesBillItem>(item);
+                        returnedItem.ReturnedSalesBillId = data.ReturnedSalesBillId;
+                        returnedItem = await Set4C(returnedItem, clientId, clientUserId);
+                        await db.ReturnedSalesBillItems.AddAsync(returnedItem);
                         await db.SaveChangesAsync();
                         continue;
                     }
-                    x.Count = item.Count;
-                    x.Notes = item.Notes;
-                    x.ItemPrice = item.ItemPrice;
+                    returnedItem.Count = item.Count;
+                    returnedItem.Notes = item.Notes;
+                    returnedItem.ItemPrice = item.ItemPrice;
 
-                    x = Set2M(x, clientUserId);
+                    returnedItem = Set2M(returnedItem, clientUserId);
                     await db.SaveChangesAsync();
                 }
 
