@@ -119,25 +119,25 @@ namespace ClientService.StockTransactionSection
                 {
                     foreach (var item in model.OrderRequestItem)
                     {
-                        var tmp = await db.OrderRequestItems.FirstOrDefaultAsync(s => s.ClientId == clientId && s.OrderRequestId == order.OrderRequestId && s.OrderRequestItemId == item.OrderRequestItemId);
-                        if (tmp == null)
+                        var orderItem = await db.OrderRequestItems.FirstOrDefaultAsync(s => s.ClientId == clientId && s.OrderRequestId == order.OrderRequestId && s.OrderRequestItemId == item.OrderRequestItemId);
+                        if (orderItem == null)
                         {
-                            tmp = Mapper.Map<OrderRequestItem>(item);
-                            tmp.ClientId = clientId;
-                            tmp.OrderRequestId = order.OrderRequestId.Value;
-                            tmp.Code = await NextCode<OrderRequestItem>(clientId);
-                            tmp.CreatedId = clientUserId;
-                            tmp.CreatedDate = DateTime.UtcNow;
-                            db.OrderRequestItems.Add(tmp);
+                            orderItem = Mapper.Map<OrderRequestItem>(item);
+                            orderItem.ClientId = clientId;
+                            orderItem.OrderRequestId = order.OrderRequestId.Value;
+                            orderItem.Code = await NextCode<OrderRequestItem>(clientId);
+                            orderItem.CreatedId = clientUserId;
+                            orderItem.CreatedDate = DateTime.UtcNow;
+                            db.OrderRequestItems.Add(orderItem);
                             await db.SaveChangesAsync();
                         }
                         else
                         {
-                            tmp.ProductId = item.ProductId;
-                            tmp.ProductUnitId = item.ProductUnitId;
-                            tmp.Count = item.Count;
-                            tmp.Notes = item.Notes;
-                            tmp = Set2M(tmp, clientUserId);
+                            orderItem.ProductId = item.ProductId;
+                            orderItem.ProductUnitId = item.ProductUnitId;
+                            orderItem.Count = item.Count;
+                            orderItem.Notes = item.Notes;
+                            orderItem = Set2M(orderItem, clientUserId);
                             await db.SaveChangesAsync();
                         }
 
@@ -153,10 +153,10 @@ namespace ClientService.StockTransactionSection
                 {
                     foreach (var item in model.OrderRequestItem_Delete)
                     {
-                        var tmp = await db.OrderRequestItems.FirstOrDefaultAsync(s => s.ClientId == clientId && s.OrderRequestId == order.OrderRequestId && s.OrderRequestItemId == item);
-                        if (tmp != null)
+                        var orderItem = await db.OrderRequestItems.FirstOrDefaultAsync(s => s.ClientId == clientId && s.OrderRequestId == order.OrderRequestId && s.OrderRequestItemId == item);
+                        if (orderItem != null)
                         {
-                            db.OrderRequestItems.Remove(tmp);
+                            db.OrderRequestItems.Remove(orderItem);
                         }
                     }
                 }
