@@ -104,7 +104,7 @@ namespace ClientService.StockTransactionSection
             }
             catch (Exception ex)
             {
-                await LogError(ex, GetType().Name + "/" + "GetById", clientId, clientUserId, id); ;
+                await LogError(ex, GetType().Name + "/" + "GetById", clientId, clientUserId, id);
                 return null;
             }
         }
