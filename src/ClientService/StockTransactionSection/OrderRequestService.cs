@@ -119,25 +119,25 @@ namespace ClientService.StockTransactionSection
                 {
                     foreach (var item in model.OrderRequestItem)
                     {
-                        var tmp = await db.OrderRequestItems.FirstOrDefaultAsync(s => s.ClientId == clientId && s.OrderRequestId == order.OrderRequestId && s.OrderRequestItemId == item.OrderRequestItemId);
-                        if (tmp == null)
+                        var orderItem = await db.OrderRequestItems.FirstOrDefaultAsync(s => s.ClientId == clientId && s.OrderRequestId == order.OrderRequestId && s.OrderRequestItemId == item.OrderRequestItemId);
+                        if (orderItem == null)
                         {
-                            tmp = Mapper.Map<OrderRequestItem>(item);
-                            tmp.ClientId = clientId;
-                            tmp.OrderRequestId = order.OrderRequestId.Value;
-                            tmp.Code = await NextCode<OrderRequestItem>(clientId);
-                            tmp.CreatedId = clientUserId;
-                            tmp.CreatedDate = DateTime.UtcNow;
-                            db.OrderRequestItems.Add(tmp);
+                            orderItem = Mapper.Map<OrderRequestItem>(item);
+                            orderItem.ClientId = clientId;
+                            orderItem.OrderRequestId = order.OrderRequestId.Value;
+                            orderItem.Code = await NextCode<OrderRequestItem>(clientId);
+                            orderItem.CreatedId = clientUserId;
+                            orderItem.CreatedDate = DateTime.UtcNow;
+                            db.OrderRequestItems.Add(orderItem);
                             await db.SaveChangesAsync();
                         }
                         else
                         {
-                            tmp.ProductId = item.ProductId;
-                            tmp.ProductUnitId = item.ProductUnitId;
-                            tmp.Count = item.Count;
-                            tmp.Notes = item.Notes;
-                            tmp = Set2M(tmp, clientUserId);
+                            orderItem.ProductId = item.ProductId;
+                            orderItem.ProductUnitId = item.ProductUnitId;
+                            orderItem.Count = item.Count;
+                            orderItem.Notes = item.Notes;
+                            orderItem = Set2M(orderItem, clientUserId);
                             await db.SaveChangesAsync();
                         }
 
@@ -153,10 +153,10 @@ namespace ClientService.StockTransactionSection
                 {
                     foreach (var item in model.OrderRequestItem_Delete)
                     {
-                        var tmp = await db.OrderRequestItems.FirstOrDefaultAsync(s => s.ClientId == clientId && s.OrderRequestId == order.OrderRequestId && s.OrderRequestItemId == item);
-                        if (tmp != null)
+                        var orderItem = await db.OrderRequestItems.FirstOrDefaultAsync(s => s.ClientId == clientId && s.OrderRequestId == order.OrderRequestId && s.OrderRequestItemId == item);
+                        if (orderItem != null)
                         {
-                            db.OrderRequestItems.Remove(tmp);
+                            db.OrderRequestItems.Remove(orderItem);
                         }
                     }
                 }
@@ -212,7 +212,7 @@ namespace ClientService.StockTransactionSection
                 model.ReleaseDateFrom = DateTimeHelper.ChangeTime(model.ReleaseDateFrom, 0, 0, 0, 0);
                 model.ReleaseDateTo = DateTimeHelper.ChangeTime(model.ReleaseDateTo, 23, 59, 59, 0);
 
-                var qurey = db.OrderRequests.AsNoTracking().Where(s =>
+                var query = db.OrderRequests.AsNoTracking().Where(s =>
                 s.ClientId == clientId &&
                 (string.IsNullOrEmpty(model.Notes) || (!string.IsNullOrEmpty(s.Notes) && s.Notes.Contains(model.Notes))) &&
                 (model.Code == null || s.Code == model.Code) &&
@@ -220,9 +220,9 @@ namespace ClientService.StockTransactionSection
                 (model.ReleaseDateTo == null || s.ReleaseDate <= model.ReleaseDateTo)).OrderByDescending(s => s.ReleaseDate);
 
                 var result = new SearchResponseViewModel();
-                result.Total = await qurey.CountAsync();
+                result.Total = await query.CountAsync();
 
-                result.Data = Mapper.Map<List<OrderRequestViewModel>>(await qurey.Skip(model.Skip).Take(model.Take).AsNoTracking().ToListAsync());
+                result.Data = Mapper.Map<List<OrderRequestViewModel>>(await query.Skip(model.Skip).Take(model.Take).AsNoTracking().ToListAsync());
                 return result;
             }
             catch (Exception ex)

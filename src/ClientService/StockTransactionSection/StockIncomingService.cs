@@ -23,8 +23,8 @@ namespace ClientService.StockTransactionSection
     public class StockIncomingService : BaseBusinessService<StockIncoming, StockIncomingViewModel>, IStockIncomingService
     {
         #region Props
-        private readonly IStockTransactionLogHelper bls;
-        private readonly IStockTransactionStatisticsHelper blt;
+        private readonly IStockTransactionLogHelper stockTransactionLogHelper;
+        private readonly IStockTransactionStatisticsHelper stockTransactionStatisticsHelper;
         private readonly string type;
         private readonly int inOutType;
         #endregion
@@ -39,8 +39,8 @@ namespace ClientService.StockTransactionSection
             IStockTransactionStatisticsHelper stockTransactionStatisticsHelper)
             : base(db, mapper, mongoDBSettings, mongoClient)
         {
-            bls = stockTransactionLogHelper;
-            blt = stockTransactionStatisticsHelper;
+            this.stockTransactionLogHelper = stockTransactionLogHelper;
+            this.stockTransactionStatisticsHelper = stockTransactionStatisticsHelper;
             type = StockTransactionLogTypeEnum.StockIncoming;
             inOutType = 1;
 
@@ -54,12 +54,12 @@ namespace ClientService.StockTransactionSection
         {
             try
             {
-                StockIncoming i = await db.StockIncomings.FirstOrDefaultAsync(s => s.ClientId == clientId && s.StockIncomingId == id);
-                StockIncomingViewModel incoming = Mapper.Map<StockIncomingViewModel>(i);
+                StockIncoming stockIncoming = await db.StockIncomings.FirstOrDefaultAsync(s => s.ClientId == clientId && s.StockIncomingId == id);
+                StockIncomingViewModel incoming = Mapper.Map<StockIncomingViewModel>(stockIncoming);
                 if (incoming is null)
                     return null;
-                List<StockIncomingItem> l = await db.StockIncomingItems.Where(s => s.StockIncomingId == id && s.ClientId == clientId).AsNoTracking().ToListAsync();
-                incoming.StockIncomingItem = Mapper.Map<List<ClientModel.StockTransactionSection.StockIncomingItemViewModel>>(l);
+                List<StockIncomingItem> items = await db.StockIncomingItems.Where(s => s.StockIncomingId == id && s.ClientId == clientId).AsNoTracking().ToListAsync();
+                incoming.StockIncomingItem = Mapper.Map<List<ClientModel.StockTransactionSection.StockIncomingItemViewModel>>(items);
                 return incoming;
             }
             catch (Exception ex)
@@ -82,19 +82,19 @@ namespace ClientService.StockTransactionSection
                 incoming = await Set4C(incoming, clientId, clientUserId);
                 incoming.StockIncomingItem = new List<StockIncomingItem>();
                 int i = 0;
-                int c = await NextCode<StockIncomingItem>(clientId);
+                int nextCode = await NextCode<StockIncomingItem>(clientId);
                 if (model.StockIncomingItem != null && model.StockIncomingItem.Count > 0)
                 {
                     foreach (var s in model.StockIncomingItem)
                     {
-                        StockIncomingItem u = Mapper.Map<StockIncomingItem>(s);
-                        u.ClientId = clientId;
-                        u.StockIncomingId = incoming.StockIncomingId;
-                        u.CreatedDate = DateTime.UtcNow;
-                        u.CreatedId = clientUserId;
-                        u.Code = c + i;
-                        u.StockIncoming = incoming;
-                        incoming.StockIncomingItem.Add(u);
+                        StockIncomingItem incomingItem = Mapper.Map<StockIncomingItem>(s);
+                        incomingItem.ClientId = clientId;
+                        incomingItem.StockIncomingId = incoming.StockIncomingId;
+                        incomingItem.CreatedDate = DateTime.UtcNow;
+                        incomingItem.CreatedId = clientUserId;
+                        incomingItem.Code = nextCode + i;
+                        incomingItem.StockIncoming = incoming;
+                        incoming.StockIncomingItem.Add(incomingItem);
                         i++;
                     }
 
@@ -103,8 +103,8 @@ namespace ClientService.StockTransactionSection
                 await db.SaveChangesAsync();
                 await transaction.CommitAsync();
                 await transaction.DisposeAsync();
-                await bls.Insert(type, incoming.StockIncomingId, incoming.ClientStockId, incoming.IncomingDate, incoming.StockIncomingItem, clientId, clientUserId);
-                await blt.UpdateStatistics(incoming.StockIncomingItem, inOutType, incoming.ClientStockId, clientId, clientUserId);
+                await stockTransactionLogHelper.Insert(type, incoming.StockIncomingId, incoming.ClientStockId, incoming.IncomingDate, incoming.StockIncomingItem, clientId, clientUserId);
+                await stockTransactionStatisticsHelper.UpdateStatistics(incoming.StockIncomingItem, inOutType, incoming.ClientStockId, clientId, clientUserId);
                 return await GetById(incoming.StockIncomingId, clientId, clientUserId);
             }
             catch (Exception ex)
@@ -133,7 +133,7 @@ namespace ClientService.StockTransactionSection
             try
             {
                 await CheckClientUserClientStock(model.ClientStockId, clientUserId);
-                await blt.UpdateStatistics(data.StockIncomingItem, -1 * inOutType, data.ClientStockId, clientId, clientUserId);
+                await stockTransactionStatisticsHelper.UpdateStatistics(data.StockIncomingItem, -1 * inOutType, data.ClientStockId, clientId, clientUserId);
                 reversed = true;
                 skipedProperty.AddRange(["StockIncomingItem", "StockIncomingItem_Delete"]);
                 StockIncomingViewModel? incoming = await base.Edit(model, clientId, clientUserId);
@@ -184,8 +184,8 @@ namespace ClientService.StockTransactionSection
                 await transaction.CommitAsync();
                 await transaction.DisposeAsync();
                 List<StockIncomingItem> newItemList = await db.StockIncomingItems.Where(s => s.ClientId == clientId && s.StockIncomingId == data.StockIncomingId).ToListAsync();
-                await bls.Update(type, data.StockIncomingId, incoming.ClientStockId, incoming.IncomingDate, newItemList, clientId, clientUserId);
-                await blt.UpdateStatistics(newItemList, inOutType, incoming.ClientStockId, clientId, clientUserId);
+                await stockTransactionLogHelper.Update(type, data.StockIncomingId, incoming.ClientStockId, incoming.IncomingDate, newItemList, clientId, clientUserId);
+                await stockTransactionStatisticsHelper.UpdateStatistics(newItemList, inOutType, incoming.ClientStockId, clientId, clientUserId);
                 reversed = false;
                 return await GetById(data.StockIncomingId, clientId, clientUserId);
             }
@@ -195,7 +195,7 @@ namespace ClientService.StockTransactionSection
                     await transaction.RollbackAsync();
                 await transaction.DisposeAsync();
                 if (reversed)
-                    await blt.UpdateStatistics(data.StockIncomingItem, inOutType, data.ClientStockId, clientId, clientUserId);
+                    await stockTransactionStatisticsHelper.UpdateStatistics(data.StockIncomingItem, inOutType, data.ClientStockId, clientId, clientUserId);
                 await LogError(ex, GetType().Name + "/Edit", clientId, clientUserId, model);
                 return null;
             }
@@ -218,8 +218,8 @@ namespace ClientService.StockTransactionSection
                 await db.SaveChangesAsync();
                 await transaction.CommitAsync();
                 await transaction.DisposeAsync();
-                await blt.UpdateStatistics(data.StockIncomingItem, -1 * inOutType, data.ClientStockId, clientId, clientUserId);
-                await bls.Delete(type, id, clientId, clientUserId);
+                await stockTransactionStatisticsHelper.UpdateStatistics(data.StockIncomingItem, -1 * inOutType, data.ClientStockId, clientId, clientUserId);
+                await stockTransactionLogHelper.Delete(type, id, clientId, clientUserId);
                 return true;
 
             }
@@ -246,9 +246,9 @@ namespace ClientService.StockTransactionSection
         {
             try
             {
-                List<StockIncoming> l = await db.StockIncomings.Where(s => s.ClientId == clientId).Include(s => s.StockIncomingItem).ToListAsync();
-                foreach (var o in l)
-                    await bls.Update(type, o.StockIncomingId, o.ClientStockId, o.IncomingDate, o.StockIncomingItem, clientId, clientUserId);
+                List<StockIncoming> list = await db.StockIncomings.Where(s => s.ClientId == clientId).Include(s => s.StockIncomingItem).ToListAsync();
+                foreach (var incoming in list)
+                    await stockTransactionLogHelper.Update(type, incoming.StockIncomingId, incoming.ClientStockId, incoming.IncomingDate, incoming.StockIncomingItem, clientId, clientUserId);
                 return;
 
             }
@@ -277,8 +277,8 @@ namespace ClientService.StockTransactionSection
                         (model.ClientStockList == null || model.ClientStockList.Contains(s.ClientStockId)) &&
                         (model.Code == null || s.Code == model.Code) &&
                         (model.StockDocumentClassificationList == null || s.StockDocumentClassificationId != null && model.StockDocumentClassificationList.Contains((int)s.StockDocumentClassificationId)) &&
-                        ((DateTime?)model.IncomingDateFrom == null || s.IncomingDate >= model.IncomingDateFrom) &&
-                        ((DateTime?)model.IncomingDateTo == null || s.IncomingDate <= model.IncomingDateTo)).AsNoTracking().OrderByDescending(s => s.IncomingDate);
+                        (model.IncomingDateFrom == null || s.IncomingDate >= model.IncomingDateFrom) &&
+                        (model.IncomingDateTo == null || s.IncomingDate <= model.IncomingDateTo)).AsNoTracking().OrderByDescending(s => s.IncomingDate);
                 var res = new SearchResponseViewModel();
                 res.Total = await q.CountAsync();
                 var data = await q.Select(s => new

@@ -104,7 +104,7 @@ namespace ClientService.StockTransactionSection
             }
             catch (Exception ex)
             {
-                await LogError(ex, GetType().Name + "/" + "GetById", clientId, clientUserId, id); ;
+                await LogError(ex, GetType().Name + "/" + "GetById", clientId, clientUserId, id);
                 return null;
             }
         }
@@ -273,7 +273,7 @@ namespace ClientService.StockTransactionSection
                 data = await db.PurchaseInvoices.FirstOrDefaultAsync(s => s.PurchaseInvoiceId == model.PurchaseInvoiceId) ?? throw new Exception("Purchase Invoice Not Found");
 
                 //database total has to be updated based on model total before making money transaction
-                data.Total = (float)model.Total;
+                data.Total = model.Total;
                 db.PurchaseInvoices.Update(data);
                 await db.SaveChangesAsync();
                 
@@ -341,16 +341,16 @@ namespace ClientService.StockTransactionSection
             {
                 PurchaseInvoice? data = await db.PurchaseInvoices.Include(s => s.PurchaseInvoiceItem).Where(s => s.ClientId == clientId && s.PurchaseInvoiceId == id).FirstOrDefaultAsync() ?? throw new Exception("Purchase Invoice Not Found");
 
-                SupplierMoneyTransaction? sp = await db.SupplierMoneyTransactions.FirstOrDefaultAsync(s => s.ClientId == clientId && s.PurchaseInvoiceId == id && s.SupplierId == data.SupplierId);
+                SupplierMoneyTransaction? supplierMoneyTransaction = await db.SupplierMoneyTransactions.FirstOrDefaultAsync(s => s.ClientId == clientId && s.PurchaseInvoiceId == id && s.SupplierId == data.SupplierId);
 
                 //here you delete the purchase invoice items list using database item list
                 db.PurchaseInvoiceItems.RemoveRange(data.PurchaseInvoiceItem);
                 //then you delete the purchase invoice itself
                 db.PurchaseInvoices.Remove(data);
 
-                if (sp != null)
+                if (supplierMoneyTransaction != null)
                 {
-                    db.SupplierMoneyTransactions.Remove(sp);
+                    db.SupplierMoneyTransactions.Remove(supplierMoneyTransaction);
                 }
 
                 await db.SaveChangesAsync();
