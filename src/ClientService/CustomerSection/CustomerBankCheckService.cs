@@ -25,20 +25,20 @@ namespace ClientService.CustomerSection
 {
     public class CustomerBankCheckService : BaseBusinessService<CustomerBankCheck, CustomerBankCheckViewModel>, ICustomerBankCheckService
     {
-        private readonly IClientMoneyTransactionService IClientMoneyTransactionService;
-        private readonly ISupplierMoneyTransactionService ISupplierMoneyTransactionService;
-        private readonly ICustomerStatisticsHelper ICustomerStatisticsHelper;
-        private readonly ISuppliersStatisticsHelper ISuppliersStatisticsHelper;
-        private readonly ICustomerTransactionLogHelper ICustomerTransactionLogHelper;
+        private readonly IClientMoneyTransactionService clientMoneyTransactionService;
+        private readonly ISupplierMoneyTransactionService supplierMoneyTransactionService;
+        private readonly ICustomerStatisticsHelper customerStatisticsHelper;
+        private readonly ISuppliersStatisticsHelper suppliersStatisticsHelper;
+        private readonly ICustomerTransactionLogHelper customerTransactionLogHelper;
 
 
         public CustomerBankCheckService(SqlContext db, IMapper mapper, IMongoDatabaseSettings mongoDBSettings, IMongoClient mongoClient, IClientMoneyTransactionService clientMoneyTransactionSer, ISupplierMoneyTransactionService supplierMoneyTransactionSer, ICustomerStatisticsHelper customerStatisticsHelper, ISuppliersStatisticsHelper statisticsHelper, ICustomerTransactionLogHelper customerTransactionLogHelper) : base(db, mapper, mongoDBSettings, mongoClient)
         {
-            IClientMoneyTransactionService = clientMoneyTransactionSer;
-            ISupplierMoneyTransactionService = supplierMoneyTransactionSer;
-            ICustomerStatisticsHelper = customerStatisticsHelper;
-            ISuppliersStatisticsHelper = statisticsHelper;
-            ICustomerTransactionLogHelper = customerTransactionLogHelper;
+            clientMoneyTransactionService = clientMoneyTransactionSer;
+            supplierMoneyTransactionService = supplierMoneyTransactionSer;
+            this.customerStatisticsHelper = customerStatisticsHelper;
+            suppliersStatisticsHelper = statisticsHelper;
+            this.customerTransactionLogHelper = customerTransactionLogHelper;
         }
 
 
@@ -125,7 +125,7 @@ namespace ClientService.CustomerSection
 
                 await CheckClientUserClientLocker(model.ClientLockerId, clientUserId);
 
-                var clientMoneyTransaction = await IClientMoneyTransactionService.Insert((float)model.Value,
+                var clientMoneyTransaction = await clientMoneyTransactionService.Insert((float)model.Value,
                     Out: 0,
                     model.ReleaseDate, model.ClientLockerId, model.ClientBranchId,
                     Core.Enum.Table.ClientMoneyTransactionTypeEnum.CustomerBankCheckIn, clientId, clientUserId);
@@ -140,8 +140,8 @@ namespace ClientService.CustomerSection
                 await transaction.CommitAsync();
                 await transaction.DisposeAsync();
 
-                await ICustomerStatisticsHelper.Update(model.CustomerId, clientId, clientUserId);
-                await ICustomerTransactionLogHelper.LogCustomerBankCheck(result.CustomerBankCheckId!.Value, clientId, clientUserId);
+                await customerStatisticsHelper.Update(model.CustomerId, clientId, clientUserId);
+                await customerTransactionLogHelper.LogCustomerBankCheck(result.CustomerBankCheckId!.Value, clientId, clientUserId);
                 return result;
             }
             catch (Exception ex)
@@ -185,7 +185,7 @@ namespace ClientService.CustomerSection
                 }
                 else
                 {
-                    var clientMoneyTransaction = await IClientMoneyTransactionService.Insert((float)model.Value,
+                    var clientMoneyTransaction = await clientMoneyTransactionService.Insert((float)model.Value,
                                         Out: 0,
                                         model.ReleaseDate, model.ClientLockerId, model.ClientBranchId,
                                         Core.Enum.Table.ClientMoneyTransactionTypeEnum.CustomerBankCheckIn, clientId, clientUserId);
@@ -197,8 +197,8 @@ namespace ClientService.CustomerSection
                 await transaction.CommitAsync();
                 await transaction.DisposeAsync();
 
-                await ICustomerStatisticsHelper.Update(model.CustomerId, clientId, clientUserId);
-                await ICustomerTransactionLogHelper.LogCustomerBankCheck(data.CustomerBankCheckId, clientId, clientUserId);
+                await customerStatisticsHelper.Update(model.CustomerId, clientId, clientUserId);
+                await customerTransactionLogHelper.LogCustomerBankCheck(data.CustomerBankCheckId, clientId, clientUserId);
                 return result;
             }
             catch (Exception ex)
@@ -224,14 +224,14 @@ namespace ClientService.CustomerSection
 
                 if (await base.Delete(id, clientId, clientUserId))
                 {
-                    await IClientMoneyTransactionService.Remove(clientId, data.ClientMoneyTransactionId, Core.Enum.Table.ClientMoneyTransactionTypeEnum.CustomerBankCheckIn);
+                    await clientMoneyTransactionService.Remove(clientId, data.ClientMoneyTransactionId, Core.Enum.Table.ClientMoneyTransactionTypeEnum.CustomerBankCheckIn);
                 }
                 await db.SaveChangesAsync();
                 await transaction.CommitAsync();
                 await transaction.DisposeAsync();
 
-                await ICustomerStatisticsHelper.Update(data.CustomerId, clientId, clientUserId);
-                await ICustomerTransactionLogHelper.Delete(data.CustomerBankCheckId, CustomerTransactionLogTypeEnum.CustomerBankCheck, clientId, clientUserId);
+                await customerStatisticsHelper.Update(data.CustomerId, clientId, clientUserId);
+                await customerTransactionLogHelper.Delete(data.CustomerBankCheckId, CustomerTransactionLogTypeEnum.CustomerBankCheck, clientId, clientUserId);
                 return true;
             }
             catch (Exception ex)
@@ -265,7 +265,7 @@ namespace ClientService.CustomerSection
                     ClientLockerId = customerBank.ClientLockerId,
                 };
 
-                var smt = await ISupplierMoneyTransactionService.InsertCore(transactionvm, clientId, clientUserId);
+                var smt = await supplierMoneyTransactionService.InsertCore(transactionvm, clientId, clientUserId);
                 if (smt == null)
                 {
                     throw new Exception("Insert Supplier Money Transaction Faild");
@@ -277,7 +277,7 @@ namespace ClientService.CustomerSection
 
                 await transaction.CommitAsync();
                 await transaction.DisposeAsync();
-                await ISuppliersStatisticsHelper.Update(model.SupplierId, clientId, clientUserId);
+                await suppliersStatisticsHelper.Update(model.SupplierId, clientId, clientUserId);
                 return true;
             }
             catch (Exception ex)
@@ -302,7 +302,7 @@ namespace ClientService.CustomerSection
             try
             {
                 var supplierId = customerBank.SupplierId.Value;
-                if (await ISupplierMoneyTransactionService.DeleteCore(customerBank.SupplierMoneyTransactionId.Value, clientId, clientUserId) == false)
+                if (await supplierMoneyTransactionService.DeleteCore(customerBank.SupplierMoneyTransactionId.Value, clientId, clientUserId) == false)
                 {
                     throw new Exception("Can't Delete Supplier Money Transaction");
                 }
@@ -312,7 +312,7 @@ namespace ClientService.CustomerSection
                 await db.SaveChangesAsync();
                 await transaction.CommitAsync();
                 await transaction.DisposeAsync();
-                await ISuppliersStatisticsHelper.Update(supplierId, clientId, clientUserId);
+                await suppliersStatisticsHelper.Update(supplierId, clientId, clientUserId);
                 return true;
             }
             catch (Exception ex)
