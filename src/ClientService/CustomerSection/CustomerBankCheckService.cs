@@ -125,7 +125,7 @@ namespace ClientService.CustomerSection
 
                 await CheckClientUserClientLocker(model.ClientLockerId, clientUserId);
 
-                var clientMoneyTransaction = await clientMoneyTransactionService.Insert((float)model.Value,
+                var clientMoneyTransaction = await clientMoneyTransactionService.Insert(model.Value,
                     Out: 0,
                     model.ReleaseDate, model.ClientLockerId, model.ClientBranchId,
                     Core.Enum.Table.ClientMoneyTransactionTypeEnum.CustomerBankCheckIn, clientId, clientUserId);
@@ -175,7 +175,7 @@ namespace ClientService.CustomerSection
                 if (clientMoneyTransactioninDb != null)
                 {
                     clientMoneyTransactioninDb.TransactionDate = model.ReleaseDate;
-                    clientMoneyTransactioninDb.In = (float)model.Value;
+                    clientMoneyTransactioninDb.In = model.Value;
                     clientMoneyTransactioninDb.Out = 0;
                     clientMoneyTransactioninDb.ClientBranchId = model.ClientBranchId;
                     clientMoneyTransactioninDb.ClientLockerId = model.ClientLockerId;
@@ -185,7 +185,7 @@ namespace ClientService.CustomerSection
                 }
                 else
                 {
-                    var clientMoneyTransaction = await clientMoneyTransactionService.Insert((float)model.Value,
+                    var clientMoneyTransaction = await clientMoneyTransactionService.Insert(model.Value,
                                         Out: 0,
                                         model.ReleaseDate, model.ClientLockerId, model.ClientBranchId,
                                         Core.Enum.Table.ClientMoneyTransactionTypeEnum.CustomerBankCheckIn, clientId, clientUserId);
@@ -259,7 +259,7 @@ namespace ClientService.CustomerSection
                 SupplierMoneyTransactionViewModel transactionvm = new()
                 {
                     SupplierId = model.SupplierId,
-                    Out = (float)customerBank.Value,
+                    Out = customerBank.Value,
                     TransactionDate = model.TransferDate,
                     ClientBranchId = model.ClientBranchId,
                     ClientLockerId = customerBank.ClientLockerId,
@@ -339,7 +339,7 @@ namespace ClientService.CustomerSection
                 ClientMoneyTransaction clientMoneyTransactionMinus = new()
                 {
                     ClientBranchId = model.ClientBranchId,
-                    Out = (float)customerBank.Value,
+                    Out = customerBank.Value,
                     In = 0,
                     TransactionDate = model.TransferDate,
                     ClientLockerId = customerBank.ClientLockerId,
@@ -353,7 +353,7 @@ namespace ClientService.CustomerSection
                 {
                     ClientBranchId = model.ClientBranchId,
                     Out = 0,
-                    In = (float)customerBank.Value,
+                    In = customerBank.Value,
                     TransactionDate = model.TransferDate,
                     ClientLockerId = model.ClientLockerId,
                     TransactionTypeId = Core.Enum.Table.ClientMoneyTransactionTypeEnum.CustomerBankCheckMinusCollection

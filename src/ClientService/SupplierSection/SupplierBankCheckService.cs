@@ -108,7 +108,7 @@ namespace ClientService.SupplierSection
             {
                 await CheckClientUserClientBranch(model.ClientBranchId, clientUserId);
                 await CheckClientUserClientLocker(model.ClientLockerId, clientUserId);
-                var moneyTransaction = await clientMoneyTransactionService.Insert(0, (float)model.Value, model.ReleaseDate, model.ClientLockerId, model.ClientBranchId, ClientMoneyTransactionTypeEnum.SupplierBankCheck, clientId, clientUserId);
+                var moneyTransaction = await clientMoneyTransactionService.Insert(0, model.Value, model.ReleaseDate, model.ClientLockerId, model.ClientBranchId, ClientMoneyTransactionTypeEnum.SupplierBankCheck, clientId, clientUserId);
                 model.ClientMoneyTransactionId = moneyTransaction.ClientMoneyTransactionId;
                 var result = await base.Insert(model, clientId, clientUserId);
                 if (result == null || !result.SupplierBankCheckId.HasValue || result.SupplierBankCheckId == 0)
@@ -155,7 +155,7 @@ namespace ClientService.SupplierSection
                 {
                     oldMoneyTransaction.TransactionDate = model.ReleaseDate;
                     oldMoneyTransaction.In = 0;
-                    oldMoneyTransaction.Out = (float)model.Value;
+                    oldMoneyTransaction.Out = model.Value;
                     oldMoneyTransaction.ClientBranchId = model.ClientBranchId;
                     oldMoneyTransaction.ClientLockerId = model.ClientLockerId;
                     oldMoneyTransaction.ModifiedId = clientUserId;
@@ -164,7 +164,7 @@ namespace ClientService.SupplierSection
                 }
                 else
                 {
-                    var moneyTransaction = await clientMoneyTransactionService.Insert(0, (float)model.Value, model.ReleaseDate, model.ClientLockerId, model.ClientBranchId, ClientMoneyTransactionTypeEnum.SupplierBankCheck, clientId, clientUserId);
+                    var moneyTransaction = await clientMoneyTransactionService.Insert(0, model.Value, model.ReleaseDate, model.ClientLockerId, model.ClientBranchId, ClientMoneyTransactionTypeEnum.SupplierBankCheck, clientId, clientUserId);
                     model.ClientMoneyTransactionId = moneyTransaction.ClientMoneyTransactionId;
                 }
                 
