@@ -227,12 +227,12 @@ namespace ClientService.CustomerSection.Helper
                 }
             };
 
-            customerStatistics.Balance = -(float)customerStatistics.PreviousDebt
+            customerStatistics.Balance = -customerStatistics.PreviousDebt
                                         - customerStatistics.SalesBillTotal
                                         + customerStatistics.TotalPayVisa
                                         + customerStatistics.TotalPayCash
                                         + customerStatistics.TotalReturned
-                                        + (float)customerStatistics.TotalBankCheck;
+                                        + customerStatistics.TotalBankCheck;
 
             customerStatistics.BalanceByWords = new ToWord((decimal)Math.Abs(customerStatistics.Balance), new CurrencyInfo(CurrencyInfo.Currencies.SaudiArabia)).ConvertToArabic();
             return customerStatistics;

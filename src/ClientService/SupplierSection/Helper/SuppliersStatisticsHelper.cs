@@ -241,11 +241,11 @@ public class SuppliersStatisticsHelper : BaseService, ISuppliersStatisticsHelper
 
         foreach (var item in docs)
         {
-            var TotalSupplierBankCheck = item.TotalBankCheck = await db.SupplierBankChecks
+            item.TotalBankCheck = await db.SupplierBankChecks
                 .Where(b => b.SupplierId == item.SupplierId && b.ClientId == clientId)
                 .SumAsync(s => s.Value);
 
-            item.Balance = item.TotalIn - item.TotalOut - (float)TotalSupplierBankCheck;
+            item.Balance = item.TotalIn - item.TotalOut - item.TotalBankCheck;
 
             item.BalanceByWords = new ToWord(Math.Abs((decimal)item.Balance), new CurrencyInfo(CurrencyInfo.Currencies.EGP)).ConvertToArabic();
         }
