@@ -45,7 +45,7 @@ namespace ClientService.CustomerSection
         {
             try
             {
-                var query = await GenerateQurey(model, clientId, clientUserId);
+                var query = await GenerateQuery(model, clientId, clientUserId);
 
                 var result = new SearchResponseViewModel
                 {
@@ -186,7 +186,7 @@ namespace ClientService.CustomerSection
             return true;
         }
 
-        private async Task<IQueryable<CustomerMoneyTransaction>> GenerateQurey(CustomerMoneyTransactionSearchModel model, int clientId, string clientUserId)
+        private async Task<IQueryable<CustomerMoneyTransaction>> GenerateQuery(CustomerMoneyTransactionSearchModel model, int clientId, string clientUserId)
         {
             if (model.ClientBranchList == null || model.ClientBranchList.Count == 0)
             {

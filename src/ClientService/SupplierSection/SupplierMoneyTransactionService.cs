@@ -235,7 +235,7 @@ namespace ClientService.SupplierSection
         #endregion
 
         #region Search
-        private IQueryable<SupplierMoneyTransactionDto> GenerateQurey(SupplierMoneyTransactionsSearchModel model, int clientId)
+        private IQueryable<SupplierMoneyTransactionDto> GenerateQuery(SupplierMoneyTransactionsSearchModel model, int clientId)
         {
             model.DateFrom = DateTimeHelper.ChangeTime(model.DateFrom, 0, 0, 0);
             model.DateTo = DateTimeHelper.ChangeTime(model.DateTo, 23, 59, 59);
@@ -305,12 +305,12 @@ namespace ClientService.SupplierSection
                 else
                     await this.CheckClientUserClientBranch(model.ClientBranchList, clientUserId);
 
-                var qurey = GenerateQurey(model, clientId);
+                var query = GenerateQuery(model, clientId);
 
                 return new SearchResponseViewModel()
                 {
-                    Total = await qurey.CountAsync(),
-                    Data = await qurey.Skip(model.Skip).Take(model.Take).ToListAsync()
+                    Total = await query.CountAsync(),
+                    Data = await query.Skip(model.Skip).Take(model.Take).ToListAsync()
                 };
             }
             catch (Exception ex)

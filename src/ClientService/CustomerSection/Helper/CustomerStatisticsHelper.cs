@@ -201,20 +201,20 @@ namespace ClientService.CustomerSection.Helper
         {
             var customer = await db.Customers.FirstOrDefaultAsync(s => s.CustomerId == customerId && s.ClientId == clientId)
                                                                 ?? throw new Exception("Customer Not Found");
-            var qurey = db.CustomerMoneyTransactions.Where(s => s.CustomerId == customerId && s.ClientId == clientId);
-            var qureyBills = db.SalesBills.Where(s => s.CustomerId == customerId && s.ClientId == clientId);
-            var qureyRefund = db.ReturnedSalesBills.Include(s => s.SalesBill).Where(s => s.SalesBill.CustomerId == customerId && s.ClientId == clientId);
-            var qureyCheck = db.CustomerBankChecks.Where(s => s.CustomerId == customerId && s.ClientId == clientId);
+            var query = db.CustomerMoneyTransactions.Where(s => s.CustomerId == customerId && s.ClientId == clientId);
+            var queryBills = db.SalesBills.Where(s => s.CustomerId == customerId && s.ClientId == clientId);
+            var queryRefund = db.ReturnedSalesBills.Include(s => s.SalesBill).Where(s => s.SalesBill.CustomerId == customerId && s.ClientId == clientId);
+            var queryCheck = db.CustomerBankChecks.Where(s => s.CustomerId == customerId && s.ClientId == clientId);
 
             var customerStatistics = new CustomerStatistics
             {
                 PreviousDebt = customer.PreviousDebt,
-                TotalPayCash = await qurey.SumAsync(s => s.PayCash),
-                TotalPayVisa = await qurey.SumAsync(s => s.PayVisa),
-                SalesBillCount = await qureyBills.CountAsync(),
-                SalesBillTotal = await qureyBills.SumAsync(s => s.Total - s.Discount),
-                TotalReturned = await qureyRefund.SumAsync(s => s.Total),
-                TotalBankCheck = await qureyCheck.SumAsync(s => s.Value),
+                TotalPayCash = await query.SumAsync(s => s.PayCash),
+                TotalPayVisa = await query.SumAsync(s => s.PayVisa),
+                SalesBillCount = await queryBills.CountAsync(),
+                SalesBillTotal = await queryBills.SumAsync(s => s.Total - s.Discount),
+                TotalReturned = await queryRefund.SumAsync(s => s.Total),
+                TotalBankCheck = await queryCheck.SumAsync(s => s.Value),
                 ClientId = clientId,
                 Customer = new CustomerMongo()
                 {
