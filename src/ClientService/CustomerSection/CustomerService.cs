@@ -12,11 +12,11 @@ namespace ClientService.CustomerSection
 {
     public class CustomerService : BaseBusinessService<Customer, CustomerViewModel>, ICustomerService
     {
-        ICustomerStatisticsHelper bmu;
+        ICustomerStatisticsHelper statisticsHelper;
         public CustomerService(SqlContext db, IMapper mapper, IMongoDatabaseSettings mongoDBSettings, MongoDB.Driver.IMongoClient mongoClient, ICustomerStatisticsHelper customerStatisticsHelper)
             : base(db, mapper, mongoDBSettings, mongoClient)
         {
-            bmu = customerStatisticsHelper;
+            statisticsHelper = customerStatisticsHelper;
         }
         public override Task<List<CustomerViewModel>> GetAll(int clientId, string clientUserId)
         {
@@ -155,7 +155,7 @@ namespace ClientService.CustomerSection
                 await db.Customers.AddAsync(customer);
                 await db.SaveChangesAsync();
                 await transaction.CommitAsync();
-                await bmu.Update(customer.CustomerId,clientId, clientUserId);
+                await statisticsHelper.Update(customer.CustomerId,clientId, clientUserId);
                 return await GetById(customer.CustomerId, clientId, clientUserId);
             }
             catch (Exception ex)
@@ -178,7 +178,7 @@ namespace ClientService.CustomerSection
                 if (r == null || !r.CustomerId.HasValue) throw new Exception("Customer Base Edit Faild");
                 await db.SaveChangesAsync();
                 await transaction.CommitAsync();
-                await bmu.Update(cus.CustomerId,clientId, clientUserId);
+                await statisticsHelper.Update(cus.CustomerId,clientId, clientUserId);
                 return await GetById(cus.CustomerId, clientId, clientUserId);
             }
             catch (Exception ex)
