@@ -43,7 +43,7 @@ namespace ClientService.CustomerSection
         {
             try
             {
-                var qu = db.Customers.Where(s =>
+                var query = db.Customers.Where(s =>
                 s.ClientId == clientId &&
                 (string.IsNullOrEmpty(model.CustomerName) || CustomDBFunction.ReplaceAndLower(s.Name).Contains(CustomDBFunction.ReplaceAndLower(model.CustomerName))) &&
                 (string.IsNullOrEmpty(model.Mobile) || CustomDBFunction.ReplaceAndLower(s.Mobile).Contains(CustomDBFunction.ReplaceAndLower(model.Mobile))) &&
@@ -64,8 +64,8 @@ namespace ClientService.CustomerSection
 
                 SearchResponseViewModel response = new SearchResponseViewModel();
 
-                response.Total = await qu.CountAsync();
-                response.Data = await qu.OrderByDescending(s => s.Code).Skip(model.Skip).Take(model.Take).ToListAsync();
+                response.Total = await query.CountAsync();
+                response.Data = await query.OrderByDescending(s => s.Code).Skip(model.Skip).Take(model.Take).ToListAsync();
                 return response;
             }
             catch (Exception ex)
@@ -96,7 +96,7 @@ namespace ClientService.CustomerSection
                     .Select(s => new { s.CustomerId, s.Code, s.GenderId, s.Name, s.Mobile, s.Email, s.Notes })
                     .AsNoTracking()
                     .ToListAsync();
-                var dat = exactResults.ToList();
+                var data = exactResults.ToList();
                 if (ids != null && ids.Length > 0)
                 {
                     var additionalResults = await db.Customers
@@ -105,16 +105,16 @@ namespace ClientService.CustomerSection
                         .AsNoTracking()
                         .ToListAsync();
                     var results = additionalResults.Concat(exactResults);
-                    dat = results
+                    data = results
                         .DistinctBy(s => s.CustomerId)
                         .Take(100)
                         .ToList();
                 }
-                if (dat.Count == 0)
+                if (data.Count == 0)
                 {
-                    return dat;
+                    return data;
                 }
-                var customerIds = dat.Select(s => s.CustomerId).ToList();
+                var customerIds = data.Select(s => s.CustomerId).ToList();
                 var allAssigned = await db.CustomerProductPriceTypes
                     .Where(c => customerIds.Contains(c.CustomerId))
                     .Select(c => new { c.CustomerId, id = c.ProductPriceTypeId, name = c.ProductPriceType.Name })
@@ -122,7 +122,7 @@ namespace ClientService.CustomerSection
                 var assignedLookup = allAssigned
                     .GroupBy(c => c.CustomerId)
                     .ToDictionary(g => g.Key, g => g.Select(x => new { id = x.id, name = x.name }).ToList());
-                return dat.Select(s => new
+                return data.Select(s => new
                 {
                     s.CustomerId,
                     s.Code,
