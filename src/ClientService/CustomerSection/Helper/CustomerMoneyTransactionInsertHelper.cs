@@ -66,8 +66,7 @@ namespace ClientService.CustomerSection.Helper
             {
                 model.TransactionDate = DateTime.UtcNow;
             }
-            CustomerMoneyTransactionViewModel _transaction = await InsertClientMoneyTransaction(model, clientId, clientUserId);
-            model = _transaction;
+            model = await InsertClientMoneyTransaction(model, clientId, clientUserId);
             CustomerMoneyTransaction _model = Mapper.Map<CustomerMoneyTransaction>(model);
             _model.CreatedDate = DateTime.UtcNow;
             _model.CreatedId = clientUserId;
