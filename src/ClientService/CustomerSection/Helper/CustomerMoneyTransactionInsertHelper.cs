@@ -88,8 +88,8 @@ namespace ClientService.CustomerSection.Helper
                 
                 await db.SalesBillPayments.AddAsync(_payment);
                 await db.SaveChangesAsync();
-                var _items = await db.SalesBills.FirstAsync(s=>s.SalesBillId==model.SalesBillId && s.ClientId==clientId);
-                _items.IsPaid = true;
+                var _salesBill = await db.SalesBills.FirstAsync(s=>s.SalesBillId==model.SalesBillId && s.ClientId==clientId);
+                _salesBill.IsPaid = true;
                 await db.SaveChangesAsync();
             }
             else
