@@ -49,7 +49,7 @@ namespace ClientService.SupplierSection
                     await CheckClientUserClientBranch(model.ClientBranchList, clientUserId);
                 }
 
-                var doc = db.SupplierBankChecks.Include(s => s.ClientBank).Include(s => s.ClientLocker).Include(s => s.Supplier)
+                var query = db.SupplierBankChecks.Include(s => s.ClientBank).Include(s => s.ClientLocker).Include(s => s.Supplier)
                     .Where(s => s.ClientId == clientId && 
                     (model.ClientBankId == null || s.ClientBankId == model.ClientBankId) &&
                     (string.IsNullOrEmpty(model.BankCheckNo) || s.BankCheckNo.Contains(model.BankCheckNo)) &&
@@ -58,7 +58,7 @@ namespace ClientService.SupplierSection
                     (model.ReleaseDateFrom == default || s.ReleaseDate >= model.ReleaseDateFrom) &&
                     (model.ReleaseDateTo == default || s.ReleaseDate <= model.ReleaseDateTo));
 
-                var data = doc.Select(s => new
+                var data = query.Select(s => new
                     {
                         s.SupplierBankCheckId,
                         s.Code,
