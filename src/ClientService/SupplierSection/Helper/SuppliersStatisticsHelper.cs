@@ -169,13 +169,13 @@ public class SuppliersStatisticsHelper : BaseService, ISuppliersStatisticsHelper
 
             var combinedFilter = builder.And(filters);
 
-            var SupplierList = await suppliersStatistics.Find(combinedFilter)
+            var supplierList = await suppliersStatistics.Find(combinedFilter)
                 .SortByDescending(c => c.Balance)
                 .ToListAsync();
 
             string currentDateTime = DateTime.UtcNow.ToString("MMMM dd, yyyy H:mm:ss", new System.Globalization.CultureInfo("ar-EG"));
-            float totalCredit = SupplierList.Where(s => s.Balance > 0).Sum(s => s.Balance);
-            float totalDebit = SupplierList.Where(s => s.Balance < 0).Sum(s => s.Balance);
+            float totalCredit = supplierList.Where(s => s.Balance > 0).Sum(s => s.Balance);
+            float totalDebit = supplierList.Where(s => s.Balance < 0).Sum(s => s.Balance);
 
             var header = ReportPdfExporter.CreateSupplierBalanceHeader(
                 clientName: client.Name,
@@ -186,7 +186,7 @@ public class SuppliersStatisticsHelper : BaseService, ISuppliersStatisticsHelper
                 totalDebitByWords: new ToWord(Math.Abs((decimal)totalDebit), new CurrencyInfo(CurrencyInfo.Currencies.EGP)).ConvertToArabic()
             );
 
-            var supplierRows = ReportPdfExporter.MapSupplierRows(SupplierList);
+            var supplierRows = ReportPdfExporter.MapSupplierRows(supplierList);
 
 
             return ReportPdfExporter.ExportSupplierBalance(header, supplierRows, clientId, clientUserId, "SupplierBalanceReport");
