@@ -66,8 +66,7 @@ namespace ClientService.CustomerSection.Helper
             {
                 model.TransactionDate = DateTime.UtcNow;
             }
-            CustomerMoneyTransactionViewModel _transaction = await InsertClientMoneyTransaction(model, clientId, clientUserId);
-            model = _transaction;
+            model = await InsertClientMoneyTransaction(model, clientId, clientUserId);
             CustomerMoneyTransaction _model = Mapper.Map<CustomerMoneyTransaction>(model);
             _model.CreatedDate = DateTime.UtcNow;
             _model.CreatedId = clientUserId;
@@ -89,8 +88,8 @@ namespace ClientService.CustomerSection.Helper
                 
                 await db.SalesBillPayments.AddAsync(_payment);
                 await db.SaveChangesAsync();
-                var _items = await db.SalesBills.FirstAsync(s=>s.SalesBillId==model.SalesBillId && s.ClientId==clientId);
-                _items.IsPaid = true;
+                var _salesBill = await db.SalesBills.FirstAsync(s=>s.SalesBillId==model.SalesBillId && s.ClientId==clientId);
+                _salesBill.IsPaid = true;
                 await db.SaveChangesAsync();
             }
             else

@@ -49,7 +49,7 @@ namespace ClientService.SupplierSection
                     await CheckClientUserClientBranch(model.ClientBranchList, clientUserId);
                 }
 
-                var doc = db.SupplierBankChecks.Include(s => s.ClientBank).Include(s => s.ClientLocker).Include(s => s.Supplier)
+                var query = db.SupplierBankChecks.Include(s => s.ClientBank).Include(s => s.ClientLocker).Include(s => s.Supplier)
                     .Where(s => s.ClientId == clientId && 
                     (model.ClientBankId == null || s.ClientBankId == model.ClientBankId) &&
                     (string.IsNullOrEmpty(model.BankCheckNo) || s.BankCheckNo.Contains(model.BankCheckNo)) &&
@@ -58,7 +58,7 @@ namespace ClientService.SupplierSection
                     (model.ReleaseDateFrom == default || s.ReleaseDate >= model.ReleaseDateFrom) &&
                     (model.ReleaseDateTo == default || s.ReleaseDate <= model.ReleaseDateTo));
 
-                var data = doc.Select(s => new
+                var data = query.Select(s => new
                     {
                         s.SupplierBankCheckId,
                         s.Code,
@@ -108,7 +108,7 @@ namespace ClientService.SupplierSection
             {
                 await CheckClientUserClientBranch(model.ClientBranchId, clientUserId);
                 await CheckClientUserClientLocker(model.ClientLockerId, clientUserId);
-                var moneyTransaction = await clientMoneyTransactionService.Insert(0, (float)model.Value, model.ReleaseDate, model.ClientLockerId, model.ClientBranchId, ClientMoneyTransactionTypeEnum.SupplierBankCheck, clientId, clientUserId);
+                var moneyTransaction = await clientMoneyTransactionService.Insert(0, model.Value, model.ReleaseDate, model.ClientLockerId, model.ClientBranchId, ClientMoneyTransactionTypeEnum.SupplierBankCheck, clientId, clientUserId);
                 model.ClientMoneyTransactionId = moneyTransaction.ClientMoneyTransactionId;
                 var result = await base.Insert(model, clientId, clientUserId);
                 if (result == null || !result.SupplierBankCheckId.HasValue || result.SupplierBankCheckId == 0)
@@ -155,7 +155,7 @@ namespace ClientService.SupplierSection
                 {
                     oldMoneyTransaction.TransactionDate = model.ReleaseDate;
                     oldMoneyTransaction.In = 0;
-                    oldMoneyTransaction.Out = (float)model.Value;
+                    oldMoneyTransaction.Out = model.Value;
                     oldMoneyTransaction.ClientBranchId = model.ClientBranchId;
                     oldMoneyTransaction.ClientLockerId = model.ClientLockerId;
                     oldMoneyTransaction.ModifiedId = clientUserId;
@@ -164,7 +164,7 @@ namespace ClientService.SupplierSection
                 }
                 else
                 {
-                    var moneyTransaction = await clientMoneyTransactionService.Insert(0, (float)model.Value, model.ReleaseDate, model.ClientLockerId, model.ClientBranchId, ClientMoneyTransactionTypeEnum.SupplierBankCheck, clientId, clientUserId);
+                    var moneyTransaction = await clientMoneyTransactionService.Insert(0, model.Value, model.ReleaseDate, model.ClientLockerId, model.ClientBranchId, ClientMoneyTransactionTypeEnum.SupplierBankCheck, clientId, clientUserId);
                     model.ClientMoneyTransactionId = moneyTransaction.ClientMoneyTransactionId;
                 }
                 
