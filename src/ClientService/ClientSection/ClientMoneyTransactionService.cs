@@ -103,7 +103,7 @@ namespace ClientService.ClientSection
             }
         }
 
-        private async Task<IQueryable<ClientMoneyTransaction>?> GenerateSummeryQurey(ClientMoneyTransactionSearchModel model, int clientId, string clientUserId)
+        private async Task<IQueryable<ClientMoneyTransaction>?> GenerateSummeryQuery(ClientMoneyTransactionSearchModel model, int clientId, string clientUserId)
         {
             if (model.ClientBranchList == null || model.ClientBranchList.Count == 0)
             {
@@ -126,16 +126,16 @@ namespace ClientService.ClientSection
             model.DateFrom = model.DateFrom.ChangeTime(0, 0, 0, 0);
             model.DateTo = model.DateTo.ChangeTime(23, 59, 59, 0);
 
-            IQueryable<ClientMoneyTransaction>? qurey = db.ClientMoneyTransactions.Where(s => s.ClientId == clientId && (model.ClientBranchList == null || model.ClientBranchList.Contains(s.ClientBranchId)) && (model.ClientLockerList == null || model.ClientLockerList.Contains(s.ClientLockerId)) && (string.IsNullOrEmpty(model.Notes) || s.Notes != null && s.Notes.Contains(model.Notes)) && (model.TransactionTypeId == null || s.TransactionTypeId == (ClientMoneyTransactionTypeEnum?)model.TransactionTypeId) && (model.DateFrom == null || s.TransactionDate >= model.DateFrom) && (model.DateTo == null || s.TransactionDate <= model.DateTo)).OrderByDescending(s => s.TransactionDate);
+            IQueryable<ClientMoneyTransaction>? transactions = db.ClientMoneyTransactions.Where(s => s.ClientId == clientId && (model.ClientBranchList == null || model.ClientBranchList.Contains(s.ClientBranchId)) && (model.ClientLockerList == null || model.ClientLockerList.Contains(s.ClientLockerId)) && (string.IsNullOrEmpty(model.Notes) || s.Notes != null && s.Notes.Contains(model.Notes)) && (model.TransactionTypeId == null || s.TransactionTypeId == (ClientMoneyTransactionTypeEnum?)model.TransactionTypeId) && (model.DateFrom == null || s.TransactionDate >= model.DateFrom) && (model.DateTo == null || s.TransactionDate <= model.DateTo)).OrderByDescending(s => s.TransactionDate);
 
-            return qurey;
+            return transactions;
         }
 
-        private async Task<IQueryable<object>> GenerateQurey(ClientMoneyTransactionSearchModel model, int clientId, string clientUserId)
+        private async Task<IQueryable<object>> GenerateQuery(ClientMoneyTransactionSearchModel model, int clientId, string clientUserId)
         {
-            IQueryable<ClientMoneyTransaction> qurey = (await GenerateSummeryQurey(model, clientId, clientUserId))!.Include(s => s.ClientBranch).Include(s => s.ClientLocker).Include(s => s.RelatedClientMoneyTransaction).ThenInclude(s => s.CollectionCustomerBankCheck).Include(s => s.SupplierMoneyTransaction).ThenInclude(s => s.Supplier).ThenInclude(s => s.SupplierCompany).Include(s => s.CashCustomerMoneyTransaction).ThenInclude(s => s.Customer).Include(s => s.VisaCustomerMoneyTransaction).ThenInclude(s => s.Customer).Include(s => s.Expense).Include(s => s.CollectionCustomerBankCheck).Include(s => s.CustomerBankCheck).ThenInclude(s => s.Customer).Include(s => s.CustomerBankCheck).ThenInclude(s => s.Supplier);
+            IQueryable<ClientMoneyTransaction> transactions = (await GenerateSummeryQuery(model, clientId, clientUserId))!.Include(s => s.ClientBranch).Include(s => s.ClientLocker).Include(s => s.RelatedClientMoneyTransaction).ThenInclude(s => s.CollectionCustomerBankCheck).Include(s => s.SupplierMoneyTransaction).ThenInclude(s => s.Supplier).ThenInclude(s => s.SupplierCompany).Include(s => s.CashCustomerMoneyTransaction).ThenInclude(s => s.Customer).Include(s => s.VisaCustomerMoneyTransaction).ThenInclude(s => s.Customer).Include(s => s.Expense).Include(s => s.CollectionCustomerBankCheck).Include(s => s.CustomerBankCheck).ThenInclude(s => s.Customer).Include(s => s.CustomerBankCheck).ThenInclude(s => s.Supplier);
 
-            IQueryable<object> query = qurey.AsNoTracking().OrderByDescending(s => s.Code).Select(s => new
+            IQueryable<object> query = transactions.AsNoTracking().OrderByDescending(s => s.Code).Select(s => new
             {
                 s.ClientMoneyTransactionId,
                 s.TransactionTypeId,
@@ -208,12 +208,12 @@ namespace ClientService.ClientSection
         {
             try
             {
-                IQueryable<object> qurey = await GenerateQurey(model, clientId, clientUserId);
+                IQueryable<object> transactions = await GenerateQuery(model, clientId, clientUserId);
 
                 return new SearchResponseViewModel()
                 {
-                    Total = qurey.Count(),
-                    Data = qurey.Skip(model.Skip).Take(model.Take).ToList()
+                    Total = transactions.Count(),
+                    Data = transactions.Skip(model.Skip).Take(model.Take).ToList()
                 };
             }
             catch (Exception e)
@@ -229,15 +229,15 @@ namespace ClientService.ClientSection
             {
                 List<int> clientBranchList = await GetClientUserBranches(clientUserId);
                 List<int> clientLockerList = await GetClientUserLockers(clientUserId);
-                IQueryable<ClientMoneyTransaction>? qurey = await GenerateSummeryQurey(model, clientId, clientUserId);
+                IQueryable<ClientMoneyTransaction>? transactions = await GenerateSummeryQuery(model, clientId, clientUserId);
                 IQueryable<ClientMoneyTransaction>? totalQuery = db.ClientMoneyTransactions.Where(s => s.ClientId == clientId && clientBranchList.Contains(s.ClientBranchId) && clientLockerList.Contains(s.ClientLockerId));
-                if (qurey == null)
+                if (transactions == null)
                 {
                     return null;
                 }
 
-                float In = await qurey.SumAsync(y => y.In);
-                float Out = await qurey.SumAsync(y => y.Out);
+                float In = await transactions.SumAsync(y => y.In);
+                float Out = await transactions.SumAsync(y => y.Out);
                 float TotalIn = await totalQuery.SumAsync(s => s.In);
                 float TotalOut = await totalQuery.SumAsync(s => s.Out);
 
@@ -254,9 +254,9 @@ namespace ClientService.ClientSection
         {
             try
             {
-                IQueryable<ClientMoneyTransaction>? qurey = await GenerateSummeryQurey(model, clientId, clientUserId);
+                IQueryable<ClientMoneyTransaction>? transactions = await GenerateSummeryQuery(model, clientId, clientUserId);
 
-                var query = qurey.GroupBy(m => new { m.TransactionDate.Day, m.TransactionDate.Year, m.TransactionDate.Month }).Select(group => new
+                var query = transactions.GroupBy(m => new { m.TransactionDate.Day, m.TransactionDate.Year, m.TransactionDate.Month }).Select(group => new
                 {
                     group.Key.Day,
                     group.Key.Year,
@@ -282,9 +282,9 @@ namespace ClientService.ClientSection
         {
             try
             {
-                IQueryable<ClientMoneyTransaction>? qurey = await GenerateSummeryQurey(model, clientId, clientUserId);
+                IQueryable<ClientMoneyTransaction>? transactions = await GenerateSummeryQuery(model, clientId, clientUserId);
 
-                var query = qurey.GroupBy(m => new { m.TransactionDate.Year, m.TransactionDate.Month }).Select(group => new
+                var query = transactions.GroupBy(m => new { m.TransactionDate.Year, m.TransactionDate.Month }).Select(group => new
                 {
                     group.Key.Year,
                     group.Key.Month,
@@ -309,9 +309,9 @@ namespace ClientService.ClientSection
         {
             try
             {
-                IQueryable<ClientMoneyTransaction>? qurey = await GenerateSummeryQurey(model, clientId, clientUserId);
+                IQueryable<ClientMoneyTransaction>? transactions = await GenerateSummeryQuery(model, clientId, clientUserId);
 
-                var query = qurey.GroupBy(m => new { m.TransactionDate.Year }).Select(group => new
+                var query = transactions.GroupBy(m => new { m.TransactionDate.Year }).Select(group => new
                 {
                     group.Key.Year,
                     In = group.Sum(transaction => transaction.In),
@@ -335,9 +335,9 @@ namespace ClientService.ClientSection
         {
             try
             {
-                IQueryable<ClientMoneyTransaction>? qurey = await GenerateSummeryQurey(model, clientId, clientUserId);
+                IQueryable<ClientMoneyTransaction>? transactions = await GenerateSummeryQuery(model, clientId, clientUserId);
 
-                var query = qurey.GroupBy(m => new { m.TransactionTypeId }).Select(group => new
+                var query = transactions.GroupBy(m => new { m.TransactionTypeId }).Select(group => new
                 {
                     group.Key.TransactionTypeId,
                     In = group.Sum(transaction => transaction.In),
@@ -361,9 +361,9 @@ namespace ClientService.ClientSection
         {
             try
             {
-                IQueryable<ClientMoneyTransaction>? qurey = await GenerateSummeryQurey(model, clientId, clientUserId);
+                IQueryable<ClientMoneyTransaction>? transactions = await GenerateSummeryQuery(model, clientId, clientUserId);
 
-                var query = qurey.Include(s => s.ClientLocker).GroupBy(m => new { m.ClientLockerId, m.ClientLocker.Code, ClientLocker = m.ClientLocker.Name }).Select(group => new
+                var query = transactions.Include(s => s.ClientLocker).GroupBy(m => new { m.ClientLockerId, m.ClientLocker.Code, ClientLocker = m.ClientLocker.Name }).Select(group => new
                 {
                     group.Key.ClientLockerId,
                     group.Key.Code,
@@ -391,7 +391,7 @@ namespace ClientService.ClientSection
             {
                 Client client = await db.Clients.FirstOrDefaultAsync(s => s.ClientId == clientId) ?? throw new Exception("Client Not Found");
 
-                var query = await GenerateSummeryQurey(model, clientId, clientUserId);
+                var query = await GenerateSummeryQuery(model, clientId, clientUserId);
                 var grouped = query.Include(s => s.ClientLocker).GroupBy(m => new { m.ClientLockerId, m.ClientLocker.Code, ClientLocker = m.ClientLocker.Name }).Select(group => new
                 {
                     group.Key.ClientLockerId,

@@ -20,7 +20,7 @@ namespace ClientService.ClientSection
 
         }
 
-        private async Task<DailyJournalSearchModel> Prequrey(DailyJournalSearchModel model, string clientUserId)
+        private async Task<DailyJournalSearchModel> PreQuery(DailyJournalSearchModel model, string clientUserId)
         {
             if (model.ClientBranchList == null || model.ClientBranchList.Count == 0)
                 model.ClientBranchList = await GetClientUserBranches(clientUserId);
@@ -147,7 +147,7 @@ namespace ClientService.ClientSection
         {
             try
             {
-                model = await Prequrey(model, clientUserId);
+                model = await PreQuery(model, clientUserId);
                 var query = CustomerMoneyTransactionSummeryQuery(model, clientId);
                 return new SearchResponseViewModel()
                 {
@@ -167,7 +167,7 @@ namespace ClientService.ClientSection
         {
             try
             {
-                model = await Prequrey(model, clientUserId);
+                model = await PreQuery(model, clientUserId);
                 var query = PostPaidBillsQuery(model, clientId);
                 return new SearchResponseViewModel()
                 {
@@ -188,7 +188,7 @@ namespace ClientService.ClientSection
         {
             try
             {
-                model = await Prequrey(model, clientUserId);
+                model = await PreQuery(model, clientUserId);
 
                 var _CustomerMoneyTransactionSummeryQuery = CustomerMoneyTransactionSummeryQuery(model, clientId);
                 var _PostPaidBillsQuery = PostPaidBillsQuery(model, clientId);

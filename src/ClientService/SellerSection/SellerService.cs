@@ -125,7 +125,7 @@ public class SellerService : BaseBusinessService<Seller, SellerViewModel>, ISell
     {
         try
         {
-            var query = await GenerateSellingCommissionQurey(model, clientId, clientUserId);
+            var query = await GenerateSellingCommissionQuery(model, clientId, clientUserId);
 
             var data = query.AsNoTracking()
                 .Select(s => new
@@ -250,7 +250,7 @@ public class SellerService : BaseBusinessService<Seller, SellerViewModel>, ISell
 
     private async Task<object> SellingCommissionTotalCore(SellingCommissionSearchModel model, int clientId, string clientUserId)
     {
-        var query = await GenerateSellingCommissionQurey(model, clientId, clientUserId);
+        var query = await GenerateSellingCommissionQuery(model, clientId, clientUserId);
         var data = query.AsNoTracking()
                 .GroupBy(s => new
                 {
@@ -269,7 +269,7 @@ public class SellerService : BaseBusinessService<Seller, SellerViewModel>, ISell
         return await data.ToListAsync();
     }
 
-    private async Task<IQueryable<SalesBillItem>> GenerateSellingCommissionQurey(SellingCommissionSearchModel model, int clientId, string clientUserId)
+    private async Task<IQueryable<SalesBillItem>> GenerateSellingCommissionQuery(SellingCommissionSearchModel model, int clientId, string clientUserId)
     {
         if (model.ClientBranchList == null || model.ClientBranchList.Count == 0)
         {

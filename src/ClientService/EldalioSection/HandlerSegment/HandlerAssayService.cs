@@ -410,7 +410,7 @@ namespace ClientService.EldalioSection.HandlerSegment
             {
                 model.Notes = await ShadowText(model.Notes);
 
-                var qurey = this.db.SV_HandlerAssay.Where(s =>
+                var query = this.db.SV_HandlerAssay.Where(s =>
                                                     s.ClientId == clientId &&
                                                     (string.IsNullOrEmpty(model.Notes) || s.Notes.Contains(model.Notes)) &&
                                                     (model.Code == null || s.Code == model.Code) &&
@@ -421,8 +421,8 @@ namespace ClientService.EldalioSection.HandlerSegment
 
 
                 SearchResponseViewModel response = new SearchResponseViewModel();
-                response.Total = await qurey.CountAsync();
-                response.Data = Mapper.Map<List<SV_HandlerAssayViewModel>>(await qurey.Skip(model.Skip)
+                response.Total = await query.CountAsync();
+                response.Data = Mapper.Map<List<SV_HandlerAssayViewModel>>(await query.Skip(model.Skip)
                                                                                      .Take(model.Take)
                                                                                      .AsNoTracking()
                                                                                      .ToListAsync());

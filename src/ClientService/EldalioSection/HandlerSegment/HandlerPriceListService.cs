@@ -330,15 +330,15 @@ namespace ClientService.EldalioSection.HandlerSegment
             {
                 model.Notes = await ShadowText(model.Notes);
 
-                var qurey = db.SV_HandlerPriceLists.Where(s => s.ClientId == clientId
+                var query = db.SV_HandlerPriceLists.Where(s => s.ClientId == clientId
                 && (string.IsNullOrEmpty(model.Notes) || s.SearchNotes.Contains(model.Notes))
                 && (model.Code == null || s.Code == model.Code)
                 && (model.SupplierCompanyId == null || s.SupplierCompanyId == model.SupplierCompanyId)
                 && (model.SupplierId == null || s.SupplierId == model.SupplierId)
                 ).AsNoTracking();
                 var result = new SearchResponseViewModel();
-                result.Total = await qurey.CountAsync();
-                result.Data = Mapper.Map<List<SV_HandlerPriceListViewModel>>(await qurey.Skip(model.Skip).Take(model.Take).AsNoTracking().ToListAsync());
+                result.Total = await query.CountAsync();
+                result.Data = Mapper.Map<List<SV_HandlerPriceListViewModel>>(await query.Skip(model.Skip).Take(model.Take).AsNoTracking().ToListAsync());
                 return result;
 
             }

@@ -293,7 +293,7 @@ namespace ClientService.EldalioSection.RSSegment
             {
                 model.Notes = await ShadowText(model.Notes);
 
-                var qurey = this.db.SV_RSAssay
+                var query = this.db.SV_RSAssay
                     .Where(s => s.ClientId == clientId
                                 && (string.IsNullOrEmpty(model.Notes) || s.Notes.Contains(model.Notes))
                                 && (model.Code == null || s.Code == model.Code)
@@ -304,8 +304,8 @@ namespace ClientService.EldalioSection.RSSegment
                     .AsNoTracking();
 
                 var result = new SearchResponseViewModel();
-                result.Total = await qurey.CountAsync();
-                result.Data = Mapper.Map<List<SV_RSAssayViewModel>>(await qurey.Skip(model.Skip).Take(model.Take).AsNoTracking().ToListAsync());
+                result.Total = await query.CountAsync();
+                result.Data = Mapper.Map<List<SV_RSAssayViewModel>>(await query.Skip(model.Skip).Take(model.Take).AsNoTracking().ToListAsync());
                 return result;
             }
             catch (Exception ex)

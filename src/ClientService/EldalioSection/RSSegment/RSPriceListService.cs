@@ -114,7 +114,7 @@ namespace ClientService.EldalioSection.RSSegment
                 model.Notes = await ShadowText(model.Notes);
 
 
-                var qurey = db.SV_RSPriceLists.Where(s => s.ClientId == clientId 
+                var query = db.SV_RSPriceLists.Where(s => s.ClientId == clientId 
                 && (string.IsNullOrEmpty(model.Notes) || s.SearchNotes.Contains(model.Notes) )
                 && (model.Code == null || s.Code == model.Code )
                 && (model.SupplierCompanyId == null || s.SupplierCompanyId == model.SupplierCompanyId )
@@ -122,8 +122,8 @@ namespace ClientService.EldalioSection.RSSegment
                 .AsNoTracking();
 
                 SearchResponseViewModel res = new SearchResponseViewModel();
-                res.Total = await qurey.CountAsync();
-                res.Data = Mapper.Map<List<SV_RSPriceListViewModel>>(await qurey.Skip(model.Skip)
+                res.Total = await query.CountAsync();
+                res.Data = Mapper.Map<List<SV_RSPriceListViewModel>>(await query.Skip(model.Skip)
                     .Take(model.Take)
                     .AsNoTracking()
                     .ToListAsync());

@@ -366,7 +366,7 @@ namespace ClientService.EldalioSection.SecuritSegment
             {
                 model.Notes = await ShadowText(model.Notes);
 
-                IQueryable<SV_SecuritAssay> qurey = db.SV_SecuritAssay.Where(
+                IQueryable<SV_SecuritAssay> query = db.SV_SecuritAssay.Where(
                     s =>
                     s.ClientId == clientId
                     && (string.IsNullOrEmpty(model.Notes) || s.Notes.Contains(model.Notes))
@@ -378,9 +378,9 @@ namespace ClientService.EldalioSection.SecuritSegment
 
                 return new SearchResponseViewModel
                 {
-                    Total = await qurey.CountAsync(),
+                    Total = await query.CountAsync(),
 
-                    Data = Mapper.Map<List<SV_SecuritAssayViewModel>>(await qurey.Skip(model.Skip).Take(model.Take).AsNoTracking().ToListAsync())
+                    Data = Mapper.Map<List<SV_SecuritAssayViewModel>>(await query.Skip(model.Skip).Take(model.Take).AsNoTracking().ToListAsync())
                 };
                 
             }

@@ -291,7 +291,7 @@ namespace ClientService.EldalioSection.SecuritSegment
             try
             {
                 model.Notes = await this.ShadowText(model.Notes);
-                var qurey = this.db.SV_SecuritPriceLists.Where(s => s.ClientId == clientId
+                var query = this.db.SV_SecuritPriceLists.Where(s => s.ClientId == clientId
                     && (string.IsNullOrEmpty(model.Notes) || s.SearchNotes.Contains(model.Notes))
                     && (model.Code == null || s.Code == model.Code)
                     && (model.SupplierCompanyId == null || s.SupplierCompanyId == model.SupplierCompanyId)
@@ -299,8 +299,8 @@ namespace ClientService.EldalioSection.SecuritSegment
                     .AsNoTracking();
 
                 var response = new SearchResponseViewModel();
-                response.Total = await qurey.CountAsync();
-                response.Data = this.Mapper.Map<List<SV_SecuritPriceListViewModel>>(await qurey.Skip(model.Skip).Take(model.Take).AsNoTracking().ToListAsync());
+                response.Total = await query.CountAsync();
+                response.Data = this.Mapper.Map<List<SV_SecuritPriceListViewModel>>(await query.Skip(model.Skip).Take(model.Take).AsNoTracking().ToListAsync());
 
                 return response;
             }

@@ -233,7 +233,7 @@ namespace ClientService.EldalioSection.UPVCSegment
             {
                 model.Notes = await ShadowText(model.Notes);
 
-                var qurey = db.SV_UPVCAssay
+                var query = db.SV_UPVCAssay
                     .Where(s => s.ClientId == clientId
                                 && (string.IsNullOrEmpty(model.Notes) || s.Notes.Contains(model.Notes))
                                 && (model.Code == null || s.Code == model.Code)
@@ -244,8 +244,8 @@ namespace ClientService.EldalioSection.UPVCSegment
 
                 return new SearchResponseViewModel
                 {
-                    Total = await qurey.CountAsync(),
-                    Data = Mapper.Map<List<SV_UPVCAssayViewModel>>(await qurey.Skip(model.Skip).Take(model.Take).ToListAsync())
+                    Total = await query.CountAsync(),
+                    Data = Mapper.Map<List<SV_UPVCAssayViewModel>>(await query.Skip(model.Skip).Take(model.Take).ToListAsync())
                 };
             }
             catch (Exception ex)

@@ -251,7 +251,7 @@ namespace ClientService.EldalioSection.UPVCSegment
             try
             {
                 model.Notes = await ShadowText(model.Notes);
-                var qurey = db.SV_UPVCPriceList
+                var query = db.SV_UPVCPriceList
                     .AsNoTracking()
                     .Where(s =>
                         s.ClientId == clientId
@@ -262,8 +262,8 @@ namespace ClientService.EldalioSection.UPVCSegment
                     );
 
                 var data = new SearchResponseViewModel();
-                data.Total = await qurey.CountAsync();
-                data.Data = Mapper.Map<List<SV_UPVCPriceListViewModel>>(await qurey.Skip(model.Skip).Take(model.Take).AsNoTracking().ToListAsync());
+                data.Total = await query.CountAsync();
+                data.Data = Mapper.Map<List<SV_UPVCPriceListViewModel>>(await query.Skip(model.Skip).Take(model.Take).AsNoTracking().ToListAsync());
 
                 return data;
             }
