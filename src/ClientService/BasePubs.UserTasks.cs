@@ -224,7 +224,7 @@ namespace ClientService
         /// <returns>true:已经设定过了，false:还没有设定过</returns>
         public static bool IsSetSites()
         {
-            ClientDAL.T_ObejctBaseFun baseDal = new T_ObejctBaseFun(); ;
+            ClientDAL.T_ObejctBaseFun baseDal = new T_ObejctBaseFun();
             string strsqlTradeCount = "select count(CustId) from T_BZ_CustomerSite where CustId=" + CustId;
             DataSet dsTradeCount = baseDal.GetDataSet(strsqlTradeCount);
             DataTable dt2 = dsTradeCount.Tables[0];

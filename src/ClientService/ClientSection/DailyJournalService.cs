@@ -159,7 +159,7 @@ namespace ClientService.ClientSection
             {
                 await LogError(ex, "DailyJournal/CustomerMoneyTransactionSummery", clientId, clientUserId, model);
 
-                return null; ;
+                return null;
             }
 
         }
@@ -179,7 +179,7 @@ namespace ClientService.ClientSection
             {
                 await LogError(ex, "DailyJournal/PostPaidBillsSummery", clientId, clientUserId, model);
 
-                return null; ;
+                return null;
             }
 
         }
@@ -221,7 +221,7 @@ namespace ClientService.ClientSection
             {
                 await LogError(ex, "DailyJournal/Statistics", clientId, clientUserId, model);
 
-                return null; ;
+                return null;
             }
 
         }
